@@ -1,0 +1,7 @@
+namespace Network.Core
+{
+    public interface IMayCancelCallback
+    {
+        bool isCancelCallback{get;}
+    }
+}

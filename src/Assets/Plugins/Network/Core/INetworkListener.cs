@@ -1,0 +1,9 @@
+namespace Network.Core
+{
+    public interface INetworkListener
+    {
+        void onNewNode( Node node );
+        void onNodeClosed( Node node );
+        void onLostNode( int nodeId );
+    }
+}

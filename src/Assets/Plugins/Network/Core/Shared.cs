@@ -1,0 +1,4 @@
+namespace Network.Core.Shared
+{
+    public delegate void ThreadTask();
+}

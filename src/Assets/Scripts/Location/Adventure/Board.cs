@@ -1,0 +1,6 @@
+[UnityEngine.ExecuteInEditMode]
+public class Board : UnityEngine.MonoBehaviour
+{
+	private void Start() { }
+	private void Update() { }
+}

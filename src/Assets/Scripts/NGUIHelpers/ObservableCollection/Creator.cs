@@ -1,0 +1,4 @@
+namespace Newtonsoft.Json.Utilities
+{
+  internal delegate T Creator<T>();
+}

@@ -1,0 +1,4 @@
+namespace Newtonsoft.Json.Utilities
+{
+  public delegate object D1();
+}

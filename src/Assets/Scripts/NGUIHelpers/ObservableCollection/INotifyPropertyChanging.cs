@@ -1,0 +1,9 @@
+namespace Newtonsoft.Json.ObservableSupport
+{
+  using System.ComponentModel;
+
+  public interface INotifyPropertyChanging
+  {
+    event PropertyChangingEventHandler PropertyChanging;
+  }
+}

@@ -1,0 +1,4 @@
+namespace Newtonsoft.Json.Utilities
+{
+  internal delegate TResult MethodCall<T, TResult>(T target, params object[] args);
+}

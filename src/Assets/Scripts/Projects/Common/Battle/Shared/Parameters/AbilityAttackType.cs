@@ -1,0 +1,10 @@
+namespace RPG
+{
+    public enum AbilityAttackType
+    {
+        Physical,
+        Magical,
+        Alchemical,
+        MAX_VAL
+    }
+}

@@ -1,0 +1,11 @@
+namespace RPG
+{
+    public enum AvailableTarget
+    {
+        Enemy,
+        Ally,
+        All,
+        SelfOnly,
+        MAX_VAL
+    }
+}

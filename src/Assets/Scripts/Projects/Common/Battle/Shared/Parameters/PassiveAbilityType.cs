@@ -1,0 +1,10 @@
+namespace RPG
+{
+    public enum PassiveAbilityType
+    {
+        Attack,
+        Defence,
+        Permanent,
+        MAX_VAL
+    }
+}

@@ -1,0 +1,10 @@
+namespace RPG
+{
+    public enum PointPlayRecieverEffect
+    {
+        Head,
+        Body,
+        Feet,
+        MAX_VAL
+    }
+}

@@ -1,0 +1,12 @@
+namespace RPG
+{
+	public enum SpellbookCategory
+	{
+		Order = 0,
+		Distortion,
+		Chaos,
+		All,
+		FreqUsed,
+		Hide,
+	}
+}

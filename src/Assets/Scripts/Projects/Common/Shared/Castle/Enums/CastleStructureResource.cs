@@ -1,0 +1,9 @@
+namespace SharedTypes
+{
+    public enum CastleStructureResource
+    {
+        None,
+        Gold,
+        Sphere
+    }
+}

@@ -1,0 +1,8 @@
+namespace Protocol
+{
+    public enum Buttons : int
+    {
+        BUTTON_YES,
+        NUTTON_NO,  
+    }
+}

@@ -1,0 +1,10 @@
+namespace Protocol
+{
+    public enum SendMessageOperation
+    {
+        ActorChat,
+        StartBattleWithActiveArmy,
+        StartBattleWithDungeonArmy,
+        BuyItemInNodeShop,
+    }
+}

@@ -1,0 +1,21 @@
+namespace Newtonsoft.Json.Serialization
+{
+  #region Using Directives
+
+  using System;
+
+  #endregion
+
+  /// <summary>
+  /// Used by <see cref="JsonSerializer"/> to resolves a <see cref="JsonContract"/> for a given <see cref="Type"/>.
+  /// </summary>
+  public interface IContractResolver
+  {
+    /// <summary>
+    /// Resolves the contract for a given type.
+    /// </summary>
+    /// <param name="type">The type to resolve a contract for.</param>
+    /// <returns>The contract for a given type.</returns>
+    JsonContract ResolveContract(Type type);
+  }
+}

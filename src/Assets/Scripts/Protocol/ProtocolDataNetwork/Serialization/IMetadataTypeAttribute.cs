@@ -1,0 +1,9 @@
+namespace Newtonsoft.Json.Serialization
+{
+  using System;
+
+  internal interface IMetadataTypeAttribute
+  {
+    Type MetadataClassType { get; }
+  }
+}

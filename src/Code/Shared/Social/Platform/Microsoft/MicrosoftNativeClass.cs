@@ -1,0 +1,7 @@
+namespace MicrosoftBridge
+{
+    public class Singleton
+    {
+        public static IMicrosoftUnityBridge Instance = null;
+    }
+}

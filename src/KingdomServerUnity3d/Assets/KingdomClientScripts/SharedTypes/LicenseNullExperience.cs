@@ -1,0 +1,51 @@
+using SharedTypes.GlobalImpacts;
+
+namespace Shared.GlobalImpacts.GlobalBuffs
+{
+  public class LicenseNullExperience : GlobalBuffBase
+  {
+    public class Modifers : ModifersBase
+    {
+    }
+
+
+    public LicenseNullExperience()
+    {
+    }
+
+
+    public static LicenseNullExperience Instance()
+    {
+      return new LicenseNullExperience();
+    }
+
+
+    protected override bool _init(ImpactParamsStrings impactParams)
+    {
+      _initLevelModifers<Modifers>(impactParams, out _modifersByLevel, _modifersInitFunc);
+      return true;
+    }
+
+
+    protected void _modifersInitFunc(Modifers modifers, string strLevel, ImpactParamsStrings impactParams)
+    {
+      base._modifersInitFunc(modifers, strLevel, impactParams);
+    }
+
+
+    public override short globalImpactId
+    {
+      get { return (short) GlobalImpactsIds.GLOBAL_IMPACT_LICENSE_NULL_EXPERIENCE; }
+    }
+
+    public override bool isTimeLimited
+    {
+      get { return true; }
+    }
+
+    public override bool showInBuffsBar
+    {
+      get { return true; }
+    }
+  }
+}

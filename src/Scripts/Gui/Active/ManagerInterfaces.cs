@@ -1,0 +1,25 @@
+using Geom2d;
+
+using Log4Unity.Logging;
+
+namespace Gui
+{
+	//-----------------------------------------------------------------------------
+	// Listeners
+	//-----------------------------------------------------------------------------
+	public delegate void ManagerListener(Manager theManager, ManagerEvent theEvent, object theParam0, object theParam1);
+	//-----------------------------------------------------------------------------
+	// Events
+	//-----------------------------------------------------------------------------
+	public enum ManagerEvent
+	{
+		Render = 0,
+		MouseMove,
+		MouseButtonDown,
+		MouseButtonUp,
+		OverWidgetChanged,
+		OverFormChanged,
+		ScreenResoulution,
+		ScreenMode
+	}
+}

@@ -1,0 +1,7 @@
+namespace Copy
+{
+	public interface ICopy
+	{
+		ICopy getCopy();
+	}
+}
