@@ -3,7 +3,6 @@ using System;
 using Common;
 using UnityEngine;
 using Logic;
-using Gui.Widget;
 using DataStructs;
 using DataStructs.UpgradeUnit;
 using Loot;

@@ -1,6 +1,5 @@
 #region
 
-using Photon.MmoFramework;
 using System;
 
 #endregion

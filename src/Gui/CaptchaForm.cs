@@ -1,5 +1,4 @@
 using Graphics;
-using Photon;
 using System.Collections.Generic;
 using UnityEngine;
 

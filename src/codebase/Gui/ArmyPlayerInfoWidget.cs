@@ -6,7 +6,6 @@ using SharedTypes;
 using Core;
 using Geom2d;
 using Core.Controls;
-using log4net;
 using GUI.Tutorial;
 
 namespace Gui

@@ -6,7 +6,6 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 
 using Logger = Common.Logger.Logger;
-using Google2u;
 using Random = UnityEngine.Random;
 using System.Linq;
 

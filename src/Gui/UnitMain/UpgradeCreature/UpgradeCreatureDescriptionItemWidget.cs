@@ -1,6 +1,6 @@
 using UnityEngine;
 using InputKeys = Common.InputKeys;
-using Geom2d = Common.Geom2d;
+using Geom2d;
 using RPG;
 using DataStructs.UpgradeUnit;
 using SharedTypes;

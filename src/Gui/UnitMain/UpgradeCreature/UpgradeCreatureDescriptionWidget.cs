@@ -4,7 +4,7 @@ using UnityEngine;
 using Logic;
 using DataStructs;
 using DataStructs.UpgradeUnit;
-using Geom2d = Common.Geom2d;
+using Geom2d;
 using Common;
 using Common.Logger;
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using InputKeys = Common.InputKeys;
-using Geom2d = Common.Geom2d;
+using Geom2d;
 
 namespace Gui
 {

@@ -1,7 +1,5 @@
 using Common;
 using System;
-using KBEngine;
-using KBEngine.Events;
 using Logic.UI;
 using Gui;
 using Gui.ItemActions;

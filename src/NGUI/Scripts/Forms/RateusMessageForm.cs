@@ -1,10 +1,8 @@
 using Common;
-using KBEngine;
 using Logic.UI;
 using Gui;
 using Gui.ItemActions;
 using SharedTypes;
-using Fabric;
 using Logic;
 using UnityEngine;
 

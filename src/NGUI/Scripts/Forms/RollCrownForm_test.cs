@@ -1,6 +1,5 @@
 using Common;
 using System;
-using KBEngine;
 using Logic.UI;
 using Gui;
 using Gui.ItemActions;

@@ -1,4 +1,3 @@
-using KBEngine;
 using SharedTypes;
 using Common;
 using DataCollectors;

@@ -13,7 +13,6 @@ namespace Gui
 	public delegate void CheckboxListener(CheckboxWidget theWidget, CheckboxEvent theEvent);
 	public delegate void ComboBoxListener(ComboBoxWidget theEdit, ComboBoxEvent theEvent, object theParam);
 	public delegate void ChatListener(ChatWidget theChat, ChatEvent theEvent, string theText, ref bool theEcho);
-	public delegate void DragListener(DragEvent theEvent, object theData);
 	public delegate void FormListener(Form theForm, FormEvent theEvent, object theParam);
 	public delegate void HintAreaListener(HintAreaWidget theWidget, HintAreaEvent theEvent, object theParam1, object theParam2, object theParam3);
 	public delegate void PanelListener(PanelWidget theWidget, PanelEvent theEvent, object theParam);
@@ -53,13 +52,6 @@ namespace Gui
 	public enum ChatEvent
 	{
 		AddItem = 0
-	}
-	//-----------------------------------------------------------------------------
-	public enum DragEvent
-	{
-		Start = 0,
-		Cancel,
-		Drop
 	}
 	//-----------------------------------------------------------------------------
 	public enum DrumEvent

@@ -1,24 +1,8 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using Engine.Source.Common;
-using Engine.Source.Resources;
-using GUI.Gamecore.UserInfo;
-using Engine.Source.Connections.SocialNetworks;
-using Engine.Source.Connections;
-using Engine.Common.Commons;
-using Engine.Common.Generator;
-using Engine.Common.MiniGames;
-using Assets.Game_Logic.SharpKit.GUI.Forms;
-using Assets.Game_Logic.Settings.GameSettingId;
-using Engine.Source.Commons;
 using Common;
 
-using GUI.FrameworkGUI;
-using GUI.FrameworkGUI.Widget;
-using GUI.Gamecore;
-using GUI.FrameworkGUI.Action;
-using GUI.FrameworkGUI.Actions;
 
 using Geom2d;
 using Graphics;
@@ -41,12 +25,8 @@ using KeyCode = UnityEngine.KeyCode;
 using Newtonsoft.Json.Linq;
 
 using GUI.Forms;
-using Engine.Source.Common.Tablets.javaWrappers;
 using Common.Net;
 using Common.Statistics.Standalone;
-using AndroidJavaWrapper;
-using GUI.Gamecore.SocialNetworking;
-using Engine.Source.Connections.SocialNetworks.Guest;
 
 namespace Gui
 {

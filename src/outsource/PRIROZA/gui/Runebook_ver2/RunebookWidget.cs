@@ -5,7 +5,6 @@ using UnityEngine;
 using Loot;
 using SharedTypes;
 using AI;
-using LitJson;
 using Common;
 
 namespace Gui

@@ -4,7 +4,6 @@ using UnityEngine;
 using Loot;
 using SharedTypes;
 using AI;
-using LitJson;
 using Common;
 using Common.Logger;
 

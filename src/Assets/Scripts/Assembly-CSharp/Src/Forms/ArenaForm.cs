@@ -5,7 +5,6 @@ using UnityEngine;
 using Battle;
 using Common;
 using Gui.Customs;
-using SocialNetworkApi;
 using Gui.Tablet;
 using Protocol;
 using RPG;

@@ -14,8 +14,6 @@ using Newtonsoft.Json.Linq;
 using Common.Statistics;
 using Common.Statistics.Standalone;
 using Gui;
-using Gui.BoosterForm;
-using Gui.LotteryBoxForm;
 
 /// <summary>
 /// this is a main wrapper singleton for all social network api used by the game

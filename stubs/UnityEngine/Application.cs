@@ -1,0 +1,155 @@
+// Stand-in for the Unity engine: Screen, Application, PlayerPrefs (kept in a file) and Debug (the console).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width, height, refreshRate;
+    }
+
+    public static class Screen
+    {
+        public static int width = 1280;
+        public static int height = 800;
+        public static float dpi = 96;
+        public static bool fullScreen;
+        public static bool showCursor = true;
+        public static bool lockCursor;
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4, WindowsWebPlayer = 5,
+        WindowsEditor = 7, IPhonePlayer = 8, XBOX360 = 10, PS3 = 9, Android = 11, LinuxPlayer = 13, FlashPlayer = 15,
+        MetroPlayerX86 = 18, MetroPlayerX64 = 19, MetroPlayerARM = 20, WP8Player = 21
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
+        Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
+        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
+        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, Unknown, Hungarian = Hugarian
+    }
+
+    public static class Application
+    {
+        public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
+        public static SystemLanguage systemLanguage = SystemLanguage.English;
+        public static string loadedLevelName { get; internal set; }
+        public static bool isEditor { get { return false; } }
+        public static bool isWebPlayer { get { return platform == RuntimePlatform.OSXWebPlayer || platform == RuntimePlatform.WindowsWebPlayer; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isLoadingLevel { get { return false; } }
+        public static int targetFrameRate = -1;
+        public static bool runInBackground;
+        public static string absoluteURL = "";
+        public static string unityVersion { get { return "4.6.0"; } }
+        public static string dataPath { get { return Resources.Root; } }
+        public static string persistentDataPath
+        {
+            get
+            {
+                string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Directory.GetCurrentDirectory(), "player-data");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+        public static string temporaryCachePath { get { return persistentDataPath; } }
+
+        /// <summary>Set once the program asked to quit (and did not cancel it).</summary>
+        public static bool quitRequested { get; private set; }
+        private static bool _cancelled;
+
+        public static void Quit()
+        {
+            _cancelled = false;
+            foreach (GameObject go in GameObject.All()) go.SendMessage("OnApplicationQuit");
+            quitRequested = !_cancelled;
+        }
+        public static void CancelQuit() { _cancelled = true; }
+        public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
+        public static void ExternalCall(string function, params object[] args)
+        {
+            Debug.Log("Application.ExternalCall " + function + "(" + string.Join(", ", args.Select(a => Convert.ToString(a))) + ")");
+        }
+        public static void ExternalEval(string script) { Debug.Log("Application.ExternalEval " + script); }
+        public static void LoadLevel(string name) { PlayerLoop.LoadLevel(name); }
+        public static AsyncOperation LoadLevelAsync(string name)
+        {
+            PlayerLoop.LoadLevel(name);
+            return new AsyncOperation { isDone = true };
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        private static Dictionary<string, string> _values;
+        private static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+
+        private static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (_values != null) return _values;
+                _values = new Dictionary<string, string>();
+                if (File.Exists(FilePath))
+                {
+                    foreach (string line in File.ReadAllLines(FilePath))
+                    {
+                        int tab = line.IndexOf('\t');
+                        if (tab > 0) _values[Uri.UnescapeDataString(line.Substring(0, tab))] = Uri.UnescapeDataString(line.Substring(tab + 1));
+                    }
+                }
+                return _values;
+            }
+        }
+
+        /// <summary>Forgets what was read, so that the next call reads the file again (a new start of the player).</summary>
+        public static void Reload() { _values = null; }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { Values.Remove(key); }
+        public static void DeleteAll() { Values.Clear(); }
+        public static string GetString(string key) { return GetString(key, ""); }
+        public static string GetString(string key, string def) { string v; return Values.TryGetValue(key, out v) ? v : def; }
+        public static int GetInt(string key) { return GetInt(key, 0); }
+        public static int GetInt(string key, int def) { int i; return int.TryParse(GetString(key, null), out i) ? i : def; }
+        public static float GetFloat(string key) { return GetFloat(key, 0f); }
+        public static float GetFloat(string key, float def)
+        {
+            float f;
+            return float.TryParse(GetString(key, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f) ? f : def;
+        }
+        public static void SetString(string key, string value) { Values[key] = value ?? ""; }
+        public static void SetInt(string key, int value) { Values[key] = value.ToString(); }
+        public static void SetFloat(string key, float value) { Values[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        public static void Save()
+        {
+            File.WriteAllLines(FilePath, Values.Select(kv => Uri.EscapeDataString(kv.Key) + "\t" + Uri.EscapeDataString(kv.Value)));
+        }
+    }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+        public static void Log(object message) { Console.WriteLine(message); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
+        public static void DrawLine(Vector3 a, Vector3 b) { }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
+        public static void Break() { }
+    }
+}
