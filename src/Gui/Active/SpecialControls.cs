@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Geom2d;
 
-using Log4Unity.Logging;
 
 namespace Gui
 {

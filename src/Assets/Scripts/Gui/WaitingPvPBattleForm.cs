@@ -1,7 +1,6 @@
 using Logic;
 using Common;
 using Settings;
-using Log4Unity;
 using Gui.MsgBoxes;
 using ZENRAVIAClient.UnityClient;
 using Utility;

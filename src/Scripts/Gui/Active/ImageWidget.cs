@@ -1,6 +1,5 @@
 using Geom2d;
 
-using Log4Unity.Logging;
 
 namespace Gui
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Geom2d;
 
-using Log4Unity.Logging;
 
 namespace Gui
 {

@@ -27,9 +27,9 @@ namespace Gui
         }
         public CustomWidget(string theAlias)
         {
+            mAlias = theAlias;
             if (this.GetType() == typeof(CustomWidget))
                 this.Reset();
-            mAlias = theAlias;
         }
         #region Alias
         protected string mAlias = string.Empty;

@@ -1,11 +1,10 @@
 using System;
-using Log4Unity;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Common;
 using NewTutorialSystem;
-using Gui.Goto;
+using Goto;
 using Gui.Interfaces;
 using Gui.UpgradeHelper;
 
