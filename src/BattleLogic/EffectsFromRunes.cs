@@ -8,6 +8,7 @@ using SharedTypes;
 using Utils;
 using Protocol;
 using Loot;
+using Runes;
 
 namespace BattleLogic1
 {

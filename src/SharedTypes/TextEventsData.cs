@@ -494,7 +494,7 @@ namespace SharedTypes
 
         public void Deserialize (Storage.CStorageFolder prms, params System.Object[] parameters)
         {
-            foreach(var node in prms.Items)
+            foreach(Storage.CStorageFolder node in prms.Items)
             {
                 var item = new ShareRewardInfo();
                 item.Deserialize(node);

@@ -90,6 +90,15 @@ namespace UnityEngine
         }
     }
 
+    public static class SystemInfo
+    {
+        public static string deviceModel { get { return Environment.MachineName; } }
+        public static string deviceUniqueIdentifier { get { return Environment.MachineName + "-" + Environment.UserName; } }
+        public static string graphicsDeviceName { get { return "none"; } }
+        public static string graphicsDeviceVersion { get { return "none"; } }
+        public static int processorCount { get { return Environment.ProcessorCount; } }
+    }
+
     public static class PlayerPrefs
     {
         private static Dictionary<string, string> _values;

@@ -40,8 +40,18 @@ namespace UnityEngine
             height = h;
             return true;
         }
-        public Color GetPixel(int x, int y) { return Color.clear; }
-        public void SetPixel(int x, int y, Color c) { }
+        private Color[] _pixels;
+        private Color[] Pixels { get { return _pixels ?? (_pixels = new Color[width * height]); } }
+        public Color GetPixel(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height ? Pixels[y * width + x] : Color.clear; }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = c; }
+        public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
+        public void SetPixels(Color[] colors) { System.Array.Copy(colors, Pixels, System.Math.Min(colors.Length, Pixels.Length)); }
+        public Color[] GetPixels(int miplevel) { return GetPixels(); }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
         public void Apply() { }
 
         /// <summary>Reads the width and height of a PNG or JPEG image.</summary>
@@ -79,8 +89,12 @@ namespace UnityEngine
         public static RenderTexture active;
         public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
         public static void ReleaseTemporary(RenderTexture t) { }
-        public bool Create() { return true; }
-        public void Release() { }
+        public RenderTextureFormat format;
+        public bool isPowerOfTwo;
+        private bool _created;
+        public bool Create() { _created = true; return true; }
+        public bool IsCreated() { return _created; }
+        public void Release() { _created = false; }
     }
 
     public class TextAsset : Object
@@ -107,6 +121,7 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> _props = new Dictionary<string, object>();
         public Shader shader;
+        public int renderQueue = 2000;
         public Material(Shader shader) { this.shader = shader; }
         public Material(string contents) { shader = new Shader { name = contents }; }
         public Material(Material source)
@@ -226,6 +241,7 @@ namespace UnityEngine
         public Object Load(string name) { Object o; return _assets.TryGetValue(name, out o) ? o : null; }
         public Object Load(string name, Type type) { Object o = Load(name); return o != null && type.IsInstanceOfType(o) ? o : null; }
         public bool Contains(string name) { return _assets.ContainsKey(name); }
+        public Object[] LoadAll(Type type) { return _assets.Values.Where(o => type.IsInstanceOfType(o)).ToArray(); }
         public void Unload(bool unloadAllLoadedObjects) { _assets.Clear(); }
     }
 }

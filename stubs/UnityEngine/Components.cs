@@ -5,6 +5,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    [System.Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
@@ -19,6 +22,7 @@ namespace UnityEngine
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = Color.black;
         public RenderTexture targetTexture;
+        public DepthTextureMode depthTextureMode;
         public Rect rect = new Rect(0, 0, 1, 1);
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public int pixelWidth { get { return Screen.width; } }
@@ -88,6 +92,11 @@ namespace UnityEngine
             Vector3 a = min, b = max;
             return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
         }
+        public bool Intersects(Bounds o)
+        {
+            Vector3 a = min, b = max, c = o.min, d = o.max;
+            return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
+        }
         public bool IntersectRay(Ray ray, out float distance)
         {
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
@@ -114,6 +123,12 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
         public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+        public Vector3 ClosestPointOnBounds(Vector3 p)
+        {
+            Bounds b = bounds;
+            Vector3 a = b.min, c = b.max;
+            return new Vector3(Mathf.Clamp(p.x, a.x, c.x), Mathf.Clamp(p.y, a.y, c.y), Mathf.Clamp(p.z, a.z, c.z));
+        }
         public bool Raycast(Ray ray, out RaycastHit hit, float distance)
         {
             float d;
@@ -123,6 +138,13 @@ namespace UnityEngine
             return true;
         }
     }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+    }
+
+    public class ParticleRenderer : Renderer { }
 
     public class BoxCollider : Collider
     {

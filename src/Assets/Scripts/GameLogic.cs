@@ -1,4 +1,4 @@
-using Loot.ItemDecl;
+using static Loot.ItemDecl;
 using Protocol;
 using SharedTypes;
 
@@ -46,6 +46,7 @@ namespace Logic
         // START TUTORIAL
         Tutorial_Begin,
         Tutorial_Enabled = Tutorial_Begin,
+        TutorialArmyDisabled = Tutorial_Begin,
         Tutorial_Start,
 
         Tutorial_Battle_Select,
@@ -123,7 +124,8 @@ namespace Logic
         QUEST_SUCCEED,
         QUEST_REJECTED,
         ///maximum possible quest status
-        QUEST_MAX_STATES
+        QUEST_MAX_STATES,
+        QUEST_ACTIVE = QUEST_RUNNING
     };
 
     // characters param

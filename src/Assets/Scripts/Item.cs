@@ -8,7 +8,7 @@ using System.Text;
 namespace Loot
 {
 #region Logic Items
-    namespace ItemDecl
+    public static class ItemDecl
     {
         // declarate interface of items
 

@@ -7,7 +7,7 @@ using ZENRAVIA.Server.Location;
 using ZENRAVIA.Server.Location.ArmyManager;
 using ZENRAVIA.Server.Location.CastleManager;
 using ZENRAVIA.Server.Location.Neighbours;
-using Loot.ItemDecl;
+using static Loot.ItemDecl;
 using Protocol;
 using AI;
 

@@ -311,7 +311,7 @@ namespace Gui
                     case "my_legion_money_bonus":
                         int legion = session.ratingsManagerData.getLegion(pvpHeroInfo.eloRating);
                         float moneyBonusCoeff = session.baseCoefficients.getLegionBonusGoldCoeff(legion);
-                        theValue = string.Format("{0}%", Convert.ToInt32(moneyBonusCoeff * 100));
+                        theValue = string.Format("{0}%", System.Convert.ToInt32(moneyBonusCoeff * 100));
                         theResult = true;
                         break;
 
@@ -335,7 +335,7 @@ namespace Gui
                         break;
                     case "eloRatingNextLegion":
                         double eloForNextLegion = session.ratingsManagerData.getEloForNextLegion(pvpHeroInfo.eloRating);
-                        theValue = Convert.ToUInt32(eloForNextLegion).ToString();
+                        theValue = System.Convert.ToUInt32(eloForNextLegion).ToString();
                         theResult = true;
                         break;
                 }

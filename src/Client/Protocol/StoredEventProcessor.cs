@@ -804,7 +804,7 @@ public class StoredEventProcessor
                 #region MESSAGE_TYPE_PATROL_FINISHED
 
                 Int32DataStruct patrolEndEvt = (Int32DataStruct) evt.messageData;
-                bool aborted = Convert.ToBoolean(patrolEndEvt.data);
+                bool aborted = System.Convert.ToBoolean(patrolEndEvt.data);
                 string patrolEndtext = TextManager.Singleton.ParseAndFormat(aborted
                     ? "MESSAGE_TYPE_PATROL_ABORTED"
                     : "MESSAGE_TYPE_PATROL_FINISHED");
@@ -2442,7 +2442,7 @@ public class StoredEventProcessor
                         {
                             var impactFromBase = session.globalImpacts.getGlobalImpact(baseItem.value);
                             SharedTypes.GlobalImpacts.GlobalImpactDescription impactFromPlayer = null;
-                            bool isLicense = SharedTypes.GlobalImpacts.licenseIsPresent(heroDescription.licenses,
+                            bool isLicense = SharedTypes.GlobalImpacts.GlobalImpactDescription.licenseIsPresent(heroDescription.licenses,
                                 (Shared.GlobalImpacts.GlobalImpactsIds)impactFromBase.globalImpactId, out impactFromPlayer);
                             if (!isLicense)
                             {

@@ -41,7 +41,7 @@ public class AdventurePanel : Form
 	/// <summary>
 	/// For social network
 	/// </summary>
-	public Graphics.Image playerAvatarImage;
+	public global::Graphics.Image playerAvatarImage;
 
 	[BindWidget("actors_panel")]
 	public ActorsPanelWidget actorsPanel { get; private set; }
@@ -639,7 +639,7 @@ public class AdventurePanel : Form
 
 		if (theButton.Name.StartsWith("checkbox"))
 		{
-			Convert.ToInt32(theButton.Name.Substring(8));
+			System.Convert.ToInt32(theButton.Name.Substring(8));
 			Widget slots = FindWidget("slots");
 			if (slots != null)
 				slots.Visible = !theButton.Checked;
@@ -710,7 +710,7 @@ public class AdventurePanel : Form
 	private void _updateWorkshopButtonState()
 	{
 		var tutEquipFirstNeededQuestId = TutorialManager.Singleton.GetParam(TutorialPart.Equip, 0);
-		var parsedId = Convert.ToUInt32(tutEquipFirstNeededQuestId);
+		var parsedId = System.Convert.ToUInt32(tutEquipFirstNeededQuestId);
 		_workshopButton.Enabled = !_session.waitingForStartBattle && (!TutorialManager.Singleton.Started || _session.playerData.getActiveQuestDesc(parsedId) != null || _session.playerData.getHistoryQuestDesc(parsedId) != null);
 	}
 
@@ -903,13 +903,13 @@ public class AdventurePanel : Form
 		GotoManager.instance.onShowNodeShopForm(NodeShopForm.Show(globalNodeId));
 	}
 
-	private void _setPlayerFace( Graphics.Image image )
+	private void _setPlayerFace( global::Graphics.Image image )
 	{
 		playerAvatarImage = image;
 		ShowLeveUpTask.canShow = true;
 	}
 
-	private void _onPlayerFaceImageLoaded(object param, Graphics.Image texture)
+	private void _onPlayerFaceImageLoaded(object param, global::Graphics.Image texture)
 	{
 		if ( texture == null )
 		{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Gui.Tablet
+namespace Gui.Tablets
 {
     public class AttackButtonWidget : ButtonWidget, IToolTipOwner
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Gui;
-using Rune;
 
 namespace Gui
 {

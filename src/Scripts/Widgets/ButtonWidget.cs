@@ -3,6 +3,7 @@ using Common;
 using Geom2d;
 using Graphics;
 using UnityEngine;
+using Rect = Geom2d.Rect;
 
 public class ButtonWidget : RichTextWidget, IBlinker, IToolTipOwner {
 
@@ -193,7 +194,7 @@ public class ButtonWidget : RichTextWidget, IBlinker, IToolTipOwner {
     }
     public override void OnUpdateSequence() {
         if (mImage != null && mImage.IsValid) {
-            Graphics.Sequencer.PushImage(mSequence, WorldRect, mImage, GetStateRect(_fixedVisualState ? this.visualState : mState));
+            Sequencer.PushImage(mSequence, WorldRect, mImage, GetStateRect(_fixedVisualState ? this.visualState : mState));
         }
         base.OnUpdateSequence();
     }

@@ -1288,7 +1288,7 @@ namespace Logic
             InfoMessageTask task = new InfoMessageTask(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess);
             addTask(task);
             task.setTitle("MT_Warning");
-            task.setText(Helper.getStartBattleError(BattleStartErrorCodes.CantStartBattleWithEmptyPlayerArmy));
+            task.setText(Common.Helper.getStartBattleError(BattleStartErrorCodes.CantStartBattleWithEmptyPlayerArmy));
         }
 
         public void sendStartBattleWithPlayer(uint challengeId, IndexOfStone subchallenge)
@@ -1725,7 +1725,7 @@ namespace Logic
             tryRejoinToPvPPool = false;
             setWaitingForStartBattle(WaitBattleState.NO_WAITING);
 
-            string message = Helper.getStartBattleError(errorCode);
+            string message = Common.Helper.getStartBattleError(errorCode);
             if(null != message)
             {
                 InfoMessageTask task = new InfoMessageTask(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess);

@@ -1,5 +1,5 @@
 using Geom2d;
-namespace Gui.Tablet
+namespace Gui.Tablets
 {
     public delegate void JoystickAnalogListener(JoystickAnalogWidget theWidget, JoystickAnalogEvents theEvent, object theParam);
     public enum JoystickAnalogWidgetAttributes

@@ -822,7 +822,7 @@ namespace Gui
 
 		private void OnRessurectCallback(int result, int status)
 		{
-			Logic.Helper.ResurrectStatus resurrectStatus = (Logic.Helper.ResurrectStatus)result;
+			Common.Helper.ResurrectStatus resurrectStatus = (Common.Helper.ResurrectStatus)result;
 			if (resurrectStatus != Helper.ResurrectStatus.Ok)
 			{
 				this._unlockUI();

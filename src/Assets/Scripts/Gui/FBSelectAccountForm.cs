@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Logic;
+using Common;
 
 namespace Gui
 {	

@@ -1,6 +1,7 @@
 using Geom2d;
 using Common;
 using DataStructs;
+using UpgradeUnit = DataStructs.UpgradeUnit;
 using UnityEngine;
 using Logic;
 using Gui.Animation;

@@ -1,7 +1,9 @@
 using System;
 using DataStructs;
+using UpgradeUnit = DataStructs.UpgradeUnit;
 using Common;
 using UnityEngine;
+using Vector = Geom2d.Vector;
 
 using Common.Logger;
 using Common.StringFormat;
@@ -127,7 +129,7 @@ namespace Gui
                 else
                 {
                     float dPos = d.elapsedTime * d.speed;
-                    _panel.HorzScrollBar.ScrollPos = d.startPos + Convert.ToInt32(dPos * d.dir);
+                    _panel.HorzScrollBar.ScrollPos = d.startPos + System.Convert.ToInt32(dPos * d.dir);
                 }
             }
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using Common;
 using Logger = Common.Logger.Logger;
 using UnityEngine;
+using Vector = Geom2d.Vector;
 using Logic;
 using Loot;
 using SharedTypes;
@@ -350,14 +351,14 @@ namespace Gui
                 }
                 WorkshopNotifierWidget notifier = session.arena.arenaForm.collectionNotifier;
                 HeroDescription heroDesc = session.playerData.description;
-                if (notifier == null || !Manager.isInit || heroDesc == null)
+                if (notifier == null || !ItemsCollections.Manager.isInit || heroDesc == null)
                 {
                     return false;
                 }
                 // Find suitable collection template for this item.
                 List<ItemCollectionTemplate> suitableByItem = new List<ItemCollectionTemplate>();
                 List<ItemCollectionTemplate> suitableByItemAndLevel = new List<ItemCollectionTemplate>();
-                Manager.StaticTemplates.ForEach(delegate(ItemCollectionTemplate template)
+                ItemsCollections.Manager.StaticTemplates.ForEach(delegate(ItemCollectionTemplate template)
                     {
                         if (template != null)
                         {

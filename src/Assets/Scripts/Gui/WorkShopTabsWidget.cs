@@ -156,8 +156,8 @@ namespace Gui
             if (string.Equals(Name, "event"))
             {
                 SocialNetworkOrPlatformIDs socialType = GameCore.getItemMallType();
-                string langId = Manager.getCurrentLanguage();
-                isTabLocked |= !Manager.isWorkshopEventTabEnabled(socialType, langId);
+                string langId = ItemsCollections.Manager.getCurrentLanguage();
+                isTabLocked |= !ItemsCollections.Manager.isWorkshopEventTabEnabled(socialType, langId);
                 _tabButton.blinking = !isActive && !isTabLocked;
             }
             _tabButton.Pressed = isActive;

@@ -20,7 +20,7 @@ public class SocialNetworkConnector : MonoBehaviour {
 	public void Start(){
 	}
 
-	public SocialNetworkConnection SNCall(string fname, object[] args){
+	public SocialNetworkConnection SNCall(string fname, params object[] args){
 		SocialNetworkConnection conn = new SocialNetworkConnection(this, ++_id);
 		_log.Debug("Call: {0} = {1}({2})", _id, fname, args);
 		string callerName = gameObject.name;

@@ -5,6 +5,7 @@ using System.Linq;
 
 using Common;
 using Common.Logger;
+using Goto;
 
 using RPG;
 using Geom2d;
@@ -41,7 +42,7 @@ namespace Gui
                 string starNumberStr = theChild.Name.Substring(_starsName.Length);
                 if (!string.IsNullOrEmpty(starNumberStr))
                 {
-                    int starNumber = Convert.ToInt32(starNumberStr);
+                    int starNumber = System.Convert.ToInt32(starNumberStr);
                     if (starNumber >= 0 && starNumber < maxUpgradeLvl)
                     { 
                         _starsImg[starNumber] = theChild as UpgradeSpellStarWidget;

@@ -4,6 +4,7 @@ using UnityEngine;
 using Logic;
 using DataStructs;
 using DataStructs.UpgradeUnit;
+using RPG;
 using Geom2d;
 using Common;
 using Common.Logger;

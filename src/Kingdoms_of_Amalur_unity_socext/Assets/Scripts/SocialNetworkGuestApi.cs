@@ -5,11 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 using TextManager = Common.TextManager;
 using UnityEngine;
-using Journey;
 using Common;
 using Common.Logger;
 using Newtonsoft.Json.Linq;
-using Services.Web.Network;
 
 public class SocialNetworkGuestApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 {
@@ -178,7 +176,7 @@ public class SocialNetworkGuestApi : MonoBehaviour, IItemsStoreApi, ISocialNetwo
 
 		_data.Add( new PostParamPair( "deviceUniqueIdentifier", Tablet.deviceUniqueId ) );
 		
-		ISocialNetworkApi sn_api = GameCore.getSocialNetworkApi();
+		SocialNetworkApi sn_api = GameCore.getSocialNetworkApi();
 		
 		sn_api.CallPHP( "auth", _data, (jsonResult) => {
 			OnAuthCallback(jsonResult, callback);
@@ -498,7 +496,7 @@ public class SocialNetworkGuestApi : MonoBehaviour, IItemsStoreApi, ISocialNetwo
 		    _data.Add( new PostParamPair( "user", Common.Statistics.Statistics.SocialNetworkUserId) );
 		    _data.Add( new PostParamPair( "deviceUniqueIdentifier", Tablet.deviceUniqueId) );
 		
-		    ISocialNetworkApi sn_api = GameCore.getSocialNetworkApi();
+		    SocialNetworkApi sn_api = GameCore.getSocialNetworkApi();
     		
             sn_api.CallPHP("statistics", _data, (jsonResult) =>
             {

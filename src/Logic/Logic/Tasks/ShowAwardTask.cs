@@ -4,6 +4,7 @@ using Gui;
 using SocialNetworks;
 using UnityEngine;
 using SharedTypes;
+using SharedTypes.GlobalImpacts;
 
 namespace Logic
 {

@@ -5,7 +5,7 @@ using Common;
 using Geom2d;
 using Gui;
 
-namespace Gui.Tablet
+namespace Gui.Tablets
 {
     public class JoystickAnalogWidget : ButtonWidget 
     {

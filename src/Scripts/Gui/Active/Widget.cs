@@ -277,7 +277,8 @@ namespace Gui
 	{
 		begin	= 0,
 		reserved	= begin,
-		end
+		end,
+		RESERVED = reserved, COUNT = end
 	}
     //-----------------------------------------------------------------------------
 	public enum ButtonExWidgetAttributes	

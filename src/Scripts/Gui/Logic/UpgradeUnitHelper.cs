@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Common;
 using RPG;
 using DataStructs;
+using UpgradeUnit = DataStructs.UpgradeUnit;
 
 namespace Logic {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Common.Logger;
-using Chat;
 
 namespace Logic
 {    

@@ -81,7 +81,7 @@ namespace Gui
             Manager.Singleton.DeactivateForm(_currentTypeName);
         }
 
-        public void SetAvatar(Graphics.Image avatarImage)
+        public void SetAvatar(global::Graphics.Image avatarImage)
         {
             if (avatarImage == null)
             {

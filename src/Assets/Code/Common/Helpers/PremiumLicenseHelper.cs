@@ -1,5 +1,6 @@
 using Logic;
 using SharedTypes;
+using GlobalImpacts = SharedTypes.GlobalImpacts;
 
 // ReSharper disable once CheckNamespace
 public class PremiumLicenseHelper

@@ -796,7 +796,7 @@ namespace Gui
             switch (key)
             {
                 case "hero.elo_rating":
-                    value = Convert.ToUInt32(_item.eloRating).ToString();
+                    value = System.Convert.ToUInt32(_item.eloRating).ToString();
                     result = true;
                     break;
 

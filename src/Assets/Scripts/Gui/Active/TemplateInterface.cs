@@ -24,7 +24,8 @@ namespace Gui
 	//-----------------------------------------------------------------------------
 	public enum ControllerEvent
 	{
-		Changed	= 0
+		Changed	= 0,
+		Start, Stop, Release
 	}
 	//-----------------------------------------------------------------------------
 	public enum FlyTextEvent

@@ -31,7 +31,8 @@ namespace Gui
 		MouseUp,
 		MouseWheel,
 		DownTick,
-		Click
+		Click,
+		MouseIn = MouseEnter, MouseOver = MouseEnter
 	}
 	//-----------------------------------------------------------------------------
 	public enum CheckboxEvent

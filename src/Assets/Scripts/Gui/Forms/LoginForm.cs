@@ -6,7 +6,6 @@ using Common;
 
 using Geom2d;
 using Graphics;
-using Color = Graphics.Color;
 using Font = Graphics.Font;
 
 using Object = UnityEngine.Object;

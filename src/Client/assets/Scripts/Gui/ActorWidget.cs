@@ -224,7 +224,7 @@ namespace Gui
 		{
 			if (theEvent != ButtonEvent.Click)
 				return;
-			Gui.Goto.GotoManager.instance.onClickActorButton (data.actorUid);
+			Goto.GotoManager.instance.onClickActorButton (data.actorUid);
 
 			Logic.LogicSession session = GameCore.getSession();
 			if (session == null)
@@ -258,7 +258,7 @@ namespace Gui
 
 					var mbTask = new Logic.InfoMessageTask(InfoMessageForm.DialogMode.YesNo, InfoMessageForm.BackType.Princess,
 					(button,form) => {
-						Gui.Goto.GotoManager.instance.onCloseMessageBox(form, button);
+						Goto.GotoManager.instance.onCloseMessageBox(form, button);
 						if (button == InfoMessageForm.InfoButton.Yes)
 						{
 							System.Action<Logic.NodeDescription> onNodeReached = null;

@@ -150,7 +150,7 @@ namespace Gui
 				
 				bool needRepeat = (_actors != _currentActors);
 				_currentActors = null;
-				Gui.Goto.GotoManager.instance.onUpdateActorsPanel();
+				Goto.GotoManager.instance.onUpdateActorsPanel();
 				if (needRepeat)
 					setActors();
 			};

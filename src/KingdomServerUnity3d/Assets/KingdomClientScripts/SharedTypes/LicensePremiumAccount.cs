@@ -55,6 +55,14 @@ namespace Shared.GlobalImpacts.GlobalBuffs
     }
 
 
+    public override double getWarPointsBattleBonusRelModifer(uint uid)
+    {
+      var uLevel = uid & 0xffff;
+      var mod = _getModifierByUid(uLevel) as Modifers;
+      return mod.warPointsRelModifier;
+    }
+
+
     public double getRareCreaturesLootCnahceRelModifier(uint uid)
     {
       var uLevel = uid & 0xffff;

@@ -8,6 +8,7 @@ using Battle1.PlayerCommands;
 using Logic;
 
 using SharedTypes;
+using GlobalImpacts = SharedTypes.GlobalImpacts;
 using Goto;
 using AI;
 
@@ -125,8 +126,8 @@ namespace Gui
 
 			//Оперделяем что с лицензией патруля
 			GlobalImpacts.GlobalImpactDescription desc = null;
-			if (GlobalImpacts.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePathfinder, out desc) ||
-				GlobalImpacts.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount, out desc))
+			if (GlobalImpacts.GlobalImpactDescription.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePathfinder, out desc) ||
+				GlobalImpacts.GlobalImpactDescription.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount, out desc))
 			{
 				//отключаем покупку при наличии премиум аккаунта 
 				if (desc.impactType == Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount)
@@ -142,7 +143,7 @@ namespace Gui
 			}
 			//Очищаем и повторно определяем что с лицензией стратега
 			desc = null;
-			if (GlobalImpacts.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseStrategist, out desc))
+			if (GlobalImpacts.GlobalImpactDescription.licenseIsPresent(_session.playerData.description.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseStrategist, out desc))
 			{
 
 				_strategTimeProgress.Visible = true;

@@ -5,7 +5,7 @@ using UnityEngine;
 using Battle;
 using Common;
 using Gui.Customs;
-using Gui.Tablet;
+using Gui.Tablets;
 using Protocol;
 using RPG;
 
@@ -41,7 +41,7 @@ namespace Gui
 		[BindWidget("collection_notifier")]
 		public WorkshopNotifierWidget collectionNotifier { get; private set; }
 
-		public Gui.Tablet.AttackWidget AttackWidget { get { return _attackWidget; } }
+		public Gui.Tablets.AttackWidget AttackWidget { get { return _attackWidget; } }
 
 		public bool healthBarsVisible { get; set; }
 
@@ -173,7 +173,7 @@ namespace Gui
 		protected FlyTextEmitterWidget mFlyInfoWidget321Go;
 
 		[BindWidget("joystick_rotation")]
-		protected global::Gui.Tablet.JoystickAnalogWidget mRotationView;
+		protected global::Gui.Tablets.JoystickAnalogWidget mRotationView;
 
 		[BindWidget("FriendsPanel")]
 		public FriendsWidget friendsPanel;
@@ -192,7 +192,7 @@ namespace Gui
 		protected AnchorWidget _friendPanel;
 
 		[BindWidget("attack_widget")]
-		protected global::Gui.Tablet.AttackWidget _attackWidget;
+		protected global::Gui.Tablets.AttackWidget _attackWidget;
 
 		[BindWidget("FriendHSButton")]
 		protected CheckboxCompositeWidget _btnFriendHS;
@@ -1562,7 +1562,7 @@ namespace Gui
 			rubyIsShown = false;
 		}
 
-		public void RotateViewStateChanged(global::Gui.Tablet.JoystickAnalogWidget theWidget, global::Gui.Tablet.JoystickAnalogEvents theEvent, object theParam)
+		public void RotateViewStateChanged(global::Gui.Tablets.JoystickAnalogWidget theWidget, global::Gui.Tablets.JoystickAnalogEvents theEvent, object theParam)
 		{
 			RotationKeyState = (short)theParam;
 		}

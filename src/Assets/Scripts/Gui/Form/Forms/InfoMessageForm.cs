@@ -31,7 +31,8 @@ namespace Gui {
     public enum InfoButton {
       YES,
       NO,
-      CustomClose
+      CustomClose,
+      Yes = YES, IB_YES = YES, Button1 = YES, Param2 = YES
     };
 
     public delegate void OnButtonClicked(InfoButton button);

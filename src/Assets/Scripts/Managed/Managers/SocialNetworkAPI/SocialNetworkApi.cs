@@ -6,9 +6,6 @@ using System.Security.Cryptography;
 
 using UnityEngine;
 using Common.Logger;
-using GameMechanics;
-using GameMechanics.DungeonLogic.GameActions;
-using GameMechanics.DungeonLogic;
 using Newtonsoft.Json.Linq;
 
 using Common.Statistics;
@@ -362,7 +359,7 @@ public class SocialNetworkApi : MonoBehaviour
     /// <summary>
     /// wrapper for activeSocialNetworkApi.InviteFriends or default (no social network) implementation
     /// </summary>
-    public void InviteFriends(string eventKey, List<string> snIdExcludes, inviteFriendsDelegate callback)
+    public void InviteFriends(string eventKey = null, List<string> snIdExcludes = null, inviteFriendsDelegate callback = null)
     {
         if (activeSocialNetworkApi != null)
             activeSocialNetworkApi.InviteFriends (eventKey, snIdExcludes, callback);
@@ -499,7 +496,7 @@ public class SocialNetworkApi : MonoBehaviour
     /// <summary>
     /// wrapper for activeSocialNetworkApi.PublishScore or default (no social network) implementation
     /// </summary>
-    public void PublishScore(int score, publishScoreDelegate callback)
+    public void PublishScore(int score, publishScoreDelegate callback = null)
     {
         if (activeSocialNetworkApi != null)
             activeSocialNetworkApi.PublishScore(score, callback);
@@ -508,7 +505,7 @@ public class SocialNetworkApi : MonoBehaviour
     /// <summary>
     /// wrapper for activeSocialNetworkApi.PublishwWins or default (no social network) implementation
     /// </summary>
-    public void PublishWins(int winsCount, publishWinsDelegate callback)
+    public void PublishWins(int winsCount, publishWinsDelegate callback = null)
     {
         if (activeSocialNetworkApi != null)
             activeSocialNetworkApi.PublishWins(winsCount, callback);
@@ -770,7 +767,7 @@ public class SocialNetworkApi : MonoBehaviour
         return _getFace(sex);
     }
 
-    public void LoadAvatar(string url, int sex, loadAvatarDelegate callback, bool usePadding, object param)
+    public void LoadAvatar(string url, int sex, loadAvatarDelegate callback, bool usePadding, object param = null)
     {
         if(url == null) url = string.Empty;
 
@@ -1124,8 +1121,8 @@ public class SocialNetworkApi : MonoBehaviour
     /// <param name="subtype2">id покупки</param>
     /// <param name="subtype3">дополнительный уровень скачки</param>
     /// <param name="value">значение (количество)</param>
-	public void SendCustomEventStatisticsJS(string eventName, string subtype1, 
-	                                        	 		string subtype2, string subtype3, string value)
+	public void SendCustomEventStatisticsJS(string eventName, string subtype1 = null, 
+	                                        	 		string subtype2 = null, string subtype3 = null, string value = null)
     {
         Logic.LogicSession session = GameCore.getSession();
         string levelStr = session == null || session.playerData.description == null ? null : session.playerData.description.level.ToString();

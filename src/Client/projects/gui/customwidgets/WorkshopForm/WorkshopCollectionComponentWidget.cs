@@ -259,9 +259,9 @@ namespace Gui {
                 var language = string.Empty;
                 if (isEventCollection) {
                     platform = GameCore.getItemMallType();
-                    language = Manager.getCurrentLanguage();
+                    language = ItemsCollections.Manager.getCurrentLanguage();
                 }
-                var collection = Manager.getCollectionTemplate(collectionTemplateId, isEventCollection, platform, language, session.playerData.description.level);
+                var collection = ItemsCollections.Manager.getCollectionTemplate(collectionTemplateId, isEventCollection, platform, language, session.playerData.description.level);
                 if (collection == null)
                     this._log.Error("Failed to get collection template by id {0}.", collectionTemplateId);
                 this.componentData = collection == null ? null : collection.listItems.Find(cd => cd.itemId == itemId);

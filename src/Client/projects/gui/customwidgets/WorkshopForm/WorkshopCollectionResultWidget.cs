@@ -163,7 +163,7 @@ namespace Gui {
                         var infoMsg = new InfoMessageTask(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, button => {
                             if (WorkshopForm.isShown) {
                                 WorkshopForm.Close();
-                                WorkshopForm.Show(Manager.isWorkshopEventTabEnabled(platform, Manager.getCurrentLanguage()));
+                                WorkshopForm.Show(ItemsCollections.Manager.isWorkshopEventTabEnabled(platform, ItemsCollections.Manager.getCurrentLanguage()));
                             }
                         });
                         infoMsg.setTitle(new object[] { "MT_Warning" });

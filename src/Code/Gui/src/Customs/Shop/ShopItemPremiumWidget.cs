@@ -46,7 +46,7 @@ namespace Gui
 			{
 				get
 				{
-					int _n = Convert.ToInt32(_timer/_timerLimit);	
+					int _n = System.Convert.ToInt32(_timer/_timerLimit);	
 					return _n % 2 == 1;
 				}
 			}

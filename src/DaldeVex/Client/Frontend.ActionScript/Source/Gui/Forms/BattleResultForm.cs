@@ -4,7 +4,6 @@ using SharedTypes;
 using Audio;
 using Logic;
 using UnityEngine;
-using Graphics = Gui.Widgets.Graphics;
 using System.Linq;
 using Common;
 using BattleLogic1;

@@ -524,7 +524,7 @@ namespace Gui
 
 
 
-				int value = Convert.ToInt32(State);
+				int value = System.Convert.ToInt32(State);
 
 				PlayerPrefs.SetInt(key, value);
 

@@ -97,7 +97,7 @@ namespace Gui
         [BindWidget("inventorySlotStackSize")] private RichTextWidget _inventorySlotStackSizeText;
 
         private ItemDesc _item = null;
-        private Geom2d.Vector _pressedPos = null;
+        private Geom2d.Vector _pressedPos;
         public bool AllowDrop { get; set; }
         public bool isOnHero { get; set; }
 

@@ -44,7 +44,7 @@ namespace Logic
             }
         }
 
-        public LocationDescription getInfo(int uid, bool isArena)
+        public LocationDescription getInfo(int uid, bool isArena = false)
         {
             LocationDescription res = null;
             if(!isArena)

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Network.Core.BinSaver;
+
+namespace SharedTypes
+{
+    /// <summary>The hero's quick-spell panel: the scroll item in each slot (uint.MaxValue for an empty slot).</summary>
+    public class HotSpells : IDataStruct
+    {
+        public List<uint> scrolls = new List<uint>();
+
+        public void serialize(ISaver saver)
+        {
+            saver.Add(ref scrolls);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+/* Stand-in for the native Dalvetra platform bridge (DalvetraUnityBridge): the signed-in platform user comes from
+   settings (environment variables DALVETRA_USER_ID, DALVETRA_USER_NAME, DALVETRA_FIRST_NAME, DALVETRA_LAST_NAME,
+   DALVETRA_GENDER, DALVETRA_AVATAR_URL, DALVETRA_BIRTHDAY, DALVETRA_ACCESS_CODE); purchases are never paid. */
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+typedef void (*logger_fn)(const char *);
+static logger_fn logger;
+
+static const char *setting(const char *name, const char *fallback)
+{
+    const char *v = getenv(name);
+    return v && *v ? v : fallback;
+}
+
+static void copy(const char *value, char *buffer, int size)
+{
+    if (buffer && size > 0)
+    {
+        strncpy(buffer, value, (size_t)size - 1);
+        buffer[size - 1] = 0;
+    }
+}
+
+unsigned int GetUserId(void) { return (unsigned int)strtoul(setting("DALVETRA_USER_ID", "1"), NULL, 10); }
+unsigned char GetGender(void) { return (unsigned char)atoi(setting("DALVETRA_GENDER", "0")); }
+void GetDalvetraUserName(char *b, int n) { copy(setting("DALVETRA_USER_NAME", "Player"), b, n); }
+void GetAvatarUrl(char *b, int n) { copy(setting("DALVETRA_AVATAR_URL", ""), b, n); }
+void GetFirstName(char *b, int n) { copy(setting("DALVETRA_FIRST_NAME", setting("DALVETRA_USER_NAME", "Player")), b, n); }
+void GetLastName(char *b, int n) { copy(setting("DALVETRA_LAST_NAME", ""), b, n); }
+void GetBirthdayDate(char *b, int n) { copy(setting("DALVETRA_BIRTHDAY", ""), b, n); }
+void GetAccessCode(char *b, int n) { copy(setting("DALVETRA_ACCESS_CODE", ""), b, n); }
+void RegisterLogger(logger_fn fn) { logger = fn; }
+
+void Purchase(const char *productId, const char *additionalInfo)
+{
+    char msg[512];
+    snprintf(msg, sizeof msg, "[DalvetraUnityBridge] purchase of %s not completed: unpaid", productId ? productId : "");
+    if (logger) logger(msg);
+}
+
+void ConsumePurchase(const char *purchaseToken) { (void)purchaseToken; }
+
+void GetProductsFormattedPrices(int nProducts, const char **products, char **prices, int capacity)
+{
+    for (int i = 0; i < nProducts; i++) copy("", prices[i], capacity);
+}
+
+void GetActivePurchasesTokens(int *nProducts, char **products, char **tokens, int capacity)
+{
+    (void)products; (void)tokens; (void)capacity;
+    *nProducts = 0;
+}
