@@ -30,11 +30,62 @@ public static class Program
         return 0;
     }
 
-    /// <summary>The boot scene: the GUI camera.</summary>
-    private static void Boot()
+    /// <summary>
+    /// The boot scene: the social-network object with its API components, the GUI camera with GuiSystem, and the
+    /// GameCore object; then the scenes that the program loads by name (Application.LoadLevel).
+    /// </summary>
+    public static void Boot()
     {
-        GameObject camera = new GameObject("GuiCamera", typeof(Camera));
-        camera.tag = "MainCamera";
+        GameObject apis = new GameObject("SocialNetworkAPI", typeof(SocialNetworkConnector), typeof(SocialNetworkDefaultApi),
+            typeof(FacebookApi), typeof(VKontakteApi), typeof(OdnoklassnikiApi), typeof(KongregateApi), typeof(MoiMirApi),
+            typeof(ArmorGamesApi), typeof(AvocadoApi), typeof(SocialNetworkGuestApi), typeof(DalvetraApi));
+        SocialNetworkConnector connector = apis.GetComponent<SocialNetworkConnector>();
+        apis.GetComponent<SocialNetworkDefaultApi>().connector = connector;
+        apis.GetComponent<FacebookApi>().connector = connector;
+        apis.GetComponent<VKontakteApi>().connector = connector;
+        apis.GetComponent<OdnoklassnikiApi>().connector = connector;
+        apis.GetComponent<KongregateApi>().connector = connector;
+        apis.GetComponent<MoiMirApi>().connector = connector;
+        apis.GetComponent<ArmorGamesApi>().connector = connector;
+        apis.GetComponent<AvocadoApi>().connector = connector;
+        GameObject social = new GameObject("SocialNetwork");
+        social.AddComponent<SocialNetworkApi>().SocialNetworkAPI = apis;
+        apis.transform.parent = social.transform;
+        UnityEngine.Object.DontDestroyOnLoad(social);
+
+        GameObject camera = new GameObject("GuiCamera", typeof(Camera), typeof(GuiSystem));
+        UnityEngine.Object.DontDestroyOnLoad(camera);
+
+        new GameObject("GameCore", typeof(Tablet), typeof(FriendsBarCache), typeof(QuitManager), typeof(GameCore));
+        PlayerLoop.SceneLoader = LoadScene;
+    }
+
+    /// <summary>Creates the root objects of a scene, as the scene file would.</summary>
+    private static void LoadScene(string name)
+    {
+        if (name == "void")
+        {
+            new GameObject("void", typeof(VoidSceneScript));
+            return;
+        }
+        if (name.StartsWith("arena"))
+        {
+            return;
+        }
+        GameObject ground = new GameObject("camera_ground", typeof(BoxCollider));
+        ground.transform.position = new Vector3(0, -0.5f, 0);
+        ground.GetComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
+        GameObject yard = new GameObject("camera_yard", typeof(BoxCollider));
+        yard.transform.position = new Vector3(20, 20, -25);
+        yard.GetComponent<BoxCollider>().size = new Vector3(80, 4, 80);
+        GameObject cam = new GameObject("adventure_camera", typeof(Camera), typeof(BoxCollider), typeof(AdventureCameraMove));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(20, 20, -25);
+        cam.transform.rotation = Quaternion.Euler(60, 0, 0);
+        GameObject location = new GameObject("location");
+        location.SetActive(false);
+        location.AddComponent<Location>().adventureCamera = cam;
+        location.SetActive(true);
     }
 
     private static bool Run(string[] w, string line)

@@ -255,7 +255,7 @@ public class DataTools
         }
         else
         {
-            dialog.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null, null);
+            dialog.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null);
         }
         dialog.setTitle(new object[] { "MT_Title_ErrorRequest" });
     }

@@ -5,7 +5,6 @@ using BattleLogic1;
 using Common.Logger;
 using Units;
 using SharedTypes;
-using Utils;
 using Protocol;
 using Loot;
 using Runes;

@@ -4,7 +4,6 @@ using SharedTypes;
 using RPG;
 using Units;
 using Common.Logger;
-using Utils;
 using Protocol;
 using Loot;
 

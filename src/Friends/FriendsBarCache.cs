@@ -38,7 +38,7 @@ public class FriendsBarCache :MonoBehaviour
         _onFriendsInfoUpdated = null;
     }
 
-    public List<FriendsBarItem> RequestFriends(requestFriendsDelegate callback)
+    public List<FriendsBarItem> RequestFriends(requestFriendsDelegate callback = null)
     {
         if (_callback != null)
         {
@@ -419,7 +419,7 @@ public class FriendsBarCache :MonoBehaviour
         {
             user_data.app_user = false;
         }
-        SocialNetworkApi snApi = Common.GameCore.getSocialNetworkApi();
+        SocialNetworkApi snApi = GameCore.getSocialNetworkApi();
         if (snApi != null)
             snApi.GetUserAppFriendsId(new getUserAppFriendsIdDelegate(snGetUserAppFriendsIdCallback));
     }

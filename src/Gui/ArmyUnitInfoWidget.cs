@@ -6,9 +6,7 @@ using Logic;
 using DataStructs;
 using DataStructs.UpgradeUnit;
 using Loot;
-using Logic.Tutorial;
 using Gui;
-using Common.Localization;
 using Common;
 using Common.Logger;
 using Battle1;
@@ -303,7 +301,7 @@ namespace Gui
 
         private void setNeedUpdateContent()
         {
-            List<RichTextWidget> textWidgets = this.FindWidgets<RichTextWidget>(w => true);
+            List<RichTextWidget> textWidgets = new List<RichTextWidget>(this.FindWidgets<RichTextWidget>(w => true));
             foreach (RichTextWidget w in textWidgets)
                 w.InvalidateText();
             this.Invalidate();

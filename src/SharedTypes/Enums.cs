@@ -401,6 +401,7 @@ namespace SharedTypes
 	{
 		Unknown = 0,		// Set before request processing
 		Ok = 1,				// Set in case of success
+		PatrolModeErrorCode_Success = Ok,
 		PatrolNotClose,
 		PatrolNotStarted,
 		IncorrectPatrolLength,

@@ -24,7 +24,10 @@ namespace UnityEngine
         public RenderTexture targetTexture;
         public DepthTextureMode depthTextureMode;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
+        // The screen's aspect ratio until a value is set (Unity 4: set by the script, kept until ResetAspect).
+        private float? _aspect;
+        public float aspect { get { return _aspect ?? (float)Screen.width / Screen.height; } set { _aspect = value; } }
+        public void ResetAspect() { _aspect = null; }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
 
@@ -65,9 +68,14 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material material;
+        private Material[] _materials = new Material[0];
+        public Material material
+        {
+            get { return _materials.FirstOrDefault(); }
+            set { if (_materials.Length == 0) _materials = new[] { value }; else _materials[0] = value; }
+        }
         public Material sharedMaterial { get { return material; } set { material = value; } }
-        public Material[] materials { get { return material == null ? new Material[0] : new[] { material }; } set { material = value.FirstOrDefault(); } }
+        public Material[] materials { get { return (Material[])_materials.Clone(); } set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); } }
         public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
@@ -129,11 +137,12 @@ namespace UnityEngine
             Vector3 a = b.min, c = b.max;
             return new Vector3(Mathf.Clamp(p.x, a.x, c.x), Mathf.Clamp(p.y, a.y, c.y), Mathf.Clamp(p.z, a.z, c.z));
         }
+        internal virtual bool Hit(Ray ray, out float distance) { return bounds.IntersectRay(ray, out distance); }
         public bool Raycast(Ray ray, out RaycastHit hit, float distance)
         {
             float d;
             hit = new RaycastHit();
-            if (!enabled || !bounds.IntersectRay(ray, out d) || d > distance) return false;
+            if (!enabled || !gameObject.activeInHierarchy || !Hit(ray, out d) || d > distance) return false;
             hit = new RaycastHit { collider = this, distance = d, point = ray.origin + ray.direction * d };
             return true;
         }
@@ -142,6 +151,46 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sharedMesh == null || sharedMesh.vertices.Length == 0) return base.bounds;
+                Vector3 a = transform.TransformPoint(sharedMesh.vertices[0]), b = a;
+                foreach (Vector3 v in sharedMesh.vertices)
+                {
+                    Vector3 w = transform.TransformPoint(v);
+                    a = new Vector3(Mathf.Min(a.x, w.x), Mathf.Min(a.y, w.y), Mathf.Min(a.z, w.z));
+                    b = new Vector3(Mathf.Max(b.x, w.x), Mathf.Max(b.y, w.y), Mathf.Max(b.z, w.z));
+                }
+                return new Bounds((a + b) * 0.5f, b - a);
+            }
+        }
+
+        /// <summary>Hits the mesh's triangles (Moller-Trumbore).</summary>
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            distance = float.PositiveInfinity;
+            if (sharedMesh == null || sharedMesh.triangles.Length < 3) return base.Hit(ray, out distance);
+            int[] t = sharedMesh.triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                Vector3 p0 = transform.TransformPoint(sharedMesh.vertices[t[i]]);
+                Vector3 e1 = transform.TransformPoint(sharedMesh.vertices[t[i + 1]]) - p0;
+                Vector3 e2 = transform.TransformPoint(sharedMesh.vertices[t[i + 2]]) - p0;
+                Vector3 p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (Mathf.Abs(det) < 1e-9f) continue;
+                Vector3 s = ray.origin - p0;
+                float u = Vector3.Dot(s, p) / det;
+                Vector3 q = Vector3.Cross(s, e1);
+                float v = Vector3.Dot(ray.direction, q) / det;
+                float d = Vector3.Dot(e2, q) / det;
+                if (u >= 0 && v >= 0 && u + v <= 1 && d >= 0 && d < distance) distance = d;
+            }
+            return !float.IsPositiveInfinity(distance);
+        }
     }
 
     public class ParticleRenderer : Renderer { }

@@ -78,6 +78,7 @@ namespace UnityEngine
                 b.started = true;
                 Call(b, "Start", null);
             }
+            MouseMessages();
             foreach (MonoBehaviour b in Live()) if (b.started) Call(b, "Update", null);
             foreach (MonoBehaviour b in Live()) b.RunInvokes();
             foreach (MonoBehaviour b in Live()) b.RunCoroutines();
@@ -98,6 +99,43 @@ namespace UnityEngine
             {
                 _toDestroy.Remove(d);
                 d.Key.OnDestroyNow();
+            }
+        }
+
+        private static GameObject _mouseOver, _mousePressed;
+
+        private static void Send(GameObject go, string message)
+        {
+            if (go) foreach (MonoBehaviour b in go.components.OfType<MonoBehaviour>().ToArray()) if (b && b.enabled) Call(b, message, null);
+        }
+
+        /// <summary>OnMouseEnter/Over/Exit/Down/Up/UpAsButton for the collider under the mouse, seen by the main camera.</summary>
+        private static void MouseMessages()
+        {
+            Camera cam = Camera.main;
+            GameObject over = null;
+            if (cam)
+            {
+                RaycastHit hit;
+                if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out hit)) over = hit.collider.gameObject;
+            }
+            if (over != _mouseOver)
+            {
+                Send(_mouseOver, "OnMouseExit");
+                _mouseOver = over;
+                Send(over, "OnMouseEnter");
+            }
+            Send(over, "OnMouseOver");
+            if (Input.GetMouseButtonDown(0))
+            {
+                _mousePressed = over;
+                Send(over, "OnMouseDown");
+            }
+            if (Input.GetMouseButtonUp(0) && _mousePressed)
+            {
+                Send(_mousePressed, "OnMouseUp");
+                if (_mousePressed == over) Send(over, "OnMouseUpAsButton");
+                _mousePressed = null;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZENRAVIA.Client.MTLQuazyLib.Client.Features.Common;
 using ZENRAVIAClient.UnityClient;
 using Protocol;
 using Logic;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ZENRAVIA.Client.MTLQuazyLib.Client.Features.Common;
 using UnityEngine;
 
 namespace Gui

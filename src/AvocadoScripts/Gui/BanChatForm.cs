@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Common.Logger;
-using ZENRAVIA.Client.MTLQuazyLib.Client.Features.Common;
 using ZENRAVIA.Server.Times;
 using Logic;
 

@@ -5,6 +5,9 @@ namespace AI
 		public const string MD5 = "d28e973b212678b06635b8b50025ecc9";
 		public const int _typeId = 571049280;
 
+		/// <summary>What a node interaction message (sendMessage) asks of the server.</summary>
+		public enum InteractionMode { NodeShopBuy, StartBattle }
+
 
 		private Network.Core.BinSaver.ManagedWriter _tinyWriter;
 

@@ -224,7 +224,7 @@ public class StoredEventProcessor
                 string itemName = TextManager.Singleton.GetText(String.Format("item_system_{0}_name", data.itemId));
 
 
-                if (data.status != PurchaseForCreditsData.PurchaseStatusType.Success)
+                if (data.status != PurchaseForCreditsData.PurchaseStatusType.Completed)
                 {
                     string isStateText = TextManager.Singleton.ParseAndFormat(
                         "MESSAGE_TYPE_PURCHASE_IN_FB_SHOP_" +

@@ -1,11 +1,8 @@
 using Common;
 using UnityEngine;
 using Logic;
-using Source;
 using SharedTypes;
-using Utils;
 using DataStructs;
-using Exceptions;
 
 namespace Gui {
     public class UnlockNodeButtons : InfoMessageCustomButtons {

@@ -3,7 +3,6 @@ using Common;
 using DataStructs;
 using Logic;
 using SharedTypes;
-using SocialRatings;
 using UnityEngine;
 
 namespace Gui
@@ -141,14 +140,14 @@ namespace Gui
 			shopAnchor.VertAnchor = WidgetVertAnchor.Center;
 
 			shopAnchor.AddChild(_buyButton);
-			_buyButton.Format(Format.BuyForGold);
+			_buyButton.Format("AM_FSF_BuyForGold");
 
 			if (string.IsNullOrEmpty(_buyButton.IconId))	_buyButton.IconId	= ShopHelper.getPriceIconId(true);
 			if (string.IsNullOrEmpty(_buyButton.ToolTip.Text)) 	_buyButton.ToolTip.Text	= TextManager.Singleton.GetText("WS_BuyButtonEnabledTooltip");
 			
 			var foodItem = session.itemsCollection.dictItemDefaults[1000115];// food item index
 
-			_buyButton.ToolTip.Context = (name, value, res) => ItemTooltipHelper.OnContextParam(foodItem, null, null, null, name, ref value, ref res);
+			_buyButton.ToolTip.Context = (string name, ref string value, ref bool res) => ItemTooltipHelper.OnContextParam(foodItem, null, null, null, name, ref value, ref res);
 			
 			_gettersArea.AddChild(_gettersBack);
 			_gettersArea.AddChild(shopAnchor);

@@ -4,7 +4,6 @@ using DataStructs;
 using Loot;
 using Logic;
 using SharedTypes;
-using SocialRatings;
 
 namespace Gui
 {

@@ -31,6 +31,8 @@ namespace DataStructs
         /// <summary>Creature type withdrawn from the game: still known, never given.</summary>
         public bool deleted;
         public bool cameraAnimOfDeathEnabled = true;
+        /// <summary>Id of the AI tactic of a pawn creature ("tactic" in the data); 0 for a creature without one.</summary>
+        public uint tacticId;
         /// <summary>Ability ids of the creature, the default attack first.</summary>
         public List<uint> abilities = new List<uint>();
         /// <summary>Upgrade level of each ability for this instance (from the creature upgrades).</summary>
@@ -89,6 +91,7 @@ namespace DataStructs
             leaderShipCost = Math.Max(1u, from.GetItemAsUInt("leadership", 1));
             resurrectCost = from.GetItemAsUInt("resurrect_cost", 0);
             deleted = from.GetItemAsBool("deleted", false);
+            tacticId = from.GetItemAsUInt("tactic", 0);
             upgradeLevel = 0;
             abilities = new List<uint>();
             CStorageFolder abils = from.GetFolder("abilities");

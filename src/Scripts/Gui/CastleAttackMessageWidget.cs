@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Common;
-using Engine.Helpers;
 
 namespace Gui
 {

@@ -62,7 +62,7 @@ namespace Logic
 			return premiumShopItem.discount.remainingCount != 0 || premiumShopItem.discount.endTime > TimeManager.getUnixTime();
 		}
 
-		public static bool canBuy( uint globalNodeId, ItemDesc itemDesc, NodeShopItemDescription nodeShopItem, ItemForCredits2 premiumShopItem, bool checkMoney )
+		public static bool canBuy( uint globalNodeId, ItemDesc itemDesc, NodeShopItemDescription nodeShopItem, ItemForCredits2 premiumShopItem, bool checkMoney = true )
 		{
 			bool result = false;
 

@@ -23,6 +23,15 @@ namespace SharedTypes
         public HeroEquipment equipment = new HeroEquipment();
         public List<GlobalImpactDescription> licenses = new List<GlobalImpactDescription>();
         public List<GlobalImpactDescription> global_buffs = new List<GlobalImpactDescription>();
+        /// <summary>His runes: the battle applies the power rune (EffectsFromRunes).</summary>
+        public RunesData runesData = new RunesData();
+        /// <summary>The device he last played from, shown as a platform icon on the arena.</summary>
+        public DEVICE_TYPE lastDeviceType = DEVICE_TYPE.UNKNOWN;
+        public int lastDeviceSubType = -1;
+        /// <summary>Player id in his social network (to publish a won duel with a friend).</summary>
+        public string socNetworkId = string.Empty;
+        /// <summary>Unix time of his last rewarded battle with a friend (the friends duel reward cooldown).</summary>
+        public int recentPvFBattleRewardTime;
 
         public BattleHeroDescription()
         {
@@ -43,6 +52,11 @@ namespace SharedTypes
             equipment = hero.equipment;
             licenses = hero.licenses;
             global_buffs = hero.global_buffs;
+            runesData = hero.runesData;
+            lastDeviceType = hero.lastDeviceType;
+            lastDeviceSubType = hero.lastDeviceSubType;
+            socNetworkId = hero.socNetworkId;
+            recentPvFBattleRewardTime = hero.recentPvFBattleRewardTime;
         }
 
         public void serialize(ISaver saver)
@@ -59,6 +73,13 @@ namespace SharedTypes
             saver.Add(ref equipment);
             saver.Add(ref licenses);
             saver.Add(ref global_buffs);
+            saver.Add(ref runesData);
+            int deviceType = (int)lastDeviceType;
+            saver.Add(ref deviceType);
+            lastDeviceType = (DEVICE_TYPE)deviceType;
+            saver.Add(ref lastDeviceSubType);
+            saver.Add(ref socNetworkId);
+            saver.Add(ref recentPvFBattleRewardTime);
         }
     }
 }

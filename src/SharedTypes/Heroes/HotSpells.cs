@@ -13,5 +13,22 @@ namespace SharedTypes
         {
             saver.Add(ref scrolls);
         }
+
+        /// <summary>True when at least one slot of the panel holds a scroll, so that a spell can be cast.</summary>
+        public bool canUseSpells()
+        {
+            if (scrolls == null)
+            {
+                return false;
+            }
+            foreach (uint scroll in scrolls)
+            {
+                if (scroll != uint.MaxValue)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 }

@@ -12,9 +12,9 @@ namespace SharedTypes
         public uint losesRPvp;
 
         /// <summary>The rating rounded for display.</summary>
-        public int iEloRating
+        public uint iEloRating
         {
-            get { return (int)Math.Round(eloRating); }
+            get { return (uint)Math.Round(Math.Max(0.0, eloRating)); }
         }
 
         public void serialize(ISaver saver)

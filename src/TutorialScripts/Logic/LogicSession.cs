@@ -19,7 +19,6 @@ using Runes;
 using RPG;
 using Shared.GlobalImpacts;
 using SharedTypes;
-using Tools;
 using UnityEngine;
 using ZENRAVIAClient.UnityClient;
 using ZENRAVIA.Server.Times;
@@ -1197,7 +1196,7 @@ namespace Logic
             return res;
         }
 
-        public bool hasTaskOfType<T>(bool findExecutingOnly)
+        public bool hasTaskOfType<T>(bool findExecutingOnly = false)
             where T : class
         {
             bool res = (null != _tasks.Find(task => (task is T)));
@@ -1612,7 +1611,7 @@ namespace Logic
 
         void _onGotTryJoinPvPPoolResult(SharedTypes.TryJoinPvPPoolResult joinResult, int status)
         {
-            if ((0 != status) || (null == joinResult) || (SharedTypes.TryJoinPvPPoolResult.ResultCode.Success != joinResult.result))
+            if ((0 != status) || (null == joinResult) || (SharedTypes.TryJoinPvPPoolResult.JoinPoolResult.Ok != joinResult.result))
             {
                 _log.Error("_onGotTryJoinPvPPoolResult({0})", (null == joinResult) ? "unknown" : joinResult.result.ToString());
                 onStartBattleFailed(BattleStartErrorCodes.PlayerLeftPvPPool);

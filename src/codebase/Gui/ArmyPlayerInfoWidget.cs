@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Logic;
 using SharedTypes;
-using Core;
 using Geom2d;
-using Core.Controls;
-using GUI.Tutorial;
 
 namespace Gui
 {

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using Logic;
-using Core;
-using Core.Controls;
-using Core.Lib;
 using SharedTypes;
 using Geom2d;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
 using Logic;
-using Game;
 
 namespace Gui
 {
@@ -248,13 +246,13 @@ namespace Gui
             _txtEmenyName.Format(name);
             _txtEmenyRating.Format(_session.ratingsManagerData.getLegion(_enemy.pvpHeroInfo.eloRating),
                                    _enemy.pvpHeroInfo.iEloRating);
-            _resLoot.Format(BattleReward.FactoryResource.getResources_tmp(
+            _resLoot.Format(SharedTypes.BattleReward.FactoryResource.getResources_tmp(
                                              _session.playerData.description.level,
                                              _enemy.level).minCount.ToString());
 
             double enemyPower = _enemy.garrisonArmyDescription.getArmyMonsterLeadership();
             bool isSameRace = SharedTypes.ArmyDescription.isTheSameRace(_session.playerData.description.garrisonArmyDescription.stacks);
-            _expLoot.Format(BattleReward.Experience.forWinner(new SharedTypes.BattleHeroDescription(_session.playerData.description),
+            _expLoot.Format(SharedTypes.BattleReward.Experience.forWinner(new SharedTypes.BattleHeroDescription(_session.playerData.description),
                                                               _enemy, enemyPower, true, isSameRace ).ToString());
 
             
@@ -609,7 +607,7 @@ namespace Gui
                     continue;
 
                 uint moral = _session.playerData.description.listMoralCreatures.getCreatureMoral(army.creature_id, hero.impacts.maxMoralAbsModifier);
-                uint required = Logic.BaseCoefficients.getMaxCreatureMoralByTier(chk.tier, hero.impacts.maxMoralAbsModifier);
+                float required = Logic.BaseCoefficients.getMaxCreatureMoralByTier(chk.tier, (float)hero.impacts.maxMoralAbsModifier);
                 if (moral >= required)
                     continue;
                 requiredVillagers += Logic.BaseCoefficients.getFeedCreatureMoralCostByTier(chk.tier);

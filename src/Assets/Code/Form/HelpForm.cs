@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gui;
-using Game;
 using Graphics;
 
 namespace Gui

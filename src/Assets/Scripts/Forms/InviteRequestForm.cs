@@ -26,6 +26,7 @@ namespace Gui
 			Unknown = 0,
 			Ok,
 			YesNo,
+			OkNo = YesNo,
 			YesNoCancel
 		}
 		

@@ -7,7 +7,6 @@ namespace Gui
 
     using Common;
     using Common.Logger;
-    using Core;
     using Logic;
     using SharedTypes;
     using Loot;

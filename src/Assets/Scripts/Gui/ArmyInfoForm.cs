@@ -7,7 +7,6 @@ using Common;
 using DataStructs;
 using Logic;
 using Shared;
-using Shared.Impacts;
 using SharedTypes;
 using Loot;
 using Common.Logger;
@@ -481,7 +480,7 @@ namespace Gui
 				if (unit == null)
 					continue;
 				float currentMoral = this._session.playerData.description.listMoralCreatures.getCreatureMoral(stack.creature_id, heroDescription.impacts.maxMoralAbsModifier);
-				float maxMoral = Logic.BaseCoefficients.getMaxCreatureMoralByTier(unit.tier, heroDescription.impacts.maxMoralAbsModifier);
+				float maxMoral = Logic.BaseCoefficients.getMaxCreatureMoralByTier(unit.tier, (float)heroDescription.impacts.maxMoralAbsModifier);
 				if (currentMoral < maxMoral)
 				{
 					allMoneyCost += Logic.BaseCoefficients.getFeedCreatureMoralCostByTier(unit.tier);

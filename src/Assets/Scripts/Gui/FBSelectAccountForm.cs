@@ -136,7 +136,7 @@ namespace Gui
 			_imgUserIcon.Image = avatarImage;
 		}
 
-		public void SetPlayerDataSN(SocialNetworkUserData userData, int level)
+		public FBSelectAccountForm SetPlayerDataSN(SocialNetworkUserData userData, int level)
 		{
 			_userNameSN = userData.first_name + " " + userData.last_name;
 			_txtTitle.Format(_userNameSN);
@@ -144,8 +144,9 @@ namespace Gui
 
 			string userName = Helper.getEllipsisWidgetText(14, _userNameSN, true);
 			_btnFacebook.Format(userName, _userLevelSN);
+			return this;
 		}
-		public void SetPlayerDataLocal(string userName, int level, bool isGCAccount)
+		public FBSelectAccountForm SetPlayerDataLocal(string userName, int level, bool isGCAccount = false)
 		{
 			_userLevelLocal = level;
 			_userNameLocal = userName;
@@ -159,6 +160,7 @@ namespace Gui
 				_btnLocal.Format(Helper.getEllipsisWidgetText(14, _userNameLocal, true), level);
 				_txtBtnLocTitle.TextId = "FBSelectAccountFormLocalTitleGA";
 			}
+			return this;
 		}
 	} // FBSelectAccountForm
 }

@@ -1,12 +1,10 @@
 using System;
 using UnityEngine;
 using Common.Logger;
-using Gui.BasicWidgets;
 using Logic;
 
 using Common;
 using Loot;
-using Gui.DragSource;
 
 namespace Gui
 {

@@ -4,10 +4,7 @@ using DataStructs;
 using UpgradeUnit = DataStructs.UpgradeUnit;
 using UnityEngine;
 using Logic;
-using Gui.Animation;
-using User;
 
-using Gui.BasicWidgets;
 using Common.Logger;
 
 namespace Gui

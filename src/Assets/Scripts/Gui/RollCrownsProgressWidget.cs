@@ -6,9 +6,6 @@ using UnityEngine;
 using Vector = Geom2d.Vector;
 
 using Common.Logger;
-using Common.StringFormat;
-using Gui.BasicWidgets;
-using Gui.DragSource;
 
 namespace Gui
 {

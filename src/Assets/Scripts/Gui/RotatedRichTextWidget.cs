@@ -1,6 +1,4 @@
 using Geom2d;
-using Gui.BasicWidgets;
-using Gui.DragSource;
 using UnityEngine;
 using Common;
 

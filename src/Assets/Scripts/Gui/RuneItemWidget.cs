@@ -2,8 +2,6 @@ using System;
 using Common;
 using DataStructs;
 using Geom2d;
-using Gui.BasicWidgets;
-using Gui.DragSource;
 using Logic;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Common.Logger;
 
-using Utility;
 using Logic;
 
 using ZENRAVIAClient.UnityClient;
@@ -370,7 +369,7 @@ namespace Gui
 			bool unitsActive = isUnitsActive();
 			if (unitsActive)
 			{
-				GameCore.getSession().sendMessage((ushort)ClientMessages.RequestMoneyRewardValor, Protocol.ObjectId.invalidId, _selId.ToString(), _sessionId);
+				GameCore.getSession().sendMessage((int)Protocol.MESSAGES.VALOR_MEDAL_REWARD_ANSWER, Protocol.ObjectId.invalidId, _selId.ToString(), _sessionId);
 			}
 			Close();
 		}

@@ -1,9 +1,6 @@
 using Logic;
 using Common;
-using Settings;
-using Gui.MsgBoxes;
 using ZENRAVIAClient.UnityClient;
-using Utility;
 using Common.Logger;
 
 namespace Gui

@@ -1817,7 +1817,7 @@ namespace Gui
 
     //-----------------------------------------------------------------------
     /// 删除子窗口
-    public void RemoveChilds(Predicate<Widget> predicate, bool recursive)
+    public void RemoveChilds(Predicate<Widget> predicate, bool recursive = false)
     {
       var currentNode = mChilds.First;
       LinkedListNode<Widget> childNode = null;

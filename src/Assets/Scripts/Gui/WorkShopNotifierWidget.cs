@@ -336,7 +336,7 @@ namespace Gui
             _timeAccumulator = 0f;
             return isSliding = true;
         }
-        public static bool Notify(BattleClientProtocol.BattleLootInfo.Item lootItem,  bool incrementInventoryItemQuantity, Action<WorkshopNotifierWidget> onUpdatedCallback)
+        public static bool Notify(BattleClientProtocol.BattleLootInfo.Item lootItem,  bool incrementInventoryItemQuantity, Action<WorkshopNotifierWidget> onUpdatedCallback = null)
         {
             try
             {

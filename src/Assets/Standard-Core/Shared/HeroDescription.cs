@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using AllUtils;
 using BattleLogic1;
 using ZENRAVIA.Server.Times;
 using MongoDB.Bson;
@@ -13,7 +12,6 @@ using ParsePush;
 using Shared;
 using Shared.GlobalImpacts;
 using Shared.GlobalImpacts.GlobalBuffs;
-using Shared.Quests;
 
 namespace SharedTypes
 {

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Incubator;
-using Db;
 using UnityEngine;
 using AI;
-using ZENRAVIA.Controls;
-using ZENRAVIA.Controls.Models;
 using Logic;
 using Gui;
-using Action = TransactionManager.Action;
 using ZENRAVIAClient.UnityClient;
 using Common.Logger;
 using SharedTypes;
-using SharedTypes.ValueBinding;
 using Clans;
 
 namespace Gui

@@ -1,13 +1,8 @@
 using System;
-using Incubator;
-using Db;
 using UnityEngine;
 using AI;
-using ZENRAVIA.Controls;
-using ZENRAVIA.Controls.Models;
 using Logic;
 using Gui;
-using Action = TransactionManager.Action;
 using Common.Logger;
 using SharedTypes;
 

@@ -1,7 +1,6 @@
 namespace Gui
 {
     using System.Runtime.CompilerServices;
-    using Core;
     using Loot;
     using Logic;
     using SharedTypes;

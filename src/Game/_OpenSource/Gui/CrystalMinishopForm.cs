@@ -13,8 +13,6 @@ using Gui;
 using RPG;
 using Common;
 using Loot;
-using Common.Utility;
-using ItemsStore;
 
 namespace Gui
 {

@@ -11,7 +11,6 @@ using Loot;
 using RPG;
 using Gui;
 using Common.Logger;
-using Common.Utility;
 
 
 namespace Gui

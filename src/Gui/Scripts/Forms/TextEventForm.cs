@@ -1,10 +1,9 @@
-using Common.Logger; using log4net; 
+using Common.Logger;
 using Logic;
 using Geom2d;
 using SharedTypes;
 using Loot;
 using System.Text;
-using Task.ArenaTask;
 using Gui.Customs;
 
 namespace Gui

@@ -230,7 +230,7 @@ namespace Gui
 					v.X += (int)(mOwnerRect.Width / 2);
 			}
 
-			mArrowWidget.Direction = pos;
+			mArrowWidget.Direction = (ArrowWidget.ArrowWidgetDirections)pos;
 
 			switch (pos)
 			{

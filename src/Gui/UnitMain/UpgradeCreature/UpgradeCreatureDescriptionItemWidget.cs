@@ -1,5 +1,4 @@
 using UnityEngine;
-using InputKeys = Common.InputKeys;
 using Geom2d;
 using RPG;
 using DataStructs.UpgradeUnit;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using InputKeys = Common.InputKeys;
 using Geom2d;
 
 namespace Gui

@@ -109,7 +109,7 @@ namespace Gui
 
             sizerRows.UpdateSize();
             AddChild(sizerRows);
-            sizerRows.Position = new Common.Geom2d.Vector((Width-sizerRows.Width)/2, (Height-sizerRows.Height)/2);
+            sizerRows.Position = new Geom2d.Vector((Width-sizerRows.Width)/2, (Height-sizerRows.Height)/2);
         }
 
         UpgradeCreatureProgressItemWidget.State _getState(int lvl, int maxUpgrLvl, int currUpgrLvl) {

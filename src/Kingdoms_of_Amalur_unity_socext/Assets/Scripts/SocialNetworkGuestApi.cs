@@ -214,7 +214,7 @@ public class SocialNetworkGuestApi : MonoBehaviour, IItemsStoreApi, ISocialNetwo
                                 frmCapcha.updateCaptcha((string)jurl.Value);
                             }
                             InfoMessageForm frmInfoWindow = InfoMessageForm.show();
-                            frmInfoWindow.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null, null);
+                            frmInfoWindow.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null);
                             frmInfoWindow.setTitle(new object[] { "MT_CaptchaWrongCaption" });
                             frmInfoWindow.setText(new object[] { "MT_CaptchaWrongText" });
                         }

@@ -3,7 +3,6 @@ using Common;
 using Gui;
 using Logic;
 using ZENRAVIA.Server.Location.Neighbours;
-using Gui.Misc;
 
 namespace Logic
 {

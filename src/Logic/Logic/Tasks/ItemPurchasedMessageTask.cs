@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Common;
 using Gui;
-using Common.Guid;
 
 namespace Logic
 {

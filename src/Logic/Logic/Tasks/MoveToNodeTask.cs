@@ -1,5 +1,4 @@
 using Common;
-using Common.Guid;
 using UnityEngine;
 
 namespace Logic

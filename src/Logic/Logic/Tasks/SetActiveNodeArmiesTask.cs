@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Common;
-using Common.Guid;
 using UnityEngine;
 using Gui;
 using SharedTypes;

@@ -1,9 +1,7 @@
 using System;
 using Common;
-using Common.Guid;
 using UnityEngine;
 using Gui;
-using BootCS.Time;
 
 namespace Logic
 {

@@ -1,7 +1,6 @@
 using System;
 using Common;
 using Gui;
-using SocialNetworks;
 using UnityEngine;
 using SharedTypes;
 using SharedTypes.GlobalImpacts;

@@ -1,7 +1,6 @@
 using Common;
 using System.Collections.Generic;
 using Gui;
-using Gui.Misc;
 using UnityEngine;
 
 namespace Logic

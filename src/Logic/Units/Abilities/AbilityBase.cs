@@ -25,6 +25,9 @@ namespace RPG
         /// <summary>Radiuses by area template name, for abilities with DistribTargetType.DynamicRadius.</summary>
         public static Dictionary<string, List<float>> dynamicRanges = new Dictionary<string, List<float>>();
 
+        /// <summary>Cone shapes by area template name, for the loaded abilities whose area template is a cone.</summary>
+        public static Dictionary<string, ConeTemplate> coneTemplates = new Dictionary<string, ConeTemplate>();
+
         public uint id { get; private set; }
         public string tag { get; private set; }
         public string iconPath { get; private set; }
@@ -182,6 +185,7 @@ namespace RPG
         {
             var abilities = new Dictionary<uint, AbilityBase>();
             dynamicRanges = new Dictionary<string, List<float>>();
+            var cones = new Dictionary<string, ConeTemplate>();
             foreach (CStorageItem item in root.Items)
             {
                 CStorageFolder fld = item as CStorageFolder;
@@ -216,9 +220,15 @@ namespace RPG
                         continue;
                     }
                     abilities.Add(ability.id, ability);
+                    ConeTemplate cone = ConeTemplate.parse(ability.areaTemplate);
+                    if (cone != null)
+                    {
+                        cones[ability.areaTemplate] = cone;
+                    }
                 }
             }
             _abilities = abilities;
+            coneTemplates = cones;
             _Log.Info("Loaded {0} abilities", _abilities.Count);
             return true;
         }

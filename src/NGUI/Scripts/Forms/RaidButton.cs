@@ -1,11 +1,7 @@
 using Common;
 using System;
-using Logic.UI;
 using Gui;
-using Gui.ItemActions;
 using SharedTypes;
-using Logic.Chat;
-using Utils;
 
 namespace Gui
 {

@@ -1,7 +1,5 @@
 using Common;
-using Logic.UI;
 using Gui;
-using Gui.ItemActions;
 using SharedTypes;
 using Logic;
 using UnityEngine;

@@ -1,11 +1,8 @@
 using Common;
 using System;
-using Logic.UI;
 using Gui;
-using Gui.ItemActions;
 using SharedTypes;
 using System.Collections.Generic;
-using DataCollectors;
 
 namespace Gui
 {

@@ -1,8 +1,6 @@
 using Common;
 using System;
-using Logic.UI;
 using Gui;
-using Gui.ItemActions;
 using SharedTypes;
 
 namespace Gui

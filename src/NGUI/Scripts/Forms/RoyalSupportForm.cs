@@ -1,6 +1,5 @@
 using SharedTypes;
 using Common;
-using DataCollectors;
 using Storage;
 using Logic;
 

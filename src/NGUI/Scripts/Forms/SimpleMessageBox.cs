@@ -1,8 +1,6 @@
 using Common;
 using System;
-using Logic.UI;
 using Gui;
-using Gui.ItemActions;
 using SharedTypes;
 
 namespace Gui
@@ -26,6 +24,8 @@ namespace Gui
          Ok               = 1,
          YesNo            = 2,
          YesNoCancel      = 3,
+         YesOnly          = Ok,
+         NoButtons        = Unknown,
       }
 
       public delegate void msgBoxClosed(Button btn);

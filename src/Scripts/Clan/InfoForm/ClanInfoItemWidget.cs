@@ -4,7 +4,6 @@ using Logic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using SharedTypes;
-using Common.Time;
 using System;
 
 namespace Gui

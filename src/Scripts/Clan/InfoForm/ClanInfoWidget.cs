@@ -9,7 +9,6 @@ using Object = UnityEngine.Object;
 using SharedTypes;
 using SharedTypes.GlobalImpacts;
 using AI;
-using Core;
 using Logic;
 using System.Linq;
 using Shared.GlobalImpacts;
@@ -196,11 +195,11 @@ namespace Gui
                     ++count;
                 }
 
-                for (ClanInfoItemWidget item = new ClanInfoItemWidget(); _panel.Height >= (count + 1) * item.Height; ++count, item = new ClanInfoItemWidget())
+                for (ClanInfoItemWidget emptyItem = new ClanInfoItemWidget(); _panel.Height >= (count + 1) * emptyItem.Height; ++count, emptyItem = new ClanInfoItemWidget())
                 {
-                    _panel.AddChild(item);
-                    item.Position = new Geom2d.Vector(0, count * item.Height);
-                    item.odd      = (count & 1) == 1;
+                    _panel.AddChild(emptyItem);
+                    emptyItem.Position = new Geom2d.Vector(0, count * emptyItem.Height);
+                    emptyItem.odd      = (count & 1) == 1;
                 }
 			});
 

@@ -299,7 +299,7 @@ namespace Gui
 
             if (planedAward == null)
             {
-                itemSlot.setBaseItemId(uint.MaxValue);
+                itemSlot.setBaseItemId(uint.MaxValue, 0);
             }
             else
             {

@@ -1,9 +1,7 @@
 namespace Gui
 {
-	using Common.GuiManager;
     using Common;
 	using System;
-	using Common.SkinManager;
 
 
     using Common.Logger;

@@ -18,7 +18,7 @@ namespace Common
             if (option == GameSettings.Options.HD_MODE)
             {
                 bool isHighDPI = (bool)newValue;
-                GameSettings.RenderQualityPreset screenQuality = isHighDPI ? GameSettings.RenderQualityPreset.HIGH : GameSettings.RenderQualityPreset.MEDIUM;
+                GameSettings.RenderQualityPreset screenQuality = isHighDPI ? GameSettings.RenderQualityPreset.GOOD : GameSettings.RenderQualityPreset.FAST;
                 GameSettings.SetRenderQuality(screenQuality);
             }
             else if (option == GameSettings.Options.FULL_SCREEN)
@@ -28,7 +28,7 @@ namespace Common
                 bool isFullScreen = (bool)newValue;
                 if (isFullScreen)
                 {
-                    Resolution resolution = Screen.resolutions[Screen.resolutions.Length - 1];
+                    UnityEngine.Resolution resolution = Screen.resolutions[Screen.resolutions.Length - 1];
                     screenWidth = resolution.width;
                     screenHeight = resolution.height;
                 }

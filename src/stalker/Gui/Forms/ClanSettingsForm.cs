@@ -1,14 +1,6 @@
 using Common;
 using System;
 using Clans;
-using Core;
-using Gui.Binders;
-using Gui.Binders.ChallengeBinders;
-using Gui.Misc;
-using Gui.Views.MessageBox;
-using SocialNetwork.providers.DriadaProvider;
-using SocialNetwork.WebApp;
-using SocialPlatforms;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

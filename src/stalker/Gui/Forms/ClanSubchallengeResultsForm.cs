@@ -4,12 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Gui;
 using Logic;
-using SocialPlatforms;
-using Money = Core.Money;
 using Common;
 using Common.Logger;
-using Core;
-using SocialNetwork.WebApp;
 using Object = UnityEngine.Object;
 
 namespace Gui

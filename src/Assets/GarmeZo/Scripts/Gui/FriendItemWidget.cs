@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Core;
-using GameplayError;
-using Gui.Forms;
-using Gui.Messagess;
 using ZENRAVIA.Server.Times;
 using RPG;
 using SharedTypes;
-using SharedTypes.Profiling;
 using UnityEngine;
 using Logger = Common.Logger.Logger;
 using Object = System.Object;
 using Shared.GlobalImpacts;
-using Version = Shared.Version;
 
 namespace Gui
 {

@@ -13,6 +13,7 @@ namespace Common
 		private static CommandManager _singleton;
 
 		protected LinkedList<Command> mCommands = new LinkedList<Command>();
+		private bool mExecuting;
 
 		public static CommandManager Singleton
 		{
@@ -58,6 +59,25 @@ namespace Common
 			{
 				mCommands.Remove(theNode);
 			}
+		}
+
+		/// One at a time (the arena's own queue, which Arena.LateUpdate drives): runs the first posted command when
+		/// none is running; the work that the command started calls ended() when it is over.
+		public void tryExecuteNextCmd()
+		{
+			if (mExecuting || mCommands.First == null)
+			{
+				return;
+			}
+			Command command = mCommands.First.Value;
+			mCommands.RemoveFirst();
+			mExecuting = true;
+			command.Execute();
+		}
+
+		public void ended()
+		{
+			mExecuting = false;
 		}
 
 		/// Runs the commands that are due, in the order they were posted; the commands posted by the handlers

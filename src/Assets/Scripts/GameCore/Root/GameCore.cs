@@ -161,19 +161,10 @@ public class GameCore : MonoBehaviour
         }
     }
 
-    /// <summary>Tells the player that the connection is lost; the button restarts the program (or only closes the box).</summary>
+    /// <summary>Tells the player that the connection is lost; unless the game can go on, closing it restarts the program.</summary>
     public static void ShowDisconnectDialog(bool theCanContinue, params object[] theMessage)
     {
-        InfoMessageForm form = InfoMessageForm.show();
-        form.setTitle("MT_Title_Disconnected");
-        form.setText(theMessage);
-        form.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, (InfoMessageForm.OnButtonClicked)(button =>
-        {
-            if (!theCanContinue)
-            {
-                instance.RestartApplication(true);
-            }
-        }), null);
+        DisconnectDialogForm.show(theCanContinue, theMessage);
     }
 
     public void RestartApplication(string theConfirm)

@@ -23,8 +23,6 @@ using KeyCode = UnityEngine.KeyCode;
 
 using Newtonsoft.Json.Linq;
 
-using GUI.Forms;
-using Common.Net;
 using Common.Statistics.Standalone;
 
 namespace Gui
@@ -329,7 +327,7 @@ namespace Gui
             OnFacebookAuthSuccess();
             if (!VideoChip.isAmazon)
             {
-                GoogleAnalyticsSDK.sendEvent(GoogleAnalyticsSDK.EventCategory.Stage, GoogleAnalyticsSDK.EventAction.Login, "Success", 1L);
+                AndroidJavaWrapper.GoogleAnalyticsSDK.sendEvent(AndroidJavaWrapper.GoogleAnalyticsSDK.EventCategory.Stage, AndroidJavaWrapper.GoogleAnalyticsSDK.EventAction.Login, "Success", 1L);
             }
         }
 

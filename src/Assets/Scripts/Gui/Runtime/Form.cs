@@ -110,6 +110,12 @@ namespace Gui
             }
         }
 
+        /// <summary>True while the form is open (in the Manager's list of active forms).</summary>
+        public bool isActive
+        {
+            get { return Manager.Singleton.FindForm(this) != null; }
+        }
+
         public virtual void OnActivate()
         {
             if (Listener != null)

@@ -102,27 +102,30 @@ namespace Gui
             return null;
         }
 
-        public void DeactivateForm(string theAlias)
+        public bool DeactivateForm(string theAlias)
         {
-            DeactivateForm(FindForm(theAlias));
+            return DeactivateForm(FindForm(theAlias));
         }
 
-        public void DeactivateForm(Form theForm)
+        /// <summary>Closes an active form; false when it was not active.</summary>
+        public bool DeactivateForm(Form theForm)
         {
             LinkedListNode<FormData> node = FindForm(theForm);
             if (node == null)
             {
-                return;
+                return false;
             }
             _forms.Remove(node);
             ForgetWidget(theForm, true);
             theForm.InRenderQueue = false;
             InvalidateLayout();
             theForm.OnDeactivate();
+            theForm.OnFinalRemove();
             if (_focus == null)
             {
                 SetFocus(GetFocusForm());
             }
+            return true;
         }
 
         public void DeactivateAllForms()

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Core;
 using Common;
 using Gui;
 
@@ -231,7 +230,7 @@ namespace Gui
             return _aliasForms[(int)size];
         }
 
-        public void initStoreItem(uint _creatureUid, int _storeCount, bool _showToolTip, bool _isPlayerUnit, bool _showUpgrade)
+        public void initStoreItem(uint _creatureUid, int _storeCount, bool _showToolTip = true, bool _isPlayerUnit = false, bool _showUpgrade = false)
         {
             initStoreItem(_creatureUid, _storeCount, _showToolTip, _isPlayerUnit, true, false, _showUpgrade);
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Gui;
-using Core;
 using UnityEngine;
 using Loot;
 using Common;

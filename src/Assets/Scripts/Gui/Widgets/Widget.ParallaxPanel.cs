@@ -60,8 +60,8 @@ namespace Gui {
 			base.OnUpdateState();
 
 			var fullShift = new Vector(
-				(shiftBounds.Left + shiftBounds.Right - Width) * shift.x - shiftBounds.Left,
-				(shiftBounds.Top + shiftBounds.Bottom - Height) * shift.y - shiftBounds.Top
+				(int)((shiftBounds.Left + shiftBounds.Right - Width) * shift.x - shiftBounds.Left),
+				(int)((shiftBounds.Top + shiftBounds.Bottom - Height) * shift.y - shiftBounds.Top)
 				);
 
 			foreach (var w in mChilds) {

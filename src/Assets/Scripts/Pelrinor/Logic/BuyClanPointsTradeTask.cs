@@ -3,7 +3,6 @@ using Common;
 
 namespace Logic
 {
-	using SocialPanel;
 	using Gui;
 	using UnityEngine;
 	/// <summary>
@@ -33,7 +32,7 @@ namespace Logic
                 this.shopItem,
                 (BuyingByCrystalForm buyingForm) =>
                 {
-                    if (buyingForm.Result == BuyingByCrystalForm.ResultType.Ok)
+                    if (buyingForm.Result == BuyingByCrystalForm.Results.Ok)
                     {
                         this.count = (uint)buyingForm.iCurrentValue;
                         isSilent = true;

@@ -1,5 +1,4 @@
 using System;
-using ZENRAVIA.Common.Utility;
 
 using Gui;
 using SharedTypes;

@@ -1,16 +1,10 @@
 using System;
-using Single;
-using Stat;
-using ZENRAVIA.Common.Utility;
 using ZENRAVIA.Server.Location.CastleManager;
 
-using Windows;
 using Common;
 using Logic;
-using ClientCore.HintSystem;
 
 using Object = UnityEngine.Object;
-using Logic.Quests;
 using Gui;
 
 namespace Logic

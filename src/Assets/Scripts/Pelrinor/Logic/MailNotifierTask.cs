@@ -1,12 +1,8 @@
 using System;
-using Single;
-using Stat;
-using ZENRAVIA.Common.Utility;
 using ZENRAVIA.Server.Location.CastleManager;
 using Logic;
 
 using Common;
-using Common.Resources;
 using UnityEngine;
 
 using Object = UnityEngine.Object;

@@ -32,8 +32,8 @@ namespace Logic
 		/// <param name="mbSessionId">id требуемый колбэком</param>
 		/// <param name="callback">Колбэк, в который передается выбор пользователя</param>
 		/// <param name="templateParams">Параметры сообщения, только если isUseTemplate == true</param>
-		public ShowSimpleMassageBoxTask(string label, bool isQuestion, bool isUseTemplate, int mbSessionId,
-			responseDelegate callback, bool showButtons, params object[] templateParams)
+		public ShowSimpleMassageBoxTask(string label, bool isQuestion, bool isUseTemplate, int mbSessionId = 0,
+			responseDelegate callback = null, bool showButtons = true, params object[] templateParams)
 		{
 			_label = label;
 			_isQuestion = isQuestion;

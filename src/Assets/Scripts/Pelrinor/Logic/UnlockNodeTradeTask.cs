@@ -3,7 +3,6 @@ using Common;
 
 namespace Logic
 {
-	using SocialPanel;
 	/// <summary>
 	/// Трейн для покупки разблокировочного ключа.
 	/// </summary>

@@ -40,7 +40,9 @@ namespace Gui
 		{
 			None,
 			Resurrect,
-			Feed
+			Feed,
+			NONE = None,
+			Buy = None	// the plain purchase, no resurrection or feeding
 		}
 
 		public enum LockIconType

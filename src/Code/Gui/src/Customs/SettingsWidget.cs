@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using Common.Logger;
-using Engine.Helpers;
 using Gui;
 using UnityEngine;
 using Log = Common.Logger.Logger;

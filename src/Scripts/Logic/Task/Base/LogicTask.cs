@@ -37,7 +37,7 @@ namespace Logic
         }
 
         /// <summary>Задача удалена (выполнена или отменена) и больше не обрабатывается.</summary>
-        public bool isRemoved
+        public bool isRemoving
         {
             get { return _removed; }
         }

@@ -1,9 +1,7 @@
 using System;
-using Common.tokenizer;
 using DataStructs;
 using Logic;
 using Gui;
-using Gui.CommonControl;
 using SharedTypes;
 
 namespace PatrolMode

@@ -1,10 +1,8 @@
 namespace Gui
 {
 	using System.Collections.Generic;
-	using Common.GuiManager;
     using Common;
 	using System;
-	using Common.SkinManager;
 	using Loot;
 	using Logic;
     

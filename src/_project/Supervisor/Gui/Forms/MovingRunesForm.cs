@@ -3,8 +3,6 @@ namespace Gui
     using System;
     using Graphics;
     using Common;
-	using Common.GuiManager;
-	using Common.SkinManager;
     using RPG;using Common.Logger;
 
 	/// <summary>Window for moving runes between slots with a drum selector.</summary>
@@ -134,12 +132,12 @@ namespace Gui
 
             _updateValue(iCurrentValue);
 
-            RunebookWidget.IRuneItem normalRune = (_destination.RuneType == RunebookWidget.RuneItemType.Normal) ? _destination : _source;
+            RunebookWidget.IRuneItem normalRune = (_destination.RuneType == RunebookWidget.RuneTypes.RT_BOOK) ? _destination : _source;
             var riw = normalRune as RuneItemWidget;
 			
 			if (riw != null && riw.ItemDesc != null)
 			{
-				RunebookWidget.RuneItemData rid = riw.Rune;
+				Runes.Rune rid = riw.Rune;
 				_titleImage.ImageId = "textures/" + rid.runeBookImageName.Substring(0, rid.runeBookImageName.LastIndexOf("."));
 				_titleText.Format(new object[] { riw.ItemDesc.name });
 				_titleContent.Format(new object[] { riw.ItemDesc.textDescription });
@@ -177,7 +175,7 @@ namespace Gui
             QuickRuneItemWidget qriw = null;
             RuneItemWidget riw = null;
 
-            if (_source.RuneType == RunebookWidget.RuneItemType.Normal)
+            if (_source.RuneType == RunebookWidget.RuneTypes.RT_BOOK)
             {
                 riw = _source as RuneItemWidget;
                 qriw = _destination as QuickRuneItemWidget;

@@ -1,6 +1,5 @@
 namespace Gui
 {
-	using Common.GuiManager;
 	using Common.Logger;
     using Common;
 

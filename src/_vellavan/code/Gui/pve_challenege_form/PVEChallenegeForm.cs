@@ -1,19 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Arenas;
 using Geom2d;
 using AI;
 using ZENRAVIA.Server.Times;
 using Loot;
-using Utils;
 using Protocol;
 using SharedTypes;
 using UnityEngine;
 using System.Linq;
-using ZENRAVIA.Server.Exceptions;
 using Logic;
-using UrfPvE;
 
 namespace Gui
 {

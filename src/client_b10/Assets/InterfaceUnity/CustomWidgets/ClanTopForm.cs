@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using ZENRAVIA.Resources.Descriptions;
 using Geom2d;
 using Common;
 using Logic;

@@ -1,9 +1,7 @@
 using System;
 using Common;
 using Logic;
-using Common.Localization;
 using AI;
-using Common.TangibleObject;
 
 namespace Gui
 {

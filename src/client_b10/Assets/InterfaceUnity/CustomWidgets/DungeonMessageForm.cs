@@ -1,8 +1,6 @@
 using Common;
 using Logic;
-using Common.Localization;
 using AI;
-using Common.TangibleObject;
 
 namespace Gui
 {

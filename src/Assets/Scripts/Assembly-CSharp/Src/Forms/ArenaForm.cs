@@ -5,6 +5,7 @@ using UnityEngine;
 using Battle;
 using Common;
 using Gui.Customs;
+using static SocialNetworkApi;
 using Gui.Tablets;
 using Protocol;
 using RPG;
@@ -41,7 +42,7 @@ namespace Gui
 		[BindWidget("collection_notifier")]
 		public WorkshopNotifierWidget collectionNotifier { get; private set; }
 
-		public Gui.Tablets.AttackWidget AttackWidget { get { return _attackWidget; } }
+		public Gui.Tablets.AttackButtonWidget AttackWidget { get { return _attackWidget; } }
 
 		public bool healthBarsVisible { get; set; }
 
@@ -192,7 +193,7 @@ namespace Gui
 		protected AnchorWidget _friendPanel;
 
 		[BindWidget("attack_widget")]
-		protected global::Gui.Tablets.AttackWidget _attackWidget;
+		protected global::Gui.Tablets.AttackButtonWidget _attackWidget;
 
 		[BindWidget("FriendHSButton")]
 		protected CheckboxCompositeWidget _btnFriendHS;
@@ -300,7 +301,7 @@ namespace Gui
 			}
 
 			// Change camera scissor clip
-			(mCamera.GetComponent("MovableCamera") as MovableCamera).SetScissorSize(_friendPanel.WorldClippingRect.Height);
+			(mCamera.GetComponent(typeof(MovableCamera)) as MovableCamera).SetScissorSize(_friendPanel.WorldClippingRect.Height);
 		}
 
 		public override void OnTick()
@@ -472,7 +473,7 @@ namespace Gui
 				_rightMovingHintWidget.Listener -= onHintAreaWidgetMouseEvent;
 			}
 
-			MovableCamera movingCamera = mCamera.GetComponent("MovableCamera") as MovableCamera;
+			MovableCamera movingCamera = mCamera.GetComponent(typeof(MovableCamera)) as MovableCamera;
 
 			if (movingCamera != null)
 			{
@@ -1571,7 +1572,7 @@ namespace Gui
 		{
 			// Если зажата среднаяя кнопка мыши и игра в свободном режиме
 			if (Input.GetMouseButton(2) && !TutorialManager.Singleton.Started)
-				_attackWidget.Hide();
+				_attackWidget.Visible = false;
 		}
 
 		public void InitFriendsWidget()

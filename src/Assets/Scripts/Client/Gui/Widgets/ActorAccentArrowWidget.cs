@@ -2,8 +2,6 @@ using System;
 
 using Common;
 
-using Gui.Rpc;
-using Rpc = Gui.Rpc;
 
 using UnityEngine;
 

@@ -2,11 +2,7 @@ using UnityEngine;
 using Graphics;
 
 using Gui;
-using Gui.Windows;
 
-using Gui.InventoryWindows;
-using Gui.DialogWindows;
-using Gui.TradeWindows;
 
 namespace Gui {
         public sealed class MinishopForRealItemContentWidget : CustomWidget {

@@ -175,7 +175,7 @@ namespace Gui {
     }
     
     public void init(DialogMode dialogMode, BackType type, OnButtonClicked onButtonClickedCallback
-      , onCreateCustomButtonsPanel onCreateCustomButtonsCallback) {
+      , onCreateCustomButtonsPanel onCreateCustomButtonsCallback = null) {
       _dialogMode = dialogMode;
       _initButtons();
       _setMessageImage(type);

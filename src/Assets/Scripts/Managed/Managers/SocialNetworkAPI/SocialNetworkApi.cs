@@ -11,6 +11,8 @@ using Newtonsoft.Json.Linq;
 using Common.Statistics;
 using Common.Statistics.Standalone;
 using Gui;
+using BoosterCreature = Gui.BoosterForm.BoosterCreature;
+using LotteryBoxItem = Gui.LotteryBoxForm.LotteryBoxItem;
 
 /// <summary>
 /// this is a main wrapper singleton for all social network api used by the game
@@ -481,7 +483,7 @@ public class SocialNetworkApi : MonoBehaviour
     /// <summary>
     /// wrapper for activeSocialNetworkApi.PublishLevel or default (no social network) implementation
     /// </summary>
-    public void PublishLevel(int level, publishLevelDelegate callback)
+    public void PublishLevel(int level, publishLevelDelegate callback = null)
     {
         if (activeSocialNetworkApi != null)
             activeSocialNetworkApi.PublishLevel(level, callback);

@@ -1,8 +1,5 @@
 using Common;
-using DataResources;
 using DataStructs;
-using Engine;
-using Engine.Input;
 using Geom2d;
 using Logic;
 using RPG;
@@ -91,7 +88,7 @@ namespace Gui
 
 		internal static global::Gui.UnitFullInfoForm Show(DataStructs.ArmyUnit unitDesc)
 		{
-			global::Gui.UnitFullInfoForm unitFullInfoForm = global::Engine.Manager.Singleton.ActivateForm(global::Gui.UnitFullInfoForm.TypeName, true) as global::Gui.UnitFullInfoForm;
+			global::Gui.UnitFullInfoForm unitFullInfoForm = global::Gui.Manager.Singleton.ActivateForm(global::Gui.UnitFullInfoForm.TypeName, true) as global::Gui.UnitFullInfoForm;
 			if (unitFullInfoForm == null)
 			{
 				return null;
@@ -104,7 +101,7 @@ namespace Gui
 		public static void Close()
 		{
 			global::Gui.UnitFullInfoForm._form = null;
-			global::Engine.Manager.Singleton.DeactivateForm(global::Gui.UnitFullInfoForm.TypeName);
+			global::Gui.Manager.Singleton.DeactivateForm(global::Gui.UnitFullInfoForm.TypeName);
 		}
 
 		public override string GetTypeName()
@@ -304,10 +301,10 @@ namespace Gui
 			theResult = true;
 		}
 
-		public override void OnButtonEvent(global::Gui.ButtonWidget theButton, global::Engine.Input.ButtonEvent theEvent, object theParam)
+		public override void OnButtonEvent(global::Gui.ButtonWidget theButton, global::Gui.ButtonEvent theEvent, object theParam)
 		{
 			base.OnButtonEvent(theButton, theEvent, theParam);
-			if (theButton.Name == "globalCloseBtn" && theEvent == global::Engine.Input.ButtonEvent.Click)
+			if (theButton.Name == "globalCloseBtn" && theEvent == global::Gui.ButtonEvent.Click)
 			{
 				global::Gui.UnitFullInfoForm.Close();
 			}

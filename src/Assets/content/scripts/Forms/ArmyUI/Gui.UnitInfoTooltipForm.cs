@@ -1,6 +1,5 @@
 using Battle;
 using DataStructs;
-using Engine.Input;
 
 namespace Gui
 {
@@ -55,7 +54,7 @@ namespace Gui
 			this._armyUnitInfo.OnContextParam(theName, ref theValue, ref theResult);
 		}
 
-		public override void OnButtonEvent(global::Gui.ButtonWidget theButton, global::Engine.Input.ButtonEvent theEvent, object theParam)
+		public override void OnButtonEvent(global::Gui.ButtonWidget theButton, global::Gui.ButtonEvent theEvent, object theParam)
 		{
 			base.OnButtonEvent(theButton, theEvent, theParam);
 			this._armyUnitInfo.OnButtonEvent(theButton, theEvent, theParam);

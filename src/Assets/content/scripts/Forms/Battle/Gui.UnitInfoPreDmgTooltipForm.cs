@@ -1,8 +1,5 @@
 using Battle1;
 using Common;
-using DataResources;
-using Engine;
-using Engine.Input;
 using Geom2d;
 using System;
 using System.Collections.Generic;

@@ -83,7 +83,7 @@ namespace Gui
             if (Animated)
             {
                 mTime += theDelta;
-                if (mState == State.kNormal) //do not animate down event
+                if (mState == ButtonState.Normal) //do not animate down event
                 {
                     uint lFrame = ((uint)(mTime / mAnimationInterval)) % 2;
                     if (mAnimatedFrame != lFrame)

@@ -102,7 +102,7 @@ namespace Gui
 
         public void onMouseEnter(HintAreaWidget theWidget, HintAreaEvent theEvent, object theParam1, object theParam2, object theParam3)
         {
-            if (theWidget == _mouseChecker && theEvent == HintAreaEvent.kMouseEnter)
+            if (theWidget == _mouseChecker && theEvent == HintAreaEvent.MouseEnter)
                 if (stage == Stage.Freeze)
                     stage = Stage.Linear;
         }

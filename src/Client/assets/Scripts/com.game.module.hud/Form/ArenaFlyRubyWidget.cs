@@ -63,7 +63,7 @@ namespace Gui
 
         private void _onMouseEnter(HintAreaWidget theWidget, HintAreaEvent theEvent, object theParam1, object theParam2, object theParam3)
         {
-			if(enableMouseCheck && theWidget == _mouseChecker && theEvent == HintAreaEvent.kMouseEnter)
+			if(enableMouseCheck && theWidget == _mouseChecker && theEvent == HintAreaEvent.MouseEnter)
             {
 				enableMouseCheck = false;
                 enableLinearMove();

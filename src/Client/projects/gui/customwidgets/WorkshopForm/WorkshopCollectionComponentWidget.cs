@@ -6,7 +6,6 @@ namespace Gui {
     using ItemsCollections;
     using Loot;
     using Logic;
-    using RealtimeMultiplayer;
     using Runes;
     using UnityEngine;
 

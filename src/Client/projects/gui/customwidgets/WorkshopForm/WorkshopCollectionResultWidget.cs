@@ -7,8 +7,6 @@ namespace Gui {
     using Loot;
     using Logic;
     using RPG;
-    using RealtimeMultiplayer;
-    using RoomPopup;
     using Runes;
     using UnityEngine;
 

@@ -288,7 +288,7 @@ namespace Gui
                 break;
             default:
                 {
-                    Gui.Common.ItemTooltipHelper.OnContextParam(itemDesc, null, premiumShopItem, null, key, ref value, ref result);
+                    global::Common.ItemTooltipHelper.OnContextParam(itemDesc, null, premiumShopItem, null, key, ref value, ref result);
                 }
                 break;
             }

@@ -7,8 +7,6 @@ namespace Logic
     using SharedTypes;
     using UnityEngine;
     using Common.Statistics;
-    using ZENRAVIA.Client.Singleton;
-    using ZENRAVIA.Common.Utility;
 
     /// <summary>
     /// Трейн для покупки предмета в магазине сгенерированном для NODE локации.

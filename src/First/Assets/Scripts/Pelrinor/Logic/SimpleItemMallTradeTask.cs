@@ -40,7 +40,7 @@ namespace Logic
                 this.count,
                 (BuyingByCrystalForm buyingForm) =>
                 {
-                    if (buyingForm.Result == BuyingByCrystalForm.ResultType.Ok)
+                    if (buyingForm.Result == BuyingByCrystalForm.Results.Ok)
                     {
                         this.count = (uint)buyingForm.iCurrentValue;
                         this._customPrepare(callback);

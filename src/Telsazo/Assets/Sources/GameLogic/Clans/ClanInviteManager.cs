@@ -143,7 +143,7 @@ namespace Clans
             InfoMessageForm infoMessageForm = InfoMessageForm.show();
             infoMessageForm.setTitle(new string[] { "CIM_InviteTitle" });
             infoMessageForm.setText(error);
-            infoMessageForm.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null, null);
+            infoMessageForm.init(InfoMessageForm.DialogMode.OkOnly, InfoMessageForm.BackType.Princess, null);
         }
 
         protected void _checkError(int result, int status)

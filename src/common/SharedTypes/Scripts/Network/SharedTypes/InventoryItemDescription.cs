@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Network.Core.BinSaver;
-using Core;
 
 
 namespace SharedTypes

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Common;
-using NewTutorialSystem;
 using Goto;
 using Gui.Interfaces;
-using Gui.UpgradeHelper;
 
 namespace Gui
 {
@@ -1922,7 +1920,7 @@ namespace Gui
 
             FoodsStackForm.show(creatureUid, (stackForm) =>
             {
-                if(stackForm.Result == FoodsStackForm.DialogMode.Ok)
+                if(stackForm.Result == FoodsStackForm.Results.Ok)
                 {
                     _session.armyManager.onFeedCreatures(new List<SharedTypes.ArmyStoreDescription>() { new SharedTypes.ArmyStoreDescription(unitDesc.uid, 1) });
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Gui.Widgets;
 using SharedTypes;
 using Audio;
 using Logic;

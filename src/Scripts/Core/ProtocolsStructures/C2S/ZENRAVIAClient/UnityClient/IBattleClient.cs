@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZENRAVIA.Server.BattleServer;
 using Network.Core;
 using Protocol;
 using SharedTypes;

@@ -1,8 +1,6 @@
 using Common;
 
-using Gui.Animation;
 
-using Gui.GIKData;
 
 
 

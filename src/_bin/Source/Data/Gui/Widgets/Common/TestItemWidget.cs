@@ -1,12 +1,9 @@
 using Common;
 
-using Gui.GIKData;
 
-using Sound;
 
 using Logic;
 
-using Gui.ToolTips;
 
 
 

@@ -6,7 +6,6 @@ using System.Linq;
 
 using Common;
 
-using Common.Instrumentation.Server;
 
 
 

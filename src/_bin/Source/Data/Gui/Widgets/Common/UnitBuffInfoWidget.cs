@@ -1,10 +1,8 @@
 using Common;
 
-using Gui.GIKData;
 
 using Logic;
 
-using Gui.Animation;
 
 using Battle;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using RPG;
 using SharedTypes;
 using Loot;
-using Common.Table;
 using Logic;
 using Runes;
 

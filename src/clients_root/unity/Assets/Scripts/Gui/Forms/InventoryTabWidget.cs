@@ -4,12 +4,8 @@ using Logic;
 using Common;
 using RPG;
 using SharedTypes;
-using GameFlow;
 using DataStructs;
-using bytes = System.Byte[];
 using GUI = Gui;
-using Common.Table;
-using Helpers;
 
 namespace Gui
 {

@@ -1,12 +1,8 @@
 using System;
-using GameFlow;
 using UnityEngine;
 using Common;
 using SharedTypes;
-using bytes = System.Byte[];
 using GUI = Gui;
-using Common.Table;
-using Helpers;
 
 namespace Gui
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Data;
 using DataStructs;
-using GameFlow;
 using RPG;
 using SharedTypes;
 using UnityEngine;
 using Loot;
-using Common.Table;
 using Logic;
 
 namespace Gui

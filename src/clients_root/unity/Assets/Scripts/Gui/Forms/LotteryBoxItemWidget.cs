@@ -1,12 +1,10 @@
 using System;
 using DataStructs;
-using GameFlow;
 using Loot;
 using SharedTypes;
 using UnityEngine;
 using Common;
 using RPG;
-using Common.Table;
 using Logic;
 
 namespace Gui

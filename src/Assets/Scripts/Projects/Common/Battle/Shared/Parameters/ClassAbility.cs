@@ -3,6 +3,7 @@ namespace RPG
     public enum ClassAbility
     {
         Damage,
+        Spell = Damage,
         Dot,
         Healing,
         Hot,

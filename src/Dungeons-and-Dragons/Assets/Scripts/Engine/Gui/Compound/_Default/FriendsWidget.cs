@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Gui.Battle;
+using Battle;
 using UnityEngine;
 using Logic;
 using ZENRAVIA.Server.Location.Neighbours;
 using Protocol;
-using ZENRAVIA.Common.Verification;
-using Gui.BattleLogic1;
+using BattleLogic1;
 using SharedTypes;
 using Common;
 

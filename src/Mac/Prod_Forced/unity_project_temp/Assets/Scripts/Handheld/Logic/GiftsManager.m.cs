@@ -12,7 +12,8 @@ namespace Logic
         {
             Incoming = 0,
             Accepting = 1,
-            Accepted = 2
+            Accepted = 2,
+            New = Incoming
         }
         public class IncomingGiftInfo
         {

@@ -1,0 +1,431 @@
+// Stand-in for the game's servers: the location object (AILocation) that the client calls through AI.RAILocation
+// (src/Battle/AI/RAILocation.cs: method ids, parameters from key 1, results as its processResponse reads them).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using AI;
+using Network.Core;
+using Network.Core.RClasses;
+using Protocol;
+using SharedTypes;
+using ZENRAVIAClient.UnityClient;
+
+namespace GameServer
+{
+    public sealed class LocationEntity : ServerEntity
+    {
+        private readonly LocationMap _map;
+
+        public LocationEntity(GameConnection connection, LocationMap map)
+            : base(connection)
+        {
+            _map = map;
+        }
+
+        public override int typeId
+        {
+            get { return RAILocation._typeId; }
+        }
+
+        public override string md5
+        {
+            get { return RAILocation.MD5; }
+        }
+
+        protected override string entityName
+        {
+            get { return "AILocation"; }
+        }
+
+        private RILocationClient client
+        {
+            get { return connection.client; }
+        }
+
+        protected override bool _call(Node caller, short methodId, Dictionary<byte, object> pars, out object result)
+        {
+            result = null;
+            switch (methodId)
+            {
+                case 2:
+                    _tryToMoveToVertex(u32(pars, 1));
+                    return true;
+                case 3:
+                    _sendMessage(i32(pars, 1), u64(pars, 2), text(pars, 3), i32(pars, 4));
+                    return true;
+                case 9:
+                {
+                    uint slot = u32(pars, 1), item = u32(pars, 2);
+                    // the stand-in keeps no inventory: the hero has no item to wear
+                    result = false;
+                    log("wearInventoryItem", slot + ", " + item, "=> false (the hero has no item " + item + ")");
+                    return true;
+                }
+                case 20:
+                    result = encode(_removeFriend(u64(pars, 1)));
+                    return true;
+                case 28:
+                    result = encode(_addFriend(u32(pars, 1)));
+                    return true;
+                case 30:
+                    _cheat(text(pars, 1));
+                    return true;
+                case 42:
+                {
+                    List<ulong> friends;
+                    lock (players.sync)
+                    {
+                        friends = new List<ulong>(player.friends);
+                    }
+                    result = ListSerializer.toArray(friends);
+                    log("getInGameFriends", string.Empty, "=> [" + string.Join(",", friends) + "]");
+                    return true;
+                }
+                case 45:
+                    // the ping comes back as it came (key 0, as the proxy puts it)
+                    result = _param<byte[]>(pars, 0);
+                    log("__debugPing", ((byte[])result).Length + " bytes", "=> echoed");
+                    return true;
+                case 65:
+                    _acceptGift(u64(pars, 1), u32(pars, 2));
+                    return true;
+                default:
+                    return _notCarriedOut(methodId, pars, out result);
+            }
+        }
+
+        // ---- walking on the map
+
+        /// <summary>
+        /// A walk to a neighbouring node: moveObjectOnGraph(start, dest, 0, travel time) now, setPlayerNodeId(dest)
+        /// on arrival. The travel time is the path's length over the hero's speed (data/player_params.xml moveSpeed).
+        /// Anything else is refused with moveOnGraphError.
+        /// </summary>
+        private void _tryToMoveToVertex(uint requested)
+        {
+            PlayerState p = player;
+            uint dest = _map.toLocalNodeId(requested);
+            uint requestedLocation = PlayerPersistentData.getLocationId(requested);
+            ClientMoveOnGraphRequestError error = ClientMoveOnGraphRequestError.None;
+            uint start;
+            double seconds = 0;
+            int number = 0;
+            lock (players.sync)
+            {
+                DateTime now = DateTime.UtcNow;
+                p.updateMove(now);
+                start = p.nodeId;
+                if (requestedLocation != 0 && requestedLocation != (uint)_map.locationId || !_map.graph.hasNode(dest))
+                {
+                    error = ClientMoveOnGraphRequestError.NodeNotFound;
+                }
+                else if (p.isMoving)
+                {
+                    error = ClientMoveOnGraphRequestError.AlreadyMoving;
+                }
+                else if (dest == start)
+                {
+                    error = ClientMoveOnGraphRequestError.SameNode;
+                }
+                else
+                {
+                    WorldGraph.Link link = _map.graph.getLink(start, dest);
+                    Logic.NodeDescription node = _map.nodes.getNodeInfo(dest);
+                    if (link == null)
+                    {
+                        error = ClientMoveOnGraphRequestError.PathNotFound;
+                    }
+                    else if (node != null && node.activityInfo != null && node.activityInfo.minLevel > p.level)
+                    {
+                        error = ClientMoveOnGraphRequestError.NodeLocked;
+                    }
+                    else
+                    {
+                        seconds = link.length / world.moveSpeed;
+                        p.destNodeId = dest;
+                        p.moveStart = now;
+                        p.moveSeconds = seconds;
+                        number = ++p.moveNumber;
+                    }
+                }
+            }
+            if (error != ClientMoveOnGraphRequestError.None)
+            {
+                log("tryToMoveToVertex", requested.ToString(), "=> moveOnGraphError(" + error + ") from node " + start);
+                client.moveOnGraphError((int)error);
+                return;
+            }
+            log("tryToMoveToVertex", requested.ToString(), string.Format(CultureInfo.InvariantCulture,
+                "=> moveObjectOnGraph({0}, {1}, 0, {2:0.###}, false)", start, dest, seconds));
+            client.moveObjectOnGraph(start, dest, 0.0, seconds, false);
+            _arriveLater(number, dest, seconds);
+        }
+
+        private void _arriveLater(int number, uint dest, double seconds)
+        {
+            PlayerState p = player;
+            connection.later(seconds, () =>
+            {
+                lock (players.sync)
+                {
+                    if (p.moveNumber != number || p.destNodeId != dest)
+                    {
+                        return;
+                    }
+                    p.nodeId = dest;
+                    p.destNodeId = uint.MaxValue;
+                }
+                connection.log("-> setPlayerNodeId({0}, false): arrived", dest);
+                client.setPlayerNodeId(dest, false);
+            });
+        }
+
+        /// <summary>A walk that was under way when the client (re)entered goes on where it is (isPathRestore).</summary>
+        public void restoreMove()
+        {
+            PlayerState p = player;
+            uint start, dest;
+            double consumed, total;
+            int number;
+            lock (players.sync)
+            {
+                if (!p.isMoving)
+                {
+                    return;
+                }
+                start = p.nodeId;
+                dest = p.destNodeId;
+                total = p.moveSeconds;
+                consumed = Math.Min(total, (DateTime.UtcNow - p.moveStart).TotalSeconds);
+                number = p.moveNumber;
+            }
+            connection.log("-> moveObjectOnGraph({0}, {1}, {2:0.###}, {3:0.###}, true): walk restored", start, dest, consumed, total);
+            client.moveObjectOnGraph(start, dest, consumed, total, true);
+            _arriveLater(number, dest, total - consumed);
+        }
+
+        // ---- messages
+
+        /// <summary>
+        /// Messages of the client (Protocol.MESSAGES): the answers to the server's message boxes (MB_RESULT_YES/NO with
+        /// the box id in data), node interactions (data: RAILocation.InteractionMode) and the rest, logged.
+        /// </summary>
+        private void _sendMessage(int messageId, ulong objectTo, string strData, int data)
+        {
+            MESSAGES message = (MESSAGES)messageId;
+            string args = string.Format("{0}, {1}, \"{2}\", {3}", message, objectTo == ObjectId.invalidId.value ? "none" : objectTo.ToString(), strData, data);
+            switch (message)
+            {
+                case MESSAGES.MB_RESULT_YES:
+                case MESSAGES.MB_RESULT_NO:
+                    log("sendMessage", args, "answer to message box " + data + (data == GameConnection.WELCOME_MESSAGE_BOX_ID ? " (the welcome)" : string.Empty));
+                    return;
+                case MESSAGES.NODE_INTERACTION:
+                    if (data == (int)RAILocation.InteractionMode.StartBattle)
+                    {
+                        bool walking;
+                        lock (players.sync)
+                        {
+                            player.updateMove(DateTime.UtcNow);
+                            walking = player.isMoving;
+                        }
+                        BattleStartErrorCodes code = walking ? BattleStartErrorCodes.PlayerIsWalking : BattleStartErrorCodes.InternalServerError;
+                        log("sendMessage", args, "=> onStartBattleFailed(" + code + "): the stand-in serves no battles");
+                        client.onStartBattleFailed((int)code);
+                        return;
+                    }
+                    log("sendMessage", args, "node interaction " + (RAILocation.InteractionMode)data + " not implemented by the stand-in");
+                    return;
+                default:
+                    log("sendMessage", args, "not implemented by the stand-in");
+                    return;
+            }
+        }
+
+        // ---- friends and gifts
+
+        /// <summary>Friendship with the player of that client id, at once (1: done, 0: no such player or already friends).</summary>
+        private uint _addFriend(uint friendClientId)
+        {
+            PlayerState other = players.byClientId((int)friendClientId);
+            uint result = 0;
+            lock (players.sync)
+            {
+                if (other != null && other != player && !player.friends.Contains(other.heroId))
+                {
+                    player.friends.Add(other.heroId);
+                    if (!other.friends.Contains(player.heroId))
+                    {
+                        other.friends.Add(player.heroId);
+                    }
+                    result = 1;
+                }
+            }
+            log("sendFriendRequest", friendClientId.ToString(), "=> " + result + (other == null ? " (no such player)" : string.Empty));
+            return result;
+        }
+
+        private uint _removeFriend(ulong friendHeroId)
+        {
+            PlayerState other = players.byHeroId(friendHeroId);
+            uint result;
+            lock (players.sync)
+            {
+                result = player.friends.Remove(friendHeroId) ? 1u : 0u;
+                if (other != null)
+                {
+                    other.friends.Remove(player.heroId);
+                }
+            }
+            log("removeInGameFriend", friendHeroId.ToString(), "=> " + result);
+            return result;
+        }
+
+        private void _acceptGift(ulong fromPlayer, uint time)
+        {
+            PlayerGiftInfo gift;
+            lock (players.sync)
+            {
+                gift = player.gifts.Find(g => g.fromPlayer == fromPlayer && g.time == time);
+                if (gift != null)
+                {
+                    player.gifts.Remove(gift);
+                }
+            }
+            log("acceptGiftFromPlayer", fromPlayer + ", " + time, gift != null
+                ? "=> gift of item " + gift.itemId + " taken (the stand-in keeps no inventory)"
+                : "=> no such gift");
+            if (gift != null)
+            {
+                connection.sendHeroDescription();
+            }
+        }
+
+        // ---- cheats (the client's test console: LogicSession sends the typed text)
+
+        /// <summary>"gold N", "crystals N", "level N", "exp N": sets the hero's value and sends the new description.</summary>
+        private void _cheat(string command)
+        {
+            string[] words = (command ?? string.Empty).Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i + 1 < words.Length; ++i)
+            {
+                long value;
+                if (!long.TryParse(words[i + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out value) || value < 0)
+                {
+                    continue;
+                }
+                string key = words[i].TrimStart('/').ToLowerInvariant();
+                bool done = true;
+                lock (players.sync)
+                {
+                    switch (key)
+                    {
+                        case "gold":
+                        case "money":
+                            player.gold = value;
+                            break;
+                        case "crystals":
+                        case "crystal":
+                            player.crystals = value;
+                            break;
+                        case "level":
+                            player.level = (uint)Math.Max(1, Math.Min(value, Math.Max(1, world.maxLevel)));
+                            break;
+                        case "exp":
+                            player.exp = (uint)Math.Min(value, uint.MaxValue);
+                            break;
+                        default:
+                            done = false;
+                            break;
+                    }
+                }
+                if (done)
+                {
+                    log("test_ExecuteCheatCommand", "\"" + command + "\"", "=> " + key + " set");
+                    connection.sendHeroDescription();
+                    return;
+                }
+            }
+            log("test_ExecuteCheatCommand", "\"" + command + "\"", "unknown command (gold|crystals|level|exp N)");
+        }
+
+        // ---- the rest: logged, answered with a refusal of the type the callback reads
+
+        private bool _notCarriedOut(short methodId, Dictionary<byte, object> pars, out object result)
+        {
+            string name;
+            switch (methodId)
+            {
+                case 0: name = "getDungeonTradeContext"; result = string.Empty; break;
+                case 1: name = "startApvpBattleRequest"; result = false; break;
+                case 4: name = "changeActiveRuneRequest"; result = encode(0u); break;
+                case 5: name = "setScrollOnHotSpellsPanel"; result = null; break;
+                case 6: name = "setDungeonSendedRequestsPlayers"; result = encode(0u); break;
+                case 7: name = "acceptDungeonRequest"; result = false; break;
+                case 8: name = "getPvpTop"; result = empty<PvpTopHeroes>(); break;
+                case 10: name = "rejectFriendRequest"; result = encode(0u); break;
+                case 11: name = "clientCancelsPvPBattleRequest"; result = null; break;
+                case 12: name = "createCollectionItemRequest"; result = empty<CreateCollectionItem>(); break;
+                case 13: name = "getUnitResurrectionTradeContext"; result = string.Empty; break;
+                case 14: name = "setFirstCollectedItems"; result = null; break;
+                case 15: name = "increaseToALeader"; result = -1; break;
+                case 16: name = "getPveLadderRecordsByCharacterIds"; result = emptyList<PveChallengeLadderRecord>(); break;
+                case 17: name = "getClanHeroNames"; result = empty<ClanHeroNames>(); break;
+                case 18: name = "inviteClanAnswer"; result = -1; break;
+                case 19: name = "changeMsgOfTheDay"; result = -1; break;
+                case 21: name = "getApvpOpponent"; result = empty<BattleHeroDescription>(); break;
+                case 22: name = "getCreateClanTradeContext"; result = empty<ClanTradeContext>(); break;
+                case 23: name = "sendGiftToPlayer"; result = null; break;
+                case 24: name = "getSimpleExternalLink"; result = string.Empty; break;
+                case 25: name = "clearOTOState"; result = null; break;
+                case 26: name = "restoreCreatureRequest"; result = empty<ArmyStoreDescription>(); break;
+                case 27: name = "dissolveClan"; result = -1; break;
+                case 29: name = "getBuyClanPointsTradeContext"; result = empty<ClanTradeContext>(); break;
+                case 31: name = "tryStartBattleWithPlayer"; result = null; break;
+                case 32: name = "decreaseToASolder"; result = -1; break;
+                case 33: name = "getResetNodeArmyCooldownTradeContext"; result = string.Empty; break;
+                case 34: name = "givePowerRuneFirstTime"; result = false; break;
+                case 35: name = "activateClanAura"; result = -1; break;
+                case 36: name = "setTutorialFriendData"; result = null; break;
+                case 37: name = "upgradeCreatureRequest"; result = empty<UpgradeCreatureResult>(); break;
+                case 38: name = "acceptAllDungeonRequests"; result = false; break;
+                case 39: name = "sellEquipmentItem"; result = null; break;
+                case 40: name = "upgradeSpellRequest"; result = null; break;
+                case 41: name = "getItemMallTradeContext"; result = string.Empty; break;
+                case 43: name = "getUnlockNodeKeyTradeContext"; result = string.Empty; break;
+                case 44: name = "getClanTop"; result = empty<ClanTop>(); break;
+                case 46: name = "donateItems"; result = -1; break;
+                case 47: name = "inviteClanRequest"; result = -1; break;
+                case 48: name = "patrolCloseRequest"; result = byte.MaxValue; break;
+                case 49: name = "acceptAllFriendRequest"; result = encode(0u); break;
+                case 50: name = "sendSubscriptionCompleted"; result = null; break;
+                case 51: name = "patrolStartRequest"; result = byte.MaxValue; break;
+                case 52: name = "rejectAllFriendRequest"; result = encode(0u); break;
+                case 53: name = "increaseToAOfficer"; result = -1; break;
+                case 54: name = "leavePvPPool"; result = null; break;
+                case 55: name = "getBuyPowerRuneTradeContext"; result = string.Empty; break;
+                case 56: name = "leaveClan"; result = -1; break;
+                case 57: name = "updateSteamDlcPlayerData"; result = null; break;
+                case 58: name = "getRenameClanTradeContext"; result = empty<ClanTradeContext>(); break;
+                case 59: name = "getRePickApvpOpponentTradeContext"; result = empty<RePickApvpOpponentContext>(); break;
+                case 60: name = "getClanInfo"; result = empty<ClanInfo>(); break;
+                case 61: name = "getDungeonRequestLinkId"; result = string.Empty; break;
+                case 62: name = "askCollectionComponentRequest"; result = string.Empty; break;
+                case 63: name = "changeGag"; result = null; break;
+                case 64: name = "tryJoinPvPPool"; result = empty<TryJoinPvPPoolResult>(); break;
+                case 66: name = "getUnitUpgradeTradeContext"; result = string.Empty; break;
+                case 67: name = "useInventoryItem"; result = null; break;
+                case 68: name = "acceptFriendRequest"; result = encode(0u); break;
+                case 69: name = "getShareRewardLinkId"; result = string.Empty; break;
+                case 70: name = "resurrectCreaturesFitCurrentLeadership"; result = -1; break;
+                case 71: name = "kickClanMember"; result = -1; break;
+                default:
+                    result = null;
+                    log("method" + methodId, ObjToLogText.Get(pars), "unknown method id");
+                    return false;
+            }
+            notImplemented(name, pars, result);
+            return true;
+        }
+    }
+}
