@@ -148,7 +148,7 @@ namespace GameServer
             object cid, eids;
             pars.TryGetValue((byte)ParametersCode.CLIENT_ID, out cid);
             pars.TryGetValue((byte)ParametersCode.CLIENT_EIDS, out eids);
-            int clientId = cid is int ? (int)cid : Consts.INVALID_CLIENT_ID;
+            int clientId = cid is int ? (int)cid : Network.Core.Consts.INVALID_CLIENT_ID;
             int[] clientEntity = eids as int[];
             log("NODE_ACKNOWLEDGE client_id={0} eids={1}", clientId, clientEntity != null ? string.Join(",", clientEntity) : "null");
             if (_acknowledged)
@@ -345,8 +345,8 @@ namespace GameServer
         /// <summary>Runs a deferred step of this connection (a walk's arrival) under its lock, unless it closed.</summary>
         public void later(double seconds, Action action)
         {
-            Timer timer = null;
-            timer = new Timer(_ =>
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(_ =>
             {
                 timer.Dispose();
                 lock (sync)

@@ -105,7 +105,7 @@ namespace GameServer
         {
             PlayerState p = player;
             uint dest = _map.toLocalNodeId(requested);
-            uint requestedLocation = PlayerPersistentData.getLocationId(requested);
+            uint requestedLocation = Logic.PlayerPersistentData.getLocationId(requested);
             ClientMoveOnGraphRequestError error = ClientMoveOnGraphRequestError.None;
             uint start;
             double seconds = 0;

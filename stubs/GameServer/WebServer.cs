@@ -75,7 +75,7 @@ namespace GameServer
             {
                 what = ctx.Request.Url.AbsolutePath;
                 status = 500;
-                body = new JObject { { "status_code", -99 }, { "error", e.Message } }.ToString(Newtonsoft.Json.Formatting.None);
+                body = Newtonsoft.Json.JsonConvert.SerializeObject(new JObject { { "status_code", -99 }, { "error", e.Message } });
             }
             Log.line("web", "{0} {1} -> {2} {3}", ctx.Request.HttpMethod, what, status, body);
             try
@@ -111,7 +111,7 @@ namespace GameServer
             {
                 what = path;
                 status = 404;
-                body = new JObject { { "status_code", -1 }, { "error", "no such page" } }.ToString(Newtonsoft.Json.Formatting.None);
+                body = Newtonsoft.Json.JsonConvert.SerializeObject(new JObject { { "status_code", -1 }, { "error", "no such page" } });
                 return;
             }
 
@@ -130,7 +130,7 @@ namespace GameServer
                     answer = new JObject { { "status_code", 0 } };
                     break;
             }
-            body = answer.ToString(Newtonsoft.Json.Formatting.None);
+            body = Newtonsoft.Json.JsonConvert.SerializeObject(answer);
         }
 
         /// <summary>

@@ -32,8 +32,10 @@ namespace TalvaZa
 			[DllImport("DalvetraUnityBridge")]
 			public static extern void GetBirthdayDate(StringBuilder buffer, int bufferSize);
 
+			public delegate void Logger(string message);
+
 			[DllImport("DalvetraUnityBridge")]
-			public static extern void RegisterLogger(Action<string> logger);
+			public static extern void RegisterLogger(Logger logger);
 
 			#endregion
 
@@ -116,11 +118,11 @@ namespace TalvaZa
 		}
 
 
-        private static Action<string> agh;
+        private static DLL.Logger agh;
 
         static Singleton()
         {
-            DLL.RegisterLogger(s => UnityEngine.Debug.LogError(s));
+            DLL.RegisterLogger(agh = s => UnityEngine.Debug.LogError(s));
         }
 		
 
