@@ -67,3 +67,22 @@ public static class GameRun
         return theForm.FindWidget(theName) as T;
     }
 }
+
+public static class GameRunWaits
+{
+    /// <summary>Runs frames (in real time, for web calls) until the condition holds or the seconds run out.</summary>
+    public static bool Until(System.Func<bool> theCondition, float theSeconds)
+    {
+        System.DateTime end = System.DateTime.UtcNow.AddSeconds(theSeconds);
+        while (!theCondition())
+        {
+            if (System.DateTime.UtcNow > end)
+            {
+                return false;
+            }
+            GameRun.Frames(1);
+            System.Threading.Thread.Sleep(10);
+        }
+        return true;
+    }
+}
