@@ -11,6 +11,44 @@ public static class Program
 
     public static int Main(string[] args)
     {
+        System.Diagnostics.Process server = Array.IndexOf(args, "--no-server") < 0 ? StartServer() : null;
+        try
+        {
+            return Play();
+        }
+        finally
+        {
+            if (server != null && !server.HasExited)
+            {
+                server.Kill();
+            }
+        }
+    }
+
+    /// <summary>Starts the game-server stand-in beside the host; its log goes to player-data/server.log.</summary>
+    public static System.Diagnostics.Process StartServer()
+    {
+        string dll = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory,
+            "../../../../stubs/GameServer/bin", new System.IO.DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name,
+            "net10.0/GameServer.dll"));
+        System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + dll + "\" --ignore-stdin")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false
+        };
+        System.Diagnostics.Process server = System.Diagnostics.Process.Start(start);
+        System.IO.StreamWriter log = new System.IO.StreamWriter(System.IO.Path.Combine(Application.persistentDataPath, "server.log")) { AutoFlush = true };
+        server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.WriteLine(e.Data); };
+        server.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.WriteLine(e.Data); };
+        server.BeginOutputReadLine();
+        server.BeginErrorReadLine();
+        Thread.Sleep(1500);
+        return server;
+    }
+
+    private static int Play()
+    {
         Boot();
         Frames(1);
         string line;

@@ -198,6 +198,29 @@ namespace GameServer
                 kick(CloseReason.BAD_CLIENT_ACKNOWLEDGE, 0, "CLIENT_EIDS is not a LocationClient");
                 return;
             }
+            // the client's language, money type and platform first: the hero's description carries the language
+            log("-> getExtraConnectionParameters()");
+            client.getExtraConnectionParameters(_onExtraConnectionParameters);
+        }
+
+        private void _onExtraConnectionParameters(ExtraConnectionParams result, int status)
+        {
+            if (_closed)
+            {
+                return;
+            }
+            if (status != Network.Core.Consts.S_CALLBACK || result == null)
+            {
+                log("<- getExtraConnectionParameters failed with status {0}: language '{1}' of the settings", status, _server.settings.language);
+            }
+            else
+            {
+                log("<- getExtraConnectionParameters => lng={0} money={1} platform={2} device={3}", result.lng, result.moneyType, result.socNetOrPlatform, result.deviceType);
+            }
+            lock (_server.players.sync)
+            {
+                player.language = result != null && !string.IsNullOrEmpty(result.lng) ? result.lng : _server.settings.language;
+            }
             _enter();
         }
 
@@ -241,6 +264,10 @@ namespace GameServer
             RICustomSettings settings = _publish<RICustomSettings>(new CustomSettingsEntity(this));
             RIChatService chat = _publish<RIChatService>(new ChatServiceEntity(this));
 
+            if (_closed)
+            {
+                return;
+            }
             string hash = _server.versionHash;
             log("-> setManagers(neighbours, armies, castles, settings, chat, version hash {0})", hash);
             client.setManagers(neighbours, armies, castles, settings, chat, hash);
@@ -265,6 +292,10 @@ namespace GameServer
 
             log("-> enterToLocation({0}, {1}) scene '{2}'", _rLocation.entityId, map.locationId, map.description.clientName);
             client.enterToLocation(_rLocation, map.locationId);
+            if (_closed)
+            {
+                return;
+            }
 
             _location.restoreMove();
 
@@ -409,7 +440,7 @@ namespace GameServer
                     }
                 }
             }
-            log("disconnected: {0}", why);
+            log("disconnected ({0}): {1}", _peer, why);
             _server.forget(this);
         }
 
@@ -429,7 +460,7 @@ namespace GameServer
             catch (Exception e)
             {
                 log("send of {0} failed: {1}", (OperationCode)code, e.Message);
-                ThreadPool.QueueUserWorkItem(_ => close("send failed"));
+                close("send failed");
             }
         }
 

@@ -14,6 +14,8 @@ namespace GameServer
         public string socNetworkId = string.Empty;
         public string avatar = string.Empty;
         public byte sex;
+        /// <summary>The client's language (ExtraConnectionParams.lng), the hero's defaultLanguage.</summary>
+        public string language = string.Empty;
         public int clientId;
         public ulong heroId;
         /// <summary>Not a player: a hero of the server (the courier who sends the welcome gift).</summary>
@@ -93,6 +95,7 @@ namespace GameServer
                 d.endTime = d.startTime + moveSeconds;
             }
             d.socNetworkId = socNetworkId;
+            d.defaultLanguage = language ?? string.Empty;
             d.friendsCount = (uint)friends.Count;
             d.autoRejectFrienshipRequests = autoRejectFriendshipRequests;
             d.gifts = new List<PlayerGiftInfo>(gifts);

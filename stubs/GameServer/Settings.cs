@@ -22,6 +22,8 @@ namespace GameServer
         public string host { get; private set; }
         public int webPort { get; private set; }
         public int gamePort { get; private set; }
+        /// <summary>The game's language (attribute language): the hero's language when the client gives none.</summary>
+        public string language { get; private set; }
         /// <summary>The hash to send instead of the computed one; null: the computed one.</summary>
         public string versionHashOverride { get; private set; }
 
@@ -62,6 +64,7 @@ namespace GameServer
                 throw new InvalidDataException(file + ": no valid game_port attribute");
             }
             s.gamePort = port;
+            s.language = root.GetAttribute("language");
             string hash = Environment.GetEnvironmentVariable(VERSION_HASH_VARIABLE);
             if (string.IsNullOrEmpty(hash))
             {

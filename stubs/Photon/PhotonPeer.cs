@@ -217,6 +217,10 @@ namespace ExitGames.Client.Photon
             {
                 _tcp.Close();
             }
+            lock (_incoming)
+            {
+                _incoming.Clear();
+            }
             _enqueue(() => _listener.OnStatusChanged(StatusCode.Disconnect), 0);
         }
     }

@@ -45,7 +45,6 @@ namespace Logic
         public PlayerPersistentData(LogicSession session)
         {
             _session = session;
-            description = new HeroDescription();
             itemsForCredits = new ItemForCreditList2();
             activeArmies = new List<NodeArmyDescription>();
             dungeonArmies = new List<NodeArmyDescription>();

@@ -108,7 +108,7 @@ namespace ZENRAVIAClient.UnityClient
 
         public void PeerStatusCallback(StatusCode statusCode)
         {
-            if (statusCode != StatusCode.Connect && !_closing)
+            if (statusCode != StatusCode.Connect && statusCode != StatusCode.Disconnect && !_closing)
             {
                 _log.Error("Connection lost: {0}", statusCode);
                 GameCore.ShowDisconnectDialog(false, "MT_Template", TextManager.Singleton.ParseAndFormat("MT_ConnectionLost"));

@@ -40,6 +40,9 @@ namespace Gui
                 case DrumWidget.TypeName: return new DrumWidget();
                 case ControllerWidget.TypeName: return new ControllerWidget();
                 case MaterialDrawerWidget.TypeName: return new MaterialDrawerWidget();
+                case CheckboxCompositeWidget.TypeName: return new CheckboxCompositeWidget();
+                case TranslocateWidget.TypeName: return new TranslocateWidget();
+                case Customs.SettingsWidget.TypeName: return new Customs.SettingsWidget();
             }
             return null;
         }

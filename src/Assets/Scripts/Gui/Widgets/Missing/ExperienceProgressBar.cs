@@ -1,7 +1,9 @@
 namespace Gui
 {
 	/// <summary>
-	/// The hero's experience bar: a progress bar filled by the part of the next level's experience reached.
+	/// The hero's experience bar: a progress bar filled by the part of the next level's experience reached. The
+	/// texts inside it (its layout's richtext children) show the context parameters %level%, %experience% and
+	/// %next_level_experience%.
 	/// </summary>
 	public class ExperienceProgressBar : ProgressWidget
 	{
@@ -73,6 +75,39 @@ namespace Gui
 			mLevel = theLevel;
 			mNextLevelExperience = theNextLevelExperience;
 			SetValue(theNextLevelExperience > 0 ? (float)theExperience / theNextLevelExperience : 1.0f);
+			ForEachChild(true, w =>
+			{
+				RichTextWidget aText = w as RichTextWidget;
+				if (aText != null)
+				{
+					aText.Context = OnContextParam;
+					aText.InvalidateText();
+				}
+			});
+		}
+
+		/// The experience of the bar as context parameters of the texts inside it.
+		public void OnContextParam(string theName, ref string theValue, ref bool theResult)
+		{
+			if (theResult)
+			{
+				return;
+			}
+			switch (theName)
+			{
+				case "level":
+					theValue = mLevel.ToString();
+					break;
+				case "experience":
+					theValue = mExperience.ToString();
+					break;
+				case "next_level_experience":
+					theValue = mNextLevelExperience.ToString();
+					break;
+				default:
+					return;
+			}
+			theResult = true;
 		}
 	}
 }
