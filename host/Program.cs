@@ -29,7 +29,7 @@ public static class Program
     public static System.Diagnostics.Process StartServer()
     {
         string dll = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory,
-            "../../../../stubs/GameServer/bin", new System.IO.DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name,
+            "../../../../stubs/GameServer/bin", new System.IO.DirectoryInfo(AppContext.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar)).Parent.Name,
             "net10.0/GameServer.dll"));
         System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + dll + "\" --ignore-stdin")
         {

@@ -20,6 +20,8 @@ public class GameCore : MonoBehaviour
 
     /// <summary>The program's settings (Resources config/gamecore).</summary>
     public const string ConfigFile = "config/gamecore";
+    /// <summary>The tutorials' steps (Resources).</summary>
+    public const string TutorialFile = "data/tutorials";
 
     /// <summary>The Facebook application's settings.</summary>
     public class Config
@@ -93,6 +95,7 @@ public class GameCore : MonoBehaviour
         _wwwLoader = new WwwDownloader();
         _networkClient = new NetworkClient();
         _session = new LogicSession(this);
+        TutorialManager.Singleton.Load(TutorialFile);
     }
 
     void Start()
