@@ -28,9 +28,13 @@ public static class Program
     /// <summary>Starts the game-server stand-in beside the host; its log goes to player-data/server.log.</summary>
     public static System.Diagnostics.Process StartServer()
     {
-        string dll = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory,
-            "../../../../stubs/GameServer/bin", new System.IO.DirectoryInfo(AppContext.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar)).Parent.Name,
-            "net10.0/GameServer.dll"));
+        string config = new System.IO.DirectoryInfo(AppContext.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar)).Parent.Name;
+        string dll = null;
+        for (System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(AppContext.BaseDirectory); d != null && dll == null; d = d.Parent)
+        {
+            string candidate = System.IO.Path.Combine(d.FullName, "stubs/GameServer/bin", config, "net10.0/GameServer.dll");
+            dll = System.IO.File.Exists(candidate) ? candidate : null;
+        }
         System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + dll + "\" --ignore-stdin")
         {
             RedirectStandardOutput = true,

@@ -68,7 +68,7 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> _all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        internal bool keepOnLoad;
+        internal bool keepOnLoad, destroying;
         private bool _active = true;
 
         public string tag = "Untagged";
@@ -180,6 +180,7 @@ namespace UnityEngine
         {
             if (destroyed) return;
             Transform t = transform;
+            destroying = true;
             foreach (Transform child in t.Cast<Transform>().ToList()) child.gameObject.OnDestroyNow();
             t.parent = null;
             foreach (Component c in components.Skip(1).ToArray()) c.OnDestroyNow();
@@ -220,7 +221,7 @@ namespace UnityEngine
         }
         internal override void OnDestroyNow()
         {
-            if (destroyed) return;
+            if (destroyed || (this is Transform && gameObject != null && !gameObject.destroying)) return;
             PlayerLoop.Call(this, "OnDestroy", null);
             base.OnDestroyNow();
             if (gameObject != null) gameObject.components.Remove(this);

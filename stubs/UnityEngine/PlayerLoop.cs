@@ -141,7 +141,7 @@ namespace UnityEngine
 
         internal static void LoadLevel(string name)
         {
-            foreach (GameObject go in GameObject.All().Where(g => g.transform.parent == null && !g.keepOnLoad)) go.OnDestroyNow();
+            foreach (GameObject go in GameObject.All().Where(g => g.transform.parent == null && !g.keepOnLoad).ToList()) go.OnDestroyNow();
             Application.loadedLevelName = name;
             if (SceneLoader != null) SceneLoader(name);
         }

@@ -187,6 +187,7 @@ public class GameCore : MonoBehaviour
         isGameStarted = false;
         visitedNodeIds.Clear();
         Manager.Singleton.DeactivateAllForms();
+        Application.LoadLevel("void");
         _networkClient = new NetworkClient();
         _session = new LogicSession(this);
         Start();

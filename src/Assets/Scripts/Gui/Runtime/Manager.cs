@@ -107,7 +107,7 @@ namespace Gui
             return DeactivateForm(FindForm(theAlias));
         }
 
-        /// <summary>Closes an active form; false when it was not active.</summary>
+        /// <summary>Closes an active form and releases its widgets (a form is made anew each time); false when it was not active.</summary>
         public bool DeactivateForm(Form theForm)
         {
             LinkedListNode<FormData> node = FindForm(theForm);
@@ -121,6 +121,7 @@ namespace Gui
             InvalidateLayout();
             theForm.OnDeactivate();
             theForm.OnFinalRemove();
+            theForm.Release();
             if (_focus == null)
             {
                 SetFocus(GetFocusForm());
