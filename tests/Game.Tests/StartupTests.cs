@@ -70,6 +70,26 @@ public class StartupTests
         Assert.Equal(FBSureAccountForm.FormResults.Ok, result);
         Assert.Null(Manager.Singleton.FindForm(FBSureAccountForm.TypeName));
 
+        FBSelectAccountForm.FormResults? selected = null;
+        FBSelectAccountForm select = FBSelectAccountForm.show(f => selected = f.FormResult);
+        GameRun.Frames(2);
+        GameRun.Click(GameRun.Find<ButtonWidget>(select, "btnLocal"));
+        Assert.Null(selected);
+        sure = Manager.Singleton.FindForm(FBSureAccountForm.TypeName) as FBSureAccountForm;
+        GameRun.Click(GameRun.Find<ButtonWidget>(sure, "btnOk"));
+        Assert.Equal(FBSelectAccountForm.FormResults.Local, selected);
+        Assert.Null(Manager.Singleton.FindForm(FBSelectAccountForm.TypeName));
+
+        bool migrated = false;
+        MigrationForm migration = MigrationForm.show(MigrationForm.ControlType.Select);
+        migration.btnLeftCallback = () => migrated = true;
+        migration.SetLeftUserData("Bob", "7");
+        GameRun.Frames(2);
+        GameRun.Click(migration.btnLeft);
+        GameRun.Click(GameRun.Find<ButtonWidget>(Manager.Singleton.FindForm(FBSureAccountForm.TypeName), "btnOk"));
+        Assert.True(migrated);
+        Assert.Null(Manager.Singleton.FindForm(MigrationForm.tMigrationSelect));
+
         FBActivateForm activate = FBActivateForm.show(null);
         GameRun.Frames(2);
         GameRun.Click(GameRun.Find<ButtonWidget>(activate, "btnNo"));
