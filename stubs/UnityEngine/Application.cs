@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float dpi = 96;
         public static bool fullScreen;
         public static bool showCursor = true;
-        public static bool lockCursor;
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
@@ -44,14 +43,7 @@ namespace UnityEngine
         public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
         public static SystemLanguage systemLanguage = SystemLanguage.English;
         public static string loadedLevelName { get; internal set; }
-        public static bool isEditor { get { return false; } }
-        public static bool isWebPlayer { get { return platform == RuntimePlatform.OSXWebPlayer || platform == RuntimePlatform.WindowsWebPlayer; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isLoadingLevel { get { return false; } }
-        public static int targetFrameRate = -1;
-        public static bool runInBackground;
-        public static string absoluteURL = "";
-        public static string unityVersion { get { return "4.6.0"; } }
         public static string dataPath { get { return Resources.Root; } }
         public static string persistentDataPath
         {
@@ -63,7 +55,6 @@ namespace UnityEngine
                 return dir;
             }
         }
-        public static string temporaryCachePath { get { return persistentDataPath; } }
 
         /// <summary>Set once the program asked to quit (and did not cancel it).</summary>
         public static bool quitRequested { get; private set; }
@@ -81,7 +72,6 @@ namespace UnityEngine
         {
             Debug.Log("Application.ExternalCall " + function + "(" + string.Join(", ", args.Select(a => Convert.ToString(a))) + ")");
         }
-        public static void ExternalEval(string script) { Debug.Log("Application.ExternalEval " + script); }
         public static void LoadLevel(string name) { PlayerLoop.LoadLevel(name); }
         public static AsyncOperation LoadLevelAsync(string name)
         {
@@ -126,8 +116,6 @@ namespace UnityEngine
         public static void Reload() { _values = null; }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string def) { string v; return Values.TryGetValue(key, out v) ? v : def; }
         public static int GetInt(string key) { return GetInt(key, 0); }
@@ -149,7 +137,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Console.WriteLine(message); }
         public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
@@ -157,8 +144,5 @@ namespace UnityEngine
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void Break() { }
     }
 }

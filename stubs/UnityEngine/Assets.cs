@@ -87,8 +87,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public static RenderTexture active;
-        public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-        public static void ReleaseTemporary(RenderTexture t) { }
         public RenderTextureFormat format;
         public bool isPowerOfTwo;
         private bool _created;
@@ -138,9 +136,7 @@ namespace UnityEngine
         public Color GetColor(string p) { object v; return _props.TryGetValue(p, out v) && v is Color ? (Color)v : Color.white; }
         public void SetFloat(string p, float f) { _props[p] = f; }
         public float GetFloat(string p) { object v; return _props.TryGetValue(p, out v) && v is float ? (float)v : 0f; }
-        public void SetVector(string p, Vector4 v) { _props[p] = v; }
         public bool HasProperty(string p) { return _props.ContainsKey(p); }
-        public bool SetPass(int pass) { return true; }
     }
 
     public class Mesh : Object
@@ -231,7 +227,6 @@ namespace UnityEngine
                 .Distinct().ToArray();
         }
         public static void UnloadAsset(Object asset) { _loaded.Remove(asset); }
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
     }
 
     public class AssetBundle : Object

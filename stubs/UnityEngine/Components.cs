@@ -27,7 +27,6 @@ namespace UnityEngine
         // The screen's aspect ratio until a value is set (Unity 4: set by the script, kept until ResetAspect).
         private float? _aspect;
         public float aspect { get { return _aspect ?? (float)Screen.width / Screen.height; } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = null; }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
 
@@ -208,7 +207,6 @@ namespace UnityEngine
         public Vector3 origin;
         public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
-        public Vector3 GetPoint(float distance) { return origin + _direction * distance; }
     }
 
     public struct RaycastHit
@@ -257,8 +255,6 @@ namespace UnityEngine
         public void Play() { _startedAt = Time.time; }
         public void Stop() { _startedAt = -1; }
         public void Pause() { _startedAt = -1; }
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour
@@ -273,9 +269,6 @@ namespace UnityEngine
         public bool enabled = true;
         public float minSize, maxSize, minEnergy, maxEnergy, minEmission, maxEmission;
         public int particleCount { get { return 0; } }
-        public void ClearParticles() { }
-        public void Emit() { }
-        public void Emit(int count) { }
     }
 
     public class AnimationClip : Object
@@ -307,8 +300,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] { get { AnimationState s; return _states.TryGetValue(name, out s) ? s : null; } }
         public System.Collections.IEnumerator GetEnumerator() { return _states.Values.ToList().GetEnumerator(); }
-        public void AddClip(AnimationClip c, string name) { _states[name] = new AnimationState { name = name, clip = c, wrapMode = wrapMode }; }
-        public int GetClipCount() { return _states.Count; }
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
         public bool Play(string name, PlayMode mode)
@@ -318,8 +309,6 @@ namespace UnityEngine
             _startedAt = Time.time;
             return true;
         }
-        public void CrossFade(string name) { Play(name); }
-        public void CrossFade(string name, float fadeLength) { Play(name); }
         public void Stop() { _playing = null; }
         public void Stop(string name) { if (_playing == name) _playing = null; }
         public bool IsPlaying(string name)

@@ -68,7 +68,6 @@ namespace UnityEngine
         }
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
     }
 
     public static class Cursor

@@ -9,14 +9,11 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float realtimeSinceStartup { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static int frameCount { get; private set; }
         public static float timeScale = 1f;
         internal static void Advance(float dt)
         {
             deltaTime = dt * timeScale;
             time += deltaTime;
-            frameCount++;
         }
     }
 

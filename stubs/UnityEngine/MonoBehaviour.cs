@@ -33,7 +33,6 @@ namespace UnityEngine
         }
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string method) { invokes.RemoveAll(i => i.Key == method); }
-        public bool IsInvoking(string method) { return invokes.Exists(i => i.Key == method); }
 
         public static void print(object message) { Debug.Log(message); }
 

@@ -153,7 +153,6 @@ namespace UnityEngine
             return _all.FirstOrDefault(g => g && g.activeInHierarchy && g.name == name);
         }
         public static Object[] FindSceneObjectsOfType(Type type) { return FindObjectsOfType(type); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return All().Where(g => g.tag == tag).ToArray(); }
 
         internal GameObject Clone(Transform parent)
         {

@@ -75,7 +75,5 @@ namespace UnityEngine
         }
         public void LookAt(Vector3 target) { rotation = Quaternion.LookRotation(target - position); }
         public void LookAt(Transform target) { LookAt(target.position); }
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
-        public bool IsChildOf(Transform t) { return this == t || (_parent != null && _parent.IsChildOf(t)); }
     }
 }

@@ -112,7 +112,6 @@ namespace UnityEngine
                 return _texture;
             }
         }
-        public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
         public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
         public void Dispose() { }
