@@ -62,7 +62,7 @@ public static class Program
             if (w.Length == 0 || w[0].StartsWith("#")) continue;
             try
             {
-                if (!Run(w, line.Trim())) return 0;
+                if (!Run(w, line.Trim()) || Application.quitRequested) return 0;
             }
             catch (Exception e)
             {

@@ -106,6 +106,7 @@ public class StartupTests
         InfoMessageForm ask = Manager.Singleton.FindForm(InfoMessageForm.TypeName) as InfoMessageForm;
         Assert.NotNull(ask);
         GameRun.Frames(2);
+        Assert.Contains("Do you really want to leave the game?", GameRun.Texts());
         GameRun.Click(GameRun.Find<ButtonExWidget>(ask, "yesButton"));
         Assert.True(Application.quitRequested);
         GameCore.isGameStarted = false;
