@@ -73,11 +73,10 @@ public class NetworkGameTests : IDisposable
     {
         Login();
         Assert.True(OnTheMap());
-        Form box;
-        while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 3))
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
         {
-            box = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
-            GameRun.Click(box.FindWidget("closeButton"));
+            Assert.True(Shown(message));
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         }
         MapNodeWiget forest = Location.instance.getNodeGameObject(2).widget;
         GameRun.Click(forest.FindWidget("node_name"));
