@@ -67,6 +67,19 @@ public class GuiFormsTests
         GameRun.Click(GameRun.Find<ButtonWidget>(form, "cancel_button"));
         Assert.Equal(1, list1.GetItemCount());
 
+        ComboBoxWidget combo = GameRun.Find<ComboBoxWidget>(form, "combo");
+        GameRun.Click(combo);
+        GameRun.Click(combo.FindWidget<ListWidget>().GetItem(1));
+        Assert.Equal("two", GameRun.Find<RichTextWidget>(form, "text").Text);
+
+        ScrollBarWidget scroll = GameRun.Find<ScrollBarWidget>(form, "scroll1");
+        Input.SetMouse(scroll.WorldRect.X + 8, scroll.WorldRect.Y + 100);
+        GameRun.Frames(1);
+        Input.Scroll(-1f);
+        GameRun.Frames(2);
+        Assert.True(scroll.ScrollPos > 0);
+        Assert.Equal(scroll.ScrollPos.ToString(), GameRun.Find<RichTextWidget>(form, "text2").Text);
+
         GameRun.Click(GameRun.Find<ButtonWidget>(form, "close_button"));
         Assert.Null(Manager.Singleton.FindForm(TestScrollForm.TypeName));
     }
