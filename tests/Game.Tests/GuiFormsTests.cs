@@ -103,4 +103,19 @@ public class GuiFormsTests
         GameRun.Click(GameRun.Find<ButtonWidget>(form, "close_button"));
         Assert.Null(Manager.Singleton.FindForm(TestWidgetForm.TypeName));
     }
+
+    [Fact]
+    public void TypedTextShowsInTheEditAndEnterAppliesIt()
+    {
+        Form form = Manager.Singleton.ActivateForm(TestForm.TypeName);
+        GameRun.Frames(2);
+        GameRun.Click(GameRun.Find<EditWidget>(form, "edit"));
+        Input.Type("hello");
+        GameRun.Frames(2);
+        Assert.Contains("hello", GameRun.Texts());
+        GameRun.Press(KeyCode.Return);
+        Assert.Equal("hello", GameRun.Find<RichTextWidget>(form, "text").Text);
+        GameRun.Click(GameRun.Find<ButtonWidget>(form, "close_button"));
+        Assert.Null(Manager.Singleton.FindForm(TestForm.TypeName));
+    }
 }

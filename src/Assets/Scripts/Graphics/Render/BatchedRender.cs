@@ -281,7 +281,10 @@ namespace Graphics
                             Rect aScreenRect = ToScreen(aMatrix, aRect.Rect);
                             if (!Overlaps(aScreen, aScreenRect)) continue;
                             GUI.color = aRect.color;
-                            GUI.DrawTexture(aScreenRect, aRect.IsFill ? GetFillTexture(aRect.color) : aRect.Texture);
+                            if (aRect.Text != null)
+                                GUI.Label(aScreenRect, aRect.Text);
+                            else
+                                GUI.DrawTexture(aScreenRect, aRect.IsFill ? GetFillTexture(aRect.color) : aRect.Texture);
                             if ((theOptions & RenderOptions.GEOMETRY_BORDER) != 0)
                                 DrawFrame(aScreenRect, Color.green);
                         }

@@ -17,6 +17,8 @@ namespace Graphics
         public Geom2d.Rect TexRect;
         public ImageRectType Type;
         public Color color;
+        /// <summary>A text laid out in Rect instead of an image (FormattedText.PushToSequence).</summary>
+        public string Text;
         /// <summary>Normalized texture coordinates of the corner pt00 of Rect.</summary>
         public Vector2 uv00;
         /// <summary>Normalized texture coordinates of the corner pt11 of Rect.</summary>
@@ -32,6 +34,7 @@ namespace Graphics
             color = Color.white;
             uv00 = Vector2.zero;
             uv11 = Vector2.zero;
+            Text = null;
         }
 
         public ImageRect(Texture theTexture) : this(theTexture, null)
@@ -72,7 +75,7 @@ namespace Graphics
         }
 
         public bool IsEmpty { get { return Rect.IsEmpty; } }
-        public bool IsFill { get { return null == Texture; } }
+        public bool IsFill { get { return null == Texture && null == Text; } }
 
         /// <summary>Computes the normalized texture coordinates of the corners from TexRect and the texture size.</summary>
         public void NormalizeTexCoords()
@@ -139,7 +142,8 @@ namespace Graphics
         public static bool operator ==(ImageRect a, ImageRect b)
         {
             return a.Texture == b.Texture && a.TextureAChannel == b.TextureAChannel && a.Rect == b.Rect
-                && a.TexRect == b.TexRect && a.Type == b.Type && a.color == b.color && a.uv00 == b.uv00 && a.uv11 == b.uv11;
+                && a.TexRect == b.TexRect && a.Type == b.Type && a.color == b.color && a.uv00 == b.uv00 && a.uv11 == b.uv11
+                && a.Text == b.Text;
         }
 
         public static bool operator !=(ImageRect a, ImageRect b)

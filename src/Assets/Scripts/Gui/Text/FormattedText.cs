@@ -215,8 +215,8 @@ namespace Gui
 			return result;
 		}
 
-		/// Pushes what the text draws as images into the sequence: its inline images placed in the rectangle
-		/// (the text's own rectangle, as GetTextSize gives), and its area when DrawTextArea is set.
+		/// Pushes what the text draws into the sequence: its runs of text and its inline images placed in the
+		/// rectangle (the text's own rectangle, as GetTextSize gives), and its area when DrawTextArea is set.
 		public void PushToSequence(List<ImageRect> theSequence, Rect theRect)
 		{
 			if (DrawTextArea)
@@ -228,6 +228,10 @@ namespace Gui
 				if (run.IsImage && run.Image.IsValid)
 				{
 					Sequencer.PushImage(theSequence, run.Rect, run.Image, run.Image.GetFrameRect(0));
+				}
+				else if (!run.IsImage && !string.IsNullOrEmpty(run.Text))
+				{
+					theSequence.Add(new ImageRect { Rect = run.Rect, Text = run.Text, color = run.Color });
 				}
 			}
 		}
