@@ -28,7 +28,7 @@ namespace Common
         public AttributeBindings(Type theType)
         {
             _type = theType;
-            _members = GetTypeBindings(theType);
+            _members = BoundMembers.Get(sTypeBindings, theType, NamesOf);
         }
 
         //-----------------------------------------------------------------------
@@ -53,7 +53,7 @@ namespace Common
             bool result = true;
             foreach (MemberInfo member in members)
             {
-                Type memberType = GetMemberType(member);
+                Type memberType = BoundMembers.TypeOf(member);
                 object value;
                 string error;
                 if (!TryParse(memberType, theValue, out value, out error))
@@ -62,7 +62,7 @@ namespace Common
                     result = false;
                     continue;
                 }
-                if (!SetMemberValue(member, theOwner, value))
+                if (!BoundMembers.SetValue(member, theOwner, value))
                 {
                     _Log.Error("{0}: attribute '{1}' is bound to the property {2}, which has no setter", _type.Name, theName, member.Name);
                     result = false;
@@ -99,88 +99,10 @@ namespace Common
         }
 
         //-----------------------------------------------------------------------
-        private static Dictionary<string, List<MemberInfo>> GetTypeBindings(Type theType)
-        {
-            lock (sTypeBindings)
-            {
-                Dictionary<string, List<MemberInfo>> members;
-                if (!sTypeBindings.TryGetValue(theType, out members))
-                {
-                    members = CollectMembers(theType);
-                    sTypeBindings.Add(theType, members);
-                }
-                return members;
-            }
-        }
-
-        //-----------------------------------------------------------------------
-        private static Dictionary<string, List<MemberInfo>> CollectMembers(Type theType)
-        {
-            var members = new Dictionary<string, List<MemberInfo>>();
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type type = theType; type != null && type != typeof(object); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(flags))
-                {
-                    AddMember(members, field);
-                }
-                foreach (PropertyInfo property in type.GetProperties(flags))
-                {
-                    if (property.GetIndexParameters().Length == 0)
-                    {
-                        AddMember(members, property);
-                    }
-                }
-            }
-            return members;
-        }
-
-        //-----------------------------------------------------------------------
-        private static void AddMember(Dictionary<string, List<MemberInfo>> theMembers, MemberInfo theMember)
+        private static IEnumerable<string> NamesOf(MemberInfo theMember)
         {
             var attribute = (BindAttributeAttribute)Attribute.GetCustomAttribute(theMember, typeof(BindAttributeAttribute), false);
-            if (attribute == null || string.IsNullOrEmpty(attribute.Name))
-            {
-                return;
-            }
-            List<MemberInfo> list;
-            if (!theMembers.TryGetValue(attribute.Name, out list))
-            {
-                list = new List<MemberInfo>(1);
-                theMembers.Add(attribute.Name, list);
-            }
-            // An overridden property marked again in the subclass is set once, through the most derived declaration.
-            if (theMember is PropertyInfo && list.Exists(m => m is PropertyInfo && m.Name == theMember.Name))
-            {
-                return;
-            }
-            list.Add(theMember);
-        }
-
-        //-----------------------------------------------------------------------
-        private static Type GetMemberType(MemberInfo theMember)
-        {
-            FieldInfo field = theMember as FieldInfo;
-            return field != null ? field.FieldType : ((PropertyInfo)theMember).PropertyType;
-        }
-
-        //-----------------------------------------------------------------------
-        private static bool SetMemberValue(MemberInfo theMember, object theOwner, object theValue)
-        {
-            FieldInfo field = theMember as FieldInfo;
-            if (field != null)
-            {
-                field.SetValue(theOwner, theValue);
-                return true;
-            }
-            PropertyInfo property = (PropertyInfo)theMember;
-            MethodInfo setter = property.GetSetMethod(true);
-            if (setter == null)
-            {
-                return false;
-            }
-            setter.Invoke(theOwner, new object[] { theValue });
-            return true;
+            return attribute == null ? new string[0] : new[] { attribute.Name };
         }
 
         //-----------------------------------------------------------------------

@@ -27,7 +27,7 @@ namespace Gui
         public WidgetBindings(Type theType)
         {
             _type = theType;
-            _members = GetTypeBindings(theType);
+            _members = Common.BoundMembers.Get(sTypeBindings, theType, NamesOf);
         }
 
         //-----------------------------------------------------------------------
@@ -49,13 +49,13 @@ namespace Gui
             }
             foreach (MemberInfo member in members)
             {
-                Type memberType = GetMemberType(member);
+                Type memberType = Common.BoundMembers.TypeOf(member);
                 if (theWidget != null && !memberType.IsInstanceOfType(theWidget))
                 {
                     _Log.Error("{0}: widget '{1}' is a {2}, it can't be bound to {3} {4}", _type.Name, theName, theWidget.GetType().Name, memberType.Name, member.Name);
                     continue;
                 }
-                if (!SetMemberValue(member, theOwner, theWidget))
+                if (!Common.BoundMembers.SetValue(member, theOwner, theWidget))
                 {
                     _Log.Error("{0}: widget '{1}' is bound to the property {2}, which has no setter", _type.Name, theName, member.Name);
                 }
@@ -70,107 +70,24 @@ namespace Gui
             {
                 foreach (MemberInfo member in members)
                 {
-                    SetMemberValue(member, theOwner, null);
+                    Common.BoundMembers.SetValue(member, theOwner, null);
                 }
             }
         }
 
         //-----------------------------------------------------------------------
-        private static Dictionary<string, List<MemberInfo>> GetTypeBindings(Type theType)
-        {
-            lock (sTypeBindings)
-            {
-                Dictionary<string, List<MemberInfo>> members;
-                if (!sTypeBindings.TryGetValue(theType, out members))
-                {
-                    members = CollectMembers(theType);
-                    sTypeBindings.Add(theType, members);
-                }
-                return members;
-            }
-        }
-
-        //-----------------------------------------------------------------------
-        private static Dictionary<string, List<MemberInfo>> CollectMembers(Type theType)
-        {
-            var members = new Dictionary<string, List<MemberInfo>>();
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type type = theType; type != null && type != typeof(object); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(flags))
-                {
-                    AddMember(members, field);
-                }
-                foreach (PropertyInfo property in type.GetProperties(flags))
-                {
-                    if (property.GetIndexParameters().Length == 0)
-                    {
-                        AddMember(members, property);
-                    }
-                }
-            }
-            return members;
-        }
-
-        //-----------------------------------------------------------------------
-        private static void AddMember(Dictionary<string, List<MemberInfo>> theMembers, MemberInfo theMember)
+        private static IEnumerable<string> NamesOf(MemberInfo theMember)
         {
             var attribute = (BindWidgetAttribute)Attribute.GetCustomAttribute(theMember, typeof(BindWidgetAttribute), false);
             if (attribute == null)
             {
-                return;
+                yield break;
             }
-            AddMember(theMembers, attribute.Name, theMember);
+            yield return attribute.Name;
             foreach (string name in attribute.AlternativeNames)
             {
-                AddMember(theMembers, name, theMember);
+                yield return name;
             }
-        }
-
-        //-----------------------------------------------------------------------
-        private static void AddMember(Dictionary<string, List<MemberInfo>> theMembers, string theName, MemberInfo theMember)
-        {
-            if (string.IsNullOrEmpty(theName))
-            {
-                return;
-            }
-            List<MemberInfo> list;
-            if (!theMembers.TryGetValue(theName, out list))
-            {
-                list = new List<MemberInfo>(1);
-                theMembers.Add(theName, list);
-            }
-            // An overridden property marked again in the subclass is set once, through the most derived declaration.
-            if (list.Exists(m => m == theMember || (theMember is PropertyInfo && m is PropertyInfo && m.Name == theMember.Name)))
-            {
-                return;
-            }
-            list.Add(theMember);
-        }
-
-        //-----------------------------------------------------------------------
-        private static Type GetMemberType(MemberInfo theMember)
-        {
-            FieldInfo field = theMember as FieldInfo;
-            return field != null ? field.FieldType : ((PropertyInfo)theMember).PropertyType;
-        }
-
-        //-----------------------------------------------------------------------
-        private static bool SetMemberValue(MemberInfo theMember, Widget theOwner, Widget theValue)
-        {
-            FieldInfo field = theMember as FieldInfo;
-            if (field != null)
-            {
-                field.SetValue(theOwner, theValue);
-                return true;
-            }
-            MethodInfo setter = ((PropertyInfo)theMember).GetSetMethod(true);
-            if (setter == null)
-            {
-                return false;
-            }
-            setter.Invoke(theOwner, new object[] { theValue });
-            return true;
         }
     }
 }
