@@ -22,7 +22,7 @@ using Wire = ExitGames.Client.Photon.Protocol;
 
 namespace GameServer
 {
-    public sealed class GameConnection : ITransport
+    public sealed partial class GameConnection : ITransport
     {
         /// <summary>The node id of the server (the host node of the entities it gives the client).</summary>
         public const int SERVER_NODE_ID = 1;
@@ -299,6 +299,15 @@ namespace GameServer
 
             _location.restoreMove();
 
+            _enterArmy();
+            _enterShop();
+            _enterOffer();
+            _enterBattle();
+            _enterPvp();
+            _enterSocial();
+            _enterClan();
+            _enterQuest();
+
             bool first;
             lock (_server.players.sync)
             {
@@ -310,6 +319,16 @@ namespace GameServer
                 _welcome();
             }
         }
+
+        // What each part of the game sends when the client enters its location (GameConnection.<Part>.cs).
+        partial void _enterArmy();
+        partial void _enterShop();
+        partial void _enterOffer();
+        partial void _enterBattle();
+        partial void _enterPvp();
+        partial void _enterSocial();
+        partial void _enterClan();
+        partial void _enterQuest();
 
         /// <summary>The welcome message box (a text id of the texts file) and the welcome mail (a gift of the courier).</summary>
         private void _welcome()

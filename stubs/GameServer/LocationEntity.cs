@@ -12,7 +12,7 @@ using ZENRAVIAClient.UnityClient;
 
 namespace GameServer
 {
-    public sealed class LocationEntity : ServerEntity
+    public sealed partial class LocationEntity : ServerEntity
     {
         private readonly LocationMap _map;
 
@@ -42,9 +42,42 @@ namespace GameServer
             get { return connection.client; }
         }
 
+        // The calls of each part of the game, carried out in LocationEntity.<Part>.cs; done: the part answered it.
+        partial void _callArmy(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callShop(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callOffer(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callBattle(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callPvp(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callSocial(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callClan(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callQuest(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+
+        // The messages (sendMessage) of each part of the game; done: the part took it.
+        partial void _messageArmy(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageShop(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageOffer(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageBattle(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messagePvp(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageSocial(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageClan(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageQuest(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+
         protected override bool _call(Node caller, short methodId, Dictionary<byte, object> pars, out object result)
         {
             result = null;
+            bool done = false;
+            _callArmy(methodId, pars, ref result, ref done);
+            _callShop(methodId, pars, ref result, ref done);
+            _callOffer(methodId, pars, ref result, ref done);
+            _callBattle(methodId, pars, ref result, ref done);
+            _callPvp(methodId, pars, ref result, ref done);
+            _callSocial(methodId, pars, ref result, ref done);
+            _callClan(methodId, pars, ref result, ref done);
+            _callQuest(methodId, pars, ref result, ref done);
+            if (done)
+            {
+                return true;
+            }
             switch (methodId)
             {
                 case 2:
@@ -214,11 +247,27 @@ namespace GameServer
         {
             MESSAGES message = (MESSAGES)messageId;
             string args = string.Format("{0}, {1}, \"{2}\", {3}", message, objectTo == ObjectId.invalidId.value ? "none" : objectTo.ToString(), strData, data);
+            bool done = false;
+            _messageArmy(message, objectTo, strData, data, ref done);
+            _messageShop(message, objectTo, strData, data, ref done);
+            _messageOffer(message, objectTo, strData, data, ref done);
+            _messageBattle(message, objectTo, strData, data, ref done);
+            _messagePvp(message, objectTo, strData, data, ref done);
+            _messageSocial(message, objectTo, strData, data, ref done);
+            _messageClan(message, objectTo, strData, data, ref done);
+            _messageQuest(message, objectTo, strData, data, ref done);
+            if (done)
+            {
+                return;
+            }
             switch (message)
             {
                 case MESSAGES.MB_RESULT_YES:
                 case MESSAGES.MB_RESULT_NO:
                     log("sendMessage", args, "answer to message box " + data + (data == GameConnection.WELCOME_MESSAGE_BOX_ID ? " (the welcome)" : string.Empty));
+                    return;
+                case MESSAGES.MALL_INTERACTION:
+                    _buy(strData);
                     return;
                 case MESSAGES.NODE_INTERACTION:
                     if (data == (int)RAILocation.InteractionMode.StartBattle)

@@ -7,7 +7,7 @@ using SharedTypes;
 
 namespace GameServer
 {
-    public sealed class PlayerState
+    public sealed partial class PlayerState
     {
         public string name;
         /// <summary>The social network id the web calls give (form field uid, or the checksnid snid).</summary>
@@ -106,8 +106,48 @@ namespace GameServer
                 d.activeArmyDescription.stacks.Add(new StackDescription(s.creature_id, s.count));
             }
             d.installTime = (int)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
+            _describeArmy(d, world);
+            _describeShop(d, world);
+            _describeOffer(d, world);
+            _describeBattle(d, world);
+            _describePvp(d, world);
+            _describeSocial(d, world);
+            _describeClan(d, world);
+            _describeQuest(d, world);
             return d;
         }
+
+        /// <summary>A new hero's state in each part of the game (PlayerState.<Part>.cs), from the game data.</summary>
+        public void seed(World world)
+        {
+            _seedArmy(world);
+            _seedShop(world);
+            _seedOffer(world);
+            _seedBattle(world);
+            _seedPvp(world);
+            _seedSocial(world);
+            _seedClan(world);
+            _seedQuest(world);
+        }
+
+        partial void _seedArmy(World world);
+        partial void _seedShop(World world);
+        partial void _seedOffer(World world);
+        partial void _seedBattle(World world);
+        partial void _seedPvp(World world);
+        partial void _seedSocial(World world);
+        partial void _seedClan(World world);
+        partial void _seedQuest(World world);
+
+        // What each part of the game keeps of the hero in his description (PlayerState.<Part>.cs).
+        partial void _describeArmy(HeroDescription d, World world);
+        partial void _describeShop(HeroDescription d, World world);
+        partial void _describeOffer(HeroDescription d, World world);
+        partial void _describeBattle(HeroDescription d, World world);
+        partial void _describePvp(HeroDescription d, World world);
+        partial void _describeSocial(HeroDescription d, World world);
+        partial void _describeClan(HeroDescription d, World world);
+        partial void _describeQuest(HeroDescription d, World world);
 
         public SimpleHeroDescription toSimpleHeroDescription(World world)
         {
@@ -174,6 +214,7 @@ namespace GameServer
             p.locationId = _world.startLocation.locationId;
             p.nodeId = _world.startLocation.firstNodeId;
             p.army = _world.startArmy(_world.leadershipOfLevel(p.level));
+            p.seed(_world);
             _all.Add(p);
             return p;
         }

@@ -51,7 +51,7 @@ namespace GameServer
     /// The data of the world: the locations (data/locations_index.xml) with their maps (data/locations/*.xml),
     /// the hero parameters (data/player_params.xml), the creatures (data/army_units.xml) and the items (data/items.xml).
     /// </summary>
-    public sealed class World
+    public sealed partial class World
     {
         /// <summary>Money of a new hero (the data files don't give it).</summary>
         public const long START_GOLD = 1000;
@@ -164,8 +164,26 @@ namespace GameServer
                     }
                 }
             }
+            w._loadArmy();
+            w._loadShop();
+            w._loadOffer();
+            w._loadBattle();
+            w._loadPvp();
+            w._loadSocial();
+            w._loadClan();
+            w._loadQuest();
             return w;
         }
+
+        // The data that each part of the game reads (World.<Part>.cs).
+        partial void _loadArmy();
+        partial void _loadShop();
+        partial void _loadOffer();
+        partial void _loadBattle();
+        partial void _loadPvp();
+        partial void _loadSocial();
+        partial void _loadClan();
+        partial void _loadQuest();
 
         /// <summary>A new hero's army: the first creature types of the data, each stack taking an equal share of the leadership.</summary>
         public List<StackDescription> startArmy(uint leadership)

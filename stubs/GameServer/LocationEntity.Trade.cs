@@ -1,0 +1,128 @@
+// Stand-in for the game's servers: the purchases of the game's own currencies. A trade context (the answer to a
+// RAILocation.get*TradeContext call) names what the purchase buys, its price and its currency; the client then sends
+// MESSAGES.MALL_INTERACTION "itemId:count:lotId:price:featureKey[:context]" (LogicSession.sendBuyItemInItemMall), and
+// the server checks the context, the price the client saw and the hero's money, takes the price, carries out what was
+// bought and answers onPurchaseResult (then the hero's new description).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Protocol;
+using SharedTypes;
+
+namespace GameServer
+{
+    /// <summary>What a trade context buys: an item of the mall (or a feature), its price a unit and what paying does.</summary>
+    public sealed class TradeOffer
+    {
+        public uint itemId;
+        public string lotId = string.Empty;
+        public MoneyType currency = MoneyType.Money;
+        /// <summary>The price of one unit.</summary>
+        public long price;
+        /// <summary>What the purchase is, for the log.</summary>
+        public string what = string.Empty;
+        /// <summary>Carries out the purchase of count units, under the players' lock, once the price is taken.</summary>
+        public Action<uint> apply;
+        /// <summary>Tells the client what changed beside the hero's description (after a paid purchase, outside the lock).</summary>
+        public Action notify;
+    }
+
+    public sealed partial class PlayerState
+    {
+        /// <summary>The trade contexts given to the player and not used yet, by context id.</summary>
+        public readonly Dictionary<string, TradeOffer> trades = new Dictionary<string, TradeOffer>();
+        public int tradeNumber;
+
+        public long moneyOf(MoneyType currency)
+        {
+            return currency == MoneyType.Crystal ? crystals : gold;
+        }
+
+        public void pay(MoneyType currency, long amount)
+        {
+            if (currency == MoneyType.Crystal)
+            {
+                crystals -= amount;
+            }
+            else
+            {
+                gold -= amount;
+            }
+        }
+    }
+
+    public sealed partial class LocationEntity
+    {
+        /// <summary>Gives a trade context for the offer: the string that the client sends back with the purchase.</summary>
+        public string openTrade(TradeOffer offer)
+        {
+            lock (players.sync)
+            {
+                string context = "trade-" + player.clientId + "-" + (++player.tradeNumber);
+                player.trades[context] = offer;
+                return context;
+            }
+        }
+
+        /// <summary>MALL_INTERACTION: "itemId:count:lotId:price:featureKey[:context]", the price being what the client showed.</summary>
+        private void _buy(string strData)
+        {
+            string[] f = (strData ?? string.Empty).Split(new char[] { ':' }, 6);
+            uint itemId = 0, count = 0;
+            ulong shownPrice = 0;
+            string context = f.Length > 5 ? f[5] : string.Empty;
+            TradeSessionResult result = TradeSessionResult.RES_OK;
+            string why = string.Empty;
+            TradeOffer offer = null;
+            if (f.Length < 5 || !uint.TryParse(f[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out itemId)
+                || !uint.TryParse(f[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out count) || count == 0
+                || !ulong.TryParse(f[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out shownPrice))
+            {
+                result = TradeSessionResult.RES_UNSPECIFIED_ERROR;
+                why = "malformed";
+            }
+            lock (players.sync)
+            {
+                if (result == TradeSessionResult.RES_OK && !player.trades.TryGetValue(context, out offer))
+                {
+                    result = TradeSessionResult.RES_TRADE_SESSION_NOT_EXIST;
+                    why = "no trade context \"" + context + "\"";
+                }
+                else if (result == TradeSessionResult.RES_OK)
+                {
+                    player.trades.Remove(context);
+                    long total = offer.price * count;
+                    if (offer.itemId != itemId || (ulong)total != shownPrice)
+                    {
+                        result = TradeSessionResult.RES_INVALID_PRICELIST;
+                        why = "the context sells item " + offer.itemId + " at " + total + ", the client showed item " + itemId + " at " + shownPrice;
+                    }
+                    else if (player.moneyOf(offer.currency) < total)
+                    {
+                        result = offer.currency == MoneyType.Crystal ? TradeSessionResult.RES_INSUFFICIENT_CRYSTALS : TradeSessionResult.RES_INSUFFICIENT_FUNDS;
+                        why = offer.what + " costs " + total + " " + offer.currency + ", the hero has " + player.moneyOf(offer.currency);
+                    }
+                    else
+                    {
+                        player.pay(offer.currency, total);
+                        if (offer.apply != null)
+                        {
+                            offer.apply(count);
+                        }
+                        why = offer.what + " x" + count + " for " + total + " " + offer.currency;
+                    }
+                }
+            }
+            log("sendMessage", "MALL_INTERACTION, \"" + strData + "\"", "=> " + result + ": " + why);
+            TradeSessionResultData answer = new TradeSessionResultData();
+            answer.tradeSessionResult = (int)result;
+            answer.lotId = offer != null ? offer.lotId : string.Empty;
+            client.onPurchaseResult(answer);
+            if (result == TradeSessionResult.RES_OK && offer.notify != null)
+            {
+                offer.notify();
+            }
+            connection.sendHeroDescription();
+        }
+    }
+}
