@@ -274,6 +274,9 @@ namespace GameServer
 
             sendHeroDescription();
 
+            log("-> onSetItemsForCredits({0} lots)", world.mall.items.Count);
+            client.onSetItemsForCredits(world.mall, new List<CustomLotteryBox>(), new LocalizeCustomLotteryBox());
+
             int now = unixTime();
             log("-> serverTimeSync({0})", now);
             client.serverTimeSync(now);

@@ -19,6 +19,8 @@ namespace GameServer
         public MoneyType currency = MoneyType.Money;
         /// <summary>The price of one unit.</summary>
         public long price;
+        /// <summary>The feature that the purchase buys (an upgrade's level...), as the client sends it; int.MinValue: none.</summary>
+        public int featureKey = int.MinValue;
         /// <summary>What the purchase is, for the log.</summary>
         public string what = string.Empty;
         /// <summary>Carries out the purchase of count units, under the players' lock, once the price is taken.</summary>
@@ -53,6 +55,48 @@ namespace GameServer
 
     public sealed partial class LocationEntity
     {
+        /// <summary>
+        /// The mall's offer of an item (its lot in the price list that the client got, with the discount of the hero's
+        /// level), and of one of its features when featureKey is not int.MinValue; null when the mall doesn't sell it.
+        /// Paying puts the items in the hero's bag unless the caller sets another apply.
+        /// </summary>
+        public TradeOffer mallOffer(uint itemId, int featureKey)
+        {
+            PlayerState p = player;
+            lock (players.sync)
+            {
+                ItemForCredits2 lot = world.mall.getLotDataByItemId(itemId, p.level, 0);
+                if (lot == null || !lot.isAvalibleForBuy(p.level))
+                {
+                    return null;
+                }
+                FeatureTablePriceItem feature = featureKey != int.MinValue ? lot.getFeaturePriceItem(featureKey) : null;
+                if (featureKey != int.MinValue && feature == null)
+                {
+                    return null;
+                }
+                TradeOffer offer = new TradeOffer();
+                offer.itemId = itemId;
+                offer.lotId = lot.lotId;
+                offer.currency = lot.credits ? MoneyType.Crystal : MoneyType.Money;
+                offer.price = feature != null ? feature.actualPrice : lot.actualPrice;
+                offer.featureKey = featureKey;
+                offer.what = "item " + itemId + (feature != null ? " feature " + featureKey : string.Empty);
+                offer.apply = count => p.giveItem(itemId, count);
+                return offer;
+            }
+        }
+
+        /// <summary>getItemMallTradeContext(itemId, tradeType, count): a context for the mall's lot of the item ("" if none).</summary>
+        private string _mallTradeContext(uint itemId, int tradeType, int count)
+        {
+            TradeOffer offer = count > 0 ? mallOffer(itemId, int.MinValue) : null;
+            string context = offer != null ? openTrade(offer) : string.Empty;
+            log("getItemMallTradeContext", itemId + ", " + tradeType + ", " + count, offer != null
+                ? "=> \"" + context + "\" (" + offer.price + " " + offer.currency + " each)" : "=> \"\": the mall doesn't sell it");
+            return context;
+        }
+
         /// <summary>Gives a trade context for the offer: the string that the client sends back with the purchase.</summary>
         public string openTrade(TradeOffer offer)
         {
@@ -70,13 +114,15 @@ namespace GameServer
             string[] f = (strData ?? string.Empty).Split(new char[] { ':' }, 6);
             uint itemId = 0, count = 0;
             ulong shownPrice = 0;
+            int featureKey = int.MinValue;
             string context = f.Length > 5 ? f[5] : string.Empty;
             TradeSessionResult result = TradeSessionResult.RES_OK;
             string why = string.Empty;
             TradeOffer offer = null;
             if (f.Length < 5 || !uint.TryParse(f[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out itemId)
                 || !uint.TryParse(f[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out count) || count == 0
-                || !ulong.TryParse(f[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out shownPrice))
+                || !ulong.TryParse(f[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out shownPrice)
+                || !int.TryParse(f[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out featureKey))
             {
                 result = TradeSessionResult.RES_UNSPECIFIED_ERROR;
                 why = "malformed";
@@ -92,10 +138,11 @@ namespace GameServer
                 {
                     player.trades.Remove(context);
                     long total = offer.price * count;
-                    if (offer.itemId != itemId || (ulong)total != shownPrice)
+                    if (offer.itemId != itemId || offer.featureKey != featureKey || (ulong)total != shownPrice)
                     {
                         result = TradeSessionResult.RES_INVALID_PRICELIST;
-                        why = "the context sells item " + offer.itemId + " at " + total + ", the client showed item " + itemId + " at " + shownPrice;
+                        why = "the context sells item " + offer.itemId + " (feature " + offer.featureKey + ") at " + total
+                            + ", the client showed item " + itemId + " (feature " + featureKey + ") at " + shownPrice;
                     }
                     else if (player.moneyOf(offer.currency) < total)
                     {

@@ -103,6 +103,9 @@ namespace GameServer
                 case 30:
                     _cheat(text(pars, 1));
                     return true;
+                case 41:
+                    result = _mallTradeContext(u32(pars, 1), i32(pars, 2), i32(pars, 3));
+                    return true;
                 case 42:
                 {
                     List<ulong> friends;
@@ -339,10 +342,11 @@ namespace GameServer
                 if (gift != null)
                 {
                     player.gifts.Remove(gift);
+                    player.giveItem(gift.itemId, 1);
                 }
             }
             log("acceptGiftFromPlayer", fromPlayer + ", " + time, gift != null
-                ? "=> gift of item " + gift.itemId + " taken (the stand-in keeps no inventory)"
+                ? "=> gift of item " + gift.itemId + " put in the bag"
                 : "=> no such gift");
             if (gift != null)
             {
@@ -440,7 +444,6 @@ namespace GameServer
                 case 38: name = "acceptAllDungeonRequests"; result = false; break;
                 case 39: name = "sellEquipmentItem"; result = null; break;
                 case 40: name = "upgradeSpellRequest"; result = null; break;
-                case 41: name = "getItemMallTradeContext"; result = string.Empty; break;
                 case 43: name = "getUnlockNodeKeyTradeContext"; result = string.Empty; break;
                 case 44: name = "getClanTop"; result = empty<ClanTop>(); break;
                 case 46: name = "donateItems"; result = -1; break;

@@ -106,6 +106,7 @@ namespace GameServer
                 d.activeArmyDescription.stacks.Add(new StackDescription(s.creature_id, s.count));
             }
             d.installTime = (int)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
+            d.inventory = _inventoryCopy();
             _describeArmy(d, world);
             _describeShop(d, world);
             _describeOffer(d, world);

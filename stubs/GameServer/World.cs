@@ -164,6 +164,7 @@ namespace GameServer
                     }
                 }
             }
+            w._loadMall(mallFile);
             w._loadArmy();
             w._loadShop();
             w._loadOffer();

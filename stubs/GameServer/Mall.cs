@@ -1,0 +1,111 @@
+// Stand-in for the game's servers: the item mall's price list (mall.xml beside the program: one lot an item, its
+// price, its currency, the prices of its features), sent to the client at login (onSetItemsForCredits), and the
+// hero's bag that purchases, gifts and loot fill.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Xml;
+using SharedTypes;
+
+namespace GameServer
+{
+    public sealed partial class World
+    {
+        /// <summary>The item mall's lots (mall.xml).</summary>
+        public readonly ItemForCreditList2 mall = new ItemForCreditList2();
+
+        /// <summary>Reads mall.xml: &lt;lot item= price= credits= [min_level= max_level=]&gt;&lt;feature key= price=/&gt;&lt;/lot&gt;.</summary>
+        private void _loadMall(string path)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(path);
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("lot"))
+            {
+                ItemForCredits2 lot = new ItemForCredits2();
+                lot.itemId = _uint(e, "item");
+                lot.lotId = "lot_" + lot.itemId;
+                lot.price = (int)_uint(e, "price");
+                lot.actualPrice = lot.price;
+                lot.credits = e.GetAttribute("credits") == "true";
+                lot.MinBuyLevel = (int)_uint(e, "min_level");
+                lot.MaxBuyLevel = (int)_uint(e, "max_level");
+                lot.icon = string.Empty;
+                lot.tag1 = string.Empty;
+                lot.st1 = lot.st2 = lot.st3 = string.Empty;
+                lot.featurePrices = new List<FeatureTablePriceItem>();
+                foreach (XmlElement f in e.SelectNodes("feature"))
+                {
+                    FeatureTablePriceItem feature = new FeatureTablePriceItem();
+                    feature.key = (int)_uint(f, "key");
+                    feature.price = (int)_uint(f, "price");
+                    feature.actualPrice = feature.price;
+                    lot.featurePrices.Add(feature);
+                }
+                mall.items.Add(lot);
+            }
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("money_minishop"))
+            {
+                mall.gameMoneyMiniShopList.Add(_uint(e, "item"));
+            }
+        }
+
+        private static uint _uint(XmlElement e, string name)
+        {
+            string v = e.GetAttribute(name);
+            return string.IsNullOrEmpty(v) ? 0u : uint.Parse(v, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>mall.xml, beside the program.</summary>
+        public static string mallFile
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "mall.xml"); }
+        }
+    }
+
+    public sealed partial class PlayerState
+    {
+        /// <summary>The hero's bag: items by id with their counts; worn items are marked.</summary>
+        public readonly InventoryDescription inventory = new InventoryDescription();
+
+        /// <summary>Puts count items of this id in the bag (on the stack of that item that is not worn).</summary>
+        public void giveItem(uint itemId, ulong count)
+        {
+            InventoryItemDescription stack = inventory.items.Find(i => i.itemId == itemId && !i.wearing);
+            if (stack != null)
+            {
+                stack.count += count;
+            }
+            else
+            {
+                inventory.items.Add(new InventoryItemDescription(itemId, count));
+            }
+        }
+
+        /// <summary>Takes count items of this id from the bag; false (and nothing taken) if the hero has fewer.</summary>
+        public bool takeItem(uint itemId, ulong count)
+        {
+            InventoryItemDescription stack = inventory.items.Find(i => i.itemId == itemId && !i.wearing);
+            if (stack == null || stack.count < count)
+            {
+                return false;
+            }
+            stack.count -= count;
+            if (stack.count == 0)
+            {
+                inventory.items.Remove(stack);
+            }
+            return true;
+        }
+
+        private InventoryDescription _inventoryCopy()
+        {
+            InventoryDescription copy = new InventoryDescription();
+            foreach (InventoryItemDescription i in inventory.items)
+            {
+                copy.items.Add(new InventoryItemDescription(i.itemId, i.count) { wearing = i.wearing });
+            }
+            return copy;
+        }
+    }
+}
