@@ -310,6 +310,7 @@ namespace GameServer
             _enterSocial();
             _enterClan();
             _enterQuest();
+            _enterTutorial();
 
             bool first;
             lock (_server.players.sync)
@@ -332,6 +333,7 @@ namespace GameServer
         partial void _enterSocial();
         partial void _enterClan();
         partial void _enterQuest();
+        partial void _enterTutorial();
 
         /// <summary>The welcome message box (a text id of the texts file) and the welcome mail (a gift of the courier).</summary>
         private void _welcome()

@@ -51,6 +51,7 @@ namespace GameServer
         partial void _callSocial(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
         partial void _callClan(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
         partial void _callQuest(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
+        partial void _callTutorial(short methodId, Dictionary<byte, object> pars, ref object result, ref bool done);
 
         // The messages (sendMessage) of each part of the game; done: the part took it.
         partial void _messageArmy(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
@@ -61,6 +62,7 @@ namespace GameServer
         partial void _messageSocial(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
         partial void _messageClan(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
         partial void _messageQuest(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
+        partial void _messageTutorial(MESSAGES message, ulong objectTo, string strData, int data, ref bool done);
 
         protected override bool _call(Node caller, short methodId, Dictionary<byte, object> pars, out object result)
         {
@@ -74,6 +76,7 @@ namespace GameServer
             _callSocial(methodId, pars, ref result, ref done);
             _callClan(methodId, pars, ref result, ref done);
             _callQuest(methodId, pars, ref result, ref done);
+            _callTutorial(methodId, pars, ref result, ref done);
             if (done)
             {
                 return true;
@@ -259,6 +262,7 @@ namespace GameServer
             _messageSocial(message, objectTo, strData, data, ref done);
             _messageClan(message, objectTo, strData, data, ref done);
             _messageQuest(message, objectTo, strData, data, ref done);
+            _messageTutorial(message, objectTo, strData, data, ref done);
             if (done)
             {
                 return;

@@ -115,6 +115,7 @@ namespace GameServer
             _describeSocial(d, world);
             _describeClan(d, world);
             _describeQuest(d, world);
+            _describeTutorial(d, world);
             return d;
         }
 
@@ -129,6 +130,7 @@ namespace GameServer
             _seedSocial(world);
             _seedClan(world);
             _seedQuest(world);
+            _seedTutorial(world);
         }
 
         partial void _seedArmy(World world);
@@ -139,6 +141,7 @@ namespace GameServer
         partial void _seedSocial(World world);
         partial void _seedClan(World world);
         partial void _seedQuest(World world);
+        partial void _seedTutorial(World world);
 
         // What each part of the game keeps of the hero in his description (PlayerState.<Part>.cs).
         partial void _describeArmy(HeroDescription d, World world);
@@ -149,6 +152,7 @@ namespace GameServer
         partial void _describeSocial(HeroDescription d, World world);
         partial void _describeClan(HeroDescription d, World world);
         partial void _describeQuest(HeroDescription d, World world);
+        partial void _describeTutorial(HeroDescription d, World world);
 
         public SimpleHeroDescription toSimpleHeroDescription(World world)
         {

@@ -173,6 +173,7 @@ namespace GameServer
             w._loadSocial();
             w._loadClan();
             w._loadQuest();
+            w._loadTutorial();
             return w;
         }
 
@@ -185,6 +186,7 @@ namespace GameServer
         partial void _loadSocial();
         partial void _loadClan();
         partial void _loadQuest();
+        partial void _loadTutorial();
 
         /// <summary>A new hero's army: the first creature types of the data, each stack taking an equal share of the leadership.</summary>
         public List<StackDescription> startArmy(uint leadership)
