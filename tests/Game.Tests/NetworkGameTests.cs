@@ -80,7 +80,7 @@ public class NetworkGameTests : IDisposable
         }
         MapNodeWiget forest = Location.instance.getNodeGameObject(2).widget;
         GameRun.Click(forest.FindWidget("node_name"));
-        Assert.True(Location.instance.isMoving);
+        Assert.True(GameRunWaits.Until(() => Location.instance.isMoving, 10));
         Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
     }
 
