@@ -174,7 +174,7 @@ namespace GameServer
                     {
                         error = ClientMoveOnGraphRequestError.PathNotFound;
                     }
-                    else if (node != null && node.activityInfo != null && node.activityInfo.minLevel > p.level)
+                    else if (p.nodeLockFlags(node, _map.toGlobalNodeId(dest)) != 0)
                     {
                         error = ClientMoveOnGraphRequestError.NodeLocked;
                     }
@@ -216,6 +216,7 @@ namespace GameServer
                 }
                 connection.log("-> setPlayerNodeId({0}, false): arrived", dest);
                 client.setPlayerNodeId(dest, false);
+                _onArrivedQuest(dest);
             });
         }
 
@@ -373,6 +374,7 @@ namespace GameServer
                 }
                 string key = words[i].TrimStart('/').ToLowerInvariant();
                 bool done = true;
+                LevelUpData levelUp = null;
                 lock (players.sync)
                 {
                     switch (key)
@@ -389,7 +391,7 @@ namespace GameServer
                             player.level = (uint)Math.Max(1, Math.Min(value, Math.Max(1, world.maxLevel)));
                             break;
                         case "exp":
-                            player.exp = (uint)Math.Min(value, uint.MaxValue);
+                            levelUp = player.setExp((uint)Math.Min(value, uint.MaxValue), world);
                             break;
                         default:
                             done = false;
@@ -400,6 +402,7 @@ namespace GameServer
                 {
                     log("test_ExecuteCheatCommand", "\"" + command + "\"", "=> " + key + " set");
                     connection.sendHeroDescription();
+                    sendLevelUp(levelUp);
                     return;
                 }
             }

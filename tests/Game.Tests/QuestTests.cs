@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Gui;
+using Logic;
+using UnityEngine;
+using Xunit;
+
+// Quests and the actors who give them, text events, level-ups with their awards, valor medals and locked nodes, from
+// the program's start through the game-server stand-in (started as the host starts it).
+public class QuestTests : IDisposable
+{
+    private readonly Process _server;
+
+    public QuestTests()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        _server = Program.StartServer();
+    }
+
+    public void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        _server.Kill();
+        _server.WaitForExit();
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
+    }
+
+    private static LogicSession Session
+    {
+        get { return GameCore.getSession(); }
+    }
+
+    /// <summary>Logs in to the map and closes the server's welcome and gift messages.</summary>
+    private static void Enter()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Any(t => t.Contains("Welcome to the realm!")), 60));
+        Press("closeButton");
+        Assert.True(Shown("You received a gift from Royal Courier"));
+        Press("closeButton");
+    }
+
+    private static bool Shown(string theText)
+    {
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
+    }
+
+    /// <summary>Clicks a widget of the topmost form.</summary>
+    private static void Press(string theWidget)
+    {
+        Widget widget = Manager.Singleton.GetFocusForm().FindWidget(theWidget);
+        Assert.True(widget != null, "no " + theWidget + " on " + Manager.Singleton.GetFocusForm().GetTypeName());
+        GameRun.Click(widget);
+    }
+
+    private static string ServerLog()
+    {
+        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            return new StreamReader(f).ReadToEnd();
+        }
+    }
+
+    private static bool Logged(string theText)
+    {
+        return GameRunWaits.Until(() => ServerLog().Contains(theText), 10);
+    }
+
+    private static void TalkToTheElder()
+    {
+        ActorsPanelWidget panel = Location.instance.form.actorsPanel;
+        Assert.True(GameRunWaits.Until(() => panel.findSlotByActorId(1) != null, 10));
+        GameRun.Frames(30);
+        GameRun.Click(panel.findSlotByActorId(1).actorWidget.actorButton);
+    }
+
+    /// <summary>Walks to a neighbour node; the frames run faster than the server's clock, so its arrival is awaited too.</summary>
+    private static void WalkTo(uint theNode)
+    {
+        string arrived = "setPlayerNodeId(" + theNode + ", false): arrived";
+        Func<int> arrivals = () => ServerLog().Split('\n').Count(l => l.Contains(arrived));
+        int before = arrivals();
+        GameRun.Click(Location.instance.getNodeGameObject(theNode).widget.FindWidget("node_name"));
+        Assert.True(GameRunWaits.Until(() => arrivals() > before && Location.instance.currentNode.uid == theNode && !Location.instance.isMoving, 20));
+    }
+
+    private static void Cheat(string theCommand)
+    {
+        Session.test_ExecuteCheatCommand(theCommand);
+    }
+
+    [Fact]
+    public void ATextEventShowsItsActorAndTimeUntilItEnds()
+    {
+        string events = Path.Combine(Application.persistentDataPath, "events.xml");
+        File.WriteAllText(events, "<events><event id=\"7\" type=\"Tournament\" button=\"Ok\" seconds=\"25\" show_time=\"true\" /></events>");
+        _server.Kill();
+        _server.WaitForExit();
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", events);
+        Process server = Program.StartServer();
+        try
+        {
+            Enter();
+            Func<TextEventActorWidget> actor = () => Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true);
+            Assert.True(GameRunWaits.Until(() => actor() != null && GameRun.Texts().Any(t => t.EndsWith(" s") && t.Contains(" min ")), 10));
+            GameRun.Frames(30);
+            GameRun.Click(actor().FindWidget("actorButton"));
+            Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
+            Assert.True(Shown("OK"));
+            Press("actionBtn");
+            Assert.Null(Manager.Singleton.FindForm(TextEventForm.TypeName));
+            Assert.True(GameRunWaits.Until(() => actor() == null, 40));
+        }
+        finally
+        {
+            server.Kill();
+            server.WaitForExit();
+        }
+    }
+}
