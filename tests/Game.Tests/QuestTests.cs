@@ -94,6 +94,54 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
+    public void TheElderOffersHisQuestsAndTakingOneAddsIt()
+    {
+        Enter();
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer2");
+        Assert.True(Logged("quest 1 turned down"));
+        Assert.Null(Session.playerData.getActiveQuestDesc(1));
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer1");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(1) != null, 10));
+        TalkToTheElder();
+        Assert.True(Shown("Nobody has come back from the Forest"));
+    }
+
+    [Fact]
+    public void TheJournalFollowsAQuestFromItsCountersToTheHistory()
+    {
+        Enter();
+        foreach (string offer in new[] { "Wolves roam", "Nobody has come back" })
+        {
+            TalkToTheElder();
+            Assert.True(Shown(offer));
+            Press("answer1");
+        }
+        GameRun.Click(Location.instance.form.FindWidget("questJournalBtn"));
+        Assert.True(Shown("Beat the wolves: 0 / 1"));
+        ListViewWidget list = QuestJournalForm.Form.FindWidget("questList") as ListViewWidget;
+        GameRun.Click(list.GetItemsList().Last.Value);
+        Assert.True(Shown("Walk to the Forest: 0 / 1"));
+        Press("globalCloseBtn");
+
+        WalkTo(2);
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(2).isComplete, 10));
+        Assert.False(Session.playerData.getActiveQuestDesc(1).isComplete);
+        WalkTo(1);
+        TalkToTheElder();
+        Assert.True(Shown("Well done! Here is your reward."));
+        Press("answer1");
+        Assert.True(Shown("Quest \"Scout the Forest\" completed."));
+        Assert.True(Shown("Gold: 1 050"));
+        GameRun.Click(Location.instance.form.FindWidget("questJournalBtn"));
+        GameRun.Click((QuestJournalForm.Form.FindWidget("questList") as ListViewWidget).GetItemsList().Last.Value);
+        Assert.True(Shown("Finished."));
+    }
+
+    [Fact]
     public void ATextEventShowsItsActorAndTimeUntilItEnds()
     {
         string events = Path.Combine(Application.persistentDataPath, "events.xml");

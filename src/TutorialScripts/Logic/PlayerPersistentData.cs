@@ -403,6 +403,7 @@ namespace Logic
                     _actorStates[state.actorUid] = state;
                 }
             }
+            _session.updateActorStates();
             _session.updateSubNodesStates();
         }
 
