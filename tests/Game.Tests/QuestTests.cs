@@ -135,6 +135,11 @@ public class QuestTests : IDisposable
         Assert.True(Shown("Well done! Here is your reward."));
         Press("answer1");
         Assert.True(Shown("Quest \"Scout the Forest\" completed."));
+        foreach (string reward in new[] { "You reached level 2!", "A new level!" })
+        {
+            Assert.True(Shown(reward));
+            Press("globalCloseBtn");
+        }
         Assert.True(Shown("Gold: 1 050"));
         GameRun.Click(Location.instance.form.FindWidget("questJournalBtn"));
         GameRun.Click((QuestJournalForm.Form.FindWidget("questList") as ListViewWidget).GetItemsList().Last.Value);
@@ -168,5 +173,44 @@ public class QuestTests : IDisposable
             server.Kill();
             server.WaitForExit();
         }
+    }
+
+    [Fact]
+    public void ExperienceCrossingLevelsShowsTheLevelUpAndTheAwardsThatTheDataLists()
+    {
+        Enter();
+        Cheat("exp 99");
+        Assert.True(Logged("\"exp 99\") => exp set"));
+        GameRun.Frames(20);
+        Assert.Null(Manager.Singleton.FindForm(LevelUpForm.TypeName));
+        Cheat("exp 300");
+        Assert.True(Shown("You reached level 3!"));
+        Assert.Contains("Leadership +20", GameRun.Texts());
+        Press("globalCloseBtn");
+        Assert.True(Shown("A new level!"));
+        Press("globalCloseBtn");
+        Assert.True(Shown("Level 3"));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
+    }
+
+    [Fact]
+    public void VictoriesOnANodeEarnItsValorMedalAndItsRewardOnce()
+    {
+        Enter();
+        Cheat("win 4 0");
+        Cheat("win 4 0");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getValorNodeVictoriesInfo(1, 4).count == 2, 10));
+        Assert.Null(Manager.Singleton.FindForm("ValorMedalFormSmall"));
+        Cheat("win 4 0");
+        Assert.True(Shown("You receive 100 gold and the creatures you choose."));
+        Assert.Contains("Ruins", GameRun.Texts());
+        Press("closeBtn");
+        Assert.True(Logged("=> 100 gold and creature 1003 x2"));
+        Assert.True(Shown("Gold: 1 100"));
+        Cheat("win 4 0");
+        Assert.True(Logged("battle won on node 4 against army 0"));
+        GameRun.Frames(20);
+        Assert.True(Session.playerData.isValorNode(1, 4));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
     }
 }
