@@ -213,4 +213,34 @@ public class QuestTests : IDisposable
         Assert.True(Session.playerData.isValorNode(1, 4));
         Assert.Single(ServerLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
     }
+
+    [Fact]
+    public void ALockedNodeShowsItsKeysPriceAndItsKeyOpensTheWay()
+    {
+        Enter();
+        Widget river = Location.instance.getNodeGameObject(3).widget.FindWidget("node_name");
+        Assert.NotNull(Location.instance.getNodeDisabledState(3));
+        Cheat("gold 100");
+        Assert.True(Shown("Gold: 100"));
+        GameRun.Click(river);
+        Assert.True(Shown("River is closed. Bring 3 friends into the game,"));
+        Assert.Contains("Buy the key: 500", GameRun.Texts());
+        Press("buyBtn");
+        Assert.True(Shown("not enough gold"));
+        Press("noButton");
+        Press("globalCloseBtn");
+        Session.serverLocation.tryToMoveToVertex(3);
+        Assert.True(Logged("moveOnGraphError(NodeLocked)"));
+        Assert.NotNull(Location.instance.getNodeDisabledState(3));
+
+        Cheat("gold 1000");
+        Assert.True(Shown("Gold: 1 000"));
+        GameRun.Click(river);
+        Assert.True(Shown("Buy the key: 500"));
+        Press("buyBtn");
+        Assert.True(GameRunWaits.Until(() => Location.instance.getNodeDisabledState(3) == null, 10));
+        Assert.True(Shown("Gold: 500"));
+        Assert.Null(Manager.Singleton.FindForm(InfoMessageForm.TypeName));
+        WalkTo(3);
+    }
 }

@@ -375,6 +375,7 @@ namespace Logic
                 _activeNodes.UnionWith(nodesActive);
             }
             _session.updateNodesActivity();
+            _session.updateGuiState();
         }
 
         public bool isNodeActive(uint globalNodeId)

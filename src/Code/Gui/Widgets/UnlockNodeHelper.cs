@@ -65,6 +65,7 @@ namespace Gui
             GameCore.getSession().addTask(task);
             task.itemDesc = itemDesc;
             task.shopItem = shopItem;
+            task.globalNodeId = globalNodeId;
             task.stateChanged += delegate(TradeTask.State newState)
             {
                 switch (newState)
