@@ -222,6 +222,10 @@ namespace GameServer
             addLevelUpEvents(up, events);
             popEvents(events);
             sendActorStates();
+            if (up != null)
+            {
+                sendNodesActivity();
+            }
             connection.sendHeroDescription();
         }
 

@@ -194,9 +194,14 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void VictoriesOnANodeEarnItsValorMedalAndItsRewardOnce()
+    public void WonBattlesMoveTheQuestsCountersAndEarnTheNodesValorMedalOnce()
     {
         Enter();
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer1");
+        Cheat("win 2 1");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(1) != null && Session.playerData.getActiveQuestDesc(1).isComplete, 10));
         Cheat("win 4 0");
         Cheat("win 4 0");
         Assert.True(GameRunWaits.Until(() => Session.playerData.getValorNodeVictoriesInfo(1, 4).count == 2, 10));
@@ -204,7 +209,7 @@ public class QuestTests : IDisposable
         Cheat("win 4 0");
         Assert.True(Shown("You receive 100 gold and the creatures you choose."));
         Assert.Contains("Ruins", GameRun.Texts());
-        Press("closeBtn");
+        Press("BR_share");
         Assert.True(Logged("=> 100 gold and creature 1003 x2"));
         Assert.True(Shown("Gold: 1 100"));
         Cheat("win 4 0");
