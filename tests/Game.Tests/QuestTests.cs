@@ -1,0 +1,251 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Gui;
+using Logic;
+using UnityEngine;
+using Xunit;
+
+// Quests and the actors who give them, text events, level-ups with their awards, valor medals and locked nodes, from
+// the program's start through the game-server stand-in (started as the host starts it).
+public class QuestTests : IDisposable
+{
+    private readonly Process _server;
+
+    public QuestTests()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        _server = Program.StartServer();
+    }
+
+    public void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        _server.Kill();
+        _server.WaitForExit();
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
+    }
+
+    private static LogicSession Session
+    {
+        get { return GameCore.getSession(); }
+    }
+
+    /// <summary>Logs in to the map and closes the server's welcome and gift messages.</summary>
+    private static void Enter()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Any(t => t.Contains("Welcome to the realm!")), 60));
+        Press("closeButton");
+        Assert.True(Shown("You received a gift from Royal Courier"));
+        Press("closeButton");
+    }
+
+    private static bool Shown(string theText)
+    {
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
+    }
+
+    /// <summary>Clicks a widget of the topmost form.</summary>
+    private static void Press(string theWidget)
+    {
+        Widget widget = Manager.Singleton.GetFocusForm().FindWidget(theWidget);
+        Assert.True(widget != null, "no " + theWidget + " on " + Manager.Singleton.GetFocusForm().GetTypeName());
+        GameRun.Click(widget);
+    }
+
+    private static string ServerLog()
+    {
+        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            return new StreamReader(f).ReadToEnd();
+        }
+    }
+
+    private static bool Logged(string theText)
+    {
+        return GameRunWaits.Until(() => ServerLog().Contains(theText), 10);
+    }
+
+    private static void TalkToTheElder()
+    {
+        ActorsPanelWidget panel = Location.instance.form.actorsPanel;
+        Assert.True(GameRunWaits.Until(() => panel.findSlotByActorId(1) != null, 10));
+        GameRun.Frames(30);
+        GameRun.Click(panel.findSlotByActorId(1).actorWidget.actorButton);
+    }
+
+    /// <summary>Walks to a neighbour node; the frames run faster than the server's clock, so its arrival is awaited too.</summary>
+    private static void WalkTo(uint theNode)
+    {
+        string arrived = "setPlayerNodeId(" + theNode + ", false): arrived";
+        Func<int> arrivals = () => ServerLog().Split('\n').Count(l => l.Contains(arrived));
+        int before = arrivals();
+        GameRun.Click(Location.instance.getNodeGameObject(theNode).widget.FindWidget("node_name"));
+        Assert.True(GameRunWaits.Until(() => arrivals() > before && Location.instance.currentNode.uid == theNode && !Location.instance.isMoving, 20));
+    }
+
+    private static void Cheat(string theCommand)
+    {
+        Session.test_ExecuteCheatCommand(theCommand);
+    }
+
+    [Fact]
+    public void TheElderOffersHisQuestsAndTakingOneAddsIt()
+    {
+        Enter();
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer2");
+        Assert.True(Logged("quest 1 turned down"));
+        Assert.Null(Session.playerData.getActiveQuestDesc(1));
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer1");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(1) != null, 10));
+        TalkToTheElder();
+        Assert.True(Shown("Nobody has come back from the Forest"));
+    }
+
+    [Fact]
+    public void TheJournalFollowsAQuestFromItsCountersToTheHistory()
+    {
+        Enter();
+        foreach (string offer in new[] { "Wolves roam", "Nobody has come back" })
+        {
+            TalkToTheElder();
+            Assert.True(Shown(offer));
+            Press("answer1");
+        }
+        GameRun.Click(Location.instance.form.FindWidget("questJournalBtn"));
+        Assert.True(Shown("Beat the wolves: 0 / 1"));
+        ListViewWidget list = QuestJournalForm.Form.FindWidget("questList") as ListViewWidget;
+        GameRun.Click(list.GetItemsList().Last.Value);
+        Assert.True(Shown("Walk to the Forest: 0 / 1"));
+        Press("globalCloseBtn");
+
+        WalkTo(2);
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(2).isComplete, 10));
+        Assert.False(Session.playerData.getActiveQuestDesc(1).isComplete);
+        WalkTo(1);
+        TalkToTheElder();
+        Assert.True(Shown("Well done! Here is your reward."));
+        Press("answer1");
+        Assert.True(Shown("Quest \"Scout the Forest\" completed."));
+        foreach (string reward in new[] { "You reached level 2!", "A new level!" })
+        {
+            Assert.True(Shown(reward));
+            Press("globalCloseBtn");
+        }
+        Assert.True(Shown("Gold: 1 050"));
+        GameRun.Click(Location.instance.form.FindWidget("questJournalBtn"));
+        GameRun.Click((QuestJournalForm.Form.FindWidget("questList") as ListViewWidget).GetItemsList().Last.Value);
+        Assert.True(Shown("Finished."));
+    }
+
+    [Fact]
+    public void ATextEventShowsItsActorAndTimeUntilItEnds()
+    {
+        string events = Path.Combine(Application.persistentDataPath, "events.xml");
+        File.WriteAllText(events, "<events><event id=\"7\" type=\"Tournament\" button=\"Ok\" seconds=\"25\" show_time=\"true\" /></events>");
+        _server.Kill();
+        _server.WaitForExit();
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", events);
+        Process server = Program.StartServer();
+        try
+        {
+            Enter();
+            Func<TextEventActorWidget> actor = () => Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true);
+            Assert.True(GameRunWaits.Until(() => actor() != null && GameRun.Texts().Any(t => t.EndsWith(" s") && t.Contains(" min ")), 10));
+            GameRun.Frames(30);
+            GameRun.Click(actor().FindWidget("actorButton"));
+            Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
+            Assert.True(Shown("OK"));
+            Press("actionBtn");
+            Assert.Null(Manager.Singleton.FindForm(TextEventForm.TypeName));
+            Assert.True(GameRunWaits.Until(() => actor() == null, 40));
+        }
+        finally
+        {
+            server.Kill();
+            server.WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void ExperienceCrossingLevelsShowsTheLevelUpAndTheAwardsThatTheDataLists()
+    {
+        Enter();
+        Cheat("exp 99");
+        Assert.True(Logged("\"exp 99\") => exp set"));
+        GameRun.Frames(20);
+        Assert.Null(Manager.Singleton.FindForm(LevelUpForm.TypeName));
+        Cheat("exp 300");
+        Assert.True(Shown("You reached level 3!"));
+        Assert.Contains("Leadership +20", GameRun.Texts());
+        Press("globalCloseBtn");
+        Assert.True(Shown("A new level!"));
+        Press("globalCloseBtn");
+        Assert.True(Shown("Level 3"));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
+    }
+
+    [Fact]
+    public void WonBattlesMoveTheQuestsCountersAndEarnTheNodesValorMedalOnce()
+    {
+        Enter();
+        TalkToTheElder();
+        Assert.True(Shown("Wolves roam the Forest"));
+        Press("answer1");
+        Cheat("win 2 1");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(1) != null && Session.playerData.getActiveQuestDesc(1).isComplete, 10));
+        Cheat("win 4 0");
+        Cheat("win 4 0");
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getValorNodeVictoriesInfo(1, 4).count == 2, 10));
+        Assert.Null(Manager.Singleton.FindForm("ValorMedalFormSmall"));
+        Cheat("win 4 0");
+        Assert.True(Shown("You receive 100 gold and the creatures you choose."));
+        Assert.Contains("Ruins", GameRun.Texts());
+        Press("BR_share");
+        Assert.True(Logged("=> 100 gold and creature 1003 x2"));
+        Assert.True(Shown("Gold: 1 100"));
+        Cheat("win 4 0");
+        Assert.True(Logged("battle won on node 4 against army 0"));
+        GameRun.Frames(20);
+        Assert.True(Session.playerData.isValorNode(1, 4));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
+    }
+
+    [Fact]
+    public void ALockedNodeShowsItsKeysPriceAndItsKeyOpensTheWay()
+    {
+        Enter();
+        Widget river = Location.instance.getNodeGameObject(3).widget.FindWidget("node_name");
+        Assert.NotNull(Location.instance.getNodeDisabledState(3));
+        Cheat("gold 100");
+        Assert.True(Shown("Gold: 100"));
+        GameRun.Click(river);
+        Assert.True(Shown("River is closed. Bring 3 friends into the game,"));
+        Assert.Contains("Buy the key: 500", GameRun.Texts());
+        Press("buyBtn");
+        Assert.True(Shown("not enough gold"));
+        Press("noButton");
+        Press("globalCloseBtn");
+        Session.serverLocation.tryToMoveToVertex(3);
+        Assert.True(Logged("moveOnGraphError(NodeLocked)"));
+        Assert.NotNull(Location.instance.getNodeDisabledState(3));
+
+        Cheat("gold 1000");
+        Assert.True(Shown("Gold: 1 000"));
+        GameRun.Click(river);
+        Assert.True(Shown("Buy the key: 500"));
+        Press("buyBtn");
+        Assert.True(GameRunWaits.Until(() => Location.instance.getNodeDisabledState(3) == null, 10));
+        Assert.True(Shown("Gold: 500"));
+        Assert.Null(Manager.Singleton.FindForm(InfoMessageForm.TypeName));
+        WalkTo(3);
+    }
+}
