@@ -165,13 +165,17 @@ public static class Program
                 foreach (DrawCall d in PlayerLoop.LastFrame) Console.WriteLine(d);
                 Console.WriteLine("---");
                 break;
+            case "form":
+                Console.WriteLine(Gui.Manager.Singleton.ActivateForm(w[1]) != null ? "host: form " + w[1] + " opened" : "host: no form " + w[1]);
+                Frames(2);
+                break;
             case "quit":
                 Application.Quit();
                 if (Application.quitRequested) return false;
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, form ALIAS, quit");
                 break;
         }
         return true;

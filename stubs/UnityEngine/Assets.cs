@@ -216,8 +216,16 @@ namespace UnityEngine
             o.name = Path.GetFileName(path);
             if (o is TextAsset) ((TextAsset)o).bytes = File.ReadAllBytes(file);
             if (o is Texture2D) ((Texture2D)o).LoadImage(File.ReadAllBytes(file));
+            if (o is AudioClip && Path.GetExtension(file).ToLowerInvariant() == ".wav") ((AudioClip)o).length = WavSeconds(File.ReadAllBytes(file));
             _loaded.Add(o);
             return o;
+        }
+
+        /// <summary>A PCM wave's play time: its data size over its bytes a second (header fields at 28 and 40).</summary>
+        private static float WavSeconds(byte[] b)
+        {
+            int rate = b.Length >= 44 ? BitConverter.ToInt32(b, 28) : 0;
+            return rate > 0 ? BitConverter.ToInt32(b, 40) / (float)rate : 0f;
         }
 
         public static Object[] FindObjectsOfTypeAll(Type type)

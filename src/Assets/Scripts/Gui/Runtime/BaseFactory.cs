@@ -35,6 +35,7 @@ namespace Gui
                 case ListWidget.TypeName: return new ListWidget();
                 case ListItemWidget.TypeName: return new ListItemWidget();
                 case ListViewWidget.TypeName: return new ListViewWidget();
+                case ListViewItemWidget.TypeName: return new ListViewItemWidget();
                 case ComboBoxWidget.TypeName: return new ComboBoxWidget();
                 case TextViewWidget.TypeName: return new TextViewWidget();
                 case DrumWidget.TypeName: return new DrumWidget();
