@@ -161,7 +161,7 @@ public static class Program
                 Frames(w[1].EndsWith("s") ? (int)Math.Ceiling(F(w[1].TrimEnd('s')) / FrameTime) : int.Parse(w[1]));
                 break;
             case "screen":
-                Console.WriteLine("--- screen " + Screen.width + "x" + Screen.height + " ---");
+                Console.WriteLine("--- screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " full screen" : string.Empty) + " ---");
                 foreach (DrawCall d in PlayerLoop.LastFrame) Console.WriteLine(d);
                 Console.WriteLine("---");
                 break;

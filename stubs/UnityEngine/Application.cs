@@ -13,14 +13,25 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width = 1280;
-        public static int height = 800;
+        // The player keeps its window's size and mode across starts in the player's prefs, under Unity's keys.
+        private const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", FullKey = "Screenmanager Is Fullscreen mode";
+        public static int width = PlayerPrefs.GetInt(WidthKey, 1280);
+        public static int height = PlayerPrefs.GetInt(HeightKey, 800);
         public static float dpi = 96;
-        public static bool fullScreen;
+        private static bool _fullScreen = PlayerPrefs.GetInt(FullKey, 0) != 0;
+        public static bool fullScreen { get { return _fullScreen; } set { _fullScreen = value; PlayerPrefs.SetInt(FullKey, value ? 1 : 0); PlayerPrefs.Save(); } }
         public static bool showCursor = true;
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        /// <summary>The display's modes, the largest last (the display is 1280x800).</summary>
+        public static Resolution[] resolutions { get { return new[] { new Resolution { width = 1024, height = 768, refreshRate = 60 }, new Resolution { width = 1280, height = 800, refreshRate = 60 } }; } }
+        public static void SetResolution(int w, int h, bool full)
+        {
+            width = w;
+            height = h;
+            PlayerPrefs.SetInt(WidthKey, w);
+            PlayerPrefs.SetInt(HeightKey, h);
+            fullScreen = full;
+        }
     }
 
     public enum RuntimePlatform

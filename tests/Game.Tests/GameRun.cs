@@ -86,3 +86,24 @@ public static class GameRunWaits
         return true;
     }
 }
+
+/// <summary>A test that starts at the login screen with the game-server stand-in running, as the host starts it.</summary>
+public abstract class ServerGameTest : IDisposable
+{
+    protected readonly System.Diagnostics.Process server;
+
+    protected ServerGameTest()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        server = Program.StartServer();
+    }
+
+    public virtual void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        server.Kill();
+        server.WaitForExit();
+    }
+}

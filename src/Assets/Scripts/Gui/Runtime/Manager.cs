@@ -502,6 +502,13 @@ namespace Gui
                 {
                     old.MouseLeave();
                 }
+                IToolTipOwner owner = over as IToolTipOwner;
+                Form ownerForm = over != null ? over.Root as Form : null;
+                if (owner != null && owner.ToolTip != null && !owner.ToolTip.IsEmpty && ownerForm != null)
+                {
+                    // a widget's tooltip text shows after its form's delay (a widget may show its own in MouseEnter)
+                    ToolTip.Show(over, ownerForm.ToolTipName, ownerForm.ToolTipDelay);
+                }
                 if (over != null)
                 {
                     over.MouseEnter();
