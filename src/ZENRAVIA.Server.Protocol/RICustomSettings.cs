@@ -22,10 +22,13 @@ namespace ZENRAVIA.Server.Location
         {   bool readingDataErrors = true;
             return readingDataErrors;
         }
+        /// <summary>The hero's custom flags (HeroDescription.clientFlags), written whole by commit().</summary>
+        public List<SharedTypes.ClientFlag> clientFlags = new List<SharedTypes.ClientFlag>();
         public void commit()
         {
             if(isDestroyed){ _log.ErrorA("Object '"+this.ToString()+"' has been destroyed already"); return;}
             if(_tinyWriter == null) _tinyWriter = new ManagedWriter(); else _tinyWriter.Clear();
+            _tinyWriter.Add(ref clientFlags);
             _commitChanges(_tinyWriter.GetByteData());
         }
         private static readonly Logger _log = Logger.get(typeof(RICustomSettings));

@@ -16,6 +16,8 @@ public static class GameRun
     {
         string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        // the heroes of the tests have the tutorial turned off, unless a test's server is started with it
+        Environment.SetEnvironmentVariable("GAME_SERVER_TUTORIAL", "off");
     }
 
     public static void Start()
@@ -93,11 +95,26 @@ public abstract class ServerGameTest : IDisposable
     protected readonly System.Diagnostics.Process server;
 
     protected ServerGameTest()
+        : this(null, null)
+    {
+    }
+
+    /// <summary>Starts the server with one more setting of its environment (theVariable = theValue).</summary>
+    protected ServerGameTest(string theVariable, string theValue)
     {
         GameRun.Start();
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
+        string old = theVariable != null ? Environment.GetEnvironmentVariable(theVariable) : null;
+        if (theVariable != null)
+        {
+            Environment.SetEnvironmentVariable(theVariable, theValue);
+        }
         server = Program.StartServer();
+        if (theVariable != null)
+        {
+            Environment.SetEnvironmentVariable(theVariable, old);
+        }
     }
 
     public virtual void Dispose()
@@ -105,5 +122,14 @@ public abstract class ServerGameTest : IDisposable
         GameCore.instance.RestartApplication(true);
         server.Kill();
         server.WaitForExit();
+    }
+
+    /// <summary>What the server has logged so far (player-data/server.log).</summary>
+    protected static string serverLog()
+    {
+        using (StreamReader reader = new StreamReader(new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            return reader.ReadToEnd();
+        }
     }
 }

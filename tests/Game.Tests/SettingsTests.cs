@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Audio;
 using Gui;
@@ -51,8 +50,7 @@ public class SettingsTests : ServerGameTest
         GameRun.Frames(12);
         Assert.Contains("Sounds are off: turn them on (H)", GameRun.Texts());
         GameRun.Click(map.FindWidget("friend_request_menu_item"));
-        string log = Path.Combine(Application.persistentDataPath, "server.log");
-        Assert.True(GameRunWaits.Until(() => new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd().Contains("setAutoRejectFrienshipRequests"), 10));
+        Assert.True(GameRunWaits.Until(() => serverLog().Contains("setAutoRejectFrienshipRequests"), 10));
 
         GameRun.Click(map.FindWidget("setting"));
         Assert.DoesNotContain("Friendship requests", GameRun.Texts());

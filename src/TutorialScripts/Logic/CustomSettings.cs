@@ -92,6 +92,7 @@ namespace Logic
             RICustomSettings remote = _session.customSettings;
             if (remote != null && Network.Core.RClasses.REntityBase.isValid(remote))
             {
+                remote.clientFlags = flags;
                 remote.commit();
             }
             else

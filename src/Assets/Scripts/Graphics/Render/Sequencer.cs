@@ -14,7 +14,8 @@ namespace Graphics
 
         public static bool PushImage(List<ImageRect> theSequence, Geom2d.Rect theDstRect, Image theImage, Geom2d.Rect theSrcRect, Color theColor)
         {
-            if (null == theSequence || null == theImage || !theImage.IsValid || theDstRect.IsEmpty || theSrcRect.IsEmpty)
+            // a source of negative width or height (a flipped rect, as ArrowWidget turns its image) draws it mirrored
+            if (null == theSequence || null == theImage || !theImage.IsValid || theDstRect.IsEmpty || theSrcRect.Width == 0 || theSrcRect.Height == 0)
                 return false;
             ImageRect aRect = new ImageRect(theImage.Texture, theImage.TextureAChannel);
             aRect.Rect = theDstRect;

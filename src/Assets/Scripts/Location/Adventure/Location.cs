@@ -226,6 +226,8 @@ public class Location : MonoBehaviour
 		updatePathNodes();
 		updateActorsStates();
 		updatePlayerWidget();
+		// a hero who has not done it yet starts the tutorial on the map
+		TutorialManager.Singleton.Show(TutorialPart.Start);
 	}
 
 	private void Update()

@@ -12,7 +12,23 @@ namespace Gui
         public List<string> Params { get; private set; }
         /// <summary>The part is turned off with the whole tutorial (it is not "independent").</summary>
         public bool CheckGlobalDisable { get; private set; }
-        public bool Disabled { get; set; }
+        /// <summary>The part is done or turned off: the hero's custom flag of the part (LogicSession.get/setTutorialDisabled).</summary>
+        public bool Disabled
+        {
+            get
+            {
+                Logic.LogicSession session = GameCore.getSession();
+                return session != null && session.getTutorialDisabled(Part);
+            }
+            set
+            {
+                Logic.LogicSession session = GameCore.getSession();
+                if (session != null)
+                {
+                    session.setTutorialDisabled(Part, value);
+                }
+            }
+        }
         public List<TutorialData> TutorialDataList { get; private set; }
 
         public TutorialDescription(TutorialPart part, TutorialPart nextPart, List<string> theParams, bool checkGlobalDisable)
