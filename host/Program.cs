@@ -161,9 +161,13 @@ public static class Program
                 Frames(w[1].EndsWith("s") ? (int)Math.Ceiling(F(w[1].TrimEnd('s')) / FrameTime) : int.Parse(w[1]));
                 break;
             case "screen":
-                Console.WriteLine("--- screen " + Screen.width + "x" + Screen.height + " ---");
+                Console.WriteLine("--- screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " full screen" : string.Empty) + " ---");
                 foreach (DrawCall d in PlayerLoop.LastFrame) Console.WriteLine(d);
                 Console.WriteLine("---");
+                break;
+            case "form":
+                Console.WriteLine(Gui.Manager.Singleton.ActivateForm(w[1]) != null ? "host: form " + w[1] + " opened" : "host: no form " + w[1]);
+                Frames(2);
                 break;
             case "quit":
                 Application.Quit();
@@ -171,7 +175,7 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, form ALIAS, quit");
                 break;
         }
         return true;
