@@ -9,23 +9,11 @@ using Xunit;
 
 // Quests and the actors who give them, text events, level-ups with their awards, valor medals and locked nodes, from
 // the program's start through the game-server stand-in (started as the host starts it).
-public class QuestTests : IDisposable
+public class QuestTests : ServerGameTest
 {
-    private readonly Process _server;
-
-    public QuestTests()
+    public override void Dispose()
     {
-        GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
-        _server = Program.StartServer();
-    }
-
-    public void Dispose()
-    {
-        GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
+        base.Dispose();
         Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
     }
 
@@ -57,17 +45,9 @@ public class QuestTests : IDisposable
         GameRun.Click(widget);
     }
 
-    private static string ServerLog()
-    {
-        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            return new StreamReader(f).ReadToEnd();
-        }
-    }
-
     private static bool Logged(string theText)
     {
-        return GameRunWaits.Until(() => ServerLog().Contains(theText), 10);
+        return GameRunWaits.Until(() => serverLog().Contains(theText), 10);
     }
 
     private static void TalkToTheElder()
@@ -82,7 +62,7 @@ public class QuestTests : IDisposable
     private static void WalkTo(uint theNode)
     {
         string arrived = "setPlayerNodeId(" + theNode + ", false): arrived";
-        Func<int> arrivals = () => ServerLog().Split('\n').Count(l => l.Contains(arrived));
+        Func<int> arrivals = () => serverLog().Split('\n').Count(l => l.Contains(arrived));
         int before = arrivals();
         GameRun.Click(Location.instance.getNodeGameObject(theNode).widget.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => arrivals() > before && Location.instance.currentNode.uid == theNode && !Location.instance.isMoving, 20));
@@ -151,10 +131,10 @@ public class QuestTests : IDisposable
     {
         string events = Path.Combine(Application.persistentDataPath, "events.xml");
         File.WriteAllText(events, "<events><event id=\"7\" type=\"Tournament\" button=\"Ok\" seconds=\"25\" show_time=\"true\" /></events>");
-        _server.Kill();
-        _server.WaitForExit();
+        server.Kill();
+        server.WaitForExit();
         Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", events);
-        Process server = Program.StartServer();
+        Process eventsServer = Program.StartServer();
         try
         {
             Enter();
@@ -170,8 +150,8 @@ public class QuestTests : IDisposable
         }
         finally
         {
-            server.Kill();
-            server.WaitForExit();
+            eventsServer.Kill();
+            eventsServer.WaitForExit();
         }
     }
 
@@ -190,7 +170,7 @@ public class QuestTests : IDisposable
         Assert.True(Shown("A new level!"));
         Press("globalCloseBtn");
         Assert.True(Shown("Level 3"));
-        Assert.Single(ServerLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
+        Assert.Single(serverLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
     }
 
     [Fact]
@@ -216,7 +196,7 @@ public class QuestTests : IDisposable
         Assert.True(Logged("battle won on node 4 against army 0"));
         GameRun.Frames(20);
         Assert.True(Session.playerData.isValorNode(1, 4));
-        Assert.Single(ServerLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
+        Assert.Single(serverLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
     }
 
     [Fact]
