@@ -144,27 +144,58 @@ namespace GameServer
                         why = "the context sells item " + offer.itemId + " (feature " + offer.featureKey + ") at " + total
                             + ", the client showed item " + itemId + " (feature " + featureKey + ") at " + shownPrice;
                     }
-                    else if (player.moneyOf(offer.currency) < total)
-                    {
-                        result = offer.currency == MoneyType.Crystal ? TradeSessionResult.RES_INSUFFICIENT_CRYSTALS : TradeSessionResult.RES_INSUFFICIENT_FUNDS;
-                        why = offer.what + " costs " + total + " " + offer.currency + ", the hero has " + player.moneyOf(offer.currency);
-                    }
                     else
                     {
-                        player.pay(offer.currency, total);
-                        if (offer.apply != null)
-                        {
-                            offer.apply(count);
-                        }
-                        why = offer.what + " x" + count + " for " + total + " " + offer.currency;
+                        result = _pay(offer, count, out why);
                     }
                 }
             }
             log("sendMessage", "MALL_INTERACTION, \"" + strData + "\"", "=> " + result + ": " + why);
+            _answerPurchase(offer, count, result);
+        }
+
+        /// <summary>Takes the price of count units of the offer from the hero and carries the purchase out (under the players' lock).</summary>
+        private TradeSessionResult _pay(TradeOffer offer, uint count, out string why)
+        {
+            long total = offer.price * count;
+            if (player.moneyOf(offer.currency) < total)
+            {
+                why = offer.what + " costs " + total + " " + offer.currency + ", the hero has " + player.moneyOf(offer.currency);
+                return offer.currency == MoneyType.Crystal ? TradeSessionResult.RES_INSUFFICIENT_CRYSTALS : TradeSessionResult.RES_INSUFFICIENT_FUNDS;
+            }
+            player.pay(offer.currency, total);
+            if (offer.apply != null)
+            {
+                offer.apply(count);
+            }
+            why = offer.what + " x" + count + " for " + total + " " + offer.currency;
+            return TradeSessionResult.RES_OK;
+        }
+
+        /// <summary>
+        /// Tells the client how the purchase went: onPurchaseResult; after a paid one the purchase event (an item of the
+        /// data: the client shows what was bought) and what else changed; then the hero's description.
+        /// </summary>
+        private void _answerPurchase(TradeOffer offer, uint count, TradeSessionResult result)
+        {
             TradeSessionResultData answer = new TradeSessionResultData();
             answer.tradeSessionResult = (int)result;
             answer.lotId = offer != null ? offer.lotId : string.Empty;
             client.onPurchaseResult(answer);
+            if (result == TradeSessionResult.RES_OK && world.shopItems.dictItemDefaults.ContainsKey(offer.itemId))
+            {
+                TryPurchaseItem bought = new TryPurchaseItem();
+                bought.itemId = offer.itemId;
+                bought.moneyType = offer.currency;
+                bought.count = count;
+                bought.lotID = offer.lotId;
+                bought.context = bought.usedDiscountId = string.Empty;
+                bought.fromPremiumShop = world.mall.hasLotByItemId(offer.itemId);
+                bought.visiblePrice = (uint)(offer.price * count);
+                bought.featurePrices = new List<FeatureTablePriceItem>();
+                bought.featureKey = offer.featureKey;
+                connection.sendStoredEvent(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PURCHASE_FOR_VIRTUAL_MONEY, bought));
+            }
             if (result == TradeSessionResult.RES_OK && offer.notify != null)
             {
                 offer.notify();

@@ -28,6 +28,22 @@ public static class GameRun
         Frames(3);
     }
 
+    /// <summary>A new start of the program with the server stand-in beside it (as the host starts it).</summary>
+    public static System.Diagnostics.Process StartWithServer()
+    {
+        Start();
+        GameCore.instance.RestartApplication(true);
+        Frames(2);
+        return Program.StartServer();
+    }
+
+    public static void Stop(System.Diagnostics.Process theServer)
+    {
+        GameCore.instance.RestartApplication(true);
+        theServer.Kill();
+        theServer.WaitForExit();
+    }
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++)

@@ -239,6 +239,7 @@ namespace SharedTypes
 			_fractionInfo = new List<FractionInfo>();
 
 			_unitsStore = new ArmySetDescription();
+			_unitsSklep = new ArmySetDescription();
 
 			_global_buffs = new List<GlobalImpacts.GlobalImpactDescription>();
             _licenses = new List<GlobalImpacts.GlobalImpactDescription>();
