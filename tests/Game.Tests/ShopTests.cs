@@ -85,4 +85,50 @@ public class ShopTests : IDisposable
         Assert.NotNull(InventoryForm.Form);
         Assert.True(Drawn("potion_heal"));
     }
+
+    private static void ClickSlot(uint theItemId)
+    {
+        InventorySlotWidget slot = null;
+        InventoryForm.Form.ForEachChild(true, w =>
+        {
+            InventorySlotWidget s = w as InventorySlotWidget;
+            slot = s != null && s.baseItemId == theItemId ? s : slot;
+        });
+        Assert.NotNull(slot);
+        GameRun.Click(slot);
+    }
+
+    [Fact]
+    public void TheBagsItemsAreWornUsedAndSoldAsTheirDataSays()
+    {
+        Login();
+        Form shop = OpenNodeShop();
+        GameRun.Click(shop.FindWidget("item_right").FindWidget("button"));
+        Assert.True(Shown("Gold: 700"));
+        GameRun.Click(shop.FindWidget("item_left_scroll").FindWidget("right_button"));
+        GameRun.Click(shop.FindWidget("item_left").FindWidget("button"));
+        Assert.True(Shown("Gold: 620"));
+        GameRun.Click(shop.FindWidget("globalCloseBtn"));
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
+
+        ClickSlot(3);
+        Assert.True(Shown("Iron sword"));
+        GameRun.Click(InventoryForm.Form.FindWidget("wearBtn"));
+        Assert.True(Shown("Take off"));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.equipment.items.Any(i => i.itemId == 3), 10));
+        GameRun.Click(InventoryForm.Form.FindWidget("wearBtn"));
+        Assert.True(Shown("Put on"));
+        GameRun.Click(InventoryForm.Form.FindWidget("sellBtn"));
+        Assert.True(Shown("Sell Iron sword?"));
+        ClickYes();
+        Assert.True(Shown("Gold: 920"));
+        Assert.True(Shown("You sold Iron sword x1."));
+
+        ClickSlot(34);
+        GameRun.Click(InventoryForm.Form.FindWidget("useBtn"));
+        ClickYes();
+        Assert.True(Shown("You used Traveller's chest."));
+        Assert.Equal(2ul, GameCore.getSession().playerData.description.inventory.countItems(1));
+        Assert.Contains("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5", ServerLog());
+    }
 }
