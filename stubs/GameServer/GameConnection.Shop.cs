@@ -54,7 +54,11 @@ namespace GameServer
                     to.waitingEvents.Add(evt);
                 }
             }
-            if (other == this)
+            if (other == null)
+            {
+                Log.line(to.ToString(), "stored event {0} waits for the player to enter", evt);
+            }
+            else if (other == this)
             {
                 sendStoredEvent(evt);
             }

@@ -15,7 +15,10 @@ namespace GameServer
         /// <summary>The item mall's lots (mall.xml).</summary>
         public readonly ItemForCreditList2 mall = new ItemForCreditList2();
 
-        /// <summary>Reads mall.xml: &lt;lot item= price= credits= [min_level= max_level=]&gt;&lt;feature key= price=/&gt;&lt;/lot&gt;.</summary>
+        /// <summary>
+        /// Reads mall.xml: &lt;lot item= price= credits= [cat= label= min_level= max_level=]&gt;&lt;feature key= price=/&gt;&lt;/lot&gt;
+        /// and the royal shop's tabs &lt;category id= name= order= [min_level= max_level=]/&gt;.
+        /// </summary>
         private void _loadMall(string path)
         {
             XmlDocument doc = new XmlDocument();
@@ -28,6 +31,8 @@ namespace GameServer
                 lot.price = (int)_uint(e, "price");
                 lot.actualPrice = lot.price;
                 lot.credits = e.GetAttribute("credits") == "true";
+                lot.cat = _uint(e, "cat");
+                lot.tag2 = e.HasAttribute("label") ? (int)_uint(e, "label") : (int)ItemLabel.ITEM_LABEL_NONE;
                 lot.MinBuyLevel = (int)_uint(e, "min_level");
                 lot.MaxBuyLevel = (int)_uint(e, "max_level");
                 lot.icon = string.Empty;
@@ -43,6 +48,16 @@ namespace GameServer
                     lot.featurePrices.Add(feature);
                 }
                 mall.items.Add(lot);
+            }
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("category"))
+            {
+                ItemCategory category = new ItemCategory();
+                category.category = _uint(e, "id");
+                category.name = e.GetAttribute("name");
+                category.order = _uint(e, "order");
+                category.minLevel = _uint(e, "min_level");
+                category.maxLevel = e.HasAttribute("max_level") ? _uint(e, "max_level") : uint.MaxValue;
+                mall.categories.categories.Add(category);
             }
             foreach (XmlElement e in doc.DocumentElement.SelectNodes("money_minishop"))
             {

@@ -131,4 +131,159 @@ public class ShopTests : IDisposable
         Assert.Equal(2ul, GameCore.getSession().playerData.description.inventory.countItems(1));
         Assert.Contains("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5", ServerLog());
     }
+
+    /// <summary>The trade that the session runs (the one a click started).</summary>
+    private static TradeTask CurrentTrade()
+    {
+        foreach (string list in new[] { "_tasks", "_newTasks" })
+        {
+            object tasks = typeof(LogicSession).GetField(list, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameCore.getSession());
+            TradeTask trade = ((List<LogicTask>)tasks).OfType<TradeTask>().FirstOrDefault();
+            if (trade != null)
+            {
+                return trade;
+            }
+        }
+        return null;
+    }
+
+    private static void ClickBuyInPicker()
+    {
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll) != null, 10));
+        Assert.True(Shown("Count: 1"));
+        GameRun.Click(Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll).FindWidget("buyBtn"));
+    }
+
+    [Fact]
+    public void TheRoyalShopSellsForCrystalsAndABoughtLicenceIsUsed()
+    {
+        Login();
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("premiumShopBtn"));
+        Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
+        Assert.True(Shown("Bronze premium"));
+        Assert.Contains("Resources", GameRun.Texts());
+        ShopItemPremiumWidget bronze = null;
+        shop.ForEachChild(true, w =>
+        {
+            ShopItemPremiumWidget item = w as ShopItemPremiumWidget;
+            bronze = item != null && item.itemDesc.uid == 4 ? item : bronze;
+        });
+        GameRun.Click(bronze.FindWidget("buyButton"));
+        TradeTask trade = CurrentTrade();
+        Assert.Equal(TradeTask.State.Started, trade.state);
+        List<TradeTask.State> states = new List<TradeTask.State>();
+        trade.stateChanged += states.Add;
+        ClickBuyInPicker();
+        Assert.True(Shown("Buy it for crystals?"));
+        ClickYes();
+        Assert.True(Shown("Crystals: 0"));
+        Assert.Equal(new[] { TradeTask.State.Pending, TradeTask.State.Completed }, states);
+
+        Assert.True(Shown("You got Bronze premium. Use it now?"));
+        ClickYes();
+        Assert.True(Shown("Leadership: 55"));
+        Assert.Contains("useInventoryItem(4) => licence 786433", ServerLog());
+    }
+
+    [Fact]
+    public void APurchaseTheServerRefusesFailsAndLeavesMoneyAndBagAsTheyWere()
+    {
+        Login();
+        LogicSession session = GameCore.getSession();
+        // the client believes the hero is rich; the server knows better
+        session.playerData.description.crystal = 1000;
+        List<TradeTask.State> states = new List<TradeTask.State>();
+        SimpleItemMallTradeTask trade = new SimpleItemMallTradeTask();
+        trade.itemDesc = session.itemsCollection.getItemDefaults(5);
+        trade.shopItem = ShopHelper.getPremiumShopItem(5);
+        trade.stateChanged += states.Add;
+        session.addTask(trade);
+        ClickBuyInPicker();
+        ClickYes();
+        Assert.True(Shown("You don't have enough crystals. Buy crystals?"));
+        Assert.Equal(new[] { TradeTask.State.Started, TradeTask.State.Pending, TradeTask.State.Failed }, states);
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("noButton"));
+        Assert.True(Shown("Crystals: 50"));
+        Assert.Equal(0ul, session.playerData.description.inventory.countItems(5));
+        Assert.Contains("RES_INSUFFICIENT_CRYSTALS: item 5 costs 150 Crystal, the hero has 50", ServerLog());
+    }
+
+    private static T FindIn<T>(Widget theRoot, Func<T, bool> theTest) where T : Widget
+    {
+        T found = null;
+        theRoot.ForEachChild(true, w =>
+        {
+            T t = w as T;
+            found = found == null && t != null && theTest(t) ? t : found;
+        });
+        return found;
+    }
+
+    private static Form OpenWorkshop()
+    {
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("workshopBtn"));
+        Assert.NotNull(WorkshopForm.Form);
+        Assert.True(Shown("Amulet of the Commander (from level 1)"));
+        return WorkshopForm.Form;
+    }
+
+    private static Widget Component(Form theWorkshop, uint theItemId)
+    {
+        return FindIn<WorkshopCollectionItemWidget>(theWorkshop, c => c is WorkshopCollectionComponentWidget && c.itemId == theItemId);
+    }
+
+    [Fact]
+    public void TheWorkshopMakesACollectionsItemOfItsBoughtParts()
+    {
+        Login();
+        Form workshop = OpenWorkshop();
+        GameRun.Click(Component(workshop, 10).FindWidget("buy_button"));
+        Assert.True(Shown("Count: 1"));
+        Form picker = Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll);
+        Widget more = FindIn<ButtonWidget>(picker.FindWidget("movingDrum"), b => b.ImageId.EndsWith("drum_more"));
+        GameRun.Click(more);
+        GameRun.Click(more);
+        Assert.True(Shown("Count: 3"));
+        GameRun.Click(picker.FindWidget("buyBtn"));
+        Assert.True(Shown("3/3"));
+        GameRun.Click(Component(workshop, 11).FindWidget("buy_button"));
+        ClickBuyInPicker();
+        Assert.True(Shown("1/1"));
+        Assert.True(Shown("Gold: 880"));
+
+        GameRun.Click(FindIn<WorkshopCollectionResultWidget>(workshop, r => true).FindWidget("make_button"));
+        Assert.True(Shown("You made this item for the first time."));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("globalCloseBtn"));
+        Assert.True(Shown("To the bag"));
+        Assert.True(Shown("0/3"));
+        Assert.Matches("createCollectionItemRequest\\(1, False\\) => (Normal: item 12|Special: item 11) x1 made", ServerLog());
+        Assert.Equal(1ul, GameCore.getSession().playerData.description.inventory.countItems(12) + GameCore.getSession().playerData.description.inventory.countItems(11));
+    }
+
+    [Fact]
+    public void ACraftWithAMissingPartIsRefusedAndFriendsAreAskedForParts()
+    {
+        Login();
+        LogicSession session = GameCore.getSession();
+        SharedTypes.CreateCollectionItem made = null;
+        session.serverLocation.createCollectionItemRequest(1, false, uint.MaxValue, 0, (result, status) => made = result);
+        Assert.True(GameRunWaits.Until(() => made != null, 10));
+        Assert.Equal(uint.MaxValue, made.itemId);
+        Assert.Contains("=> Error: the bag has 0 of the 3 items 10 needed", ServerLog());
+
+        Form workshop = OpenWorkshop();
+        GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
+        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("=> \"\": the hero has no friend to ask"), 10));
+
+        string answer = new System.Net.Http.HttpClient().PostAsync(GameCore.gameCanvas + "callback.test.php?action=auth",
+            new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "name", "Friend" } })).Result.Content.ReadAsStringAsync().Result;
+        uint friend = (uint)Newtonsoft.Json.Linq.JObject.Parse(answer)["client_id"];
+        session.serverLocation.sendFriendRequest(friend, (result, status) => { });
+        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("sendFriendRequest(" + friend + ") => 1"), 10));
+        Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
+        GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
+        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"), 10));
+        Assert.Contains("asked 1 friends", ServerLog());
+        Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
+    }
 }

@@ -370,6 +370,8 @@ namespace Gui
 				return new PatrolModeListVeiwItem();
 			else if (theTypeName == "particle_emmiter")
 				return new ParticleEmitterWidget();
+			else if (theTypeName == CustomTooltipAreaWidget.TypeName)
+				return new CustomTooltipAreaWidget();
 			else if (theTypeName == "addin_unit_bar_info")
 				return new AddinArenaUnitBarWidget();
 			else if (theTypeName == "minishopForRealWidget")
