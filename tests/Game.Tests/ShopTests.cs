@@ -80,10 +80,37 @@ public class ShopTests : IDisposable
         Assert.True(Shown("You bought Healing potion x1."));
         Assert.Contains("NodeShopBuy, \"1:1:\") => RES_OK", ServerLog());
 
+        for (int i = 0; i < 3; ++i)
+        {
+            GameRun.Click(shop.FindWidget("item_right").FindWidget("button"));
+            Assert.True(Shown("Gold: " + (650 - 300 * i)));
+        }
+        GameRun.Click(shop.FindWidget("item_right").FindWidget("button"));
+        Assert.True(Shown("Iron sword: You don't have enough gold"));
+        GameRun.Click(Manager.Singleton.FindForm("AskBuyMoneyForm").FindWidget("noButton"));
+        Assert.Contains("Gold: 50", GameRun.Texts());
+
         GameRun.Click(shop.FindWidget("globalCloseBtn"));
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
         Assert.NotNull(InventoryForm.Form);
         Assert.True(Drawn("potion_heal"));
+        Assert.True(Drawn("iron_sword"));
+    }
+
+    [Fact]
+    public void CreaturesBoughtInANodeShopJoinTheArmyAsFarAsTheLeadershipAllows()
+    {
+        Login();
+        LogicSession session = GameCore.getSession();
+        uint village = PlayerPersistentData.getGlobalNodeId(Location.instance.uid, 1);
+        session.sendBuyItemInNodeShop(village, 1001, 151, string.Empty);
+        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("RES_INSUFFICIENT_QUANTITY: 151 creatures 1001 are more than the leadership allows to buy (150)"), 10));
+        Assert.True(Shown("The shop can't sell you that many."));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        uint before = session.playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count;
+        Assert.True(GameRunWaits.Until(() => session.sendBuyItemInNodeShop(village, 1001, 10, string.Empty), 10));
+        Assert.True(Shown("Gold: 900"));
+        Assert.Equal(before + 10, session.playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count);
     }
 
     private static void ClickSlot(uint theItemId)
@@ -128,7 +155,7 @@ public class ShopTests : IDisposable
         GameRun.Click(InventoryForm.Form.FindWidget("useBtn"));
         ClickYes();
         Assert.True(Shown("You used Traveller's chest."));
-        Assert.Equal(2ul, GameCore.getSession().playerData.description.inventory.countItems(1));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.inventory.countItems(1) == 2, 10));
         Assert.Contains("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5", ServerLog());
     }
 
