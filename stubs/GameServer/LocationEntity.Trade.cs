@@ -190,7 +190,7 @@ namespace GameServer
                 bought.count = count;
                 bought.lotID = offer.lotId;
                 bought.context = bought.usedDiscountId = string.Empty;
-                bought.fromPremiumShop = world.mall.hasLotByItemId(offer.itemId);
+                bought.fromPremiumShop = !string.IsNullOrEmpty(offer.lotId);
                 bought.visiblePrice = (uint)(offer.price * count);
                 bought.featurePrices = new List<FeatureTablePriceItem>();
                 bought.featureKey = offer.featureKey;

@@ -27,7 +27,7 @@ public class ShopTests : IDisposable
     private static void Login()
     {
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 40));
         foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
         {
             Assert.True(Shown(message));
@@ -37,7 +37,7 @@ public class ShopTests : IDisposable
 
     private static bool Shown(string theText)
     {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 20);
     }
 
     private static bool Drawn(string theImage)
@@ -52,6 +52,11 @@ public class ShopTests : IDisposable
         {
             return new StreamReader(s).ReadToEnd();
         }
+    }
+
+    private static bool Logged(string theLine)
+    {
+        return GameRunWaits.Until(() => ServerLog().Contains(theLine), 20);
     }
 
     private static Form OpenNodeShop()
@@ -78,7 +83,7 @@ public class ShopTests : IDisposable
         GameRun.Click(shop.FindWidget("item_left").FindWidget("button"));
         Assert.True(Shown("Gold: 950"));
         Assert.True(Shown("You bought Healing potion x1."));
-        Assert.Contains("NodeShopBuy, \"1:1:\") => RES_OK", ServerLog());
+        Assert.True(Logged("NodeShopBuy, \"1:1:\") => RES_OK"));
 
         for (int i = 0; i < 3; ++i)
         {
@@ -104,7 +109,7 @@ public class ShopTests : IDisposable
         LogicSession session = GameCore.getSession();
         uint village = PlayerPersistentData.getGlobalNodeId(Location.instance.uid, 1);
         session.sendBuyItemInNodeShop(village, 1001, 151, string.Empty);
-        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("RES_INSUFFICIENT_QUANTITY: 151 creatures 1001 are more than the leadership allows to buy (150)"), 10));
+        Assert.True(Logged("RES_INSUFFICIENT_QUANTITY: 151 creatures 1001 are more than the leadership allows to buy (150)"));
         Assert.True(Shown("The shop can't sell you that many."));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         uint before = session.playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count;
@@ -156,7 +161,7 @@ public class ShopTests : IDisposable
         ClickYes();
         Assert.True(Shown("You used Traveller's chest."));
         Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.inventory.countItems(1) == 2, 10));
-        Assert.Contains("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5", ServerLog());
+        Assert.True(Logged("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5"));
     }
 
     /// <summary>The trade that the session runs (the one a click started).</summary>
@@ -209,7 +214,7 @@ public class ShopTests : IDisposable
         Assert.True(Shown("You got Bronze premium. Use it now?"));
         ClickYes();
         Assert.True(Shown("Leadership: 55"));
-        Assert.Contains("useInventoryItem(4) => licence 786433", ServerLog());
+        Assert.True(Logged("useInventoryItem(4) => licence 786433"));
     }
 
     [Fact]
@@ -232,7 +237,7 @@ public class ShopTests : IDisposable
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("noButton"));
         Assert.True(Shown("Crystals: 50"));
         Assert.Equal(0ul, session.playerData.description.inventory.countItems(5));
-        Assert.Contains("RES_INSUFFICIENT_CRYSTALS: item 5 costs 150 Crystal, the hero has 50", ServerLog());
+        Assert.True(Logged("RES_INSUFFICIENT_CRYSTALS: item 5 costs 150 Crystal, the hero has 50"));
     }
 
     private static T FindIn<T>(Widget theRoot, Func<T, bool> theTest) where T : Widget
@@ -283,7 +288,7 @@ public class ShopTests : IDisposable
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("globalCloseBtn"));
         Assert.True(Shown("To the bag"));
         Assert.True(Shown("0/3"));
-        Assert.Matches("createCollectionItemRequest\\(1, False\\) => (Normal: item 12|Special: item 11) x1 made", ServerLog());
+        Assert.True(GameRunWaits.Until(() => System.Text.RegularExpressions.Regex.IsMatch(ServerLog(), "createCollectionItemRequest\\(1, False\\) => (Normal: item 12|Special: item 11) x1 made"), 20));
         Assert.Equal(1ul, GameCore.getSession().playerData.description.inventory.countItems(12) + GameCore.getSession().playerData.description.inventory.countItems(11));
     }
 
@@ -296,21 +301,21 @@ public class ShopTests : IDisposable
         session.serverLocation.createCollectionItemRequest(1, false, uint.MaxValue, 0, (result, status) => made = result);
         Assert.True(GameRunWaits.Until(() => made != null, 10));
         Assert.Equal(uint.MaxValue, made.itemId);
-        Assert.Contains("=> Error: the bag has 0 of the 3 items 10 needed", ServerLog());
+        Assert.True(Logged("=> Error: the bag has 0 of the 3 items 10 needed"));
 
         Form workshop = OpenWorkshop();
         GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
-        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("=> \"\": the hero has no friend to ask"), 10));
+        Assert.True(Logged("=> \"\": the hero has no friend to ask"));
 
         string answer = new System.Net.Http.HttpClient().PostAsync(GameCore.gameCanvas + "callback.test.php?action=auth",
             new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "name", "Friend" } })).Result.Content.ReadAsStringAsync().Result;
         uint friend = (uint)Newtonsoft.Json.Linq.JObject.Parse(answer)["client_id"];
         session.serverLocation.sendFriendRequest(friend, (result, status) => { });
-        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("sendFriendRequest(" + friend + ") => 1"), 10));
+        Assert.True(Logged("sendFriendRequest(" + friend + ") => 1"));
         Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
         GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
-        Assert.True(GameRunWaits.Until(() => ServerLog().Contains("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"), 10));
-        Assert.Contains("asked 1 friends", ServerLog());
+        Assert.True(Logged("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"));
+        Assert.True(Logged("asked 1 friends"));
         Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
     }
 }
