@@ -49,7 +49,8 @@ namespace GameServer
 
         partial void _messageShop(MESSAGES message, ulong objectTo, string strData, int data, ref bool done)
         {
-            if (message == MESSAGES.NODE_INTERACTION && data == (int)RAILocation.InteractionMode.NodeShopBuy)
+            // "itemId:count:lotId"; a plain number with the same mode is a talk to an actor (ActorWidget), not a purchase
+            if (message == MESSAGES.NODE_INTERACTION && data == (int)RAILocation.InteractionMode.NodeShopBuy && strData != null && strData.Contains(":"))
             {
                 done = true;
                 _buyInNodeShop(objectTo, strData);

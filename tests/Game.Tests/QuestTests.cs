@@ -211,7 +211,7 @@ public class QuestTests : ServerGameTest
         Assert.True(Shown("River is closed. Bring 3 friends into the game,"));
         Assert.Contains("Buy the key: 500", GameRun.Texts());
         Press("buyBtn");
-        Assert.True(Shown("enough gold"));
+        Assert.True(Shown("Key of the River ford: You don't have enough"));
         Press("noButton");
         Press("globalCloseBtn");
         Session.serverLocation.tryToMoveToVertex(3);
