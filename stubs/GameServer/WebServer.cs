@@ -116,12 +116,13 @@ namespace GameServer
             }
 
             string action = query["action"] ?? form["action"] ?? string.Empty;
-            what = script + " action=" + action + " " + _fields(form);
+            what = script + " action=" + action + " " + _fields(form) + " " + request.Url.Query;
             JObject answer;
+            string name;
             switch (action)
             {
                 case "auth":
-                    answer = _auth(form);
+                    answer = _auth(_caller(script, query, form, out name), name, form);
                     break;
                 case "checksnid":
                     answer = _checkSnId(form);
@@ -134,27 +135,34 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The login: the player of the name that the social API sends (a new client id for a new name) and the
+        /// The calling user: the social network's id (the abbreviation of the script callback.<abbr>.php, then the
+        /// network's user id) and the name: the guest's device, or the platform's (Dalvetra) form fields uid and name.
+        /// Null when they name nobody.
+        /// </summary>
+        private string _caller(string script, NameValueCollection query, NameValueCollection form, out string name)
+        {
+            string abbr = script.Substring(9, script.Length - 13);
+            string uid = form["uid"];
+            name = form["name"];
+            if (abbr == "ga")
+            {
+                uid = form["deviceUniqueIdentifier"];
+                name = "Player_" + uid;
+            }
+            return string.IsNullOrEmpty(uid) ? null : abbr + uid;
+        }
+
+        /// <summary>
+        /// The login: the player of the calling user's social network id (a new client id for a new one) and the
         /// address of the game connection (NetworkClient.connect reads status_code, client_id and server).
         /// </summary>
-        private JObject _auth(NameValueCollection form)
+        private JObject _auth(string snId, string name, NameValueCollection form)
         {
-            string name = form["name"];
-            string snId = form["uid"];
-            if (string.IsNullOrEmpty(name))
+            if (snId == null)
             {
-                name = !string.IsNullOrEmpty(snId) ? snId : null;
+                return new JObject { { "status_code", -1 }, { "error", "no user" } };
             }
-            if (string.IsNullOrEmpty(name))
-            {
-                return new JObject { { "status_code", -1 }, { "error", "no name and no uid" } };
-            }
-            bool created;
-            PlayerState p = _players.getOrCreate(name, snId, out created);
-            if (created)
-            {
-                Log.line("web", "new player {0}", p);
-            }
+            PlayerState p = _player(snId, name);
             lock (_players.sync)
             {
                 if (!string.IsNullOrEmpty(form["avatar"]))
@@ -174,6 +182,27 @@ namespace GameServer
                 { "server", _settings.gameAddress },
                 { "level", (int)p.level }
             };
+        }
+
+        /// <summary>
+        /// The player of a social network id; a new one the first time (another network's player of the same name stays
+        /// that player).
+        /// </summary>
+        private PlayerState _player(string snId, string name)
+        {
+            PlayerState p = _players.bySocNetworkId(snId);
+            if (p == null)
+            {
+                PlayerState named = _players.byName(name);
+                bool taken = named != null && !string.IsNullOrEmpty(named.socNetworkId);
+                bool created;
+                p = _players.getOrCreate(string.IsNullOrEmpty(name) ? snId : taken ? name + " (" + snId + ")" : name, snId, out created);
+                if (created)
+                {
+                    Log.line("web", "new player {0}", p);
+                }
+            }
+            return p;
         }
 
         /// <summary>Whether an account of the social network id exists (status_code 0 with its level) or not (1).</summary>

@@ -49,7 +49,6 @@ public class Tablet : MonoBehaviour
     /// <summary>Makes the given network the active social-network API.</summary>
     public static void InitSocialNetwork(SocialNetworkApi.SocialNetworkId theId)
     {
-        GameCore.socialNetworkID = theId;
         SocialNetworkApi api = GameCore.getSocialNetworkApi();
         if (api != null)
         {

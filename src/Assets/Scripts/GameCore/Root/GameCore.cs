@@ -34,6 +34,7 @@ public class GameCore : MonoBehaviour
     public static GameCore instance;
     public static Camera _camera;
     public static SocialNetworkApi _sn_api;
+    /// <summary>The network that the program is set up for (setting social_network: the web page's, or a platform's).</summary>
     public static SocialNetworkApi.SocialNetworkId socialNetworkID = SocialNetworkApi.SocialNetworkId.SocialNetworkDalvetra;
     /// <summary>The base address of the game's web callbacks ("callback.*.php").</summary>
     public static string gameCanvas = string.Empty;
@@ -128,6 +129,11 @@ public class GameCore : MonoBehaviour
         GameConfig.fbAppID = (string)config.Attribute("fb_app_id") ?? string.Empty;
         GameConfig.fbWebCanvas = (string)config.Attribute("fb_web_canvas") ?? string.Empty;
         GameConfig.fbImgCanvas = (string)config.Attribute("fb_img_canvas") ?? string.Empty;
+        string network = (string)config.Attribute("social_network");
+        if (!string.IsNullOrEmpty(network))
+        {
+            socialNetworkID = (SocialNetworkApi.SocialNetworkId)System.Enum.Parse(typeof(SocialNetworkApi.SocialNetworkId), "SocialNetwork" + network, true);
+        }
     }
 
     /// <summary>After login: authorizes the player on the game's web server, then connects to the game server.</summary>

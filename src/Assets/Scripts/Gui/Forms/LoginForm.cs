@@ -714,7 +714,7 @@ namespace Gui
 		private void LoginToSocialNetwork()
 		{
 			// #0
-			Tablet.InitSocialNetwork(SocialNetworkApi.SocialNetworkId.SocialNetworkDalvetra);
+			Tablet.InitSocialNetwork(GameCore.socialNetworkID);
 			    _snApi = GameCore.getSocialNetworkApi();
 			
 			if (_snApi == null)
