@@ -100,6 +100,9 @@ public static class Program
 
         new GameObject("GameCore", typeof(Tablet), typeof(FriendsBarCache), typeof(QuitManager), typeof(GameCore));
         PlayerLoop.SceneLoader = LoadScene;
+        // a web network's page; the networks' web APIs that the game calls, served by the server stand-in
+        WebPage.Page.open();
+        WWW.standIns["api.kongregate.com"] = GameCore.gameCanvas + "api.kongregate.com/";
     }
 
     /// <summary>Creates the root objects of a scene, as the scene file would.</summary>

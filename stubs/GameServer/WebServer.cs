@@ -1,14 +1,17 @@
 // Stand-in for the game's servers: the web callbacks. The social APIs call GameCore.gameCanvas + "callback.<abbr>.php"
-// + "?&action=<method>&rnd=..." with the form fields of the call (SocialNetworkDefaultApi.CallPHPCommonEnumerable,
-// DalvetraApi.CallPHP adds uid); the statistics go to <canvas>/kontagent/...
+// + "?<the page's session>&action=<method>&rnd=..." with the form fields of the call
+// (SocialNetworkDefaultApi.CallPHPCommonEnumerable, DalvetraApi.CallPHP adds uid); the statistics go to
+// <canvas>/kontagent/...; the networks' own web APIs that the client calls go to <canvas><their host>/ (NetworkApis).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using WebPage;
 
 namespace GameServer
 {
@@ -106,6 +109,12 @@ namespace GameServer
                 return;
             }
 
+            if (NetworkApis.answer(path, query, form, out body, out status))
+            {
+                what = path + request.Url.Query + " " + _fields(form);
+                return;
+            }
+
             string script = path.Substring(path.LastIndexOf('/') + 1);
             if (!script.StartsWith("callback.", StringComparison.Ordinal) || !script.EndsWith(".php", StringComparison.Ordinal))
             {
@@ -136,18 +145,36 @@ namespace GameServer
 
         /// <summary>
         /// The calling user: the social network's id (the abbreviation of the script callback.<abbr>.php, then the
-        /// network's user id) and the name: the guest's device, or the platform's (Dalvetra) form fields uid and name.
-        /// Null when they name nobody.
+        /// network's user id) and the name. A web network's page hands its session (the user's id and a session key,
+        /// SocialUser.sessionKeys), the guest the device, the platform (Dalvetra) the form fields uid and name. Null when
+        /// they name nobody that the network knows. The friends of a network's user who play the game are players too.
         /// </summary>
         private string _caller(string script, NameValueCollection query, NameValueCollection form, out string name)
         {
             string abbr = script.Substring(9, script.Length - 13);
             string uid = form["uid"];
             name = form["name"];
-            if (abbr == "ga")
+            SocialUser user = null;
+            string[] keys;
+            if (SocialUser.sessionKeys.TryGetValue(abbr, out keys))
+            {
+                user = string.IsNullOrEmpty(query[keys[1]]) ? null : SocialUser.find(query[keys[0]]);
+                uid = null;
+            }
+            else if (abbr == "ga")
             {
                 uid = form["deviceUniqueIdentifier"];
                 name = "Player_" + uid;
+            }
+            if (user != null)
+            {
+                uid = user.id;
+                name = user.name;
+                // the user's friends who play the game have their players
+                foreach (SocialUser friend in SocialUser.friends.Where(f => f.appUser))
+                {
+                    _player(abbr + friend.id, friend.name);
+                }
             }
             return string.IsNullOrEmpty(uid) ? null : abbr + uid;
         }

@@ -68,8 +68,11 @@ namespace UnityEngine
         }
         public static void CancelQuit() { _cancelled = true; }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
+        /// <summary>The web page that the player runs in (a stand-in's), if any: it gets each ExternalCall.</summary>
+        public static Action<string, object[]> webPage;
         public static void ExternalCall(string function, params object[] args)
         {
+            if (webPage != null) { webPage(function, args); return; }
             Debug.Log("Application.ExternalCall " + function + "(" + string.Join(", ", args.Select(a => Convert.ToString(a))) + ")");
         }
         public static void LoadLevel(string name) { PlayerLoop.LoadLevel(name); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: WWW and WWWForm doing real HTTP.
+// Stand-in for the Unity engine: WWW and WWWForm doing real HTTP (to a stand-in for an outside service in WWW.standIns).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,9 +59,18 @@ namespace UnityEngine
         public WWW(string url, byte[] postData) : this(url, new ByteArrayContent(postData ?? new byte[0]), null) { }
         public WWW(string url, byte[] postData, Hashtable headers) : this(url, new ByteArrayContent(postData ?? new byte[0]), headers) { }
 
+        /// <summary>Outside web services that a stand-in serves on this machine: host, and the URL that its paths go under.</summary>
+        public static readonly Dictionary<string, string> standIns = new Dictionary<string, string>();
+
         private WWW(string url, HttpContent content, IDictionary headers)
         {
             this.url = url;
+            Uri uri;
+            string standIn;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && standIns.TryGetValue(uri.Host, out standIn))
+            {
+                url = standIn + uri.PathAndQuery.TrimStart('/');
+            }
             responseHeaders = new Dictionary<string, string>();
             HttpRequestMessage req = new HttpRequestMessage(content == null ? HttpMethod.Get : HttpMethod.Post, url) { Content = content };
             if (headers != null)

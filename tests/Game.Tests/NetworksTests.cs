@@ -1,19 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;
 using Id = SocialNetworkApi.SocialNetworkId;
 
 // The social networks: each one's login through the program's start (the setting social_network, as GameCore reads
-// it), with the game-server stand-in.
+// it), with the web page's stand-in, the networks' web APIs and the game-server stand-in.
 public class NetworksTests : IDisposable
 {
     private readonly Process _server;
 
     public NetworksTests()
     {
+        Environment.SetEnvironmentVariable("SOCIAL_USER_NAME", "Vera Webb");
+        Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "8:Anna Smith:app:female,9:Boris Petrov");
         GameRun.Start();
         _server = Program.StartServer();
     }
@@ -32,6 +36,12 @@ public class NetworksTests : IDisposable
         }
     }
 
+    private static void Start(Id theNetwork)
+    {
+        GameCore.socialNetworkID = theNetwork;
+        GameCore.instance.RestartApplication(true);
+    }
+
     private static bool OnTheMap()
     {
         return GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20);
@@ -42,9 +52,71 @@ public class NetworksTests : IDisposable
         return GameRunWaits.Until(() => File.Exists(theFile) && File.ReadAllText(theFile).Contains(theText), 10);
     }
 
+    private static void CloseTheServersMessages()
+    {
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 10));
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+    }
+
     private static string ServerLog
     {
         get { return Path.Combine(Application.persistentDataPath, "server.log"); }
+    }
+
+    [Theory]
+    [InlineData(Id.SocialNetworkVKontakte, "callback.vk.php", "?viewer_id=1", "vk")]
+    [InlineData(Id.SocialNetworkOdnoklassniki, "callback.od.php", "?logged_user_id=1", "od")]
+    [InlineData(Id.SocialNetworkMoiMir, "callback.mm.php", "?vid=1", "mm")]
+    [InlineData(Id.SocialNetworkKongregate, "callback.kg.php", "?kongregate_user_id=1", "kg")]
+    [InlineData(Id.SocialNetworkArmorGames, "callback.ag.php", "?user_id=1", "ag")]
+    [InlineData(Id.SocialNetworkAvocado, "callback.av.php", "?uid=1", "av")]
+    public void AWebPagesUserPlaysOnTheMapWithTheFriendsAndDialogsOfThePage(Id theNetwork, string theScript, string theSession, string thePrefix)
+    {
+        Start(theNetwork);
+        Assert.True(OnTheMap());
+        Assert.True(Logged(ServerLog, "GET " + theScript + " action=auth  " + theSession));
+        Assert.Contains("new player Vera Webb", File.ReadAllText(ServerLog));
+
+        // the friends bar's data: the user and the friends that the page gives, those who play with their heroes
+        List<FriendsBarItem> items = null;
+        GameCore.getFriendsBarCache().RequestFriends(x => items = x);
+        Assert.True(GameRunWaits.Until(() => items != null && items.Count == 3, 10));
+        Assert.Equal(new[] { thePrefix + "1", thePrefix + "8", thePrefix + "9" }, items.Select(i => i.mSocNetId));
+        Assert.Equal(new[] { FriendsBarItem.ItemStatus.User, FriendsBarItem.ItemStatus.Friend, FriendsBarItem.ItemStatus.Invite },
+            items.Select(i => i.mStatus));
+        Assert.Contains("Vera Webb", items[0].mName);
+        Assert.Contains("Boris", items[2].mName);
+
+        // an invite and a wall post go to the page
+        GameCore.getSession().inviteFriends(false);
+        Assert.True(Logged(WebPage.Page.logFile, "page: InvitePrompt("));
+        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e1", Title = "A post" });
+        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e1, "));
+    }
+
+    [Fact]
+    public void TheDefaultNetworksPageLogsThePlayerInAndTakesItsWallPosts()
+    {
+        Start(Id.SocialNetworkDefault);
+        Assert.True(OnTheMap());
+        Assert.True(Logged(ServerLog, "GET callback.kg.php action=auth  ?kongregate_user_id=1"));
+        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e2", Title = "A post" });
+        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e2, A post"));
+    }
+
+    [Fact]
+    public void APaymentOnTheWebPageStaysUnpaid()
+    {
+        Start(Id.SocialNetworkVKontakte);
+        Assert.True(OnTheMap());
+        CloseTheServersMessages();
+        GameCore.getItemsStoreApi().OpenPaymentPrompt(GameCore.getSession().itemsCollection.getItemDefaults(7), 100, 1, false);
+        Assert.True(Logged(WebPage.Page.logFile, "page: PaymentPrompt(7, "));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("The payment was not made."), 10));
+        Assert.Contains("Crystals: 50", GameRun.Texts());
     }
 
     [Fact]

@@ -11,6 +11,12 @@ public class SocialNetworkConnector : MonoBehaviour {
 
   private void ExternalCall(string functionName, string callerName, string fname, object[] args, long id)
   {
+    // the desktop's Facebook has no web page: FacebookApi answers in its place
+    if (!(GameCore.getSocialNetworkApi().activeSocialNetworkApi is FacebookApi))
+    {
+      Application.ExternalCall(functionName, callerName, fname, args, id);
+      return;
+    }
     string ret = FacebookApi.ExternalCall("FBCall", callerName, fname, args, id); 
     SNResponse(ret);
   }

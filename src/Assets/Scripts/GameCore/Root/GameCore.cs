@@ -106,7 +106,35 @@ public class GameCore : MonoBehaviour
         {
             loadingForm.StartShow(Application.loadedLevelName, false);
         }
+        if (isWebPageNetwork)
+        {
+            // the web page logged the player in to its network before the game started
+            Tablet.InitSocialNetwork(socialNetworkID);
+            _friendsBarCache.Reset();
+            OnLoadStartupResources();
+            return;
+        }
         LoginForm.tryShow();
+    }
+
+    /// <summary>Whether the network is a web page's that the game runs in (its script answers the social APIs).</summary>
+    public static bool isWebPageNetwork
+    {
+        get
+        {
+            switch (socialNetworkID)
+            {
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkDefault:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkVKontakte:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkOdnoklassniki:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkKongregate:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkMoiMir:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkArmorGames:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkAvocado:
+                    return true;
+            }
+            return false;
+        }
     }
 
     void Update()
@@ -189,6 +217,8 @@ public class GameCore : MonoBehaviour
             return;
         }
         _networkClient.closeConnection();
+        // the tasks under way end: the message box's too, whose flag would hold back those of the next session
+        _session.removeTasks(task => task.isExecuting && task.hasFlags(Logic.LogicTask.BLOCK_LOAD_SCENE));
         StopAllCoroutines();
         isGameStarted = false;
         visitedNodeIds.Clear();

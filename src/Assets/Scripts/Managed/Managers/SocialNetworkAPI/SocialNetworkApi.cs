@@ -347,8 +347,7 @@ public class SocialNetworkApi : MonoBehaviour
 
         Tablet.ShowSpinText("IBMS_CALLPHP_AUTH");
 
-        if (activeSocialNetworkApi != null)
-            activeSocialNetworkApi.Auth (version, platform, callback);
+        (activeSocialNetworkApi ?? defaultSocialNetworkApi).Auth (version, platform, callback);
     }
 
     /// <summary>
