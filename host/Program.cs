@@ -102,6 +102,7 @@ public static class Program
         PlayerLoop.SceneLoader = LoadScene;
         // a web network's page; the networks' web APIs that the game calls, served by the server stand-in
         WebPage.Page.open();
+        WWW.standIns["graph.facebook.com"] = GameCore.gameCanvas + "graph.facebook.com/";
         WWW.standIns["api.kongregate.com"] = GameCore.gameCanvas + "api.kongregate.com/";
     }
 

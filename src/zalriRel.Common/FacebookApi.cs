@@ -393,7 +393,7 @@ public class FacebookApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
     private static string getFBResponse(long callid, string response)
     {
-        return JsonConvert.SerializeObject(new { callid = callid, result = FBSerialise(response) });
+        return JsonConvert.SerializeObject(new { id = callid, value = FBSerialise(response) });
     }
 
     private static string FBSerialise(object thing)

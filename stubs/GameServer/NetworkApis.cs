@@ -1,6 +1,7 @@
 // Stand-in for the social networks' own web APIs that the client calls itself; the engine stand-in's WWW sends their
-// hosts to <canvas><host>/ (host/Program.cs). Kongregate's api/user_info.json: a user, the friends' ids, users by id.
-// Users and friends are SocialUser's (settings).
+// hosts to <canvas><host>/ (host/Program.cs). Facebook's Graph API: the user of an access token (tokens of the
+// FacebookNet stand-in: "<user id>.<key>"), the friends (FQL), wall posts and app requests; Kongregate's
+// api/user_info.json: a user, the friends' ids, users by id. Users and friends are SocialUser's (settings).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -13,15 +14,28 @@ namespace GameServer
 {
     public static class NetworkApis
     {
+        private const string GRAPH = "/graph.facebook.com/";
         private const string KONGREGATE = "/api.kongregate.com/";
+
+        /// <summary>The signed-in Facebook user, for a token that was given to that user; null for any other.</summary>
+        public static SocialUser facebookUser(string token)
+        {
+            SocialUser me = SocialUser.me;
+            return token != null && token.StartsWith(me.id + ".", StringComparison.Ordinal) ? me : null;
+        }
 
         /// <summary>Answers a request to one of the networks' APIs; false for a path of none of them.</summary>
         public static bool answer(string path, NameValueCollection query, NameValueCollection form, out string body, out int status)
         {
             status = 200;
+            int graph = path.IndexOf(GRAPH, StringComparison.Ordinal);
             int kongregate = path.IndexOf(KONGREGATE, StringComparison.Ordinal);
             JToken answer;
-            if (kongregate >= 0 && path.EndsWith("/api/user_info.json", StringComparison.Ordinal))
+            if (graph >= 0)
+            {
+                answer = _graph(path.Substring(graph + GRAPH.Length), query, form, ref status);
+            }
+            else if (kongregate >= 0 && path.EndsWith("/api/user_info.json", StringComparison.Ordinal))
             {
                 answer = _kongregateUserInfo(query);
             }
@@ -32,6 +46,39 @@ namespace GameServer
             }
             body = answer.Type == JTokenType.String ? (string)answer : answer.ToString(Formatting.None);
             return true;
+        }
+
+        private static JToken _graph(string path, NameValueCollection query, NameValueCollection form, ref int status)
+        {
+            SocialUser me = facebookUser(query["access_token"] ?? form["access_token"]);
+            if (me == null)
+            {
+                status = 400;
+                return new JObject { { "error", new JObject { { "message", "Invalid OAuth access token." }, { "type", "OAuthException" }, { "code", 190 } } } };
+            }
+            List<SocialUser> friends = SocialUser.friends;
+            if (path == "me")
+            {
+                return new JObject { { "id", me.id }, { "first_name", me.firstName }, { "last_name", me.lastName },
+                    { "gender", me.female ? "female" : "male" }, { "picture", new JObject { { "data", new JObject { { "url", string.Empty } } } } } };
+            }
+            if (path == "fql" && (query["q"] ?? string.Empty).Contains("FROM friend"))
+            {
+                return new JObject { { "data", new JArray(friends.Select(f => new JObject { { "uid", f.id }, { "first_name", f.firstName },
+                    { "last_name", f.lastName }, { "sex", f.female ? "female" : "male" }, { "pic_square", string.Empty }, { "is_app_user", f.appUser } })) } };
+            }
+            if (path == me.id + "/feed" || path == "me/feed")
+            {
+                return new JObject { { "id", me.id + "_" + DateTime.UtcNow.Ticks } };
+            }
+            if (path == "me/apprequests")
+            {
+                // the recipients among the friends, as FacebookApi reads them ("0": none)
+                string[] to = (form["to"] ?? string.Empty).Split(',').Where(id => friends.Any(f => f.id == id)).ToArray();
+                return to.Length == 0 ? "0" : string.Join(",", to);
+            }
+            status = 404;
+            return new JObject { { "error", new JObject { { "message", "Unknown path " + path }, { "code", 803 } } } };
         }
 
         private static JObject _kongregateUserInfo(NameValueCollection query)

@@ -136,6 +136,9 @@ namespace GameServer
                 case "checksnid":
                     answer = _checkSnId(form);
                     break;
+                case "convertsnid":
+                    answer = _convertSnId(_caller(script, query, form, out name), form["snid"]);
+                    break;
                 default:
                     answer = new JObject { { "status_code", 0 } };
                     break;
@@ -144,19 +147,25 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The calling user: the social network's id (the abbreviation of the script callback.<abbr>.php, then the
-        /// network's user id) and the name. A web network's page hands its session (the user's id and a session key,
-        /// SocialUser.sessionKeys), the guest the device, the platform (Dalvetra) the form fields uid and name. Null when
-        /// they name nobody that the network knows. The friends of a network's user who play the game are players too.
+        /// The calling user: the social network's id (the abbreviation of the script callback.<abbr>.php, callback.php
+        /// being Facebook's, then the network's user id) and the name. A web network's page hands its session (the
+        /// user's id and a session key, SocialUser.sessionKeys), Facebook an access token, the guest the device, the
+        /// platform (Dalvetra) the form fields uid and name. Null when they name nobody that the network knows. The
+        /// friends of a network's user who play the game are players too.
         /// </summary>
         private string _caller(string script, NameValueCollection query, NameValueCollection form, out string name)
         {
-            string abbr = script.Substring(9, script.Length - 13);
+            string abbr = script == "callback.php" ? "fb" : script.Substring(9, script.Length - 13);
             string uid = form["uid"];
             name = form["name"];
             SocialUser user = null;
             string[] keys;
-            if (SocialUser.sessionKeys.TryGetValue(abbr, out keys))
+            if (abbr == "fb")
+            {
+                user = NetworkApis.facebookUser(query["access_token"]);
+                uid = null;
+            }
+            else if (SocialUser.sessionKeys.TryGetValue(abbr, out keys))
             {
                 user = string.IsNullOrEmpty(query[keys[1]]) ? null : SocialUser.find(query[keys[0]]);
                 uid = null;
@@ -230,6 +239,29 @@ namespace GameServer
                 }
             }
             return p;
+        }
+
+        /// <summary>
+        /// Joins the account of the social network id snid to the calling user (a platform or guest account that moves
+        /// to Facebook): it takes the caller's id, which an account that had it loses.
+        /// </summary>
+        private JObject _convertSnId(string snId, string from)
+        {
+            lock (_players.sync)
+            {
+                PlayerState p = _players.bySocNetworkId(from);
+                if (snId == null || p == null)
+                {
+                    return new JObject { { "status_code", -1 }, { "error", snId == null ? "no user" : "no account " + from } };
+                }
+                PlayerState had = _players.bySocNetworkId(snId);
+                if (had != null)
+                {
+                    had.socNetworkId = string.Empty;
+                }
+                p.socNetworkId = snId;
+                return new JObject { { "status_code", 0 }, { "level", (int)p.level } };
+            }
         }
 
         /// <summary>Whether an account of the social network id exists (status_code 0 with its level) or not (1).</summary>

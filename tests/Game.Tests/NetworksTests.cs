@@ -16,6 +16,7 @@ public class NetworksTests : IDisposable
 
     public NetworksTests()
     {
+        // the user's id stays the default (1): the native FacebookNet stand-in reads the process's own environment
         Environment.SetEnvironmentVariable("SOCIAL_USER_NAME", "Vera Webb");
         Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "8:Anna Smith:app:female,9:Boris Petrov");
         GameRun.Start();
@@ -27,6 +28,7 @@ public class NetworksTests : IDisposable
         try
         {
             GameCore.socialNetworkID = Id.SocialNetworkDalvetra;
+            PlayerPrefs.SetString("login_sn", "NONE");
             GameCore.instance.RestartApplication(true);
         }
         finally
@@ -129,5 +131,51 @@ public class NetworksTests : IDisposable
         Assert.True(OnTheMap());
         Assert.True(Logged(ServerLog, "POST callback.ga.php action=auth deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier));
         Assert.Contains("new player Player_" + SystemInfo.deviceUniqueIdentifier, File.ReadAllText(ServerLog));
+    }
+
+    [Fact]
+    public void TheFacebookUserLogsInFromTheLoginScreenWithFriendsRequestsAndWallPosts()
+    {
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnLoginFB"));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You are logged in as Vera Webb."), 10));
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(OnTheMap());
+        Assert.True(Logged(ServerLog, "POST callback.php action=auth"));
+        Assert.Contains("?access_token=1.", File.ReadAllText(ServerLog));
+
+        List<FriendsBarItem> items = null;
+        GameCore.getFriendsBarCache().RequestFriends(x => items = x);
+        Assert.True(GameRunWaits.Until(() => items != null && items.Count == 3, 10));
+        Assert.Equal(new[] { "fb1", "fb8", "fb9" }, items.Select(i => i.mSocNetId));
+
+        List<string> sentTo = null;
+        GameCore.getSocialNetworkApi().OpenAppRequestsPrompt("Invite", null, new List<string> { "fb9", "fb5" }, "t", "m", null, "u",
+            (done, users) => sentTo = users);
+        Assert.True(GameRunWaits.Until(() => sentTo != null, 10));
+        Assert.Equal(new[] { "9" }, sentTo);
+        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e3", Title = "A post", Image = "awards/level.png" });
+        Assert.True(Logged(ServerLog, "POST /graph.facebook.com/1/feed?access_token=1."));
+    }
+
+    [Fact]
+    public void APlatformAccountJoinsTheFacebookUserThroughTheLinkingDialogs()
+    {
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(OnTheMap());
+        int clientId = GameCore.getNetworkClient().clientId;
+        CloseTheServersMessages();
+        GameCore.getSession().inviteFriends(false);
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Connect your Facebook account to this game?"), 10));
+        GameRun.Click(Manager.Singleton.FindForm(FBActivateForm.TypeName).FindWidget("btnYes"));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your accounts are joined."), 10));
+        Assert.True(Logged(ServerLog, "POST callback.php action=convertsnid snid=al1"));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(OnTheMap());
+        Assert.Equal(clientId, GameCore.getNetworkClient().clientId);
     }
 }
