@@ -1,14 +1,17 @@
 // Stand-in for the game's servers: the web callbacks. The social APIs call GameCore.gameCanvas + "callback.<abbr>.php"
-// + "?&action=<method>&rnd=..." with the form fields of the call (SocialNetworkDefaultApi.CallPHPCommonEnumerable,
-// DalvetraApi.CallPHP adds uid); the statistics go to <canvas>/kontagent/...
+// + "?<the page's session>&action=<method>&rnd=..." with the form fields of the call
+// (SocialNetworkDefaultApi.CallPHPCommonEnumerable, DalvetraApi.CallPHP adds uid); the statistics go to
+// <canvas>/kontagent/...; the networks' own web APIs that the client calls go to <canvas><their host>/ (NetworkApis).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using WebPage;
 
 namespace GameServer
 {
@@ -106,6 +109,12 @@ namespace GameServer
                 return;
             }
 
+            if (NetworkApis.answer(path, query, form, out body, out status))
+            {
+                what = path + request.Url.Query + " " + _fields(form);
+                return;
+            }
+
             string script = path.Substring(path.LastIndexOf('/') + 1);
             if (!script.StartsWith("callback.", StringComparison.Ordinal) || !script.EndsWith(".php", StringComparison.Ordinal))
             {
@@ -116,15 +125,19 @@ namespace GameServer
             }
 
             string action = query["action"] ?? form["action"] ?? string.Empty;
-            what = script + " action=" + action + " " + _fields(form);
+            what = script + " action=" + action + " " + _fields(form) + " " + request.Url.Query;
             JObject answer;
+            string name;
             switch (action)
             {
                 case "auth":
-                    answer = _auth(form);
+                    answer = _auth(_caller(script, query, form, out name), name, form);
                     break;
                 case "checksnid":
                     answer = _checkSnId(form);
+                    break;
+                case "convertsnid":
+                    answer = _convertSnId(_caller(script, query, form, out name), form["snid"]);
                     break;
                 default:
                     answer = new JObject { { "status_code", 0 } };
@@ -134,27 +147,58 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The login: the player of the name that the social API sends (a new client id for a new name) and the
+        /// The calling user: the social network's id (the abbreviation of the script callback.<abbr>.php, callback.php
+        /// being Facebook's, then the network's user id) and the name. A web network's page hands its session (the
+        /// user's id and a session key, SocialUser.sessionKeys), Facebook an access token, the guest the device, the
+        /// platform (Dalvetra) the form fields uid and name. Null when they name nobody that the network knows. The
+        /// friends of a network's user who play the game are players too.
+        /// </summary>
+        private string _caller(string script, NameValueCollection query, NameValueCollection form, out string name)
+        {
+            string abbr = script == "callback.php" ? "fb" : script.Substring(9, script.Length - 13);
+            string uid = form["uid"];
+            name = form["name"];
+            SocialUser user = null;
+            string[] keys;
+            if (abbr == "fb")
+            {
+                user = NetworkApis.facebookUser(query["access_token"]);
+                uid = null;
+            }
+            else if (SocialUser.sessionKeys.TryGetValue(abbr, out keys))
+            {
+                user = string.IsNullOrEmpty(query[keys[1]]) ? null : SocialUser.find(query[keys[0]]);
+                uid = null;
+            }
+            else if (abbr == "ga")
+            {
+                uid = form["deviceUniqueIdentifier"];
+                name = "Player_" + uid;
+            }
+            if (user != null)
+            {
+                uid = user.id;
+                name = user.name;
+                // the user's friends who play the game have their players
+                foreach (SocialUser friend in SocialUser.friends.Where(f => f.appUser))
+                {
+                    _player(abbr + friend.id, friend.name);
+                }
+            }
+            return string.IsNullOrEmpty(uid) ? null : abbr + uid;
+        }
+
+        /// <summary>
+        /// The login: the player of the calling user's social network id (a new client id for a new one) and the
         /// address of the game connection (NetworkClient.connect reads status_code, client_id and server).
         /// </summary>
-        private JObject _auth(NameValueCollection form)
+        private JObject _auth(string snId, string name, NameValueCollection form)
         {
-            string name = form["name"];
-            string snId = form["uid"];
-            if (string.IsNullOrEmpty(name))
+            if (snId == null)
             {
-                name = !string.IsNullOrEmpty(snId) ? snId : null;
+                return new JObject { { "status_code", -1 }, { "error", "no user" } };
             }
-            if (string.IsNullOrEmpty(name))
-            {
-                return new JObject { { "status_code", -1 }, { "error", "no name and no uid" } };
-            }
-            bool created;
-            PlayerState p = _players.getOrCreate(name, snId, out created);
-            if (created)
-            {
-                Log.line("web", "new player {0}", p);
-            }
+            PlayerState p = _player(snId, name);
             lock (_players.sync)
             {
                 if (!string.IsNullOrEmpty(form["avatar"]))
@@ -174,6 +218,50 @@ namespace GameServer
                 { "server", _settings.gameAddress },
                 { "level", (int)p.level }
             };
+        }
+
+        /// <summary>
+        /// The player of a social network id; a new one the first time (another network's player of the same name stays
+        /// that player).
+        /// </summary>
+        private PlayerState _player(string snId, string name)
+        {
+            PlayerState p = _players.bySocNetworkId(snId);
+            if (p == null)
+            {
+                PlayerState named = _players.byName(name);
+                bool taken = named != null && !string.IsNullOrEmpty(named.socNetworkId);
+                bool created;
+                p = _players.getOrCreate(string.IsNullOrEmpty(name) ? snId : taken ? name + " (" + snId + ")" : name, snId, out created);
+                if (created)
+                {
+                    Log.line("web", "new player {0}", p);
+                }
+            }
+            return p;
+        }
+
+        /// <summary>
+        /// Joins the account of the social network id snid to the calling user (a platform or guest account that moves
+        /// to Facebook): it takes the caller's id, which an account that had it loses.
+        /// </summary>
+        private JObject _convertSnId(string snId, string from)
+        {
+            lock (_players.sync)
+            {
+                PlayerState p = _players.bySocNetworkId(from);
+                if (snId == null || p == null)
+                {
+                    return new JObject { { "status_code", -1 }, { "error", snId == null ? "no user" : "no account " + from } };
+                }
+                PlayerState had = _players.bySocNetworkId(snId);
+                if (had != null)
+                {
+                    had.socNetworkId = string.Empty;
+                }
+                p.socNetworkId = snId;
+                return new JObject { { "status_code", 0 }, { "level", (int)p.level } };
+            }
         }
 
         /// <summary>Whether an account of the social network id exists (status_code 0 with its level) or not (1).</summary>

@@ -34,6 +34,7 @@ public class GameCore : MonoBehaviour
     public static GameCore instance;
     public static Camera _camera;
     public static SocialNetworkApi _sn_api;
+    /// <summary>The network that the program is set up for (setting social_network: the web page's, or a platform's).</summary>
     public static SocialNetworkApi.SocialNetworkId socialNetworkID = SocialNetworkApi.SocialNetworkId.SocialNetworkDalvetra;
     /// <summary>The base address of the game's web callbacks ("callback.*.php").</summary>
     public static string gameCanvas = string.Empty;
@@ -105,7 +106,35 @@ public class GameCore : MonoBehaviour
         {
             loadingForm.StartShow(Application.loadedLevelName, false);
         }
+        if (isWebPageNetwork)
+        {
+            // the web page logged the player in to its network before the game started
+            Tablet.InitSocialNetwork(socialNetworkID);
+            _friendsBarCache.Reset();
+            OnLoadStartupResources();
+            return;
+        }
         LoginForm.tryShow();
+    }
+
+    /// <summary>Whether the network is a web page's that the game runs in (its script answers the social APIs).</summary>
+    public static bool isWebPageNetwork
+    {
+        get
+        {
+            switch (socialNetworkID)
+            {
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkDefault:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkVKontakte:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkOdnoklassniki:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkKongregate:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkMoiMir:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkArmorGames:
+                case SocialNetworkApi.SocialNetworkId.SocialNetworkAvocado:
+                    return true;
+            }
+            return false;
+        }
     }
 
     void Update()
@@ -128,6 +157,11 @@ public class GameCore : MonoBehaviour
         GameConfig.fbAppID = (string)config.Attribute("fb_app_id") ?? string.Empty;
         GameConfig.fbWebCanvas = (string)config.Attribute("fb_web_canvas") ?? string.Empty;
         GameConfig.fbImgCanvas = (string)config.Attribute("fb_img_canvas") ?? string.Empty;
+        string network = (string)config.Attribute("social_network");
+        if (!string.IsNullOrEmpty(network))
+        {
+            socialNetworkID = (SocialNetworkApi.SocialNetworkId)System.Enum.Parse(typeof(SocialNetworkApi.SocialNetworkId), "SocialNetwork" + network, true);
+        }
     }
 
     /// <summary>After login: authorizes the player on the game's web server, then connects to the game server.</summary>
@@ -183,6 +217,8 @@ public class GameCore : MonoBehaviour
             return;
         }
         _networkClient.closeConnection();
+        // the tasks under way end: the message box's too, whose flag would hold back those of the next session
+        _session.removeTasks(task => task.isExecuting && task.hasFlags(Logic.LogicTask.BLOCK_LOAD_SCENE));
         StopAllCoroutines();
         isGameStarted = false;
         visitedNodeIds.Clear();
