@@ -308,7 +308,7 @@ public class ShopTests : IDisposable
         Assert.True(Logged("=> \"\": the hero has no friend to ask"));
 
         string answer = new System.Net.Http.HttpClient().PostAsync(GameCore.gameCanvas + "callback.test.php?action=auth",
-            new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "name", "Friend" } })).Result.Content.ReadAsStringAsync().Result;
+            new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "uid", "2" }, { "name", "Friend" } })).Result.Content.ReadAsStringAsync().Result;
         uint friend = (uint)Newtonsoft.Json.Linq.JObject.Parse(answer)["client_id"];
         session.serverLocation.sendFriendRequest(friend, (result, status) => { });
         Assert.True(Logged("sendFriendRequest(" + friend + ") => 1"));
