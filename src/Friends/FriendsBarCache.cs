@@ -592,7 +592,7 @@ public class FriendsBarCache :MonoBehaviour
                 _temporaryFriendItems.Add(new FriendsBarItem(
                     snud.sn_uid,
                     snud.client_id,
-                    snud.app_user ? FriendsBarItem.ItemStatus.Friend : FriendsBarItem.ItemStatus.Invite,
+                    snud.app_user ? FriendsBarItem.ItemStatus.AppUser : FriendsBarItem.ItemStatus.Invite,
                     snud.last_name,
                     snud.first_name,
                     snud.clanchevron,

@@ -1,6 +1,7 @@
 /* Stand-in for the native Dalvetra platform bridge (DalvetraUnityBridge): the signed-in platform user comes from
    settings (environment variables DALVETRA_USER_ID, DALVETRA_USER_NAME, DALVETRA_FIRST_NAME, DALVETRA_LAST_NAME,
-   DALVETRA_GENDER, DALVETRA_AVATAR_URL, DALVETRA_BIRTHDAY, DALVETRA_ACCESS_CODE); purchases are never paid. */
+   DALVETRA_GENDER, DALVETRA_AVATAR_URL, DALVETRA_BIRTHDAY, DALVETRA_ACCESS_CODE), and so are the user's platform friends
+   (DALVETRA_FRIENDS: "id:name" entries separated by commas); purchases are never paid. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -32,6 +33,54 @@ void GetLastName(char *b, int n) { copy(setting("DALVETRA_LAST_NAME", ""), b, n)
 void GetBirthdayDate(char *b, int n) { copy(setting("DALVETRA_BIRTHDAY", ""), b, n); }
 void GetAccessCode(char *b, int n) { copy(setting("DALVETRA_ACCESS_CODE", ""), b, n); }
 void RegisterLogger(logger_fn fn) { logger = fn; }
+
+/* The index-th "id:name" entry of DALVETRA_FRIENDS (NULL past the end), its length in *len. */
+static const char *friend_entry(int index, int *len)
+{
+    const char *p = setting("DALVETRA_FRIENDS", "");
+    for (int i = 0; *p; i++)
+    {
+        const char *end = strchr(p, ',');
+        int n = end ? (int)(end - p) : (int)strlen(p);
+        if (i == index)
+        {
+            *len = n;
+            return p;
+        }
+        p += end ? n + 1 : n;
+    }
+    return NULL;
+}
+
+int GetFriendsCount(void)
+{
+    int n = 0, len;
+    while (friend_entry(n, &len)) n++;
+    return n;
+}
+
+unsigned int GetFriendId(int index)
+{
+    int len;
+    const char *e = friend_entry(index, &len);
+    return e ? (unsigned int)strtoul(e, NULL, 10) : 0;
+}
+
+void GetFriendName(int index, char *b, int n)
+{
+    int len;
+    const char *e = friend_entry(index, &len);
+    const char *colon = e ? memchr(e, ':', (size_t)len) : NULL;
+    char name[256] = "";
+    if (colon)
+    {
+        int k = len - (int)(colon + 1 - e);
+        if (k > 255) k = 255;
+        memcpy(name, colon + 1, (size_t)k);
+        name[k] = 0;
+    }
+    copy(name, b, n);
+}
 
 void Purchase(const char *productId, const char *additionalInfo)
 {

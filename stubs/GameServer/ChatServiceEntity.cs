@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: the chat service that the client calls through
-// ZENRAVIA.Server.Location.RIChatService. The stand-in opens no chat rooms.
+// ZENRAVIA.Server.Location.RIChatService: private chats between two players who are online.
 using System.Collections.Generic;
 using Network.Core;
 using Network.Core.RClasses;
@@ -36,14 +36,24 @@ namespace GameServer
             {
                 case 0:
                 {
-                    // a private chat with the player of that client id: offline players can't be reached; the others
-                    // neither, as the stand-in has no chat rooms
+                    // a private chat with the player of that client id: a room for both, when he is online
                     int clientId = i32(pars, 1);
                     PlayerState other = players.byClientId(clientId);
-                    PChatErrors error = other == null || !other.isOnline || other.isNpc
-                        ? PChatErrors.PCE_CANT_CONNECT_TO_PLAYER : PChatErrors.PCE_CANT_CREATE_ROOM;
+                    GameConnection his;
+                    lock (players.sync)
+                    {
+                        his = other != null ? other.connection : null;
+                    }
+                    PChatErrors error = other == null || !other.isOnline ? PChatErrors.PCE_CANT_CONNECT_TO_PLAYER
+                        : other == player || his == null ? PChatErrors.PCE_CANT_CREATE_ROOM : PChatErrors.PCE_SUCCESS;
                     result = (byte)error;
                     log("requestChatWithPlayer", clientId.ToString(), "=> " + error);
+                    if (error == PChatErrors.PCE_SUCCESS)
+                    {
+                        connection.openPrivateChat(other);
+                        PlayerState me = player;
+                        his.later(0, () => his.openPrivateChat(me));
+                    }
                     return true;
                 }
                 default:

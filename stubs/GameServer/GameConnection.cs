@@ -347,27 +347,7 @@ namespace GameServer
                 log("no courier or no item: no welcome mail");
                 return;
             }
-            int now = unixTime();
-            PlayerGiftInfo gift = new PlayerGiftInfo();
-            gift.fromPlayer = (ulong)courier.clientId;
-            gift.itemId = world.itemIds[0];
-            gift.time = (uint)now;
-            lock (_server.players.sync)
-            {
-                player.gifts.Add(gift);
-            }
-            // the mail button counts the hero's gifts
-            sendHeroDescription();
-
-            GiftFromPlayer data = new GiftFromPlayer();
-            data.giftFrom = gift.fromPlayer;
-            data.itemId = gift.itemId;
-            PlayerRuntimeEventsData evt = new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_GIFT_RECEIVED, data);
-            evt.time = now;
-            PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
-            events.events.Add(evt);
-            log("-> onPopStoredEvents([{0} time={1} {2} from={3} item={4}])", evt.msgType, evt.time, data.GetType().FullName, data.giftFrom, data.itemId);
-            client.onPopStoredEvents(events);
+            giveGift(courier, player, world.itemIds[0]);
         }
 
         public void sendHeroDescription()

@@ -300,23 +300,11 @@ namespace GameServer
 
         // ---- friends and gifts
 
-        /// <summary>Friendship with the player of that client id, at once (1: done, 0: no such player or already friends).</summary>
+        /// <summary>A friendship request to the player of that client id (1: sent, 0: refused; GameConnection.requestFriendship).</summary>
         private uint _addFriend(uint friendClientId)
         {
             PlayerState other = players.byClientId((int)friendClientId);
-            uint result = 0;
-            lock (players.sync)
-            {
-                if (other != null && other != player && !player.friends.Contains(other.heroId))
-                {
-                    player.friends.Add(other.heroId);
-                    if (!other.friends.Contains(player.heroId))
-                    {
-                        other.friends.Add(player.heroId);
-                    }
-                    result = 1;
-                }
-            }
+            uint result = connection.requestFriendship(player, other);
             log("sendFriendRequest", friendClientId.ToString(), "=> " + result + (other == null ? " (no such player)" : string.Empty));
             return result;
         }
@@ -334,25 +322,31 @@ namespace GameServer
                 }
             }
             log("removeInGameFriend", friendHeroId.ToString(), "=> " + result);
+            if (result == 1 && other != null)
+            {
+                connection.deliver(other, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_FRIENDSHIP_REMOVED, new HeroFriendshipRemoved { removedClient = player.clientId }, true);
+            }
             return result;
         }
 
+        /// <summary>Puts the gift (or all of them: GiftsManager.tryAcceptAllGigts sends the largest values) in the bag.</summary>
         private void _acceptGift(ulong fromPlayer, uint time)
         {
-            PlayerGiftInfo gift;
+            bool all = fromPlayer == ulong.MaxValue && time == uint.MaxValue;
+            List<PlayerGiftInfo> gifts;
             lock (players.sync)
             {
-                gift = player.gifts.Find(g => g.fromPlayer == fromPlayer && g.time == time);
-                if (gift != null)
+                gifts = player.gifts.FindAll(g => all || g.fromPlayer == fromPlayer && g.time == time);
+                foreach (PlayerGiftInfo gift in gifts)
                 {
                     player.gifts.Remove(gift);
                     player.giveItem(gift.itemId, 1);
                 }
             }
-            log("acceptGiftFromPlayer", fromPlayer + ", " + time, gift != null
-                ? "=> gift of item " + gift.itemId + " put in the bag"
+            log("acceptGiftFromPlayer", fromPlayer + ", " + time, gifts.Count > 0
+                ? "=> " + gifts.Count + " gift(s) put in the bag (items " + string.Join(",", gifts.ConvertAll(g => g.itemId)) + ")"
                 : "=> no such gift");
-            if (gift != null)
+            if (gifts.Count > 0)
             {
                 connection.sendHeroDescription();
             }

@@ -121,7 +121,7 @@ namespace GameServer
             switch (action)
             {
                 case "auth":
-                    answer = _auth(form);
+                    answer = _auth(form, script.Substring(9, script.Length - 13));
                     break;
                 case "checksnid":
                     answer = _checkSnId(form);
@@ -137,10 +137,11 @@ namespace GameServer
         /// The login: the player of the name that the social API sends (a new client id for a new name) and the
         /// address of the game connection (NetworkClient.connect reads status_code, client_id and server).
         /// </summary>
-        private JObject _auth(NameValueCollection form)
+        private JObject _auth(NameValueCollection form, string abbr)
         {
             string name = form["name"];
-            string snId = form["uid"];
+            // the social network id as the network's API gives it to the client: its abbreviation and the uid ("al1")
+            string snId = string.IsNullOrEmpty(form["uid"]) ? null : abbr + form["uid"];
             if (string.IsNullOrEmpty(name))
             {
                 name = !string.IsNullOrEmpty(snId) ? snId : null;

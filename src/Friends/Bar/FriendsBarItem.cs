@@ -18,11 +18,11 @@ public class FriendsBarItem
     {
         /// <summary>The player himself.</summary>
         User,
-        /// <summary>A friend who plays the game.</summary>
+        /// <summary>A friend the bar leaves out.</summary>
         Friend,
         /// <summary>A friend who doesn't play yet: can be invited.</summary>
         Invite,
-        /// <summary>A player of the game known only in the game (battle spells).</summary>
+        /// <summary>A friend who plays the game (on the platform or in the game).</summary>
         AppUser,
     }
 

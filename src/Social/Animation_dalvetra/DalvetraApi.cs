@@ -216,8 +216,18 @@ class DalvetraApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 		}
 	}
 
-	public void GetUserFriendsData(getUserFriendsDataDelegate callback) { }
-	public void GetUserAppFriendsId(getUserAppFriendsIdDelegate callback) { }
+	public void GetUserFriendsData(getUserFriendsDataDelegate callback)
+	{
+		if (callback != null)
+			callback(Singleton.GetFriends().Select(f => new SocialNetworkUserData(_ABBR + f.Key) { first_name = f.Value }).ToList());
+	}
+
+	/// <summary>The platform doesn't know who plays: all the friends, the game server tells which play.</summary>
+	public void GetUserAppFriendsId(getUserAppFriendsIdDelegate callback)
+	{
+		if (callback != null)
+			callback(Singleton.GetFriends().Select(f => _ABBR + f.Key).ToList());
+	}
 	/// <summary>
 	/// Call method on server 
 	/// </summary>

@@ -37,6 +37,15 @@ namespace TalvaZa
 			[DllImport("DalvetraUnityBridge")]
 			public static extern void RegisterLogger(Logger logger);
 
+			[DllImport("DalvetraUnityBridge")]
+			public static extern int GetFriendsCount();
+
+			[DllImport("DalvetraUnityBridge")]
+			public static extern uint GetFriendId(int index);
+
+			[DllImport("DalvetraUnityBridge")]
+			public static extern void GetFriendName(int index, StringBuilder buffer, int bufferSize);
+
 			#endregion
 
 			#region Payments
@@ -117,6 +126,19 @@ namespace TalvaZa
 			return buffer.ToString();
 		}
 
+
+		/// <summary>The user's friends on the platform: their Dalvetra user ids and names.</summary>
+		public static List<KeyValuePair<uint, string>> GetFriends()
+		{
+			var friends = new List<KeyValuePair<uint, string>>();
+			for (int i = 0, n = DLL.GetFriendsCount(); i < n; i++)
+			{
+				var buffer = new StringBuilder(256);
+				DLL.GetFriendName(i, buffer, buffer.Capacity);
+				friends.Add(new KeyValuePair<uint, string>(DLL.GetFriendId(i), buffer.ToString()));
+			}
+			return friends;
+		}
 
         private static DLL.Logger agh;
 

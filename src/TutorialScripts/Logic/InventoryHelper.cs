@@ -161,6 +161,10 @@ namespace Logic
             {
                 _onIncomingCollectionAccept();
             }
+            if (_session != null && _session.location != null && _session.location.form != null)
+            {
+                _session.location.form.updateMailBtn();
+            }
         }
 
         public bool hasIncomingCollectionAccepts()

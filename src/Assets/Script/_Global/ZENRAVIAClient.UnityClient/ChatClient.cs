@@ -1,24 +1,33 @@
 using System.Collections.Generic;
-using System.Text;
+using Common;
 using Common.Logger;
 using Gui;
+using Network.Core.RClasses;
 using Protocol;
 using ZENRAVIA.Server.ChatServer;
 
 namespace ZENRAVIAClient.UnityClient
 {
     /// <summary>
-    /// What the chat server calls: the rooms the player is in and the messages of those rooms, which it shows in the
-    /// chat widget of the current screen (the adventure HUD or the arena form). Channels are the tabs those forms make:
-    /// 3 the location's room, 2 the clan's, 1 the battle's.
+    /// What the chat server calls: the rooms the player is in and the lines of those rooms (ChatMessage), which it
+    /// shows in the chat widget of the current screen (the adventure HUD or the arena form). Channels are the tabs those
+    /// forms make: 3 the location's room, 2 the clan's, 1 the battle's; each private room gets a channel and a tab of
+    /// its own (PrivateChatRoom). A typed line that starts with '/' is a command of the test console
+    /// (LogicSession.executeCheatCommand); the others show in the chat as they are.
     /// </summary>
     public class ChatClient : IChatClient
     {
         private static readonly Logger _log = Logger.get(typeof(ChatClient));
 
+        /// <summary>The channel of the first private room; the next ones follow.</summary>
+        public const uint FIRST_PRIVATE_CHANNEL = 10;
+
         private readonly Dictionary<byte, long> _rooms = new Dictionary<byte, long>();
-        private readonly Dictionary<int, PrivateChatParams> _privateChats = new Dictionary<int, PrivateChatParams>();
+        private readonly Dictionary<long, PrivateChatRoom> _privateRooms = new Dictionary<long, PrivateChatRoom>();
+        private readonly Dictionary<int, PrivateChatRoom> _privateChats = new Dictionary<int, PrivateChatRoom>();
         private ChatWidget _chat;
+        /// <summary>The lines that came while no screen had a chat (the scene was loading).</summary>
+        private readonly List<ChatItem> _pending = new List<ChatItem>();
 
         private static uint _channel(byte theRoomType)
         {
@@ -32,7 +41,30 @@ namespace ZENRAVIAClient.UnityClient
 
         public void setChatCtrl(ChatWidget theChat)
         {
+            if (_chat != null)
+            {
+                _chat.Listener -= _onTyped;
+            }
             _chat = theChat;
+            if (_chat == null)
+            {
+                return;
+            }
+            _chat.Listener += _onTyped;
+            foreach (ChatItem item in _pending)
+            {
+                _chat.AddItem(item.ChannelId, item.Text, item.Nick, item.Chevron, item.PlayerId, item.HeroId, false);
+            }
+            _pending.Clear();
+            // the private rooms go on in the chat of the new screen
+            foreach (PrivateChatRoom room in _privateRooms.Values)
+            {
+                if (room.tabName != null)
+                {
+                    _chat.AddTabByIds(room.tabName, "chat_tab_tool_tip_private", room.channel);
+                    room.history.ForEach(line => _chat.AddItem(room.channel, line));
+                }
+            }
         }
 
         public bool IsClanChatAvailable()
@@ -49,7 +81,6 @@ namespace ZENRAVIAClient.UnityClient
         {
             if (_chat != null)
             {
-                _chat.SelectTab(_channel((byte)ChatRoomTypes.PRIVATE_CHAT_ROOM));
                 _chat.SetFocus();
             }
         }
@@ -57,24 +88,48 @@ namespace ZENRAVIAClient.UnityClient
         /// <summary>Shows the private chat with a player when it is open already.</summary>
         public bool activatePrivateChatcIfExist(int theClientId)
         {
-            if (!_privateChats.ContainsKey(theClientId))
+            PrivateChatRoom room;
+            if (!_privateChats.TryGetValue(theClientId, out room))
             {
                 return false;
             }
-            showChat();
+            _showRoom(room);
             return true;
         }
 
         public void onChatMsg(byte type, long chatId, byte[] msgData)
         {
-            long room;
-            if (!_rooms.TryGetValue(type, out room) || room != chatId)
+            bool success;
+            ChatMessage message = StructDeserializer.fromArray<ChatMessage>(null, msgData, out success);
+            if (!success)
+            {
+                return;
+            }
+            PrivateChatRoom room = null;
+            long known;
+            if (type == (byte)ChatRoomTypes.PRIVATE_CHAT_ROOM ? !_privateRooms.TryGetValue(chatId, out room)
+                : !_rooms.TryGetValue(type, out known) || known != chatId)
             {
                 _log.Warn("Message of chat room {0}:{1} that the player is not in", type, chatId);
+                return;
             }
-            if (_chat != null)
+            string line = TextManager.Singleton.ParseAndFormat(string.IsNullOrEmpty(message.chevron) ? "CH_Line" : "CH_LineClan",
+                message.nick, message.text, message.chevron);
+            if (room != null)
             {
-                _chat.AddItem(_channel(type), Encoding.UTF8.GetString(msgData));
+                room.history.Add(line);
+                if (_chat != null)
+                {
+                    _chat.AddItem(room.channel, line, message.nick, message.chevron, message.clientId, message.heroId, true);
+                }
+            }
+            else if (_chat != null)
+            {
+                _chat.AddItem(_channel(type), line, message.nick, message.chevron, message.clientId, message.heroId, false);
+            }
+            else
+            {
+                _pending.Add(new ChatItem(_channel(type), line, message.nick, message.chevron, message.clientId, message.heroId));
             }
         }
 
@@ -93,7 +148,23 @@ namespace ZENRAVIAClient.UnityClient
 
         public void setChatRoom(byte type, long chatRoomId, RIChatRoomForClient chatRoom)
         {
-            if (chatRoom == null)
+            if (type == (byte)ChatRoomTypes.PRIVATE_CHAT_ROOM)
+            {
+                if (chatRoom == null)
+                {
+                    _privateRooms.Remove(chatRoomId);
+                }
+                else if (!_privateRooms.ContainsKey(chatRoomId))
+                {
+                    PrivateChatRoom room = new PrivateChatRoom();
+                    room.id = chatRoomId;
+                    room.chatRoom = chatRoom;
+                    room.channel = FIRST_PRIVATE_CHANNEL + (uint)_privateRooms.Count;
+                    room.history = new List<string>();
+                    _privateRooms[chatRoomId] = room;
+                }
+            }
+            else if (chatRoom == null)
             {
                 _rooms.Remove(type);
             }
@@ -105,8 +176,35 @@ namespace ZENRAVIAClient.UnityClient
 
         public void setPrivateChatRoomParams(PrivateChatParams par)
         {
-            _privateChats[par.clientId] = par;
-            showChat();
+            PrivateChatRoom room;
+            if (!_privateRooms.TryGetValue(par.chatRoomId, out room))
+            {
+                _log.Warn("Private chat room {0} with {1} that the player is not in", par.chatRoomId, par.playerName);
+                return;
+            }
+            room.tabName = par.playerName;
+            _privateChats[par.clientId] = room;
+            _showRoom(room);
+        }
+
+        private void _showRoom(PrivateChatRoom room)
+        {
+            if (_chat != null)
+            {
+                _chat.AddTabByIds(room.tabName, "chat_tab_tool_tip_private", room.channel);
+                _chat.SelectTab(room.channel);
+                _chat.SetFocus();
+            }
+        }
+
+        private void _onTyped(ChatWidget theChat, ChatEvent theEvent, string theText, ref bool theEcho)
+        {
+            Logic.LogicSession session = GameCore.getSession();
+            theEcho = !theText.StartsWith("/") || session == null;
+            if (!theEcho)
+            {
+                session.executeCheatCommand(theText);
+            }
         }
     }
 }

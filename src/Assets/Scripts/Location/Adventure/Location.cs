@@ -210,6 +210,7 @@ public class Location : MonoBehaviour
 			node.initWidget(form, _camera);
 		}
 		_player.initWidget(form, _camera);
+		form.InitFriendsWidget();
 
 		uint startNode = _session.lastNodUid;
 		if (startNode == uint.MaxValue && _session.playerData != null && _session.playerData.description != null)

@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Gui;
+using UnityEngine;
+using Xunit;
+
+// Friends, invites, gifts, mail, chat and the server's stored events: from login through the server stand-in, whose
+// settings (GAME_SERVER_EVENTS) name what the other players do.
+public class SocialTests : IDisposable
+{
+    // the Dalvetra bridge reads its settings from the process environment
+    [DllImport("libc")]
+    private static extern int setenv(string theName, string theValue, int theOverwrite);
+
+    private Process _server;
+
+    public SocialTests()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+    }
+
+    public void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        _server.Kill();
+        _server.WaitForExit();
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
+        setenv("DALVETRA_FRIENDS", string.Empty, 1);
+    }
+
+    /// <summary>Starts the server with the other players' events, logs in and closes the message boxes.</summary>
+    private void Play(string theEvents)
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", theEvents);
+        _server = Program.StartServer();
+        Login();
+    }
+
+    private static void Login()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && Location.instance.form != null && Logged("getChatClient =>"), 20));
+        while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
+        {
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+    }
+
+    private static string ServerLog()
+    {
+        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (StreamReader r = new StreamReader(f))
+        {
+            return r.ReadToEnd();
+        }
+    }
+
+    private static bool Logged(string theText)
+    {
+        return GameRunWaits.Until(() => ServerLog().Contains(theText), 10);
+    }
+
+    private static bool Shown(string theText)
+    {
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
+    }
+
+    private static void Click(Widget theWidget, string theChild)
+    {
+        GameRun.Click(theWidget.FindWidget(theChild));
+    }
+
+    private static string MailCounter()
+    {
+        return ((RichTextWidget)Location.instance.form.FindWidget("messagesCount")).Text;
+    }
+
+    [Fact]
+    public void MailListsEachKindOfMessageAndItsButtonsDoWhatTheySay()
+    {
+        Play("friend_request:Aldric;castle_attack:Aldric:won:100;collection:Brenna:10");
+        Assert.True(GameRunWaits.Until(() => MailCounter() == "4", 10));
+        Click(Location.instance.form, "mailBtn");
+        Assert.True(Shown("Aldric wants to be your friend."));
+        string[] texts = GameRun.Texts();
+        Assert.Contains("Aldric attacked your castle and won. Gold:", texts);
+        Assert.Contains("Royal Courier sent you a gift:", texts);
+        Assert.Contains(texts, t => t.StartsWith("Brenna sent you"));
+
+        Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "acceptButton");
+        Assert.True(Logged("acceptFriendRequest(1003) => 1"));
+        Click(MailForm.Form.FindWidget<CollectionMessageWidget>(), "sendButton");
+        Assert.True(Logged("sendGiftToPlayer(1004) => AllOk"));
+        Click(MailForm.Form.FindWidget<MailGroupTitleWidget>(), "acceptButton");
+        Assert.DoesNotContain("Aldric attacked your castle and won. Gold:", GameRun.Texts());
+
+        Click(MailForm.Form, "closeBtn2");
+        Assert.Null(MailForm.Form);
+        Assert.Equal("1", MailCounter());
+    }
+}
