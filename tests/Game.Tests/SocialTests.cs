@@ -103,4 +103,39 @@ public class SocialTests : IDisposable
         Assert.Null(MailForm.Form);
         Assert.Equal("1", MailCounter());
     }
+    private static void Hover(Widget theWidget)
+    {
+        Geom2d.Rect r = theWidget.WorldRect;
+        Input.SetMouse(r.X + r.Width / 2, r.Y + r.Height / 2);
+        GameRun.Frames(3);
+    }
+
+    private static FriendItemWidget FriendInBar(string theName)
+    {
+        FriendItemWidget found = null;
+        GameRunWaits.Until(() => (found = Location.instance.form.friendsPanel.FindWidget<FriendItemWidget>(
+            w => w.Visible && w._item != null && w._item.mName == theName)) != null, 10);
+        return found;
+    }
+
+    [Fact]
+    public void GiftsFromAnyoneAreAcceptedIntoTheBagAndAFriendGetsOneADay()
+    {
+        Play("gift:Brenna;friend_request:Aldric");
+        Click(Location.instance.form, "mailBtn");
+        // Brenna is not a friend: the server gives her name
+        Assert.True(Shown("Brenna sent you a gift:"));
+        Click(MailForm.Form.FindWidget<GiftMessageWidget>(), "acceptButton");
+        Assert.True(Logged("=> 1 gift(s) put in the bag"));
+        Click(MailForm.Form.FindWidget<MailGroupTitleWidget>(w => w.Visible && w.acceptButonVisible && ((RichTextWidget)w.FindWidget("title")).Text.StartsWith("Gifts")), "acceptButton");
+        Assert.True(Logged("acceptGiftFromPlayer(18446744073709551615, 4294967295) => 1 gift(s) put in the bag"));
+        Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "acceptButton");
+        Click(MailForm.Form, "closeBtn2");
+
+        FriendItemWidget aldric = FriendInBar("Aldric");
+        Hover(aldric);
+        Click(aldric, "btn_right");
+        Assert.True(Logged("sendGiftToPlayer(1004) => AllOk"));
+        Assert.True(GameRunWaits.Until(() => aldric.hasGift && !aldric.FindWidget("btn_right").Enabled, 10));
+    }
 }
