@@ -138,4 +138,39 @@ public class SocialTests : IDisposable
         Assert.True(Logged("sendGiftToPlayer(1004) => AllOk"));
         Assert.True(GameRunWaits.Until(() => aldric.hasGift && !aldric.FindWidget("btn_right").Enabled, 10));
     }
+    [Fact]
+    public void FriendsBarShowsPlatformAndGameFriendsPagesAndRemovesAFriend()
+    {
+        // Ann..Eve play (the events make them players of the server), Nobody doesn't
+        setenv("DALVETRA_FRIENDS", "1003:Ann,1004:Bob,1005:Cid,1006:Dan,1007:Eve,9:Nobody", 1);
+        Play("gift:Ann;gift:Bob;gift:Cid;gift:Dan;gift:Eve;friend_request:Aldric");
+        Click(Location.instance.form, "mailBtn");
+        Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "acceptButton");
+        Click(MailForm.Form, "closeBtn2");
+
+        FriendsWidget bar = Location.instance.form.friendsPanel;
+        Assert.True(GameRunWaits.Until(() => bar.FindWidgets<FriendItemWidget>().Count(w => w.state == FriendItemWidget.State.Normal) == 5, 10));
+        string[] texts = GameRun.Texts();
+        Assert.Contains("Player", texts);
+        Assert.Contains("Level 1", texts);
+        Assert.Contains("Level 1,", texts);
+        Assert.DoesNotContain("Nobody", texts);
+        // seven friends (the player first), five places: the arrows page
+        Click(bar, "right_5");
+        Assert.DoesNotContain("Player", GameRun.Texts());
+        Click(bar, "left_1");
+        Click(bar, "left_1");
+        Assert.Contains("Player", GameRun.Texts());
+        while (!GameRun.Texts().Contains("Aldric"))
+        {
+            Click(bar, "right_1");
+        }
+
+        FriendItemWidget aldric = FriendInBar("Aldric");
+        Hover(aldric);
+        Click(aldric, "btn_remove");
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("removeInGameFriend(1008) => 1"));
+        Assert.True(GameRunWaits.Until(() => !GameRun.Texts().Contains("Aldric"), 10));
+    }
 }
