@@ -173,4 +173,47 @@ public class SocialTests : IDisposable
         Assert.True(Logged("removeInGameFriend(1008) => 1"));
         Assert.True(GameRunWaits.Until(() => !GameRun.Texts().Contains("Aldric"), 10));
     }
+    private static void Type(string theText)
+    {
+        Input.Type(theText);
+        GameRun.Frames(1);
+        GameRun.Press(KeyCode.Return);
+    }
+
+    [Fact]
+    public void ChatShowsTheServersLinesInTheirChannelsOpensAPrivateOneAndAGameMasterMutes()
+    {
+        Play("chat:Aldric:Hello all;private_chat:Brenna:Psst");
+        ChatWidget chat = Location.instance.form.chatWidget;
+        Click(chat, "tab10");
+        Assert.True(Shown("Brenna: Psst"));
+        Click(chat, "tab3");
+        Assert.True(Shown("Aldric: Hello all"));
+
+        // a typed line shows here; a typed command goes to the server
+        chat.SetFocus();
+        Type("hi there");
+        Assert.True(Shown("hi there"));
+        Type("/gm 10");
+        Assert.True(Logged("test_ExecuteCheatCommand(\"/gm 10\") => gm level set"));
+        Assert.DoesNotContain("/gm 10", GameRun.Texts());
+
+        ChatMessageWidget line = chat.FindWidget<ChatMessageWidget>(w => w.ChatItem.Nick == "Aldric");
+        Hover(line.FindWidget("mouseHunter"));
+        Click(line, "privateMessageButton");
+        Assert.True(Logged("requestChatWithPlayer(1003) => PCE_CANT_CONNECT_TO_PLAYER"));
+        Assert.True(Shown("This player is away: no private chat."));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+
+        Hover(line.FindWidget("mouseHunter"));
+        Click(line, "setBanChatButton");
+        Form ban = Manager.Singleton.FindForm(BanChatForm.TypeName);
+        GameRun.Click(ban.FindWidget("edit_time"));
+        Input.Type("1h");
+        GameRun.Frames(2);
+        Click(ban, "applyButton");
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("changeGag(1003, \"Aldric\", True, 3600) => muted"));
+        Assert.True(BanChatForm.isBanned(1003));
+    }
 }
