@@ -292,7 +292,8 @@ namespace GameServer
 
         /// <summary>
         /// After each entering, the events of World.loginEvents, in turn: friend_request:NAME, gift:NAME,
-        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, chat:NAME:TEXT, private_chat:NAME:TEXT, popup:TEXT.
+        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, dungeon_request:NAME, chat:NAME:TEXT,
+        /// private_chat:NAME:TEXT, popup:TEXT.
         /// NAME is a player of the server (a new hero of the game data the first time, a Dalvetra user "al" + client id).
         /// </summary>
         private void _playLoginEvents()
@@ -331,6 +332,9 @@ namespace GameServer
                         break;
                     case "collection":
                         _collectionPartGiven(other, more);
+                        break;
+                    case "dungeon_request":
+                        _dungeonHelpAsked(other);
                         break;
                     case "chat":
                     case "private_chat":
@@ -402,6 +406,51 @@ namespace GameServer
             data.itemId = itemId;
             data.clientId = giver.clientId;
             deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, data, true);
+        }
+        /// <summary>The other player calls for help against the first dungeon army of the hero's map.</summary>
+        private void _dungeonHelpAsked(PlayerState caller)
+        {
+            LocationMap map = world.getMap(player.locationId) ?? world.startLocation;
+            DungeonRequestInfo info = null;
+            foreach (Logic.NodeDescription node in map.nodes.Nodes.Values)
+            {
+                if (info == null && node.dungeonArmyInfo != null && node.dungeonArmyInfo.Count > 0)
+                {
+                    info = new DungeonRequestInfo { fromPlayer = (ulong)caller.clientId, nodeId = node.uid,
+                        armyId = node.dungeonArmyInfo[0].armyId, time = (uint)unixTime(), requestId = Guid.NewGuid().ToString("N") };
+                }
+            }
+            if (info == null)
+            {
+                log("dungeon_request: no dungeon on map {0}", map.locationId);
+                return;
+            }
+            lock (_server.players.sync)
+            {
+                player.dungeonRequests.Add(info);
+            }
+            deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_REQUEST, info, true);
+        }
+
+        /// <summary>This player comes to help: the request leaves his mail and the caller learns it.</summary>
+        public bool acceptDungeonRequest(Predicate<DungeonRequestInfo> which)
+        {
+            List<DungeonRequestInfo> accepted;
+            lock (_server.players.sync)
+            {
+                accepted = player.dungeonRequests.FindAll(which);
+                player.dungeonRequests.RemoveAll(which);
+            }
+            foreach (DungeonRequestInfo info in accepted)
+            {
+                PlayerState caller = _server.players.byClientId((int)info.fromPlayer);
+                if (caller != null)
+                {
+                    deliver(caller, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_ACCEPT, new HeroDungeonRequest { nodeId = info.nodeId, armyId = info.armyId,
+                        acceptedClient = player.clientId, limitCount = 1 }, false);
+                }
+            }
+            return accepted.Count > 0;
         }
     }
 }

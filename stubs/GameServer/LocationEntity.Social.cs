@@ -55,6 +55,18 @@ namespace GameServer
                     connection.sendGiftState(gift);
                     return;
                 }
+                case 7:
+                case 38:
+                {
+                    // acceptDungeonRequest(playerFrom, time) / acceptAllDungeonRequests
+                    ulong from = methodId == 7 ? u64(pars, 1) : 0;
+                    uint time = methodId == 7 ? u32(pars, 2) : 0;
+                    bool accepted = connection.acceptDungeonRequest(r => methodId == 38 || r.fromPlayer == from && r.time == time);
+                    result = accepted;
+                    log(methodId == 7 ? "acceptDungeonRequest" : "acceptAllDungeonRequests", methodId == 7 ? from + ", " + time : string.Empty, "=> " + accepted);
+                    connection.sendHeroDescription();
+                    return;
+                }
                 case 30:
                     // the test console's "gm N": the hero's game-master level; the other commands go on
                     done = _gmCheat(text(pars, 1));

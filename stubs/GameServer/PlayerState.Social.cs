@@ -15,6 +15,8 @@ namespace GameServer
         /// <summary>The client ids he sent a gift to on giftDay (the server's date).</summary>
         public readonly List<int> giftedToday = new List<int>();
         public DateTime giftDay;
+        /// <summary>Friends' calls for help in a dungeon (fromPlayer: the caller's client id).</summary>
+        public readonly List<DungeonRequestInfo> dungeonRequests = new List<DungeonRequestInfo>();
         /// <summary>The attacks on his castle (the mail's castle log).</summary>
         public readonly List<HeroCastleAttackLogItem> castleLog = new List<HeroCastleAttackLogItem>();
         /// <summary>Muted in the chat until this unix time (0: not muted).</summary>
@@ -40,6 +42,7 @@ namespace GameServer
         partial void _describeSocial(HeroDescription d, World world)
         {
             d.friendshipRequests = new List<FriendshipRequestInfo>(friendshipRequests);
+            d.dungeonRequests = new List<DungeonRequestInfo>(dungeonRequests);
             d.giftedFriends = new List<int>(giftsOfToday());
             d.freeGiftsLeft = (uint)Math.Max(0, World.GIFTS_PER_DAY - giftedToday.Count);
             d.gmLevel = gmLevel;

@@ -20,8 +20,6 @@ public class SocialTests : IDisposable
     public SocialTests()
     {
         GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
     }
 
     public void Dispose()
@@ -31,6 +29,8 @@ public class SocialTests : IDisposable
         _server.WaitForExit();
         Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
         setenv("DALVETRA_FRIENDS", string.Empty, 1);
+        setenv("DALVETRA_USER_NAME", "Player", 1);
+        setenv("DALVETRA_USER_ID", "1", 1);
     }
 
     /// <summary>Starts the server with the other players' events, logs in and closes the message boxes.</summary>
@@ -41,14 +41,30 @@ public class SocialTests : IDisposable
         Login();
     }
 
-    private static void Login()
+    /// <summary>Logs in (as the Dalvetra user of that name) and closes the message boxes: their texts.</summary>
+    private static string Login(string theUser = "Player", string theUserId = "1")
     {
+        setenv("DALVETRA_USER_NAME", theUser, 1);
+        setenv("DALVETRA_USER_ID", theUserId, 1);
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        int entered = Entered();
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && Location.instance.form != null && Logged("getChatClient =>"), 20));
+        // on the map, the server's events sent (after the chat), the player in the friends bar
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && Location.instance.form != null
+            && Entered() > entered && GameRun.Texts().Contains(theUser), 20));
+        string boxes = string.Empty;
         while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
         {
+            boxes += string.Join(" ", GameRun.Texts()) + "\n";
             GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         }
+        return boxes;
+    }
+
+    private static int Entered()
+    {
+        return ServerLog().Split(new[] { "<- getChatClient =>" }, StringSplitOptions.None).Length;
     }
 
     private static string ServerLog()
@@ -83,8 +99,8 @@ public class SocialTests : IDisposable
     [Fact]
     public void MailListsEachKindOfMessageAndItsButtonsDoWhatTheySay()
     {
-        Play("friend_request:Aldric;castle_attack:Aldric:won:100;collection:Brenna:10");
-        Assert.True(GameRunWaits.Until(() => MailCounter() == "4", 10));
+        Play("friend_request:Aldric;castle_attack:Aldric:won:100;collection:Brenna:10;dungeon_request:Brenna");
+        Assert.True(GameRunWaits.Until(() => MailCounter() == "5", 10));
         Click(Location.instance.form, "mailBtn");
         Assert.True(Shown("Aldric wants to be your friend."));
         string[] texts = GameRun.Texts();
@@ -96,6 +112,8 @@ public class SocialTests : IDisposable
         Assert.True(Logged("acceptFriendRequest(1003) => 1"));
         Click(MailForm.Form.FindWidget<CollectionMessageWidget>(), "sendButton");
         Assert.True(Logged("sendGiftToPlayer(1004) => AllOk"));
+        Click(MailForm.Form.FindWidget<DungeonMessageWidget>(), "acceptButton");
+        Assert.True(Logged("acceptDungeonRequest(1004, "));
         Click(MailForm.Form.FindWidget<MailGroupTitleWidget>(), "acceptButton");
         Assert.DoesNotContain("Aldric attacked your castle and won. Gold:", GameRun.Texts());
 
@@ -122,6 +140,7 @@ public class SocialTests : IDisposable
     public void GiftsFromAnyoneAreAcceptedIntoTheBagAndAFriendGetsOneADay()
     {
         Play("gift:Brenna;friend_request:Aldric");
+        Assert.True(GameRunWaits.Until(() => MailCounter() == "3", 10));
         Click(Location.instance.form, "mailBtn");
         // Brenna is not a friend: the server gives her name
         Assert.True(Shown("Brenna sent you a gift:"));
@@ -144,12 +163,15 @@ public class SocialTests : IDisposable
         // Ann..Eve play (the events make them players of the server), Nobody doesn't
         setenv("DALVETRA_FRIENDS", "1003:Ann,1004:Bob,1005:Cid,1006:Dan,1007:Eve,9:Nobody", 1);
         Play("gift:Ann;gift:Bob;gift:Cid;gift:Dan;gift:Eve;friend_request:Aldric");
+        Assert.True(GameRunWaits.Until(() => MailCounter() == "7", 10));
         Click(Location.instance.form, "mailBtn");
         Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "acceptButton");
         Click(MailForm.Form, "closeBtn2");
 
         FriendsWidget bar = Location.instance.form.friendsPanel;
-        Assert.True(GameRunWaits.Until(() => bar.FindWidgets<FriendItemWidget>().Count(w => w.state == FriendItemWidget.State.Normal) == 5, 10));
+        Assert.True(GameRunWaits.Until(() => GameCore.getFriendsBarCache().IsFriend(1008), 10));
+        GameRun.Frames(2);
+        Assert.Equal(5, bar.FindWidgets<FriendItemWidget>().Count(w => w.state == FriendItemWidget.State.Normal));
         string[] texts = GameRun.Texts();
         Assert.Contains("Player", texts);
         Assert.Contains("Level 1", texts);
@@ -215,5 +237,57 @@ public class SocialTests : IDisposable
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
         Assert.True(Logged("changeGag(1003, \"Aldric\", True, 3600) => muted"));
         Assert.True(BanChatForm.isBanned(1003));
+    }
+    [Fact]
+    public void StoredEventsReachTheScreenAndWaitForAnAbsentPlayer()
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", "popup:The castle gates close at dusk;castle_attack:Aldric:lost;gift:Aldric;friend_request:Brenna");
+        _server = Program.StartServer();
+        string boxes = Login();
+        Assert.Contains("The castle gates close at dusk", boxes);
+        Assert.Contains("You received a gift from Royal Courier.", boxes);
+        Assert.True(Shown("Your castle held against Aldric."));
+        Assert.True(Shown("Aldric sent you a gift."));
+        Assert.True(Shown("Brenna wants to be your friend."));
+
+        // refused while Brenna is away: she reads it when she comes
+        Click(Location.instance.form, "mailBtn");
+        Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "rejectButton");
+        Assert.True(Logged("rejectFriendRequest(1004) => 1"));
+        Login("Brenna", "1004");
+        Assert.True(Shown("Player refused your friendship."));
+        Click(Location.instance.form, "mailBtn");
+        Assert.True(Shown("Player refused your friendship."));
+        Assert.DoesNotContain(Location.instance.form.friendsPanel.FindWidgets<FriendItemWidget>(), w => w._item != null && w._item.mName == "Player");
+    }
+
+    [Fact]
+    public void AutoRejectTurnsTheNextRequestsAway()
+    {
+        Play("friend_request:Aldric");
+        Assert.True(GameRunWaits.Until(() => MailCounter() == "2", 10));
+        // the switch, once turned to welcome requests, now turns them away
+        GameSettings.SetBoolOption(GameSettings.Options.FRIEND_REQUEST, false);
+        Click(Location.instance.form, "setting");
+        Click(Location.instance.form, "friend_request_menu_item");
+        Assert.True(Logged("setAutoRejectFrienshipRequests(True) => kept"));
+        Click(Location.instance.form, "mailBtn");
+        Click(MailForm.Form.FindWidget<MailGroupTitleWidget>(w => w.Visible && w.acceptButonVisible), "acceptButton");
+        Assert.True(Logged("rejectAllFriendRequest() => 1"));
+
+        Login();
+        Assert.True(Logged("friendship request of Aldric#1003 to Player#1002: refused by his auto-reject"));
+        Assert.Equal("1", MailCounter());
+    }
+    [Fact]
+    public void TheInviteSlotOffersDoubleExperienceAndDalvetraAsksToConnectFacebook()
+    {
+        Play(string.Empty);
+        FriendItemWidget slot = Location.instance.form.friendsPanel.FindWidget<FriendItemWidget>(w => w.state == FriendItemWidget.State.Invite);
+        GameRun.Click(slot.FindWidget("back_invite"));
+        Assert.True(Shown("Play with your friends: each friend who comes"));
+        Click(Manager.Singleton.FindForm(InviteFriendForm.TypeName), "yesButton");
+        Assert.Null(Manager.Singleton.FindForm(InviteFriendForm.TypeName));
+        Assert.True(Shown("Connect your Facebook account to this game?"));
     }
 }
