@@ -288,7 +288,7 @@ namespace GameServer
                 string.Join(",", result.giftAllPlayers), result.maxGiftsCount);
             client.OnSetGiftResult(result);
         }
-        // ---- what other players do, as the settings name it (GAME_SERVER_EVENTS)
+        // ---- what other players do, as the settings name it (GAME_SERVER_PLAYER_EVENTS)
 
         /// <summary>
         /// After each entering, the events of World.loginEvents, in turn: friend_request:NAME, gift:NAME,

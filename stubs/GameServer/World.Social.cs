@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: the rules of friends' gifts, and the events that its settings name to send after a
-// login (GAME_SERVER_EVENTS: what other players do that the stand-in doesn't play by itself).
+// login (GAME_SERVER_PLAYER_EVENTS: what other players do that the stand-in doesn't play by itself).
 using System;
 using System.Collections.Generic;
 
@@ -9,12 +9,12 @@ namespace GameServer
     {
         /// <summary>Gifts a player may send a day, each to another friend (the data files don't give it).</summary>
         public const int GIFTS_PER_DAY = 5;
-        public const string EVENTS_VARIABLE = "GAME_SERVER_EVENTS";
+        public const string EVENTS_VARIABLE = "GAME_SERVER_PLAYER_EVENTS";
 
         /// <summary>The item a friend's gift holds: the first item of the data (the welcome gift's item too).</summary>
         public uint giftItemId { get; private set; }
 
-        /// <summary>GAME_SERVER_EVENTS, one event a ';': its words split at ':' ("friend_request:Aldric").</summary>
+        /// <summary>GAME_SERVER_PLAYER_EVENTS, one event a ';': its words split at ':' ("friend_request:Aldric").</summary>
         public readonly List<string[]> loginEvents = new List<string[]>();
 
         partial void _loadSocial()

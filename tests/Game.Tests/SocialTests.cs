@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 // Friends, invites, gifts, mail, chat and the server's stored events: from login through the server stand-in, whose
-// settings (GAME_SERVER_EVENTS) name what the other players do.
+// settings (GAME_SERVER_PLAYER_EVENTS) name what the other players do.
 public class SocialTests : IDisposable
 {
     // the Dalvetra bridge reads its settings from the process environment
@@ -27,7 +27,7 @@ public class SocialTests : IDisposable
         GameCore.instance.RestartApplication(true);
         _server.Kill();
         _server.WaitForExit();
-        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
+        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", null);
         setenv("DALVETRA_FRIENDS", string.Empty, 1);
         setenv("DALVETRA_USER_NAME", "Player", 1);
         setenv("DALVETRA_USER_ID", "1", 1);
@@ -36,7 +36,7 @@ public class SocialTests : IDisposable
     /// <summary>Starts the server with the other players' events, logs in and closes the message boxes.</summary>
     private void Play(string theEvents)
     {
-        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", theEvents);
+        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", theEvents);
         _server = Program.StartServer();
         Login();
     }
@@ -241,7 +241,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void StoredEventsReachTheScreenAndWaitForAnAbsentPlayer()
     {
-        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", "popup:The castle gates close at dusk;castle_attack:Aldric:lost;gift:Aldric;friend_request:Brenna");
+        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", "popup:The castle gates close at dusk;castle_attack:Aldric:lost;gift:Aldric;friend_request:Brenna");
         _server = Program.StartServer();
         string boxes = Login();
         Assert.Contains("The castle gates close at dusk", boxes);
