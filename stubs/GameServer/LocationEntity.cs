@@ -69,14 +69,14 @@ namespace GameServer
             result = null;
             bool done = false;
             _callArmy(methodId, pars, ref result, ref done);
-            _callShop(methodId, pars, ref result, ref done);
-            _callOffer(methodId, pars, ref result, ref done);
-            _callBattle(methodId, pars, ref result, ref done);
-            _callPvp(methodId, pars, ref result, ref done);
-            _callSocial(methodId, pars, ref result, ref done);
-            _callClan(methodId, pars, ref result, ref done);
-            _callQuest(methodId, pars, ref result, ref done);
-            _callTutorial(methodId, pars, ref result, ref done);
+            if (!done) _callShop(methodId, pars, ref result, ref done);
+            if (!done) _callOffer(methodId, pars, ref result, ref done);
+            if (!done) _callBattle(methodId, pars, ref result, ref done);
+            if (!done) _callPvp(methodId, pars, ref result, ref done);
+            if (!done) _callSocial(methodId, pars, ref result, ref done);
+            if (!done) _callClan(methodId, pars, ref result, ref done);
+            if (!done) _callQuest(methodId, pars, ref result, ref done);
+            if (!done) _callTutorial(methodId, pars, ref result, ref done);
             if (done)
             {
                 return true;
@@ -256,14 +256,14 @@ namespace GameServer
             string args = string.Format("{0}, {1}, \"{2}\", {3}", message, objectTo == ObjectId.invalidId.value ? "none" : objectTo.ToString(), strData, data);
             bool done = false;
             _messageArmy(message, objectTo, strData, data, ref done);
-            _messageShop(message, objectTo, strData, data, ref done);
-            _messageOffer(message, objectTo, strData, data, ref done);
-            _messageBattle(message, objectTo, strData, data, ref done);
-            _messagePvp(message, objectTo, strData, data, ref done);
-            _messageSocial(message, objectTo, strData, data, ref done);
-            _messageClan(message, objectTo, strData, data, ref done);
-            _messageQuest(message, objectTo, strData, data, ref done);
-            _messageTutorial(message, objectTo, strData, data, ref done);
+            if (!done) _messageShop(message, objectTo, strData, data, ref done);
+            if (!done) _messageOffer(message, objectTo, strData, data, ref done);
+            if (!done) _messageBattle(message, objectTo, strData, data, ref done);
+            if (!done) _messagePvp(message, objectTo, strData, data, ref done);
+            if (!done) _messageSocial(message, objectTo, strData, data, ref done);
+            if (!done) _messageClan(message, objectTo, strData, data, ref done);
+            if (!done) _messageQuest(message, objectTo, strData, data, ref done);
+            if (!done) _messageTutorial(message, objectTo, strData, data, ref done);
             if (done)
             {
                 return;

@@ -9,7 +9,7 @@ namespace GameServer
     {
         /// <summary>Gifts a player may send a day, each to another friend (the data files don't give it).</summary>
         public const int GIFTS_PER_DAY = 5;
-        public const string EVENTS_VARIABLE = "GAME_SERVER_PLAYER_EVENTS";
+        public const string PLAYER_EVENTS_VARIABLE = "GAME_SERVER_PLAYER_EVENTS";
 
         /// <summary>The item a friend's gift holds: the first item of the data (the welcome gift's item too).</summary>
         public uint giftItemId { get; private set; }
@@ -20,7 +20,7 @@ namespace GameServer
         partial void _loadSocial()
         {
             giftItemId = itemIds.Count > 0 ? itemIds[0] : 0;
-            string events = Environment.GetEnvironmentVariable(EVENTS_VARIABLE) ?? string.Empty;
+            string events = Environment.GetEnvironmentVariable(PLAYER_EVENTS_VARIABLE) ?? string.Empty;
             foreach (string e in events.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] words = e.Split(new char[] { ':' }, 3);
@@ -30,7 +30,7 @@ namespace GameServer
                 }
                 else
                 {
-                    Log.line("data", "{0}: '{1}' is not kind:name[:more]: skipped", EVENTS_VARIABLE, e);
+                    Log.line("data", "{0}: '{1}' is not kind:name[:more]: skipped", PLAYER_EVENTS_VARIABLE, e);
                 }
             }
         }

@@ -49,7 +49,10 @@ namespace UnityEngine
         {
             foreach (Coroutine co in coroutines.ToArray())
             {
-                if (coroutines.Contains(co) && co.Ready()) co.Step();
+                if (!coroutines.Contains(co) || !co.Ready()) continue;
+                // as in Unity, an exception ends its coroutine and is logged; the frame goes on
+                try { co.Step(); }
+                catch (Exception e) { Debug.LogException(e); co.Abort(); }
             }
             coroutines.RemoveAll(c => c.Done);
         }
@@ -85,6 +88,8 @@ namespace UnityEngine
             Root = routine;
             if (routine != null) _stack.Push(routine);
         }
+
+        internal void Abort() { _stack.Clear(); }
 
         internal bool Ready()
         {

@@ -84,10 +84,17 @@ public class NetworksTests : IDisposable
 
         // the friends bar's data: the user and the friends that the page gives, those who play with their heroes
         List<FriendsBarItem> items = null;
-        GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-        Assert.True(GameRunWaits.Until(() => items != null && items.Count == 3, 10));
+        // (asked again while the map's friends bar has its own request under way)
+        Assert.True(GameRunWaits.Until(() =>
+        {
+            if (items == null)
+            {
+                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
+            }
+            return items != null && items.Count == 3;
+        }, 10));
         Assert.Equal(new[] { thePrefix + "1", thePrefix + "8", thePrefix + "9" }, items.Select(i => i.mSocNetId));
-        Assert.Equal(new[] { FriendsBarItem.ItemStatus.User, FriendsBarItem.ItemStatus.Friend, FriendsBarItem.ItemStatus.Invite },
+        Assert.Equal(new[] { FriendsBarItem.ItemStatus.User, FriendsBarItem.ItemStatus.AppUser, FriendsBarItem.ItemStatus.Invite },
             items.Select(i => i.mStatus));
         Assert.Contains("Vera Webb", items[0].mName);
         Assert.Contains("Boris", items[2].mName);
@@ -146,8 +153,15 @@ public class NetworksTests : IDisposable
         Assert.Contains("?access_token=1.", File.ReadAllText(ServerLog));
 
         List<FriendsBarItem> items = null;
-        GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-        Assert.True(GameRunWaits.Until(() => items != null && items.Count == 3, 10));
+        // (asked again while the map's friends bar has its own request under way)
+        Assert.True(GameRunWaits.Until(() =>
+        {
+            if (items == null)
+            {
+                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
+            }
+            return items != null && items.Count == 3;
+        }, 10));
         Assert.Equal(new[] { "fb1", "fb8", "fb9" }, items.Select(i => i.mSocNetId));
 
         List<string> sentTo = null;

@@ -307,15 +307,32 @@ public class ShopTests : IDisposable
         GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
         Assert.True(Logged("=> \"\": the hero has no friend to ask"));
 
-        string answer = new System.Net.Http.HttpClient().PostAsync(GameCore.gameCanvas + "callback.test.php?action=auth",
-            new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { { "uid", "2" }, { "name", "Friend" } })).Result.Content.ReadAsStringAsync().Result;
-        uint friend = (uint)Newtonsoft.Json.Linq.JObject.Parse(answer)["client_id"];
-        session.serverLocation.sendFriendRequest(friend, (result, status) => { });
-        Assert.True(Logged("sendFriendRequest(" + friend + ") => 1"));
-        Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
-        GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
-        Assert.True(Logged("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"));
-        Assert.True(Logged("asked 1 friends"));
-        Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
+        // a friend: another player's request, as the server's settings name it, accepted
+        GameRun.Stop(_server);
+        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", "friend_request:Friend");
+        Process server = GameRun.StartWithServer();
+        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", null);
+        try
+        {
+            GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+            Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().playerData.description.friendshipRequests.Count == 1, 40));
+            session = GameCore.getSession();
+            session.serverLocation.acceptFriendRequest((uint)session.playerData.description.friendshipRequests[0].fromPlayer, (result, status) => { });
+            Assert.True(Logged("acceptFriendRequest("));
+            while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
+            {
+                GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+            }
+            workshop = OpenWorkshop();
+            Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
+            GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
+            Assert.True(Logged("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"));
+            Assert.True(Logged("asked 1 friends"));
+            Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
+        }
+        finally
+        {
+            GameRun.Stop(server);
+        }
     }
 }

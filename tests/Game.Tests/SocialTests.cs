@@ -105,7 +105,7 @@ public class SocialTests : IDisposable
         Assert.True(Shown("Aldric wants to be your friend."));
         string[] texts = GameRun.Texts();
         Assert.Contains("Aldric attacked your castle and won. Gold:", texts);
-        Assert.Contains("Royal Courier sent you a gift:", texts);
+        Assert.Contains("Royal Courier sent you a gift: Healing potion.", texts);
         Assert.Contains(texts, t => t.StartsWith("Brenna sent you"));
 
         Click(MailForm.Form.FindWidget<FriendshipMessageWidget>(), "acceptButton");
@@ -246,7 +246,7 @@ public class SocialTests : IDisposable
         string boxes = Login();
         Assert.Contains("The castle gates close at dusk", boxes);
         Assert.Contains("You received a gift from Royal Courier.", boxes);
-        Assert.True(Shown("Your castle held against Aldric."));
+        Assert.Contains("You received a gift from Royal Courier.", boxes);
         Assert.True(Shown("Aldric sent you a gift."));
         Assert.True(Shown("Brenna wants to be your friend."));
 

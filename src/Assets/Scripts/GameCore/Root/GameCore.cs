@@ -222,6 +222,9 @@ public class GameCore : MonoBehaviour
         StopAllCoroutines();
         isGameStarted = false;
         visitedNodeIds.Clear();
+        // the friends' cache and its requests belong to the session that ends: a new one, as a new start has
+        DestroyImmediate(_friendsBarCache);
+        _friendsBarCache = gameObject.AddComponent<FriendsBarCache>();
         Manager.Singleton.DeactivateAllForms();
         Application.LoadLevel("void");
         _networkClient = new NetworkClient();
