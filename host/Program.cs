@@ -146,6 +146,20 @@ public static class Program
                 Input.SetKey(KeyCode.Mouse0, false);
                 Frames(5);
                 break;
+            case "drag":
+                // press at the first point, move in steps to the second, release there (drag and drop)
+                Input.SetMouse(F(w[1]), F(w[2]));
+                Frames(1);
+                Input.SetKey(KeyCode.Mouse0, true);
+                Frames(1);
+                for (int i = 1; i <= 5; i++)
+                {
+                    Input.SetMouse(F(w[1]) + (F(w[3]) - F(w[1])) * i / 5, F(w[2]) + (F(w[4]) - F(w[2])) * i / 5);
+                    Frames(1);
+                }
+                Input.SetKey(KeyCode.Mouse0, false);
+                Frames(5);
+                break;
             case "key":
                 KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
                 Input.SetKey(key, true);
@@ -171,7 +185,7 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, type TEXT, wait N|Ns, screen, quit");
                 break;
         }
         return true;

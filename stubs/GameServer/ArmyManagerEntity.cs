@@ -51,62 +51,21 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The hero's new active army: taken when it holds no more of each creature than the hero has and fits
-        /// his leadership; otherwise refused and the hero's description sent again (the client shows the old army).
+        /// The hero's new active army or garrison (PlayerState.setArmy: the hero's creatures, by the rules of the army
+        /// form); taken or refused, the hero's description goes back (after a refusal the client shows the old army).
         /// </summary>
         private void _setArmy(List<StackDescription> stacks, bool isActiveArmy)
         {
             string args = _text(stacks) + ", " + isActiveArmy;
-            string refusal = null;
+            string refusal;
             lock (players.sync)
             {
-                if (!isActiveArmy)
-                {
-                    refusal = "the stand-in keeps no garrison";
-                }
-                else
-                {
-                    Dictionary<uint, long> have = new Dictionary<uint, long>();
-                    foreach (StackDescription s in player.army)
-                    {
-                        long n;
-                        have.TryGetValue(s.creature_id, out n);
-                        have[s.creature_id] = n + s.count;
-                    }
-                    foreach (StackDescription s in stacks)
-                    {
-                        long n;
-                        have.TryGetValue(s.creature_id, out n);
-                        have[s.creature_id] = n - s.count;
-                        if (n - s.count < 0)
-                        {
-                            refusal = "the hero has not " + s.count + " of creature " + s.creature_id;
-                        }
-                    }
-                    uint need = world.leadershipOf(stacks), can = world.leadershipOfLevel(player.level);
-                    if (refusal == null && need > can)
-                    {
-                        refusal = "the army needs leadership " + need + " of " + can;
-                    }
-                    if (refusal == null)
-                    {
-                        List<StackDescription> army = new List<StackDescription>();
-                        foreach (StackDescription s in stacks)
-                        {
-                            if (s.count > 0 && s.creature_id != uint.MaxValue)
-                            {
-                                army.Add(new StackDescription(s.creature_id, s.count));
-                            }
-                        }
-                        player.army = army;
-                    }
-                }
+                HeroDescription hero = player.toHeroDescription(world);
+                hero.impacts.calcImpacts(hero);
+                refusal = player.setArmy(world, stacks, isActiveArmy, hero.buffedLeadership(isActiveArmy));
             }
             log("onSetArmyDescription", args, refusal == null ? "=> taken" : "=> refused: " + refusal);
-            if (refusal != null)
-            {
-                connection.sendHeroDescription();
-            }
+            connection.sendHeroDescription();
         }
 
         private static string _text(List<StackDescription> stacks)

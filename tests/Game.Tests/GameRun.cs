@@ -48,6 +48,32 @@ public static class GameRun
         Frames(4);
     }
 
+    /// <summary>Presses the left button on one point, moves in steps to the other and releases it there (drag and drop).</summary>
+    public static void Drag(Geom2d.Vector theFrom, Geom2d.Vector theTo)
+    {
+        Input.SetMouse(theFrom.X, theFrom.Y);
+        Frames(1);
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(1);
+        for (int i = 1; i <= 5; i++)
+        {
+            Input.SetMouse(theFrom.X + (theTo.X - theFrom.X) * i / 5, theFrom.Y + (theTo.Y - theFrom.Y) * i / 5);
+            Frames(1);
+        }
+        Input.SetKey(KeyCode.Mouse0, false);
+        Frames(5);
+    }
+
+    /// <summary>What the game-server stand-in started by Program.StartServer has logged so far.</summary>
+    public static string ServerLog()
+    {
+        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        using (StreamReader r = new StreamReader(f))
+        {
+            return r.ReadToEnd();
+        }
+    }
+
     public static void Press(KeyCode theKey)
     {
         Input.SetKey(theKey, true);
@@ -84,5 +110,26 @@ public static class GameRunWaits
             System.Threading.Thread.Sleep(10);
         }
         return true;
+    }
+}
+
+/// <summary>A test class that starts the game-server stand-in (as the host starts it) on a restarted program, and stops it after.</summary>
+public abstract class ServerGameTests : IDisposable
+{
+    protected System.Diagnostics.Process _server;
+
+    protected ServerGameTests()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        _server = Program.StartServer();
+    }
+
+    public void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        _server.Kill();
+        _server.WaitForExit();
     }
 }

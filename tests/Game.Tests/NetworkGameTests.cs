@@ -6,25 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // From login to the adventure map through the game-server stand-in (started as the host starts it).
-public class NetworkGameTests : IDisposable
+public class NetworkGameTests : ServerGameTests
 {
-    private readonly Process _server;
-
-    public NetworkGameTests()
-    {
-        GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
-        _server = Program.StartServer();
-    }
-
-    public void Dispose()
-    {
-        GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
-    }
-
     private static void Login()
     {
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));

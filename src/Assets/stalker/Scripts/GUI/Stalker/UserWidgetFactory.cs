@@ -180,6 +180,9 @@ namespace Gui
 				case "ArmyUnitInfoBuyButtonContentWidget":
 					return new ArmyUnitInfoBuyButtonContentWidget();
 
+				case ArmyUnitInfoWidget.TypeName:
+					return new ArmyUnitInfoWidget();
+
 				case "actors_row":
 					return new ActorsPanelWidget();
 

@@ -1,0 +1,228 @@
+// Stand-in for the game's servers: the hero's creatures (active army and garrison by stack, reserve, graveyard),
+// their upgrades and morale, and the rules that a new army must meet (data/rpg_params.xml, data/army_units.xml).
+using System;
+using System.Collections.Generic;
+using DataStructs;
+using DataStructs.UpgradeUnit;
+using Logic;
+using SharedTypes;
+using Units;
+
+namespace GameServer
+{
+    public sealed partial class PlayerState
+    {
+        /// <summary>Stacks of an army: the client shows and sends them by position.</summary>
+        public const int ARMY_STACKS = 5;
+
+        public List<StackDescription> garrison = slots(null);
+        /// <summary>The hero's creatures outside both armies; an entry (count 0 too) marks a creature type he has had.</summary>
+        public ArmySetDescription reserve = new ArmySetDescription();
+        /// <summary>Creatures lost in battles, waiting for resurrection.</summary>
+        public ArmySetDescription graveyard = new ArmySetDescription();
+        public UpgradeUnitDataList creatureUpgrades = new UpgradeUnitDataList();
+        public MoralUnitDataList morale = new MoralUnitDataList();
+
+        /// <summary>The stacks by position (ARMY_STACKS of them, empty ones with creature uint.MaxValue), copied.</summary>
+        public static List<StackDescription> slots(List<StackDescription> stacks)
+        {
+            List<StackDescription> res = new List<StackDescription>();
+            for (int i = 0; i < ARMY_STACKS; ++i)
+            {
+                StackDescription s = stacks != null && i < stacks.Count ? stacks[i] : null;
+                bool empty = s == null || s.creature_id == uint.MaxValue || s.count == 0;
+                res.Add(empty ? new StackDescription() : new StackDescription(s.creature_id, s.count));
+            }
+            return res;
+        }
+
+        /// <summary>The start army of rpg_params (startupData): the creatures of creatureStore, in the stacks that startArmy names.</summary>
+        partial void _seedArmy(World world)
+        {
+            BaseCoefficients c = world.coefficients;
+            army = slots(null);
+            foreach (StartupArmyStackDescription s in c.startupCreatureStore)
+            {
+                if (s.unit != null)
+                {
+                    reserve.change(s.unit.uid, s.count);
+                }
+            }
+            uint leadership = world.leadershipOfLevel(level);
+            foreach (StartupArmyStackDescription s in c.startupArmy)
+            {
+                if (s.unit == null || s.stackId >= ARMY_STACKS)
+                {
+                    continue;
+                }
+                uint count = Math.Min(reserve.getCreatureCountByCreatureId(s.unit.uid), stackLimit(world, s.unit.uid, leadership));
+                army[(int)s.stackId] = new StackDescription(s.unit.uid, count);
+                reserve.change(s.unit.uid, -(long)count);
+            }
+        }
+
+        partial void _describeArmy(HeroDescription d, World world)
+        {
+            d.activeArmyDescription.stacks = slots(army);
+            d.garrisonArmyDescription = new ArmyDescription();
+            d.garrisonArmyDescription.armyId = 1;
+            d.garrisonArmyDescription.stacks = slots(garrison);
+            d.unitsStore = _copy(reserve);
+            d.unitsSklep = _copy(graveyard);
+            foreach (UpgradeUnitData u in creatureUpgrades.listUpgrade)
+            {
+                d.listUpgradeCreatures.setCreatureUpgradeLevel(u.creatureId, u.upgradeLevel);
+            }
+            foreach (MoralUnitData m in morale.listMoral)
+            {
+                d.listMoralCreatures.listMoral.Add(new MoralUnitData { creatureId = m.creatureId, moral = m.moral, restoreTime = m.restoreTime });
+            }
+        }
+
+        private static ArmySetDescription _copy(ArmySetDescription set)
+        {
+            ArmySetDescription res = new ArmySetDescription();
+            foreach (ArmyStoreDescription s in set.reserve)
+            {
+                res.reserve.Add(new ArmyStoreDescription(s));
+            }
+            return res;
+        }
+
+        /// <summary>
+        /// How many creatures of the type one stack holds: the leadership over the creature's leadership (at its upgrade
+        /// level), more with positive morale (increaseCreatureStackLeadershipMoral of its tier), none at minimal morale.
+        /// </summary>
+        public uint stackLimit(World world, uint creatureId, uint leadership)
+        {
+            ArmyUnit unit = UpgradeUnitManager.getInstanceDescription(creatureId, creatureUpgrades, null);
+            if (unit == null)
+            {
+                return 0;
+            }
+            BaseCoefficients c = world.coefficients;
+            float ratio = 0f;
+            MoralUnitData m = morale.findData(creatureId);
+            if (m != null)
+            {
+                float min = _byTier(unit.tier, c.minCreatureMoral_Tier1, c.minCreatureMoral_Tier2, c.minCreatureMoral_Tier3);
+                float max = _byTier(unit.tier, c.maxCreatureMoral_Tier1, c.maxCreatureMoral_Tier2, c.maxCreatureMoral_Tier3);
+                if (m.moral <= min)
+                {
+                    ratio = -1f;
+                }
+                else if (Math.Min(m.moral, max) > 0f)
+                {
+                    ratio = _byTier(unit.tier, c.increaseCreatureStackLeadershipMoral_Tier1, c.increaseCreatureStackLeadershipMoral_Tier2,
+                        c.increaseCreatureStackLeadershipMoral_Tier3);
+                }
+            }
+            return (uint)(leadership * (1f + ratio)) / Math.Max(1u, unit.leaderShipCost);
+        }
+
+        /// <summary>Up to count creatures of the type fall (from the army's stack, else the reserve) into the graveyard; how many did.</summary>
+        public uint kill(uint creatureId, uint count)
+        {
+            StackDescription stack = army.Find(s => s.creature_id == creatureId);
+            uint fallen = Math.Min(count, stack != null ? stack.count : reserve.getCreatureCountByCreatureId(creatureId));
+            if (stack != null)
+            {
+                stack.count -= fallen;
+                if (stack.count == 0)
+                {
+                    stack.creature_id = uint.MaxValue;
+                }
+                reserve.change(creatureId, 0);
+            }
+            else
+            {
+                reserve.change(creatureId, -(long)fallen);
+            }
+            graveyard.change(creatureId, fallen);
+            return fallen;
+        }
+
+        private static float _byTier(UnitTir tier, float t1, float t2, float t3)
+        {
+            return tier == UnitTir.T1 ? t1 : tier == UnitTir.T2 ? t2 : t3;
+        }
+
+        /// <summary>
+        /// Takes the stacks the client sent for the active army (or the garrison) if they are the hero's creatures and
+        /// meet the rules of the army form: a creature type in one stack of one army, a tier the stack allows, no more
+        /// than the leadership allows, the garrison not emptied. The creatures that leave go to the reserve.
+        /// Returns null, or why the army is refused.
+        /// </summary>
+        public string setArmy(World world, List<StackDescription> sent, bool isActiveArmy, uint leadership)
+        {
+            if (sent.Count != ARMY_STACKS)
+            {
+                return sent.Count + " stacks, not " + ARMY_STACKS;
+            }
+            List<StackDescription> stacks = slots(sent);
+            List<StackDescription> old = isActiveArmy ? army : garrison;
+            List<StackDescription> other = isActiveArmy ? garrison : army;
+            Dictionary<uint, long> free = new Dictionary<uint, long>();
+            foreach (ArmyStoreDescription s in reserve.reserve)
+            {
+                free[s.creature_id] = s.count;
+            }
+            foreach (StackDescription s in old)
+            {
+                if (s.creature_id != uint.MaxValue)
+                {
+                    long n;
+                    free.TryGetValue(s.creature_id, out n);
+                    free[s.creature_id] = n + s.count;
+                }
+            }
+            for (int i = 0; i < ARMY_STACKS; ++i)
+            {
+                StackDescription s = stacks[i];
+                if (s.creature_id == uint.MaxValue)
+                {
+                    continue;
+                }
+                ArmyUnit unit = ArmyUnit.getDescByCreatureId(s.creature_id);
+                long n;
+                if (unit == null || !free.TryGetValue(s.creature_id, out n) || n < s.count)
+                {
+                    return "the hero has not " + s.count + " of creature " + s.creature_id + " outside the other army";
+                }
+                free[s.creature_id] = n - s.count;
+                if (stacks.FindIndex(o => o.creature_id == s.creature_id) != i || other.Exists(o => o.creature_id == s.creature_id))
+                {
+                    return "creature " + s.creature_id + " is in another stack";
+                }
+                UnitTir tier = world.coefficients.getTierByStack(i, false);
+                if (unit.tier > tier)
+                {
+                    return "stack " + i + " takes tier " + tier + " at most, creature " + s.creature_id + " is " + unit.tier;
+                }
+                uint limit = stackLimit(world, s.creature_id, leadership);
+                if (s.count > limit)
+                {
+                    return "stack " + i + " of " + s.count + " creatures " + s.creature_id + " needs more leadership than "
+                        + leadership + " (" + limit + " at most)";
+                }
+            }
+            if (!isActiveArmy && !old.TrueForAll(s => s.count == 0) && stacks.TrueForAll(s => s.count == 0))
+            {
+                return "the garrison can't be emptied";
+            }
+            foreach (KeyValuePair<uint, long> f in free)
+            {
+                reserve.change(f.Key, f.Value - reserve.getCreatureCountByCreatureId(f.Key));
+            }
+            if (isActiveArmy)
+            {
+                army = stacks;
+            }
+            else
+            {
+                garrison = stacks;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gui;
+using SharedTypes;
+using Xunit;
+
+// The army part of the game through the program's start and the server stand-in: the army manager, unit info,
+// upgrades, the spellbook, resurrection and feeding, the booster and runes.
+public class ArmyTests : ServerGameTests
+{
+    private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003, Knight = 1004; // army_units.xml
+    private const string Empty = "4294967295x0";
+
+    private static HeroDescription Hero
+    {
+        get { return GameCore.getSession().playerData.description; }
+    }
+
+    /// <summary>Logs in and closes the two message boxes that the server sends at the first login.</summary>
+    private static void LoginToTheMap()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && Manager.Singleton.FindForm("AdventurePanel") != null
+            && GameRun.Texts().Contains("Leadership: 50"), 20));
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 10));
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+    }
+
+    private static bool Logged(string theText)
+    {
+        return GameRunWaits.Until(() => GameRun.ServerLog().Contains(theText), 10);
+    }
+
+    private static void Cheat(string theCommand)
+    {
+        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
+        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
+    }
+
+    private static Geom2d.Vector Center(Form theForm, string thePanel, string theName)
+    {
+        return theForm.FindWidget(thePanel).FindWidget(theName).WorldRect.Center;
+    }
+
+    [Fact]
+    public void TheArmyManagerMovesStacksBetweenTheArmyTheReserveAndTheGarrisonThroughTheServer()
+    {
+        LoginToTheMap();
+        Cheat("level 8"); // the garrison opens at minPvPLevel
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Leadership: 120"), 10));
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
+        ArmyManagerForm form = ArmyManagerForm.Form;
+        Assert.NotNull(form);
+        Assert.Contains("20 / 120", GameRun.Texts()); // peasants, leadership 1
+        Assert.Contains("10 / 60", GameRun.Texts());  // archers, leadership 2
+
+        GameRun.Drag(Center(form, "armyPanel", "0"), Center(form, "unitsStorePanel", "peasant"));
+        Assert.True(Logged("onSetArmyDescription([" + Empty + ",1002x10," + Empty + "," + Empty + "," + Empty + "], True) => taken"));
+        Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 20, 10));
+        Assert.DoesNotContain("20 / 120", GameRun.Texts());
+
+        GameRun.Click(form.FindWidget("garrison_tab"));
+        GameRun.Drag(Center(form, "unitsStorePanel", "peasant"), Center(form, "armyPanel", "0"));
+        Assert.True(Logged("onSetArmyDescription([1001x20," + Empty + "," + Empty + "," + Empty + "," + Empty + "], False) => taken"));
+        Assert.True(GameRunWaits.Until(() => Hero.garrisonArmyDescription.stacks[0].count == 20
+            && Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 0, 10));
+        Assert.Contains("20 / 120", GameRun.Texts());
+    }
+
+    [Fact]
+    public void TheServerRefusesAnArmyBeyondTheHerosCreaturesTiersAndLeadership()
+    {
+        LoginToTheMap();
+        Cheat("creature 1001 40");
+        Cheat("creature 1003 5");
+        Func<uint, uint, List<StackDescription>> army = (creature, count) => new List<StackDescription>
+        {
+            new StackDescription(creature, count), new StackDescription(Archer, 10), new StackDescription(),
+            new StackDescription(), new StackDescription()
+        };
+        GameCore.getSession().sendUpdateArmyStacks(army(Peasant, 51), true);
+        Assert.True(Logged("=> refused: stack 0 of 51 creatures 1001 needs more leadership than 50 (50 at most)"));
+        Assert.True(GameRunWaits.Until(() => Hero.activeArmyDescription.stacks[0].count == 20, 10)); // the old army comes back
+        GameCore.getSession().sendUpdateArmyStacks(army(Swordsman, 5), true);
+        Assert.True(Logged("=> refused: stack 0 takes tier T1 at most, creature 1003 is T2"));
+        GameCore.getSession().sendUpdateArmyStacks(army(Knight, 1), true);
+        Assert.True(Logged("=> refused: the hero has not 1 of creature 1004 outside the other army"));
+
+        GameCore.getSession().sendUpdateArmyStacks(army(Peasant, 50), true);
+        Assert.True(Logged("onSetArmyDescription([1001x50,1002x10," + Empty + "," + Empty + "," + Empty + "], True) => taken"));
+        Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 10, 10));
+    }
+}
