@@ -41,6 +41,19 @@ public class ArmyTests : ServerGameTests
         Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
     }
 
+    private static ArmyManagerForm OpenArmy()
+    {
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
+        Assert.NotNull(ArmyManagerForm.Form);
+        return ArmyManagerForm.Form;
+    }
+
+    private static void Hover(Widget theWidget)
+    {
+        UnityEngine.Input.SetMouse(theWidget.WorldRect.Center.X, theWidget.WorldRect.Center.Y);
+        GameRun.Frames(20);
+    }
+
     private static Geom2d.Vector Center(Form theForm, string thePanel, string theName)
     {
         return theForm.FindWidget(thePanel).FindWidget(theName).WorldRect.Center;
@@ -52,9 +65,7 @@ public class ArmyTests : ServerGameTests
         LoginToTheMap();
         Cheat("level 8"); // the garrison opens at minPvPLevel
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Leadership: 120"), 10));
-        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
-        ArmyManagerForm form = ArmyManagerForm.Form;
-        Assert.NotNull(form);
+        ArmyManagerForm form = OpenArmy();
         Assert.Contains("20 / 120", GameRun.Texts()); // peasants, leadership 1
         Assert.Contains("10 / 60", GameRun.Texts());  // archers, leadership 2
 
@@ -93,5 +104,28 @@ public class ArmyTests : ServerGameTests
         GameCore.getSession().sendUpdateArmyStacks(army(Peasant, 50), true);
         Assert.True(Logged("onSetArmyDescription([1001x50,1002x10," + Empty + "," + Empty + "," + Empty + "], True) => taken"));
         Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 10, 10));
+    }
+
+    [Fact]
+    public void AStackShowsItsCreaturesInfoAndFullInfoWithParametersAndAbilityTooltips()
+    {
+        LoginToTheMap();
+        ArmyManagerForm form = OpenArmy();
+        Widget stack = form.FindWidget("armyPanel").FindWidget("0");
+        GameRun.Click(stack);
+        Assert.True(form.unitInfoWidget.Visible);
+        Assert.Contains("Attack 1, defence 1, damage 1-2", GameRun.Texts()); // the peasant, army_units.xml
+
+        Hover(stack);
+        GameRun.Click(stack.FindWidget("info_button"));
+        Assert.NotNull(UnitFullInfoForm.form);
+        string[] texts = GameRun.Texts();
+        Assert.Contains("Peasant", texts);
+        Assert.Contains("Damage: 1-2", texts);
+        Assert.Contains("Health: 6", texts);
+        Hover(UnitFullInfoForm.form.FindWidget("features_panel").FirstChild.Value);
+        Assert.Contains("Strikes an adjacent enemy.", GameRun.Texts());
+        GameRun.Click(UnitFullInfoForm.form.FindWidget("globalCloseBtn"));
+        Assert.Null(Manager.Singleton.FindForm(UnitFullInfoForm.TypeName));
     }
 }

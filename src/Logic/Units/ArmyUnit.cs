@@ -33,6 +33,10 @@ namespace DataStructs
         public bool cameraAnimOfDeathEnabled = true;
         /// <summary>Id of the AI tactic of a pawn creature ("tactic" in the data); 0 for a creature without one.</summary>
         public uint tacticId;
+        /// <summary>Combat values of one creature by RpgParams (the data's params, with the instance's upgrades).</summary>
+        public int[] rpgParams = new int[(int)RpgParams.MAX_VAL];
+        public uint damageMin;
+        public uint damageMax;
         /// <summary>Ability ids of the creature, the default attack first.</summary>
         public List<uint> abilities = new List<uint>();
         /// <summary>Upgrade level of each ability for this instance (from the creature upgrades).</summary>
@@ -93,6 +97,21 @@ namespace DataStructs
             deleted = from.GetItemAsBool("deleted", false);
             tacticId = from.GetItemAsUInt("tactic", 0);
             upgradeLevel = 0;
+            rpgParams = new int[(int)RpgParams.MAX_VAL];
+            CStorageFolder prms = from.GetFolder("params");
+            if (prms != null)
+            {
+                foreach (CStorageItem p in prms.Items)
+                {
+                    RpgParams prm;
+                    if (!p.IsFolder && Enum.TryParse(p.Name, true, out prm) && prm != RpgParams.MAX_VAL)
+                    {
+                        rpgParams[(int)prm] = p.asInt();
+                    }
+                }
+            }
+            damageMin = from.GetItemAsUInt("damage_min", 0);
+            damageMax = Math.Max(damageMin, from.GetItemAsUInt("damage_max", 0));
             abilities = new List<uint>();
             CStorageFolder abils = from.GetFolder("abilities");
             if (abils != null)
@@ -135,6 +154,7 @@ namespace DataStructs
             ArmyUnit res = (ArmyUnit)MemberwiseClone();
             res.upgradeLevel = level;
             res.abilities = new List<uint>(abilities);
+            res.rpgParams = (int[])rpgParams.Clone();
             res._abilityUpgradeLevels = new Dictionary<uint, uint>(_abilityUpgradeLevels);
             return res;
         }

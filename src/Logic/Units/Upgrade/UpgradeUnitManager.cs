@@ -101,7 +101,7 @@ namespace DataStructs.UpgradeUnit
         }
 
         /// <summary>
-        /// The creature as the hero has it: its upgrade level from upgrades, with the ability levels
+        /// The creature as the hero has it: its upgrade level from upgrades, with the parameters and ability levels
         /// of all the upgrade levels up to it.
         /// </summary>
         public static ArmyUnit getInstanceDescription(uint creatureId, UpgradeUnitDataList upgrades, HeroEquipment equipment)
@@ -122,6 +122,10 @@ namespace DataStructs.UpgradeUnit
                     if (one == null || one.listAbilityUpgrades == null)
                     {
                         continue;
+                    }
+                    foreach (UpgradeDescOneLevel.Pair p in one.listParams)
+                    {
+                        res.rpgParams[(int)p.prm] += p.val;
                     }
                     foreach (UpgradeDescOneLevel.UpgrAbil a in one.listAbilityUpgrades)
                     {

@@ -241,7 +241,7 @@ namespace Common
 
     /// <summary>
     /// Параметры подсказок существа: unit_name, unit_description, unit_tier, unit_leadership, unit_resurrect_cost,
-    /// unit_upgrade_level; с отрядом боя - unit_count и unit_health; с showBase - ещё unit_base_leadership
+    /// unit_upgrade_level, unit_attack, unit_defence, unit_max_health, unit_initiative, unit_speed, unit_damage; с отрядом боя - unit_count и unit_health; с showBase - ещё unit_base_leadership
     /// (лидерство шаблона без улучшений); с fullInfo - unit_abilities (названия способностей через запятую).
     /// </summary>
     public static void GetUnitContextParam(ArmyUnit unit, string theName, ref string theValue, ref bool theResult,
@@ -270,6 +270,24 @@ namespace Common
         break;
       case "unit_upgrade_level":
         theValue = unit.upgradeLevel.ToString();
+        break;
+      case "unit_attack":
+        theValue = unit.rpgParams[(int)RpgParams.Attack].ToString();
+        break;
+      case "unit_defence":
+        theValue = unit.rpgParams[(int)RpgParams.Defence].ToString();
+        break;
+      case "unit_max_health":
+        theValue = unit.rpgParams[(int)RpgParams.MaxHealth].ToString();
+        break;
+      case "unit_initiative":
+        theValue = unit.rpgParams[(int)RpgParams.Initiative].ToString();
+        break;
+      case "unit_speed":
+        theValue = unit.rpgParams[(int)RpgParams.DistMove].ToString();
+        break;
+      case "unit_damage":
+        theValue = unit.damageMin == unit.damageMax ? unit.damageMin.ToString() : unit.damageMin + "-" + unit.damageMax;
         break;
       case "unit_base_leadership":
         if (!showBase)

@@ -505,6 +505,7 @@ namespace Gui
                 if (over != null)
                 {
                     over.MouseEnter();
+                    _showToolTip(over);
                 }
                 _raise(ManagerEvent.OverWidgetChanged, old, over);
                 Form overForm = over != null ? over.Root as Form : null;
@@ -528,6 +529,17 @@ namespace Gui
                 _over.MouseMove(_local(_over));
             }
             _raise(ManagerEvent.MouseMove, ScaledMousePosition, null);
+        }
+
+        /// <summary>The tooltip of a widget that has one, as the mouse comes over it (unless its MouseEnter showed one).</summary>
+        private void _showToolTip(Widget theWidget)
+        {
+            IToolTipOwner owner = theWidget as IToolTipOwner;
+            Form form = theWidget.Root as Form;
+            if (owner != null && form != null && !owner.ToolTip.IsEmpty && !ToolTip.IsShownFor(owner))
+            {
+                ToolTip.Show(theWidget, form.ToolTipName, form.ToolTipDelay);
+            }
         }
 
         public void MouseButtonDown(KeyCode theKey, Vector thePos)
