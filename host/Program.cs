@@ -171,6 +171,11 @@ public static class Program
                 Input.Type(line.Substring(line.IndexOf(' ') + 1));
                 Frames(1);
                 break;
+            case "cheat":
+                // the client's debug command to the server (gold|crystals|level|exp N): what the game gives otherwise
+                GameCore.getSession().test_ExecuteCheatCommand(line.Substring(line.IndexOf(' ') + 1));
+                Frames(1);
+                break;
             case "wait":
                 Frames(w[1].EndsWith("s") ? (int)Math.Ceiling(F(w[1].TrimEnd('s')) / FrameTime) : int.Parse(w[1]));
                 break;

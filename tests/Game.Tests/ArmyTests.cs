@@ -7,7 +7,7 @@ using Xunit;
 
 // The army part of the game through the program's start and the server stand-in: the army manager, unit info,
 // upgrades, the spellbook, resurrection and feeding, the booster and runes.
-public class ArmyTests : ServerGameTests
+public class ArmyTests : ServerGameTest
 {
     private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003, Knight = 1004; // army_units.xml
     private const string Empty = "4294967295x0";

@@ -113,23 +113,23 @@ public static class GameRunWaits
     }
 }
 
-/// <summary>A test class that starts the game-server stand-in (as the host starts it) on a restarted program, and stops it after.</summary>
-public abstract class ServerGameTests : IDisposable
+/// <summary>A test that starts at the login screen with the game-server stand-in running, as the host starts it.</summary>
+public abstract class ServerGameTest : IDisposable
 {
-    protected System.Diagnostics.Process _server;
+    protected readonly System.Diagnostics.Process server;
 
-    protected ServerGameTests()
+    protected ServerGameTest()
     {
         GameRun.Start();
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        _server = Program.StartServer();
+        server = Program.StartServer();
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
+        server.Kill();
+        server.WaitForExit();
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // From login to the adventure map through the game-server stand-in (started as the host starts it).
-public class NetworkGameTests : ServerGameTests
+public class NetworkGameTests : ServerGameTest
 {
     private static void Login()
     {
@@ -70,8 +70,8 @@ public class NetworkGameTests : ServerGameTests
     [Fact]
     public void AVersionMismatchDisconnectsWithItsMessage()
     {
-        _server.Kill();
-        _server.WaitForExit();
+        this.server.Kill();
+        this.server.WaitForExit();
         Environment.SetEnvironmentVariable("GAME_SERVER_VERSION_HASH", "another-version");
         Process server = Program.StartServer();
         Environment.SetEnvironmentVariable("GAME_SERVER_VERSION_HASH", null);

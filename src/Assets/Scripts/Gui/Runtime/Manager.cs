@@ -502,10 +502,16 @@ namespace Gui
                 {
                     old.MouseLeave();
                 }
+                IToolTipOwner owner = over as IToolTipOwner;
+                Form ownerForm = over != null ? over.Root as Form : null;
+                if (owner != null && owner.ToolTip != null && !owner.ToolTip.IsEmpty && ownerForm != null)
+                {
+                    // a widget's tooltip text shows after its form's delay (a widget may show its own in MouseEnter)
+                    ToolTip.Show(over, ownerForm.ToolTipName, ownerForm.ToolTipDelay);
+                }
                 if (over != null)
                 {
                     over.MouseEnter();
-                    _showToolTip(over);
                 }
                 _raise(ManagerEvent.OverWidgetChanged, old, over);
                 Form overForm = over != null ? over.Root as Form : null;
@@ -529,17 +535,6 @@ namespace Gui
                 _over.MouseMove(_local(_over));
             }
             _raise(ManagerEvent.MouseMove, ScaledMousePosition, null);
-        }
-
-        /// <summary>The tooltip of a widget that has one, as the mouse comes over it (unless its MouseEnter showed one).</summary>
-        private void _showToolTip(Widget theWidget)
-        {
-            IToolTipOwner owner = theWidget as IToolTipOwner;
-            Form form = theWidget.Root as Form;
-            if (owner != null && form != null && !owner.ToolTip.IsEmpty && !ToolTip.IsShownFor(owner))
-            {
-                ToolTip.Show(theWidget, form.ToolTipName, form.ToolTipDelay);
-            }
         }
 
         public void MouseButtonDown(KeyCode theKey, Vector thePos)

@@ -57,11 +57,6 @@ namespace Gui
             return _form;
         }
 
-        public static bool IsShownFor(IToolTipOwner theOwner)
-        {
-            return _form != null && _owner == theOwner;
-        }
-
         public static void Hide(string theForm)
         {
             if (_form != null && _form.Name == theForm)
