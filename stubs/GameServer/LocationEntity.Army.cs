@@ -4,7 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using DataStructs;
+using DataStructs.UpgradeUnit;
+using Logic;
 using SharedTypes;
+using Units;
 
 namespace GameServer
 {
@@ -17,7 +20,98 @@ namespace GameServer
                 case 30:
                     done = _armyCheat(text(pars, 1));
                     break;
+                case 37:
+                    result = encode(_upgradeCreature(u32(pars, 1)));
+                    done = true;
+                    break;
+                case 66:
+                    result = _upgradeTradeContext(u32(pars, 1));
+                    done = true;
+                    break;
             }
+        }
+
+        private static readonly Random _chance = new Random();
+
+        /// <summary>
+        /// upgradeCreatureRequest: the captain's training of a creature type the hero has, by the upgrade table of
+        /// rpg_params (UpgradeUnitManager.verifyEnoughUpgRes, as the client checks it): the gold and the books of
+        /// tactics it uses are taken, and it succeeds with the chance that the books give.
+        /// </summary>
+        private UpgradeCreatureResult _upgradeCreature(uint creatureId)
+        {
+            string outcome;
+            UpgradeCreatureResult result;
+            lock (players.sync)
+            {
+                ArmyUnit unit = ArmyUnit.getDescByCreatureId(creatureId);
+                uint level = player.creatureUpgrades.getCreatureUpgradeLevel(creatureId);
+                result = new UpgradeCreatureResult(creatureId, level, false);
+                ulong haveBooks, needBooks, haveMoney, needMoney;
+                int chance;
+                if (unit == null || !player.hasCreatureType(creatureId))
+                {
+                    outcome = "refused: the hero has no creature " + creatureId;
+                }
+                else if (!UpgradeUnitManager.verifyEnoughUpgRes(creatureId, (int)level, unit.tier, player.toHeroDescription(world),
+                    out haveBooks, out needBooks, out chance, out haveMoney, out needMoney))
+                {
+                    outcome = "refused: level " + (level + 1) + " needs " + needMoney + " gold (the hero has " + haveMoney + ") and "
+                        + needBooks + " books of tactics (he has " + haveBooks + ")";
+                }
+                else
+                {
+                    player.gold -= (long)needMoney;
+                    player.takeItem(world.coefficients.tacticBookItemId, Math.Min(haveBooks, needBooks));
+                    result.isOk = _chance.Next(100) < chance;
+                    if (result.isOk)
+                    {
+                        player.creatureUpgrades.setCreatureUpgradeLevel(creatureId, level + 1);
+                        result.newUpgradeLevel = (int)level + 1;
+                    }
+                    outcome = (result.isOk ? "level " + (level + 1) : "failed") + " (chance " + chance + "%), " + needMoney + " gold and "
+                        + Math.Min(haveBooks, needBooks) + " books taken";
+                }
+            }
+            log("upgradeCreatureRequest", creatureId.ToString(), "=> " + outcome);
+            connection.sendHeroDescription();
+            return result;
+        }
+
+        /// <summary>
+        /// getUnitUpgradeTradeContext: the general's training, the next upgrade level bought as the feature of that
+        /// level of the tier's upgrade item (upgradeCreatureItemId_TierN) in the mall; "" when there is none to buy.
+        /// </summary>
+        private string _upgradeTradeContext(uint creatureId)
+        {
+            ArmyUnit unit = ArmyUnit.getDescByCreatureId(creatureId);
+            PlayerState p = player;
+            uint level;
+            bool can;
+            lock (players.sync)
+            {
+                level = p.creatureUpgrades.getCreatureUpgradeLevel(creatureId);
+                can = unit != null && p.hasCreatureType(creatureId) && UpgradeUnitManager.isFoundNextUpgrade((int)level, creatureId);
+            }
+            BaseCoefficients c = world.coefficients;
+            TradeOffer offer = can ? mallOffer(unit.tier == UnitTir.T1 ? c.upgradeCreatureItemId_Tier1 : unit.tier == UnitTir.T2
+                ? c.upgradeCreatureItemId_Tier2 : c.upgradeCreatureItemId_Tier3, (int)level + 1) : null;
+            string context = string.Empty;
+            if (offer != null)
+            {
+                offer.what = "creature " + creatureId + " upgraded to level " + (level + 1);
+                offer.apply = count =>
+                {
+                    if (p.creatureUpgrades.getCreatureUpgradeLevel(creatureId) == level)
+                    {
+                        p.creatureUpgrades.setCreatureUpgradeLevel(creatureId, level + 1);
+                    }
+                };
+                context = openTrade(offer);
+            }
+            log("getUnitUpgradeTradeContext", creatureId.ToString(), offer != null ? "=> \"" + context + "\" (level " + (level + 1)
+                + " for " + offer.price + " " + offer.currency + ")" : "=> \"\": no upgrade to buy");
+            return context;
         }
 
         /// <summary>

@@ -120,6 +120,12 @@ namespace GameServer
             return (uint)(leadership * (1f + ratio)) / Math.Max(1u, unit.leaderShipCost);
         }
 
+        /// <summary>The hero has (or had) creatures of the type: in an army or an entry in the reserve.</summary>
+        public bool hasCreatureType(uint creatureId)
+        {
+            return reserve.find(creatureId) != null || army.Exists(s => s.creature_id == creatureId) || garrison.Exists(s => s.creature_id == creatureId);
+        }
+
         /// <summary>Up to count creatures of the type fall (from the army's stack, else the reserve) into the graveyard; how many did.</summary>
         public uint kill(uint creatureId, uint count)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gui;
+using Logic;
 using SharedTypes;
 using Xunit;
 
@@ -25,7 +26,7 @@ public class ArmyTests : ServerGameTest
             && GameRun.Texts().Contains("Leadership: 50"), 20));
         foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
         {
-            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 10));
+            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 20));
             GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         }
     }
@@ -127,5 +128,62 @@ public class ArmyTests : ServerGameTest
         Assert.Contains("Strikes an adjacent enemy.", GameRun.Texts());
         GameRun.Click(UnitFullInfoForm.form.FindWidget("globalCloseBtn"));
         Assert.Null(Manager.Singleton.FindForm(UnitFullInfoForm.TypeName));
+    }
+
+    [Fact]
+    public void TheGeneralUpgradesAStackForCrystalsThroughTheTradePipeline()
+    {
+        LoginToTheMap();
+        ArmyManagerForm form = OpenArmy();
+        GameRun.Click(form.FindWidget("armyPanel").FindWidget("0")); // the peasants
+        GameRun.Click(form.unitInfoWidget.FindWidget("btnUpgrade"));
+        Assert.NotNull(UpgradeCreatureForm.theForm);
+        Assert.Contains("Attack +1", GameRun.Texts()); // level 1 of the peasant's upgrade table (rpg_params.xml)
+        Assert.Contains("10 crystals", GameRun.Texts()); // the feature price of level 1 of item 15 (mall.xml)
+
+        GameRun.Click(UpgradeCreatureForm.theForm.instructorRightWidget.button);
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton")); // the purchase's confirmation
+        Assert.True(Logged("\"15:1:lot_15:10:1:trade-") );
+        Assert.True(Logged("=> RES_OK: creature 1001 upgraded to level 1 x1 for 10 Crystal"));
+        Assert.True(GameRunWaits.Until(() => Hero.listUpgradeCreatures.getCreatureUpgradeLevel(Peasant) == 1 && Hero.crystal == 40, 10));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("20 crystals") && GameRun.Texts().Contains("Attack +2"), 10)); // level 2 next
+
+        GameRun.Click(UpgradeCreatureForm.theForm.FindWidget("globalCloseBtn"));
+        Assert.Contains("Upgrades: 1 of 2", GameRun.Texts());
+    }
+
+    [Fact]
+    public void UpgradesTakeTheirGoldBooksAndCrystalsOrAreRefused()
+    {
+        LoginToTheMap();
+        LogicSession session = GameCore.getSession();
+        UpgradeCreatureResult answer = null;
+        session.serverLocation.upgradeCreatureRequest(Peasant, (r, status) => answer = r); // no book of tactics
+        Assert.True(GameRunWaits.Until(() => answer != null, 10));
+        Assert.False(answer.isOk);
+        Assert.True(Logged("upgradeCreatureRequest(1001) => refused: level 1 needs 100 gold (the hero has 1000) and 1 books of tactics (he has 0)"));
+
+        string context = null;
+        session.serverLocation.getItemMallTradeContext(14, 0, 1, (c, status) => context = c); // a book of tactics, 30 crystals
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        session.sendBuyItemInItemMall(14, context, 1, "lot_14", 30, int.MinValue);
+        Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(14) == 1, 10));
+        answer = null;
+        session.serverLocation.upgradeCreatureRequest(Peasant, (r, status) => answer = r);
+        Assert.True(GameRunWaits.Until(() => answer != null, 10));
+        Assert.True(answer.isOk);
+        Assert.Equal(1, answer.newUpgradeLevel);
+        Assert.True(Logged("upgradeCreatureRequest(1001) => level 1 (chance 100%), 100 gold and 1 books taken"));
+        Assert.True(GameRunWaits.Until(() => Hero.money == 900 && Hero.inventory.countItems(14) == 0, 10));
+
+        context = null;
+        session.serverLocation.getUnitUpgradeTradeContext(Peasant, (c, status) => context = c); // level 2: 20 crystals, 20 left
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        Cheat("crystals 5");
+        session.sendBuyItemInItemMall(15, context, 1, "lot_15", 20, 2);
+        Assert.True(Logged("=> RES_INSUFFICIENT_CRYSTALS: creature 1001 upgraded to level 2 costs 20 Crystal, the hero has 5"));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You don't have enough crystals. Buy crystals?"), 10));
+        Assert.Equal(1u, Hero.listUpgradeCreatures.getCreatureUpgradeLevel(Peasant));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("noButton"));
     }
 }

@@ -158,7 +158,8 @@ namespace DataStructs.UpgradeUnit
             }
             needMoney = next.cost;
             haveMoney = (ulong)Math.Max(0L, hero.GetMoney(MoneyType.Money));
-            uint bookItemId = BaseCoefficients.getUpgradeCreatureItemIdByTier(tier);
+            BaseCoefficients coefficients = BattleLogic1.BattleLogic.getBaseCoefficients();
+            uint bookItemId = coefficients != null ? coefficients.tacticBookItemId : uint.MaxValue;
             if (hero.inventory != null && bookItemId != uint.MaxValue)
             {
                 haveBooks = hero.inventory.countItems(bookItemId);
