@@ -17,8 +17,16 @@ namespace GameServer
         {
             switch (methodId)
             {
+                case 5:
+                    _setHotSpell(i32(pars, 1), u32(pars, 2));
+                    done = true;
+                    break;
                 case 30:
                     done = _armyCheat(text(pars, 1));
+                    break;
+                case 40:
+                    _upgradeSpell(u32(pars, 1));
+                    done = true;
                     break;
                 case 37:
                     result = encode(_upgradeCreature(u32(pars, 1)));
@@ -29,6 +37,74 @@ namespace GameServer
                     done = true;
                     break;
             }
+        }
+
+        /// <summary>setScrollOnHotSpellsPanel: a scroll of the hero's spellbook in a quick slot (HeroDescription.setHotSpell's rule).</summary>
+        private void _setHotSpell(int position, uint scrollItemId)
+        {
+            string outcome;
+            lock (players.sync)
+            {
+                HeroDescription hero = player.toHeroDescription(world);
+                if (scrollItemId != uint.MaxValue && hero.spellbook.findScroll(scrollItemId) == null)
+                {
+                    outcome = "refused: the spellbook has no scroll " + scrollItemId;
+                }
+                else if (position < 0 || !hero.setHotSpell(scrollItemId, (uint)position))
+                {
+                    outcome = "refused: the hero has " + hero.hotSpellsSlots + " slots";
+                }
+                else
+                {
+                    player.hotSpells = new List<uint>(hero.hotSpells.scrolls);
+                    outcome = "slots [" + string.Join(",", player.hotSpells) + "]";
+                }
+            }
+            log("setScrollOnHotSpellsPanel", position + ", " + scrollItemId, "=> " + outcome);
+        }
+
+        /// <summary>
+        /// upgradeSpellRequest: the next upgrade of a spell of the hero's scrolls when UpgradeSpellDataList.isCanNextUpgrade
+        /// allows it (the level's gold and hero level); the price is taken. Answered with upgradeSpellAnswer (1: done).
+        /// </summary>
+        private void _upgradeSpell(uint abilityId)
+        {
+            string outcome;
+            uint level;
+            bool ok = false;
+            lock (players.sync)
+            {
+                HeroDescription hero = player.toHeroDescription(world);
+                UpgradeSpellDataList.Data next = new UpgradeSpellDataList.Data();
+                level = player.spellUpgrades.getCurrUpgradeLevel(abilityId);
+                if (!hero.spellbook.scrolls.Exists(s => world.scrollSpell(s.itemId) == abilityId))
+                {
+                    outcome = "refused: no scroll of the spellbook casts spell " + abilityId;
+                }
+                else if (!UpgradeSpellDataList.isCanNextUpgrade(hero, abilityId, true, next))
+                {
+                    outcome = "refused: no upgrade of spell " + abilityId + " after level " + level + " for " + hero.money + " gold at level " + hero.level;
+                }
+                else
+                {
+                    player.gold -= next.updateAvailable.cost;
+                    level = next.updateAvailableLevel;
+                    UpgradeSpellData data = UpgradeSpellData.findUpgradeByAbilityId(player.spellUpgrades.listUpgrade, abilityId);
+                    if (data == null)
+                    {
+                        player.spellUpgrades.listUpgrade.Add(new UpgradeSpellData { abilityId = abilityId, level = level });
+                    }
+                    else
+                    {
+                        data.level = level;
+                    }
+                    ok = true;
+                    outcome = "level " + level + " for " + next.updateAvailable.cost + " gold";
+                }
+            }
+            log("upgradeSpellRequest", abilityId.ToString(), "=> " + outcome);
+            client.upgradeSpellAnswer(ok ? 1 : 0, abilityId, level);
+            connection.sendHeroDescription();
         }
 
         private static readonly Random _chance = new Random();

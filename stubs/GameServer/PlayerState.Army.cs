@@ -22,6 +22,9 @@ namespace GameServer
         public ArmySetDescription graveyard = new ArmySetDescription();
         public UpgradeUnitDataList creatureUpgrades = new UpgradeUnitDataList();
         public MoralUnitDataList morale = new MoralUnitDataList();
+        /// <summary>The scroll in each quick slot (uint.MaxValue: none) and the spell upgrades bought.</summary>
+        public List<uint> hotSpells = new List<uint>();
+        public UpgradeSpellDataList spellUpgrades = new UpgradeSpellDataList();
 
         /// <summary>The stacks by position (ARMY_STACKS of them, empty ones with creature uint.MaxValue), copied.</summary>
         public static List<StackDescription> slots(List<StackDescription> stacks)
@@ -36,7 +39,7 @@ namespace GameServer
             return res;
         }
 
-        /// <summary>The start army of rpg_params (startupData): the creatures of creatureStore, in the stacks that startArmy names.</summary>
+        /// <summary>The start of rpg_params (startupData): the creatures of creatureStore, in the stacks that startArmy names; startupItems in the bag.</summary>
         partial void _seedArmy(World world)
         {
             BaseCoefficients c = world.coefficients;
@@ -59,6 +62,10 @@ namespace GameServer
                 army[(int)s.stackId] = new StackDescription(s.unit.uid, count);
                 reserve.change(s.unit.uid, -(long)count);
             }
+            foreach (StartupItemDescription i in c.startupItems)
+            {
+                giveItem(i.itemId, i.count);
+            }
         }
 
         partial void _describeArmy(HeroDescription d, World world)
@@ -73,6 +80,18 @@ namespace GameServer
             {
                 d.listUpgradeCreatures.setCreatureUpgradeLevel(u.creatureId, u.upgradeLevel);
             }
+            // the spellbook: the scrolls in the hero's bag
+            foreach (InventoryItemDescription i in inventory.items)
+            {
+                if (world.scrollItems.Contains(i.itemId) && !i.wearing)
+                {
+                    d.spellbook.scrolls.Add(new SpellbookDescription.ScrollInfo { itemId = i.itemId, count = (uint)i.count });
+                }
+            }
+            d.hotSpellsSlots = world.hotSpellsSlots;
+            d.hotSpellsRows = world.hotSpellsRows;
+            d.hotSpells.scrolls = new List<uint>(hotSpells);
+            d.listUpgradeSpells = spellUpgrades.getCopy();
             foreach (MoralUnitData m in morale.listMoral)
             {
                 d.listMoralCreatures.listMoral.Add(new MoralUnitData { creatureId = m.creatureId, moral = m.moral, restoreTime = m.restoreTime });

@@ -1,7 +1,9 @@
 // Stand-in for the game's servers: the static data of the army part (creatures, their upgrades, abilities and spells,
 // runes, the balance table rpg_params.xml), loaded by the program's own loaders as the client loads them.
+using System.Collections.Generic;
 using DataStructs;
 using Logic;
+using Loot;
 using RPG;
 using Runes;
 
@@ -11,6 +13,12 @@ namespace GameServer
     {
         /// <summary>The balance table (data/rpg_params.xml): start army, tiers of the stacks, morale, upgrade costs...</summary>
         public BaseCoefficients coefficients { get; private set; }
+        /// <summary>The items that are spell scrolls (data/items.xml): the spellbook holds the hero's scrolls.</summary>
+        public readonly HashSet<uint> scrollItems = new HashSet<uint>();
+        private readonly Dictionary<uint, uint> _scrollSpells = new Dictionary<uint, uint>();
+        /// <summary>Quick scroll slots and their rows of a new hero (data/player_params.xml).</summary>
+        public int hotSpellsSlots { get; private set; }
+        public int hotSpellsRows { get; private set; }
 
         partial void _loadArmy()
         {
@@ -20,6 +28,27 @@ namespace GameServer
             BattleLogic1.BattleLogic.setBaseCoefficients(coefficients);
             AbilityBase.loadData();
             RuneManager.instance.loadRunesDataForClient();
+            ItemsCollection items = new ItemsCollection();
+            items.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
+            foreach (ItemDesc item in items.itemDefaults)
+            {
+                if (item.type == ItemDecl.ItemTypes.Scroll)
+                {
+                    scrollItems.Add(item.uid);
+                    _scrollSpells[item.uid] = item.abilityToCast;
+                }
+            }
+            CPlayerParamsContainer pars = new CPlayerParamsContainer();
+            pars.loadData();
+            hotSpellsSlots = pars.getInt("hotSpellsSlots", 0);
+            hotSpellsRows = pars.getInt("hotSpellsRows", 1);
+        }
+    
+        /// <summary>The spell that a scroll item casts (uint.MaxValue: not a scroll).</summary>
+        public uint scrollSpell(uint scrollItemId)
+        {
+            uint spell;
+            return _scrollSpells.TryGetValue(scrollItemId, out spell) ? spell : uint.MaxValue;
         }
     }
 }

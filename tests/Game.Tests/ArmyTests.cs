@@ -186,4 +186,32 @@ public class ArmyTests : ServerGameTest
         Assert.Equal(1u, Hero.listUpgradeCreatures.getCreatureUpgradeLevel(Peasant));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("noButton"));
     }
+
+    [Fact]
+    public void TheSpellbookSetsAQuickSlotAndUpgradesTheScrollsSpellOnTheServer()
+    {
+        LoginToTheMap();
+        LogicSession session = GameCore.getSession();
+        session.serverLocation.upgradeSpellRequest(3); // the fireball's first upgrade asks hero level 3
+        Assert.True(Logged("upgradeSpellRequest(3) => refused: no upgrade of spell 3 after level 0 for 1000 gold at level 1"));
+        session.serverLocation.setScrollOnHotSpellsPanel(3, 2); // a new hero has 3 quick slots
+        Assert.True(Logged("setScrollOnHotSpellsPanel(3, 2) => refused: the hero has 3 slots"));
+        Cheat("level 3");
+
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("spellbookBtn"));
+        Form book = SpellbookForm.Form;
+        Assert.NotNull(book);
+        Widget scroll = book.FindWidget("scroll_0"); // the fireball scroll of startupItems
+        GameRun.Drag(scroll.WorldRect.Center, book.FindWidget("quick_0").WorldRect.Center);
+        Assert.True(Logged("setScrollOnHotSpellsPanel(0, 2) => slots [2]"));
+
+        GameRun.Click(scroll.FindWidget("upgradeBtn"));
+        Assert.NotNull(UpgradeSpellForm.form);
+        Assert.Contains("Cost: 200 gold", GameRun.Texts());
+        GameRun.Click(UpgradeSpellForm.form.FindWidget("upgrade_btn"));
+        Assert.True(Logged("upgradeSpellRequest(3) => level 1 for 200 gold"));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Upgrade level 2") && Hero.money == 800, 10));
+        Assert.Equal(1u, Hero.listUpgradeSpells.getCurrUpgradeLevel(3));
+        Assert.Equal(2u, Hero.hotSpells.scrolls[0]);
+    }
 }

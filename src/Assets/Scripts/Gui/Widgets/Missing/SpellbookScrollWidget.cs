@@ -5,7 +5,8 @@ namespace Gui
 	/// <summary>
 	/// A scroll on the shelf of the spellbook (SpellbookWidget): its layout ("scrollWidget") shows the
 	/// scroll's image ("scrollImage") and count ("scrollsCount"); a left press starts dragging it (with its
-	/// image at DRAG_IMAGE_SIZE) to a quick scroll slot of its spellbook.
+	/// image at DRAG_IMAGE_SIZE) to a quick scroll slot of its spellbook. Its button "upgradeBtn", shown when the
+	/// scroll's spell has upgrades, opens UpgradeSpellForm for that spell.
 	/// </summary>
 	public class SpellbookScrollWidget : CustomWidget, IDragDropElement, SpellbookWidget.IDragOnSpellbook
 	{
@@ -18,6 +19,8 @@ namespace Gui
 		protected ImageWidget _scrollImage = null;
 		[BindWidget("scrollsCount")]
 		protected RichTextWidget _scrollsCountText = null;
+		[BindWidget("upgradeBtn")]
+		protected ButtonWidget _upgradeBtn = null;
 
 		protected uint _scrollItemId = uint.MaxValue;
 		protected string _imageName = string.Empty;
@@ -92,9 +95,47 @@ namespace Gui
 			}
 			if (_scrollsCountText != null)
 			{
-				_scrollsCountText.Text = _count.ToString();
+				_scrollsCountText.Text = isHasItem ? _count.ToString() : string.Empty;
 			}
 			CursorName = isHasItem ? "kg_take" : "kg_nopath";
+			if (_upgradeBtn != null)
+			{
+				_upgradeBtn.Visible = RPG.UpgradeSpellManager.getDataForAbility(spellId) != null;
+			}
+		}
+
+		/// The spell that the scroll casts (uint.MaxValue: none).
+		public uint spellId
+		{
+			get
+			{
+				Logic.LogicSession session = GameCore.getSession();
+				Loot.ItemDesc item = isHasItem && session != null && session.itemsCollection != null ? session.itemsCollection.getItemDefaults(_scrollItemId) : null;
+				return item != null ? item.abilityToCast : uint.MaxValue;
+			}
+		}
+
+		public override void OnAddedToParent()
+		{
+			base.OnAddedToParent();
+			if (_upgradeBtn != null)
+			{
+				_upgradeBtn.Listener += _onUpgradeButton;
+			}
+		}
+
+		private void _onUpgradeButton(ButtonWidget theButton, ButtonEvent theEvent, object theParam)
+		{
+			RPG.AbilityBase spell = RPG.AbilityBase.getAbilityById(spellId);
+			if (theEvent != ButtonEvent.Click || spell == null)
+			{
+				return;
+			}
+			UpgradeSpellForm form = UpgradeSpellForm.Show();
+			if (form != null)
+			{
+				form.setUpgradeData(spell.id, _imageName, spell.getNameTag());
+			}
 		}
 
 		public override void MouseButtonDown(KeyCode theKey, Geom2d.Vector thePos)
