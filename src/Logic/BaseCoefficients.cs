@@ -848,7 +848,7 @@ namespace Logic
         /// <summary> Retrieves upgrade creature itemId for used tier</summary>
         public static uint getUpgradeCreatureItemIdByTier(Units.UnitTir tier) {
             uint result = uint.MaxValue;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.upgradeCreatureItemId_Tier1; break;
                 case Units.UnitTir.T2: result = bc.upgradeCreatureItemId_Tier2; break;
@@ -861,7 +861,7 @@ namespace Logic
         /// <summary> Get min moral for used tier Минимально допустимый показатель морали/мотивации юнитов, % </summary>
         public static float getMinCreatureMoralByTier(Units.UnitTir tier) {
             float result = 0f;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.minCreatureMoral_Tier1; break;
                 case Units.UnitTir.T2: result = bc.minCreatureMoral_Tier2; break;
@@ -872,7 +872,7 @@ namespace Logic
         /// <summary> Get max moral for used tier Максимально допустимый показатель морали/мотивации юнитов, % </summary>
         public static float getMaxCreatureMoralByTier(Units.UnitTir tier, float maxModifier) {
             float result = 0f;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.maxCreatureMoral_Tier1; break;
                 case Units.UnitTir.T2: result = bc.maxCreatureMoral_Tier2; break;
@@ -884,7 +884,7 @@ namespace Logic
         public static int getRestoreCreatureMoralPeriodByTier(Units.UnitTir tier, float timeModifier) {
             
             int result = 0;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.restoreCreatureMoralPeriodMinutes_Tier1; break;
                 case Units.UnitTir.T2: result = bc.restoreCreatureMoralPeriodMinutes_Tier2; break;
@@ -895,7 +895,7 @@ namespace Logic
         /// <summary> Get feed creature moral cost for used tier Размер затрат на увеличение обеспеченности качественной пищей юнитов </summary>
         public static int getFeedCreatureMoralCostByTier(Units.UnitTir tier) {
             int result = 0;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.feedCreatureMoralCost_Tier1; break;
                 case Units.UnitTir.T2: result = bc.feedCreatureMoralCost_Tier2; break;
@@ -906,7 +906,7 @@ namespace Logic
         /// <summary> Get feed increase creature stack leadership moral for used tier Увеличение морали за одну единицу лидерства стека, % </summary>
         public static float getIncreaseCreatureStackLeadershipMoralByTier(Units.UnitTir tier) {
             float result = 0f;
-            BaseCoefficients bc = GameCore.getSession().baseCoefficients;
+            BaseCoefficients bc = BattleLogic1.BattleLogic.getBaseCoefficients();
             switch (tier) {
                 case Units.UnitTir.T1: result = bc.increaseCreatureStackLeadershipMoral_Tier1; break;
                 case Units.UnitTir.T2: result = bc.increaseCreatureStackLeadershipMoral_Tier2; break;

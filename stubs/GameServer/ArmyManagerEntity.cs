@@ -39,10 +39,10 @@ namespace GameServer
                     _setArmy(_structList<StackDescription>(pars, 1), flag(pars, 2));
                     return true;
                 case 1:
-                    notImplemented("onFeedCreatures", pars, null);
+                    _feed(_structList<ArmyStoreDescription>(pars, 1));
                     return true;
                 case 2:
-                    notImplemented("onResurrectCreatures", pars, null);
+                    _resurrect(_structList<ArmyStoreDescription>(pars, 1));
                     return true;
                 default:
                     log("method" + methodId, ObjToLogText.Get(pars), "unknown method id");
@@ -66,6 +66,39 @@ namespace GameServer
             }
             log("onSetArmyDescription", args, refusal == null ? "=> taken" : "=> refused: " + refusal);
             connection.sendHeroDescription();
+        }
+
+        /// <summary>Feeds each hungry creature type of the list with its tier's food from the bag (PlayerState.feed).</summary>
+        private void _feed(List<ArmyStoreDescription> creatures)
+        {
+            List<string> outcomes = new List<string>();
+            lock (players.sync)
+            {
+                foreach (ArmyStoreDescription c in creatures)
+                {
+                    string refusal = player.feed(c.creature_id);
+                    outcomes.Add(c.creature_id + (refusal == null ? " fed" : " refused: " + refusal));
+                }
+            }
+            log("onFeedCreatures", _text(creatures), "=> " + string.Join("; ", outcomes));
+            connection.sendHeroDescription();
+        }
+
+        /// <summary>Resurrects creatures of the graveyard for gold (PlayerState.resurrect); refused, nothing is.</summary>
+        private void _resurrect(List<ArmyStoreDescription> creatures)
+        {
+            string refusal;
+            lock (players.sync)
+            {
+                refusal = player.resurrect(creatures);
+            }
+            log("onResurrectCreatures", _text(creatures), refusal == null ? "=> resurrected into the reserve" : "=> refused: " + refusal);
+            connection.sendHeroDescription();
+        }
+
+        private static string _text(List<ArmyStoreDescription> creatures)
+        {
+            return _text(creatures.ConvertAll(c => new StackDescription(c.creature_id, c.count)));
         }
 
         private static string _text(List<StackDescription> stacks)

@@ -32,6 +32,10 @@ namespace GameServer
                     result = encode(_upgradeCreature(u32(pars, 1)));
                     done = true;
                     break;
+                case 70:
+                    result = (int)_resurrectFitLeadership();
+                    done = true;
+                    break;
                 case 66:
                     result = _upgradeTradeContext(u32(pars, 1));
                     done = true;
@@ -105,6 +109,48 @@ namespace GameServer
             log("upgradeSpellRequest", abilityId.ToString(), "=> " + outcome);
             client.upgradeSpellAnswer(ok ? 1 : 0, abilityId, level);
             connection.sendHeroDescription();
+        }
+
+        /// <summary>
+        /// resurrectCreaturesFitCurrentLeadership: the graveyard's creatures of the army's stacks, as many as fit the
+        /// stacks (ResurrectHelper.calculateFitCurrentLeadershipCost), go back into them for their resurrect cost in gold.
+        /// </summary>
+        private Protocol.ResurrectCreaturesFitCurrentLeadership _resurrectFitLeadership()
+        {
+            Protocol.ResurrectCreaturesFitCurrentLeadership result;
+            string outcome;
+            lock (players.sync)
+            {
+                HeroDescription hero = player.toHeroDescription(world);
+                hero.impacts.calcImpacts(hero);
+                List<ArmyStoreDescription> creatures;
+                uint cost;
+                if (!ResurrectHelper.calculateFitCurrentLeadershipCost(hero, out creatures, out cost))
+                {
+                    result = Protocol.ResurrectCreaturesFitCurrentLeadership.RES_UNSPECIFIED_ERROR;
+                    outcome = "nothing of the army's creatures to resurrect";
+                }
+                else if (cost > player.gold)
+                {
+                    result = Protocol.ResurrectCreaturesFitCurrentLeadership.RES_INSUFFICIENT_FUNDS;
+                    outcome = "it costs " + cost + " gold, the hero has " + player.gold;
+                }
+                else
+                {
+                    player.gold -= cost;
+                    foreach (ArmyStoreDescription c in creatures)
+                    {
+                        player.graveyard.change(c.creature_id, -(long)c.count);
+                        player.army.Find(s => s.creature_id == c.creature_id).count += c.count;
+                    }
+                    player.graveyard.reserve.RemoveAll(c => c.count == 0);
+                    result = Protocol.ResurrectCreaturesFitCurrentLeadership.RES_OK;
+                    outcome = creatures.Count + " stacks filled for " + cost + " gold";
+                }
+            }
+            log("resurrectCreaturesFitCurrentLeadership", string.Empty, "=> " + result + ": " + outcome);
+            connection.sendHeroDescription();
+            return result;
         }
 
         private static readonly Random _chance = new Random();

@@ -14,6 +14,8 @@ namespace GameServer
     {
         /// <summary>Stacks of an army: the client shows and sends them by position.</summary>
         public const int ARMY_STACKS = 5;
+        /// <summary>The food that feeds creatures (Protocol.Consts.FOOD_ITEM_ID, internal to the program).</summary>
+        public const uint FOOD_ITEM_ID = 1000115;
 
         public List<StackDescription> garrison = slots(null);
         /// <summary>The hero's creatures outside both armies; an entry (count 0 too) marks a creature type he has had.</summary>
@@ -110,7 +112,8 @@ namespace GameServer
 
         /// <summary>
         /// How many creatures of the type one stack holds: the leadership over the creature's leadership (at its upgrade
-        /// level), more with positive morale (increaseCreatureStackLeadershipMoral of its tier), none at minimal morale.
+        /// level), more with positive morale (increaseCreatureStackLeadershipMoral of its tier), none at minimal morale
+        /// (as the army form and ResurrectHelper count it).
         /// </summary>
         public uint stackLimit(World world, uint creatureId, uint leadership)
         {
@@ -119,25 +122,80 @@ namespace GameServer
             {
                 return 0;
             }
-            BaseCoefficients c = world.coefficients;
-            float ratio = 0f;
-            MoralUnitData m = morale.findData(creatureId);
-            if (m != null)
+            float ratio = morale.getCreatureMoral(creatureId, 0) > 0 ? BaseCoefficients.getIncreaseCreatureStackLeadershipMoralByTier(unit.tier) : 0f;
+            if (morale.isCreatureMoralMin(creatureId))
             {
-                float min = _byTier(unit.tier, c.minCreatureMoral_Tier1, c.minCreatureMoral_Tier2, c.minCreatureMoral_Tier3);
-                float max = _byTier(unit.tier, c.maxCreatureMoral_Tier1, c.maxCreatureMoral_Tier2, c.maxCreatureMoral_Tier3);
-                if (m.moral <= min)
-                {
-                    ratio = -1f;
-                }
-                else if (Math.Min(m.moral, max) > 0f)
-                {
-                    ratio = _byTier(unit.tier, c.increaseCreatureStackLeadershipMoral_Tier1, c.increaseCreatureStackLeadershipMoral_Tier2,
-                        c.increaseCreatureStackLeadershipMoral_Tier3);
-                }
+                ratio = -1f;
             }
             return (uint)(leadership * (1f + ratio)) / Math.Max(1u, unit.leaderShipCost);
         }
+
+        /// <summary>The creature type's morale after a loss: one point less (not below its tier's minimum), restoring from now.</summary>
+        private void _lowerMorale(uint creatureId)
+        {
+            ArmyUnit unit = ArmyUnit.getDescByCreatureId(creatureId);
+            MoralUnitData m = morale.findData(creatureId);
+            if (m == null)
+            {
+                m = new MoralUnitData { creatureId = creatureId };
+                morale.listMoral.Add(m);
+            }
+            m.moral = Math.Max(BaseCoefficients.getMinCreatureMoralByTier(unit.tier), m.moral - 1f);
+            m.restoreTime = GameConnection.unixTime();
+        }
+
+        /// <summary>
+        /// Feeds a creature type whose morale is below its tier's maximum: its food (feedCreatureMoralCost of the tier,
+        /// in food items) leaves the bag and its morale is full. Null, or why not.
+        /// </summary>
+        public string feed(uint creatureId)
+        {
+            ArmyUnit unit = ArmyUnit.getDescByCreatureId(creatureId);
+            MoralUnitData m = morale.findData(creatureId);
+            float max = unit != null ? BaseCoefficients.getMaxCreatureMoralByTier(unit.tier, 0f) : 0f;
+            if (unit == null || m == null || m.moral >= max)
+            {
+                return "creature " + creatureId + " is not hungry";
+            }
+            uint food = (uint)BaseCoefficients.getFeedCreatureMoralCostByTier(unit.tier);
+            if (!takeItem(FOOD_ITEM_ID, food))
+            {
+                return "the bag has not " + food + " food";
+            }
+            m.moral = max;
+            return null;
+        }
+
+        /// <summary>
+        /// Resurrects creatures of the graveyard into the reserve at their resurrect_cost in gold (the army form's price):
+        /// all or none. Null, or why not.
+        /// </summary>
+        public string resurrect(List<ArmyStoreDescription> creatures)
+        {
+            long cost = 0;
+            foreach (ArmyStoreDescription c in creatures)
+            {
+                ArmyUnit unit = ArmyUnit.getDescByCreatureId(c.creature_id);
+                if (unit == null || c.count == 0 || graveyard.getCreatureCountByCreatureId(c.creature_id) < c.count)
+                {
+                    return "the graveyard has not " + c.count + " of creature " + c.creature_id;
+                }
+                cost += (long)unit.resurrectCost * c.count;
+            }
+            if (cost > gold)
+            {
+                return "it costs " + cost + " gold, the hero has " + gold;
+            }
+            gold -= cost;
+            foreach (ArmyStoreDescription c in creatures)
+            {
+                graveyard.change(c.creature_id, -(long)c.count);
+                reserve.change(c.creature_id, c.count);
+            }
+            graveyard.reserve.RemoveAll(c => c.count == 0);
+            return null;
+        }
+
 
         /// <summary>The hero has (or had) creatures of the type: in an army or an entry in the reserve.</summary>
         public bool hasCreatureType(uint creatureId)
@@ -145,7 +203,10 @@ namespace GameServer
             return reserve.find(creatureId) != null || army.Exists(s => s.creature_id == creatureId) || garrison.Exists(s => s.creature_id == creatureId);
         }
 
-        /// <summary>Up to count creatures of the type fall (from the army's stack, else the reserve) into the graveyard; how many did.</summary>
+        /// <summary>
+        /// Up to count creatures of the type fall (from the army's stack, else the reserve) into the graveyard, and
+        /// the type's morale drops; how many fell.
+        /// </summary>
         public uint kill(uint creatureId, uint count)
         {
             StackDescription stack = army.Find(s => s.creature_id == creatureId);
@@ -164,12 +225,8 @@ namespace GameServer
                 reserve.change(creatureId, -(long)fallen);
             }
             graveyard.change(creatureId, fallen);
+            _lowerMorale(creatureId);
             return fallen;
-        }
-
-        private static float _byTier(UnitTir tier, float t1, float t2, float t3)
-        {
-            return tier == UnitTir.T1 ? t1 : tier == UnitTir.T2 ? t2 : t3;
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using Xunit;
 public class ArmyTests : ServerGameTest
 {
     private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003, Knight = 1004; // army_units.xml
+    private const uint PlayerFood = 1000115; // Protocol.Consts.FOOD_ITEM_ID
     private const string Empty = "4294967295x0";
 
     private static HeroDescription Hero
@@ -213,5 +214,64 @@ public class ArmyTests : ServerGameTest
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Upgrade level 2") && Hero.money == 800, 10));
         Assert.Equal(1u, Hero.listUpgradeSpells.getCurrUpgradeLevel(3));
         Assert.Equal(2u, Hero.hotSpells.scrolls[0]);
+    }
+
+    private static void BuyInTheMall(uint theItem, ulong thePrice)
+    {
+        string context = null;
+        GameCore.getSession().serverLocation.getItemMallTradeContext(theItem, 0, 1, (c, status) => context = c);
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        GameCore.getSession().sendBuyItemInItemMall(theItem, context, 1, "lot_" + theItem, thePrice, int.MinValue);
+        Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(theItem) > 0, 10));
+    }
+
+    [Fact]
+    public void TheGraveyardsCreaturesAreResurrectedForGoldAndTheHungryFed()
+    {
+        LoginToTheMap();
+        Cheat("kill 1001 5"); // as a lost battle: 5 peasants in the graveyard, and their morale lower
+        BuyInTheMall(PlayerFood, 5); // what the food form's buy button buys
+        ArmyManagerForm form = OpenArmy();
+        GameRun.Click(form.graveyardBtn);
+        GameRun.Click(form.FindWidget("unitsStorePanel").FindWidget("peasant"));
+        GameRun.Click(form.unitInfoWidget.FindWidget("btnResurrect"));
+        Form count = Manager.Singleton.FindForm(UnitCountForm.TypeName);
+        Assert.Contains("25", GameRun.Texts()); // 5 peasants at resurrect_cost 5
+        GameRun.Click(count.FindWidget("okBtn"));
+        Assert.True(Logged("onResurrectCreatures([1001x5]) => resurrected into the reserve"));
+        Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 5 && Hero.money == 970, 10));
+
+        GameRun.Click(form.tavernBtn);
+        GameRun.Click(form.FindWidget("unitsStorePanel").FindWidget("peasant"));
+        GameRun.Click(form.unitInfoWidget.FindWidget("btnFeed"));
+        GameRun.Click(Manager.Singleton.FindForm(FoodsStackForm.TypeName).FindWidget("yes_button"));
+        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 fed"));
+        Assert.True(GameRunWaits.Until(() => Hero.listMoralCreatures.getCreatureMoral(Peasant, 0) == 10 && Hero.inventory.countItems(PlayerFood) == 0, 10));
+    }
+
+    [Fact]
+    public void ResurrectionAndFeedingAreRefusedWithoutTheirGoldFoodOrDead()
+    {
+        LoginToTheMap();
+        LogicSession session = GameCore.getSession();
+        session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
+        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: creature 1001 is not hungry"));
+        Cheat("kill 1001 15");
+        session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
+        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: the bag has not 1 food"));
+        session.armyManager.onResurrectCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 16) });
+        Assert.True(Logged("onResurrectCreatures([1001x16]) => refused: the graveyard has not 16 of creature 1001"));
+
+        Cheat("gold 70"); // the army's peasant stack takes 15 back at 5 gold each: 75
+        int answer = 0;
+        session.serverLocation.resurrectCreaturesFitCurrentLeadership((r, status) => answer = r);
+        Assert.True(GameRunWaits.Until(() => answer != 0, 10));
+        Assert.Equal((int)Protocol.ResurrectCreaturesFitCurrentLeadership.RES_INSUFFICIENT_FUNDS, answer);
+        Cheat("gold 80");
+        answer = 0;
+        session.serverLocation.resurrectCreaturesFitCurrentLeadership((r, status) => answer = r);
+        Assert.True(GameRunWaits.Until(() => answer != 0, 10));
+        Assert.Equal((int)Protocol.ResurrectCreaturesFitCurrentLeadership.RES_OK, answer);
+        Assert.True(GameRunWaits.Until(() => Hero.activeArmyDescription.stacks[0].count == 20 && Hero.money == 5, 10));
     }
 }
