@@ -35,9 +35,10 @@ namespace GameServer
             switch (methodId)
             {
                 case 0:
-                    // boosterOperation @1, structureId @2: the hero has no castle, so no booster to trade
+                    // the cooldown boosters of the castle's buildings: the stand-in keeps no castle, so none is sold
                     result = empty<BoosterContextResult>();
-                    notImplemented("onGetBoosterCooldownContext", pars, result);
+                    log("onGetBoosterCooldownContext", (CooldownBoosterOperation)i32(pars, 1) + ", " + i32(pars, 2),
+                        "=> no trade context: the hero has no castle");
                     return true;
                 default:
                     result = null;

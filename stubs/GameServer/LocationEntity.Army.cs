@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using DataStructs;
+using Protocol;
 using DataStructs.UpgradeUnit;
 using Logic;
 using SharedTypes;
@@ -35,6 +36,9 @@ namespace GameServer
                 case 70:
                     result = (int)_resurrectFitLeadership();
                     done = true;
+                    break;
+                case 67:
+                    done = _openBooster(u32(pars, 1));
                     break;
                 case 66:
                     result = _upgradeTradeContext(u32(pars, 1));
@@ -151,6 +155,61 @@ namespace GameServer
             log("resurrectCreaturesFitCurrentLeadership", string.Empty, "=> " + result + ": " + outcome);
             connection.sendHeroDescription();
             return result;
+        }
+
+        /// <summary>
+        /// useInventoryItem of a booster item: the item leaves the bag and three of its creatures (drawn at random,
+        /// without repeating while there are others) join the reserve; the client shows them (MESSAGE_TYPE_BOOSTER_OPENED
+        /// with BoosterOpenedResult). False for the other items.
+        /// </summary>
+        private bool _openBooster(uint itemId)
+        {
+            List<StackDescription> candidates;
+            if (!world.boosters.TryGetValue(itemId, out candidates))
+            {
+                return false;
+            }
+            BoosterOpenedResult opened = null;
+            lock (players.sync)
+            {
+                if (candidates.Count > 0 && player.takeItem(itemId, 1))
+                {
+                    List<StackDescription> left = new List<StackDescription>(candidates);
+                    StackDescription[] drawn = new StackDescription[3];
+                    for (int i = 0; i < drawn.Length; ++i)
+                    {
+                        if (left.Count == 0)
+                        {
+                            left.AddRange(candidates);
+                        }
+                        drawn[i] = left[_chance.Next(left.Count)];
+                        left.Remove(drawn[i]);
+                        player.reserve.change(drawn[i].creature_id, drawn[i].count);
+                    }
+                    opened = new BoosterOpenedResult();
+                    opened.boosterItemId = itemId;
+                    opened.creature1 = drawn[0].creature_id;
+                    opened.count1 = (int)drawn[0].count;
+                    opened.creature2 = drawn[1].creature_id;
+                    opened.count2 = (int)drawn[1].count;
+                    opened.creature3 = drawn[2].creature_id;
+                    opened.count3 = (int)drawn[2].count;
+                    opened.activatedFromInventary = true;
+                    opened.fullBoosterRest = player.inventory.countItems(itemId);
+                }
+            }
+            if (opened == null)
+            {
+                log("useInventoryItem", itemId.ToString(), "=> refused: the bag has no booster " + itemId);
+                return true;
+            }
+            log("useInventoryItem", itemId.ToString(), string.Format("=> booster opened: {0}x{1}, {2}x{3}, {4}x{5} into the reserve, {6} more",
+                opened.creature1, opened.count1, opened.creature2, opened.count2, opened.creature3, opened.count3, opened.fullBoosterRest));
+            PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
+            events.events.Add(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BOOSTER_OPENED, opened) { time = GameConnection.unixTime() });
+            client.onPopStoredEvents(events);
+            connection.sendHeroDescription();
+            return true;
         }
 
         private static readonly Random _chance = new Random();

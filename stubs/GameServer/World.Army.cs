@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using DataStructs;
 using Logic;
 using Loot;
+using SharedTypes;
+using Storage;
 using RPG;
 using Runes;
 
@@ -16,6 +18,8 @@ namespace GameServer
         /// <summary>The items that are spell scrolls (data/items.xml): the spellbook holds the hero's scrolls.</summary>
         public readonly HashSet<uint> scrollItems = new HashSet<uint>();
         private readonly Dictionary<uint, uint> _scrollSpells = new Dictionary<uint, uint>();
+        /// <summary>The booster items (their "booster" folder in data/items.xml): the creatures that opening one draws from.</summary>
+        public readonly Dictionary<uint, List<StackDescription>> boosters = new Dictionary<uint, List<StackDescription>>();
         /// <summary>Quick scroll slots and their rows of a new hero (data/player_params.xml).</summary>
         public int hotSpellsSlots { get; private set; }
         public int hotSpellsRows { get; private set; }
@@ -37,6 +41,26 @@ namespace GameServer
                     scrollItems.Add(item.uid);
                     _scrollSpells[item.uid] = item.abilityToCast;
                 }
+            }
+            foreach (CStorageItem i in ResourceLoader.loadData("items").Items)
+            {
+                CStorageFolder item = i as CStorageFolder;
+                CStorageFolder booster = item != null ? item.GetFolder("booster") : null;
+                if (booster == null)
+                {
+                    continue;
+                }
+                List<StackDescription> creatures = new List<StackDescription>();
+                foreach (CStorageItem c in booster.Items)
+                {
+                    CStorageFolder creature = (CStorageFolder)c;
+                    ArmyUnit unit = ArmyUnit.getDescByShortcut(creature.GetItemAsString("tag", string.Empty));
+                    if (unit != null)
+                    {
+                        creatures.Add(new StackDescription(unit.uid, creature.GetItemAsUInt("count", 1)));
+                    }
+                }
+                boosters[item.GetItemAsUInt("id")] = creatures;
             }
             CPlayerParamsContainer pars = new CPlayerParamsContainer();
             pars.loadData();

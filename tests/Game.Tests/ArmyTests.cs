@@ -274,4 +274,23 @@ public class ArmyTests : ServerGameTest
         Assert.Equal((int)Protocol.ResurrectCreaturesFitCurrentLeadership.RES_OK, answer);
         Assert.True(GameRunWaits.Until(() => Hero.activeArmyDescription.stacks[0].count == 20 && Hero.money == 5, 10));
     }
+
+    [Fact]
+    public void ABoostersThreeCreaturesShowInTheBoosterFormAndJoinTheReserve()
+    {
+        LoginToTheMap();
+        BuyInTheMall(18, 25); // a full booster, 25 crystals
+        GameCore.getSession().serverLocation.useInventoryItem(18); // as the bag uses it
+        Assert.True(Logged("useInventoryItem(18) => booster opened: "));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(BoosterForm.TypeName) != null, 10));
+        Form booster = Manager.Singleton.FindForm(BoosterForm.TypeName);
+        Assert.True(GameRunWaits.Until(() => booster.FindWidget("boosterFormCloseBtn2").Visible, 20)); // the three slots opened
+        string[] texts = GameRun.Texts();
+        Assert.Equal(3, texts.Count(t => t.StartsWith("x")));
+        Assert.Contains("Buy another for 25 crystals", texts);
+        long joined = Hero.unitsStore.reserve.Sum(c => (long)c.count);
+        Assert.True(joined >= 3 * 3 && Hero.inventory.countItems(18) == 0); // at least 3 swordsmen a stack
+        GameRun.Click(booster.FindWidget("globalCloseBtn"));
+        Assert.Null(Manager.Singleton.FindForm(BoosterForm.TypeName));
+    }
 }
