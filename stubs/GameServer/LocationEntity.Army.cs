@@ -18,6 +18,18 @@ namespace GameServer
         {
             switch (methodId)
             {
+                case 4:
+                    result = encode(_setRunes(_struct<RunesData.Panels>(pars, 1), u32(pars, 2)));
+                    done = true;
+                    break;
+                case 34:
+                    result = _givePowerRune();
+                    done = true;
+                    break;
+                case 55:
+                    result = _powerRuneTradeContext();
+                    done = true;
+                    break;
                 case 5:
                     _setHotSpell(i32(pars, 1), u32(pars, 2));
                     done = true;
@@ -210,6 +222,75 @@ namespace GameServer
             client.onPopStoredEvents(events);
             connection.sendHeroDescription();
             return true;
+        }
+
+        /// <summary>
+        /// changeActiveRuneRequest: the runes in the slots (PlayerState.setRunes); the answer is the request id, with
+        /// the high bit when taken (the client rolls the slots back without it).
+        /// </summary>
+        private uint _setRunes(RunesData.Panels panels, uint requestId)
+        {
+            string refusal;
+            lock (players.sync)
+            {
+                refusal = player.setRunes(world, panels);
+            }
+            log("changeActiveRuneRequest", _runesText(panels) + ", " + requestId, refusal == null ? "=> taken" : "=> refused: " + refusal);
+            connection.sendHeroDescription();
+            return refusal == null ? 0x80000000u | requestId : requestId;
+        }
+
+        private static string _runesText(RunesData.Panels panels)
+        {
+            List<string> parts = new List<string>();
+            foreach (RunesData.Item r in panels.attackPanel)
+            {
+                parts.Add("attack " + r.id + "x" + r.count);
+            }
+            foreach (RunesData.Item r in panels.castlePanel)
+            {
+                parts.Add("castle " + r.id + "x" + r.count);
+            }
+            return "[" + string.Join(",", parts) + "]";
+        }
+
+        /// <summary>givePowerRuneFirstTime: the first power rune (power_rune of rpg_params) is free, once; true when given.</summary>
+        private bool _givePowerRune()
+        {
+            bool given;
+            lock (players.sync)
+            {
+                given = !player.powerRuneGiven && world.coefficients.powerRune_itemId != 0;
+                if (given)
+                {
+                    player.powerRuneGiven = true;
+                    player.powerRune = world.coefficients.powerRune_itemId;
+                }
+            }
+            log("givePowerRuneFirstTime", string.Empty, given ? "=> true: the power rune is active" : "=> false: given before");
+            if (given)
+            {
+                connection.sendHeroDescription();
+            }
+            return given;
+        }
+
+        /// <summary>getBuyPowerRuneTradeContext: the power rune bought in the mall becomes the active one for the next battle.</summary>
+        private string _powerRuneTradeContext()
+        {
+            uint itemId = world.coefficients.powerRune_itemId;
+            TradeOffer offer = mallOffer(itemId, int.MinValue);
+            PlayerState p = player;
+            string context = string.Empty;
+            if (offer != null)
+            {
+                offer.what = "the power rune " + itemId + " made active";
+                offer.apply = count => p.powerRune = itemId;
+                context = openTrade(offer);
+            }
+            log("getBuyPowerRuneTradeContext", string.Empty, offer != null ? "=> \"" + context + "\" (" + offer.price + " " + offer.currency + ")"
+                : "=> \"\": the mall doesn't sell it");
+            return context;
         }
 
         private static readonly Random _chance = new Random();

@@ -27,6 +27,10 @@ namespace GameServer
         /// <summary>The scroll in each quick slot (uint.MaxValue: none) and the spell upgrades bought.</summary>
         public List<uint> hotSpells = new List<uint>();
         public UpgradeSpellDataList spellUpgrades = new UpgradeSpellDataList();
+        /// <summary>The runes in the slots (their book is the bag's runes less these), the power rune for the next battle.</summary>
+        public RunesData.Panels runePanels = new RunesData.Panels();
+        public uint powerRune = uint.MaxValue;
+        public bool powerRuneGiven;
 
         /// <summary>The stacks by position (ARMY_STACKS of them, empty ones with creature uint.MaxValue), copied.</summary>
         public static List<StackDescription> slots(List<StackDescription> stacks)
@@ -94,6 +98,16 @@ namespace GameServer
             d.hotSpellsRows = world.hotSpellsRows;
             d.hotSpells.scrolls = new List<uint>(hotSpells);
             d.listUpgradeSpells = spellUpgrades.getCopy();
+            d.runesData.activePanels = (RunesData.Panels)runePanels.getCopy();
+            foreach (InventoryItemDescription i in inventory.items)
+            {
+                RunesData.Item active = runePanels.findRune(i.itemId);
+                if (world.runeItems.Contains(i.itemId) && !i.wearing)
+                {
+                    d.runesData.store.Add(new RunesData.Item(i.itemId, (int)i.count - (active != null ? active.count : 0)));
+                }
+            }
+            d.runesData.powerRuneItemId = powerRune != uint.MaxValue ? new UInt32DataStruct(powerRune) : null;
             foreach (MoralUnitData m in morale.listMoral)
             {
                 d.listMoralCreatures.listMoral.Add(new MoralUnitData { creatureId = m.creatureId, moral = m.moral, restoreTime = m.restoreTime });
@@ -227,6 +241,29 @@ namespace GameServer
             graveyard.change(creatureId, fallen);
             _lowerMorale(creatureId);
             return fallen;
+        }
+
+        /// <summary>
+        /// New rune slots: valid panels (RunesData.Panels.isValid: their sizes, one slot a rune) holding no more of a
+        /// rune than the bag has. Null, or why not.
+        /// </summary>
+        public string setRunes(World world, RunesData.Panels panels)
+        {
+            if (!RunesData.Panels.isValid(panels))
+            {
+                return "the panels are not valid";
+            }
+            List<RunesData.Item> all = new List<RunesData.Item>(panels.attackPanel);
+            all.AddRange(panels.castlePanel);
+            foreach (RunesData.Item r in all)
+            {
+                if (r.id != uint.MaxValue && r.count > 0 && (!world.runeItems.Contains(r.id) || inventory.countItems(r.id) < (ulong)r.count))
+                {
+                    return "the hero has not " + r.count + " runes " + r.id;
+                }
+            }
+            runePanels = (RunesData.Panels)panels.getCopy();
+            return null;
         }
 
         /// <summary>

@@ -17,6 +17,8 @@ namespace GameServer
         public BaseCoefficients coefficients { get; private set; }
         /// <summary>The items that are spell scrolls (data/items.xml): the spellbook holds the hero's scrolls.</summary>
         public readonly HashSet<uint> scrollItems = new HashSet<uint>();
+        /// <summary>The items that are runes: the rune book holds the hero's runes that no slot holds.</summary>
+        public readonly HashSet<uint> runeItems = new HashSet<uint>();
         private readonly Dictionary<uint, uint> _scrollSpells = new Dictionary<uint, uint>();
         /// <summary>The booster items (their "booster" folder in data/items.xml): the creatures that opening one draws from.</summary>
         public readonly Dictionary<uint, List<StackDescription>> boosters = new Dictionary<uint, List<StackDescription>>();
@@ -36,6 +38,10 @@ namespace GameServer
             items.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
             foreach (ItemDesc item in items.itemDefaults)
             {
+                if (item.type == ItemDecl.ItemTypes.Rune)
+                {
+                    runeItems.Add(item.uid);
+                }
                 if (item.type == ItemDecl.ItemTypes.Scroll)
                 {
                     scrollItems.Add(item.uid);

@@ -293,4 +293,46 @@ public class ArmyTests : ServerGameTest
         GameRun.Click(booster.FindWidget("globalCloseBtn"));
         Assert.Null(Manager.Singleton.FindForm(BoosterForm.TypeName));
     }
+
+    [Fact]
+    public void ARuneOfTheBookGoesIntoAnAttackSlotThroughTheServer()
+    {
+        LoginToTheMap();
+        BuyInTheMall(20, 40); // a power rune, 40 crystals
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("spellbookBtn"));
+        Form book = SpellbookForm.Form;
+        GameRun.Click(book.FindWidget("runebookTabBtn"));
+        Assert.Contains("Attack runes", GameRun.Texts());
+        GameRun.Click(book.FindWidget("book_rune_0")); // the power rune (pos_in_book 0 of runes.xml)
+        GameRun.Click(book.FindWidget("attack_rune_0"));
+        Form moving = Manager.Singleton.FindForm(MovingRunesForm.TypeName);
+        Assert.NotNull(moving);
+        Assert.Contains("In the slot: 1", GameRun.Texts());
+        GameRun.Click(moving.FindWidget("okBuy"));
+        Assert.True(Logged("changeActiveRuneRequest([attack 20x1,castle 4294967295x0,castle 4294967295x0], 1) => taken"));
+        Assert.True(GameRunWaits.Until(() => Hero.runesData.activePanels.attackPanel[0].count == 1
+            && Hero.runesData.findRuneInStore(20).count == 0, 10));
+    }
+
+    [Fact]
+    public void RuneSlotsHoldOnlyTheHerosRunesAndThePowerRuneIsFreeOnce()
+    {
+        LoginToTheMap();
+        LogicSession session = GameCore.getSession();
+        RunesData.Panels panels = new RunesData.Panels();
+        panels.attackPanel[0] = new RunesData.Item(20, 1); // the hero has no rune
+        uint answer = 0;
+        session.serverLocation.changeActiveRuneRequest(panels, 7, (r, status) => answer = r);
+        Assert.True(GameRunWaits.Until(() => answer != 0, 10));
+        Assert.Equal(7u, answer); // without the high bit: refused, the client rolls back
+        Assert.True(Logged("=> refused: the hero has not 1 runes 20"));
+
+        bool? given = null;
+        session.serverLocation.givePowerRuneFirstTime((g, status) => given = g);
+        Assert.True(GameRunWaits.Until(() => given == true, 10));
+        Assert.True(GameRunWaits.Until(() => Hero.runesData.powerRuneItemId != null && Hero.runesData.powerRuneItemId.data == 20, 10));
+        given = null;
+        session.serverLocation.givePowerRuneFirstTime((g, status) => given = g);
+        Assert.True(GameRunWaits.Until(() => given == false, 10));
+    }
 }

@@ -15,16 +15,18 @@ namespace Gui
         {
             get
             {
-                if (_instance == null)
+                if (_instance == null || _instance._session != GameCore.getSession())
                 {
                     _instance = new RunebookManager();
                 }
                 return _instance;
             }
         }
+        private readonly Logic.LogicSession _session; // a restarted game has a new session
+
         private RunebookManager()
         {
-            Logic.LogicSession session = GameCore.getSession();
+            Logic.LogicSession session = _session = GameCore.getSession();
             session.heroDescUpdated += new System.Action(onUpdateHeroDescriptionFunc);
         }
 
