@@ -171,7 +171,7 @@ namespace GameServer
 
         /// <summary>
         /// useInventoryItem of a booster item: the item leaves the bag and three of its creatures (drawn at random,
-        /// without repeating while there are others) join the reserve; the client shows them (MESSAGE_TYPE_BOOSTER_OPENED
+        /// without repeating while there are others) join the hero (PlayerState.giveCreatures); the client shows them (MESSAGE_TYPE_BOOSTER_OPENED
         /// with BoosterOpenedResult). False for the other items.
         /// </summary>
         private bool _openBooster(uint itemId)
@@ -196,7 +196,7 @@ namespace GameServer
                         }
                         drawn[i] = left[_chance.Next(left.Count)];
                         left.Remove(drawn[i]);
-                        player.reserve.change(drawn[i].creature_id, drawn[i].count);
+                        player.giveCreatures(drawn[i].creature_id, drawn[i].count);
                     }
                     opened = new BoosterOpenedResult();
                     opened.boosterItemId = itemId;
@@ -215,7 +215,7 @@ namespace GameServer
                 log("useInventoryItem", itemId.ToString(), "=> refused: the bag has no booster " + itemId);
                 return true;
             }
-            log("useInventoryItem", itemId.ToString(), string.Format("=> booster opened: {0}x{1}, {2}x{3}, {4}x{5} into the reserve, {6} more",
+            log("useInventoryItem", itemId.ToString(), string.Format("=> booster opened: {0}x{1}, {2}x{3}, {4}x{5} given, {6} more",
                 opened.creature1, opened.count1, opened.creature2, opened.count2, opened.creature3, opened.count3, opened.fullBoosterRest));
             PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
             events.events.Add(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BOOSTER_OPENED, opened) { time = GameConnection.unixTime() });

@@ -218,6 +218,23 @@ namespace GameServer
         }
 
         /// <summary>
+        /// Creatures that join the hero (bought, given): onto the army's stack of their type, else into the reserve. The
+        /// army keeps its ARMY_STACKS positions (an empty stack has creature uint.MaxValue).
+        /// </summary>
+        public void giveCreatures(uint creatureId, uint count)
+        {
+            StackDescription stack = army.Find(s => s.creature_id == creatureId);
+            if (stack != null)
+            {
+                stack.count += count;
+            }
+            else
+            {
+                reserve.change(creatureId, count);
+            }
+        }
+
+        /// <summary>
         /// Up to count creatures of the type fall (from the army's stack, else the reserve) into the graveyard, and
         /// the type's morale drops; how many fell.
         /// </summary>

@@ -122,7 +122,7 @@ public class ArmyTests : ServerGameTest
         GameRun.Click(stack.FindWidget("info_button"));
         Assert.NotNull(UnitFullInfoForm.form);
         string[] texts = GameRun.Texts();
-        Assert.Contains("Peasant", texts);
+        Assert.Contains("Peasants", texts);
         Assert.Contains("Damage: 1-2", texts);
         Assert.Contains("Health: 6", texts);
         Hover(UnitFullInfoForm.form.FindWidget("features_panel").FirstChild.Value);
@@ -288,8 +288,8 @@ public class ArmyTests : ServerGameTest
         string[] texts = GameRun.Texts();
         Assert.Equal(3, texts.Count(t => t.StartsWith("x")));
         Assert.Contains("Buy another for 25 crystals", texts);
-        long joined = Hero.unitsStore.reserve.Sum(c => (long)c.count);
-        Assert.True(joined >= 3 * 3 && Hero.inventory.countItems(18) == 0); // at least 3 swordsmen a stack
+        long creatures = Hero.unitsStore.reserve.Sum(c => (long)c.count) + Hero.activeArmyDescription.stacks.Sum(c => (long)c.count);
+        Assert.True(creatures >= 30 + 3 * 3 && Hero.inventory.countItems(18) == 0); // the 30 of the start, at least 3 swordsmen a stack
         GameRun.Click(booster.FindWidget("globalCloseBtn"));
         Assert.Null(Manager.Singleton.FindForm(BoosterForm.TypeName));
     }
