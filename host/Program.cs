@@ -150,6 +150,20 @@ public static class Program
                 Input.SetKey(KeyCode.Mouse0, false);
                 Frames(5);
                 break;
+            case "drag":
+                // press at the first point, move in steps to the second, release there (drag and drop)
+                Input.SetMouse(F(w[1]), F(w[2]));
+                Frames(1);
+                Input.SetKey(KeyCode.Mouse0, true);
+                Frames(1);
+                for (int i = 1; i <= 5; i++)
+                {
+                    Input.SetMouse(F(w[1]) + (F(w[3]) - F(w[1])) * i / 5, F(w[2]) + (F(w[4]) - F(w[2])) * i / 5);
+                    Frames(1);
+                }
+                Input.SetKey(KeyCode.Mouse0, false);
+                Frames(5);
+                break;
             case "key":
                 KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
                 Input.SetKey(key, true);
@@ -159,6 +173,11 @@ public static class Program
                 break;
             case "type":
                 Input.Type(line.Substring(line.IndexOf(' ') + 1));
+                Frames(1);
+                break;
+            case "cheat":
+                // the client's debug command to the server (gold|crystals|level|exp N): what the game gives otherwise
+                GameCore.getSession().test_ExecuteCheatCommand(line.Substring(line.IndexOf(' ') + 1));
                 Frames(1);
                 break;
             case "wait":
@@ -179,7 +198,7 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, form ALIAS, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, drag X1 Y1 X2 Y2, key NAME, type TEXT, cheat TEXT, wait N|Ns, screen, form ALIAS, quit");
                 break;
         }
         return true;

@@ -39,10 +39,10 @@ namespace GameServer
                     _setArmy(_structList<StackDescription>(pars, 1), flag(pars, 2));
                     return true;
                 case 1:
-                    notImplemented("onFeedCreatures", pars, null);
+                    _feed(_structList<ArmyStoreDescription>(pars, 1));
                     return true;
                 case 2:
-                    notImplemented("onResurrectCreatures", pars, null);
+                    _resurrect(_structList<ArmyStoreDescription>(pars, 1));
                     return true;
                 default:
                     log("method" + methodId, ObjToLogText.Get(pars), "unknown method id");
@@ -51,62 +51,54 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The hero's new active army: taken when it holds no more of each creature than the hero has and fits
-        /// his leadership; otherwise refused and the hero's description sent again (the client shows the old army).
+        /// The hero's new active army or garrison (PlayerState.setArmy: the hero's creatures, by the rules of the army
+        /// form); taken or refused, the hero's description goes back (after a refusal the client shows the old army).
         /// </summary>
         private void _setArmy(List<StackDescription> stacks, bool isActiveArmy)
         {
             string args = _text(stacks) + ", " + isActiveArmy;
-            string refusal = null;
+            string refusal;
             lock (players.sync)
             {
-                if (!isActiveArmy)
-                {
-                    refusal = "the stand-in keeps no garrison";
-                }
-                else
-                {
-                    Dictionary<uint, long> have = new Dictionary<uint, long>();
-                    foreach (StackDescription s in player.army)
-                    {
-                        long n;
-                        have.TryGetValue(s.creature_id, out n);
-                        have[s.creature_id] = n + s.count;
-                    }
-                    foreach (StackDescription s in stacks)
-                    {
-                        long n;
-                        have.TryGetValue(s.creature_id, out n);
-                        have[s.creature_id] = n - s.count;
-                        if (n - s.count < 0)
-                        {
-                            refusal = "the hero has not " + s.count + " of creature " + s.creature_id;
-                        }
-                    }
-                    uint need = world.leadershipOf(stacks), can = world.leadershipOfLevel(player.level);
-                    if (refusal == null && need > can)
-                    {
-                        refusal = "the army needs leadership " + need + " of " + can;
-                    }
-                    if (refusal == null)
-                    {
-                        List<StackDescription> army = new List<StackDescription>();
-                        foreach (StackDescription s in stacks)
-                        {
-                            if (s.count > 0 && s.creature_id != uint.MaxValue)
-                            {
-                                army.Add(new StackDescription(s.creature_id, s.count));
-                            }
-                        }
-                        player.army = army;
-                    }
-                }
+                HeroDescription hero = player.toHeroDescription(world);
+                hero.impacts.calcImpacts(hero);
+                refusal = player.setArmy(world, stacks, isActiveArmy, hero.buffedLeadership(isActiveArmy));
             }
             log("onSetArmyDescription", args, refusal == null ? "=> taken" : "=> refused: " + refusal);
-            if (refusal != null)
+            connection.sendHeroDescription();
+        }
+
+        /// <summary>Feeds each hungry creature type of the list with its tier's food from the bag (PlayerState.feed).</summary>
+        private void _feed(List<ArmyStoreDescription> creatures)
+        {
+            List<string> outcomes = new List<string>();
+            lock (players.sync)
             {
-                connection.sendHeroDescription();
+                foreach (ArmyStoreDescription c in creatures)
+                {
+                    string refusal = player.feed(c.creature_id);
+                    outcomes.Add(c.creature_id + (refusal == null ? " fed" : " refused: " + refusal));
+                }
             }
+            log("onFeedCreatures", _text(creatures), "=> " + string.Join("; ", outcomes));
+            connection.sendHeroDescription();
+        }
+
+        /// <summary>Resurrects creatures of the graveyard for gold (PlayerState.resurrect); refused, nothing is.</summary>
+        private void _resurrect(List<ArmyStoreDescription> creatures)
+        {
+            string refusal;
+            lock (players.sync)
+            {
+                refusal = player.resurrect(creatures);
+            }
+            log("onResurrectCreatures", _text(creatures), refusal == null ? "=> resurrected into the reserve" : "=> refused: " + refusal);
+            connection.sendHeroDescription();
+        }
+
+        private static string _text(List<ArmyStoreDescription> creatures)
+        {
+            return _text(creatures.ConvertAll(c => new StackDescription(c.creature_id, c.count)));
         }
 
         private static string _text(List<StackDescription> stacks)
