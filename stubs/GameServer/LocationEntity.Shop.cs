@@ -63,20 +63,6 @@ namespace GameServer
             return world.shopItems.dictItemDefaults.TryGetValue(itemId, out item) ? item : null;
         }
 
-        /// <summary>Puts count creatures in the hero's army (on their stack).</summary>
-        private void _addCreatures(uint creatureId, uint count)
-        {
-            StackDescription stack = player.army.Find(s => s.creature_id == creatureId);
-            if (stack != null)
-            {
-                stack.count += count;
-            }
-            else
-            {
-                player.army.Add(new StackDescription(creatureId, count));
-            }
-        }
-
         // ---- the node shop
 
         /// <summary>
@@ -124,7 +110,7 @@ namespace GameServer
                     {
                         if (creature != uint.MaxValue)
                         {
-                            _addCreatures(creature, n);
+                            player.giveCreatures(creature, n);
                         }
                         else
                         {
@@ -248,7 +234,7 @@ namespace GameServer
                         }
                         else if (content.type == ItemDecl.ContentType.Unit)
                         {
-                            _addCreatures(content.uid, content.count);
+                            player.giveCreatures(content.uid, content.count);
                         }
                         why += ", " + content.type + " " + content.uid + " x" + content.count;
                     }

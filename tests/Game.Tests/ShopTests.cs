@@ -156,11 +156,12 @@ public class ShopTests : IDisposable
         Assert.True(Shown("Gold: 920"));
         Assert.True(Shown("You sold Iron sword x1."));
 
+        ulong potions = GameCore.getSession().playerData.description.inventory.countItems(1);
         ClickSlot(34);
         GameRun.Click(InventoryForm.Form.FindWidget("useBtn"));
         ClickYes();
         Assert.True(Shown("You used Traveller's chest."));
-        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.inventory.countItems(1) == 2, 10));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.inventory.countItems(1) == potions + 2, 10));
         Assert.True(Logged("useInventoryItem(34) => used, Item 1 x2, Unit 1001 x5"));
     }
 
