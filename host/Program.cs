@@ -157,6 +157,11 @@ public static class Program
                 Input.Type(line.Substring(line.IndexOf(' ') + 1));
                 Frames(1);
                 break;
+            case "cheat":
+                // the client's debug command to the server (gold|crystals|level|exp N): what the game gives otherwise
+                GameCore.getSession().test_ExecuteCheatCommand(line.Substring(line.IndexOf(' ') + 1));
+                Frames(1);
+                break;
             case "wait":
                 Frames(w[1].EndsWith("s") ? (int)Math.Ceiling(F(w[1].TrimEnd('s')) / FrameTime) : int.Parse(w[1]));
                 break;
@@ -171,7 +176,7 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, cheat TEXT, wait N|Ns, screen, quit");
                 break;
         }
         return true;

@@ -224,6 +224,19 @@ namespace GameServer
             return p;
         }
 
+        /// <summary>A hero of the server (not a player) of this name and level, made the first time.</summary>
+        public PlayerState npc(string name, uint level)
+        {
+            lock (_lock)
+            {
+                PlayerState p = byName(name) ?? _create(name, string.Empty);
+                p.isNpc = true;
+                p.level = level;
+                p.army = _world.startArmy(_world.leadershipOfLevel(level));
+                return p;
+            }
+        }
+
         /// <summary>The player of this name; a new one (new client id) the first time.</summary>
         public PlayerState getOrCreate(string name, string snId, out bool created)
         {

@@ -662,7 +662,9 @@ namespace ZENRAVIAClient.UnityClient
 
         public void updateClanDescription(ClanDescription description)
         {
+            ClanInfoWidget.bMembersChanged |= ClanDescription.membersCountIsChanged(GameCore.getSession().playerData.clanDescription, description);
             GameCore.getSession().playerData.clanDescription = description;
+            ClanInfoForm.onUpdateClanDescription();
         }
 
         public void updateClanChallengeInfo(ClanPvPChallenge last, ClanPvPChallenge next)

@@ -1,0 +1,116 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Gui;
+using UnityEngine;
+using Xunit;
+
+// The clans, from the map's Clan button, through the game-server stand-in (started as the host starts it).
+public class ClanTests : IDisposable
+{
+    private readonly Process _server;
+
+    public ClanTests()
+    {
+        GameRun.Start();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        _server = Program.StartServer();
+    }
+
+    public void Dispose()
+    {
+        GameCore.instance.RestartApplication(true);
+        _server.Kill();
+        _server.WaitForExit();
+    }
+
+    private static bool Shown(string theText, float theSeconds = 10)
+    {
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
+    }
+
+    private static Form Form(string theName)
+    {
+        return Manager.Singleton.FindForm(theName);
+    }
+
+    private static void Click(string theForm, string theWidget)
+    {
+        GameRun.Click(Form(theForm).FindWidget(theWidget));
+    }
+
+    /// <summary>Plays, closes the server's two boxes, takes the level that clans ask and crystals, opens the clan window.</summary>
+    private static void OpenClanWindow()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(Shown(message, 30));
+            Click(InfoMessageForm.TypeName, "closeButton");
+        }
+        GameCore.getSession().test_ExecuteCheatCommand("level 8");
+        GameCore.getSession().test_ExecuteCheatCommand("crystals 500");
+        Assert.True(Shown("Crystals: 500"));
+        Click("AdventurePanel", "clanBtn");
+        Assert.True(Shown("Iron Wolves"));
+    }
+
+    /// <summary>Types the names into the clan edit form and presses its button.</summary>
+    private static void EditNames(string theFullName, string theShortName)
+    {
+        foreach (var field in new[] { Tuple.Create("fullName", theFullName), Tuple.Create("smallName", theShortName) })
+        {
+            Click(ClanEditForm.TypeName, field.Item1);
+            Input.Type(field.Item2);
+            GameRun.Frames(2);
+        }
+        Click(ClanEditForm.TypeName, "actionBtn");
+    }
+
+    private static string ServerLog()
+    {
+        using (var s = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            return new StreamReader(s).ReadToEnd();
+        }
+    }
+
+    private static void CreateClan(string theFullName, string theShortName)
+    {
+        Click(ClanInfoForm.TypeName, "createClan");
+        EditNames(theFullName, theShortName);
+        Assert.True(Shown("Buy it?"));
+        Click(InfoMessageForm.TypeName, "yesButton");
+    }
+
+    [Fact]
+    public void APlayerWithoutAClanBuysOneAndTheWindowShowsIt()
+    {
+        OpenClanWindow();
+        Assert.Contains("Create a clan ", GameRun.Texts());
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Clan Dragon Riders"));
+        Assert.True(Shown("Player"));
+        string[] texts = GameRun.Texts();
+        Assert.Contains("Members: 1/10", texts);
+        Assert.Contains("Clan level 1", texts);
+        Assert.Contains("Crystals: 400", texts);
+        Assert.Contains("RES_OK: the clan \"Dragon Riders\" [DRG] x1 for 100 Crystal", ServerLog());
+    }
+
+    [Fact]
+    public void ATakenNameIsRefusedByTheServerAndAnEmptyOneByTheForm()
+    {
+        OpenClanWindow();
+        CreateClan("iron wolves", "IW");
+        Assert.True(Shown("A clan of this name exists already."));
+        Click(InfoMessageForm.TypeName, "closeButton");
+        Click(ClanInfoForm.TypeName, "createClan");
+        EditNames("Dragon Riders", string.Empty);
+        Assert.True(Shown("The full name takes 3 to 18 symbols"));
+        Assert.Contains("getCreateClanTradeContext(\"iron wolves\", \"IW\") => FullNameAlreadyExist", ServerLog());
+        Assert.Contains("Crystals: 500", GameRun.Texts());
+    }
+}
