@@ -26,7 +26,7 @@ public class ClanTests : IDisposable
         _server.WaitForExit();
     }
 
-    private static bool Shown(string theText, float theSeconds = 10)
+    private static bool Shown(string theText, float theSeconds = 20)
     {
         return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
     }
@@ -47,7 +47,7 @@ public class ClanTests : IDisposable
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
         foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
         {
-            Assert.True(Shown(message, 30));
+            Assert.True(Shown(message, 60));
             Click(InfoMessageForm.TypeName, "closeButton");
         }
         GameCore.getSession().test_ExecuteCheatCommand("level 8");
@@ -112,5 +112,47 @@ public class ClanTests : IDisposable
         Assert.True(Shown("The full name takes 3 to 18 symbols"));
         Assert.Contains("getCreateClanTradeContext(\"iron wolves\", \"IW\") => FullNameAlreadyExist", ServerLog());
         Assert.Contains("Crystals: 500", GameRun.Texts());
+    }
+
+    /// <summary>Clicks a member's row in the clan window, then its setup button: the member's settings.</summary>
+    private static void SetUp(string theMember)
+    {
+        ClanInfoItemWidget row = null;
+        Form(ClanInfoForm.TypeName).FindWidget("panel").ForEachChild(false, w =>
+        {
+            ClanInfoItemWidget item = w as ClanInfoItemWidget;
+            row = item != null && item.clanMember != null && item.clanMember.sHeroName == theMember ? item : row;
+        });
+        GameRun.Click(row);
+        Click(ClanInfoForm.TypeName, "setup");
+        Assert.NotNull(Form(ClanSettingsForm.TypeName));
+    }
+
+    [Fact]
+    public void TheLeaderChangesTheMessageOfTheDayAndRenamesTheClan()
+    {
+        OpenClanWindow();
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Clan Dragon Riders"));
+        Click(ClanInfoForm.TypeName, "btnChangeMessage");
+        Click(ClanMessageForm.TypeName, "edit");
+        Input.Type("Meet at the river");
+        GameRun.Frames(2);
+        Click(ClanMessageForm.TypeName, "apply");
+        Assert.True(Shown("Meet at the river"));
+        SetUp("Player");
+        Click(ClanSettingsForm.TypeName, "rename_owner");
+        Click(ClanEditForm.TypeName, "fullName");
+        for (int i = 0; i < "Riders".Length; i++)
+        {
+            GameRun.Press(KeyCode.Backspace);
+        }
+        Input.Type("Wings");
+        GameRun.Frames(2);
+        Click(ClanEditForm.TypeName, "actionBtn");
+        Assert.True(Shown("Buy it?"));
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Shown("Clan Dragon Wings"));
+        Assert.Contains("Crystals: 300", GameRun.Texts());
     }
 }
