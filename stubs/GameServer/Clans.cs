@@ -120,6 +120,10 @@ namespace GameServer
                 return;
             }
             _heroesMade = true;
+            foreach (XmlElement h in _data.DocumentElement.SelectNodes("hero"))
+            {
+                players.npc(h.GetAttribute("name"), _uint(h, "level", 1));
+            }
             foreach (XmlElement e in _data.DocumentElement.SelectNodes("clan"))
             {
                 ClanDescription clan = null;

@@ -129,7 +129,7 @@ public class ClanTests : IDisposable
     }
 
     [Fact]
-    public void TheLeaderChangesTheMessageOfTheDayAndRenamesTheClan()
+    public void TheLeaderChangesTheMessageOfTheDayRenamesTheClanAndDissolvesIt()
     {
         OpenClanWindow();
         CreateClan("Dragon Riders", "DRG");
@@ -154,5 +154,66 @@ public class ClanTests : IDisposable
         Click(InfoMessageForm.TypeName, "yesButton");
         Assert.True(Shown("Clan Dragon Wings"));
         Assert.Contains("Crystals: 300", GameRun.Texts());
+        SetUp("Player", "dismiss");
+        Assert.True(Shown("Create a clan "));
+        Assert.Contains("dissolveClan() => Ok: Dragon Wings is no more", ServerLog());
+    }
+
+    /// <summary>The hero id of a hero that the server keeps, by his name.</summary>
+    private static ulong HeroId(string theName)
+    {
+        ulong id = 0;
+        var ids = Enumerable.Range(1001, 20).Select(i => (uint)i).ToList();
+        GameCore.getSession().neighbourManager.getInfoByClientId(ids, (heroes, status) => id = heroes.First(h => h.name == theName).heroId.value);
+        Assert.True(GameRunWaits.Until(() => id != 0, 20));
+        return id;
+    }
+
+    /// <summary>Opens a member's settings, presses a button there and says yes to its question.</summary>
+    private static void SetUp(string theMember, string theButton)
+    {
+        SetUp(theMember);
+        Click(ClanSettingsForm.TypeName, theButton);
+        Click(InfoMessageForm.TypeName, "yesButton");
+    }
+
+    private static bool Drawn(string theImage)
+    {
+        return PlayerLoop.LastFrame.Any(d => d.text == null && d.ToString().Contains(theImage));
+    }
+
+    [Fact]
+    public void TheLeaderInvitesHeroesRanksThemExpelsOneAndHandsTheClanOver()
+    {
+        OpenClanWindow();
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Clan Dragon Riders"));
+        foreach (string hero in new[] { "Fenwick the Wanderer", "Gisela Brightwater" })
+        {
+            // what the friends bar's and the chat's clan buttons call
+            Clans.ClanInviteManager.instance().sendInvite(HeroId(hero), hero);
+            Assert.True(Shown("Invite " + hero + " into your clan?"));
+            Click(InfoMessageForm.TypeName, "yesButton");
+            Assert.True(Shown(hero));
+        }
+        Assert.True(Shown("Members: 3/10"));
+        SetUp("Fenwick the Wanderer", "makeOfficer");
+        Assert.True(GameRunWaits.Until(() => Drawn("ic_officer"), 20));
+        SetUp("Fenwick the Wanderer", "makeOfficer");
+        Assert.True(GameRunWaits.Until(() => !Drawn("ic_officer"), 20));
+        SetUp("Gisela Brightwater", "turnOut");
+        Assert.True(Shown("Members: 2/10"));
+        SetUp("Fenwick the Wanderer", "makeLider");
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.clanDescription.isOfficer(GameCore.getSession().playerData.description.heroId), 20));
+        SetUp("Player");
+        Assert.False(Form(ClanSettingsForm.TypeName).FindWidget("plank_owner").Visible);
+        Click(ClanSettingsForm.TypeName, "turnOut_small");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Shown("Create a clan "));
+        string log = ServerLog();
+        foreach (string line in new[] { "increaseToAOfficer", "decreaseToASolder", "kickClanMember", "increaseToALeader", "leaveClan" })
+        {
+            Assert.Contains("AILocation." + line + "(", log);
+        }
     }
 }

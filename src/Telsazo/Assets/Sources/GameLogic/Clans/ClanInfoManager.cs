@@ -50,6 +50,8 @@ namespace Clans
         private string _membersKey = string.Empty;
         private bool _loaded;
         private bool _requesting;
+        /// <summary>Сессия, в которой задан вопрос серверу: ответ на вопрос прежней сессии (после перезапуска) не придёт.</summary>
+        private LogicSession _requestSession;
 
         private ClanInfoManager()
         {
@@ -91,6 +93,11 @@ namespace Clans
                 return;
             }
 
+            if (_requestSession != session)
+            {
+                _requesting = false;
+                _waiting.Clear();
+            }
             if (callback != null)
             {
                 _waiting.Add(callback);
@@ -110,6 +117,7 @@ namespace Clans
             }
 
             _requesting = true;
+            _requestSession = session;
             List<ulong> heroIds = new List<ulong>();
             foreach (ClanDescription.ClanMember member in clan.members)
             {
