@@ -399,6 +399,15 @@ namespace GameServer
                 }
                 clan.points -= level.cost;
                 clan.auraData = new ClanLicenseActivateData(level.licenseItemId, now, impact.expDateTime);
+                foreach (ClanDescription.ClanMember member in clan.members)
+                {
+                    // the aura is a buff of each member's hero
+                    PlayerState hero = players.byHeroId(member.heroId);
+                    if (hero != null && hero.connection != null)
+                    {
+                        hero.connection.later(0, hero.connection.sendHeroDescription);
+                    }
+                }
                 what = "licence " + level.licenseItemId + " until " + impact.expDateTime + " for " + level.cost + " points";
                 return ClanActionErrorCode.Ok;
             });

@@ -216,4 +216,66 @@ public class ClanTests : IDisposable
             Assert.Contains("AILocation." + line + "(", log);
         }
     }
+
+    /// <summary>Buys clan points in the progress form: the drum's "more" button clicked more times, then buy and yes.</summary>
+    private static void BuyPoints(int theMore)
+    {
+        Click(ClanProgressForm.TypeName, "btnSacrifice");
+        ButtonWidget more = null;
+        Form(BuyingClanPoints.TypeName).FindWidget("movingDrum").ForEachChild(false, w => more = ((ButtonWidget)w).ImageId.EndsWith("drum_more") ? (ButtonWidget)w : more);
+        for (int i = 0; i < theMore; i++)
+        {
+            GameRun.Click(more);
+            GameRun.Frames(10);
+        }
+        Click(BuyingClanPoints.TypeName, "buyBtn");
+        Click(InfoMessageForm.TypeName, "yesButton");
+    }
+
+    [Fact]
+    public void GivenEquipmentAndBoughtPointsRaiseTheClansLevel()
+    {
+        OpenClanWindow();
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Clan Dragon Riders"));
+        // an iron sword from the item mall, for gold, into the bag
+        string context = null;
+        GameCore.getSession().serverLocation.getItemMallTradeContext(3, 0, 1, (c, status) => context = c);
+        Assert.True(GameRunWaits.Until(() => context != null, 20));
+        GameCore.getSession().sendBuyItemInItemMall(3, context, 1, "lot_3", 300, int.MinValue);
+        Assert.True(Shown("Gold: 700"));
+        Click(ClanInfoForm.TypeName, "btnAddLevel");
+        Form progress = Form(ClanProgressForm.TypeName);
+        InventorySlotWidget sword = null;
+        progress.FindWidget("inventoryPanel").ForEachChild(false, w => sword = (w as InventorySlotWidget).baseItemId == 3 ? (InventorySlotWidget)w : sword);
+        GameRun.Click(sword);
+        GameRun.Click(progress.FindWidget("sacrifice1"));
+        Assert.True(Shown("Give for 19 points"));
+        Click(ClanProgressForm.TypeName, "btnSend");
+        Assert.True(Shown("19 / 1000 points"));
+        BuyPoints(9);
+        Assert.True(Shown("Clan level 2"));
+        Assert.True(Shown("19 / 4000 points"));
+        Assert.Contains("Crystals: 300", GameRun.Texts());
+        Assert.Contains("donateItems(3x1) => Ok: 1 items for 19 points", ServerLog());
+    }
+
+    [Fact]
+    public void TheLeaderActivatesTheAuraWithClanPointsAndItGivesLeadership()
+    {
+        OpenClanWindow();
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Aura +5% for 100 points"));
+        Assert.False(Form(ClanInfoForm.TypeName).FindWidget("activateAura").Enabled);
+        Click(ClanInfoForm.TypeName, "btnAddLevel");
+        BuyPoints(0);
+        Assert.True(Shown("100 / 1000 points"));
+        Click(ClanProgressForm.TypeName, "globalCloseBtn");
+        Assert.True(GameRunWaits.Until(() => Form(ClanInfoForm.TypeName).FindWidget("activateAura").Enabled, 20));
+        Click(ClanInfoForm.TypeName, "activateAura");
+        Assert.True(Shown("Aura +5%: ") && Shown("days left"));
+        Assert.True(Shown("0 / 1000 points"));
+        Assert.True(Shown("Leadership: 126"));
+        Assert.Contains("activateClanAura() => Ok: licence 21 until", ServerLog());
+    }
 }
