@@ -278,4 +278,76 @@ public class ClanTests : IDisposable
         Assert.True(Shown("Leadership: 126"));
         Assert.Contains("activateClanAura() => Ok: licence 21 until", ServerLog());
     }
+
+    /// <summary>
+    /// At level 8 without a clan, plays again (the same player, the same server): the server's first clan with room
+    /// invites him at login; he says yes and opens the clan window.
+    /// </summary>
+    private static void JoinIronWolves()
+    {
+        OpenClanWindow();
+        GameCore.instance.RestartApplication(true);
+        GameRun.Frames(2);
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(Shown("Aldric the Bold invites you into the clan", 60));
+        Assert.Contains("[WOLF] Iron Wolves. Join?", GameRun.Texts());
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Click("AdventurePanel", "clanBtn");
+        Assert.True(Shown("Clan Iron Wolves"));
+    }
+
+    [Fact]
+    public void AnInvitationOfTheServersClanIsTakenAndTheTopRanksTheClans()
+    {
+        JoinIronWolves();
+        Assert.True(Shown("Corvin Ashford"));
+        Assert.Contains("Members: 4/10", GameRun.Texts());
+        Click(ClanInfoForm.TypeName, "tabTop");
+        Assert.True(Shown("[LANCE]"));
+        var top = PlayerLoop.LastFrame.Where(d => d.text != null && d.rect.y > 200).OrderBy(d => d.rect.y).Select(d => d.text).ToList();
+        Assert.True(top.IndexOf("Iron Wolves") < top.IndexOf("Silver Lancers"));
+        Assert.Contains("Rating 1450", top);
+        Assert.Contains("inviteClanAnswer(1, 1005) => Ok: joined Iron Wolves", ServerLog());
+    }
+
+    [Fact]
+    public void TheChallengeShowsItsPartsTheClansWinsAndRefusesAPlayerBelowItsLevel()
+    {
+        JoinIronWolves();
+        Click(ClanInfoForm.TypeName, "tabChallenge");
+        Assert.True(Shown("The clan challenge ends in 6d"));
+        string[] texts = GameRun.Texts();
+        foreach (string text in new[] { "Done", "Wins: 1 of 5", "Not open yet", "Win 5 duels with swordsmen in the" })
+        {
+            Assert.Contains(text, texts);
+        }
+        Widget[] parts = new[] { "leftChallenge", "centerChallenge" }.Select(n => Form(ClanInfoForm.TypeName).FindWidget(n)).ToArray();
+        GameRun.Click(parts[0].FindWidget("btnShowResult"));
+        Assert.True(Shown("Brenna Swiftblade"));
+        Assert.Contains("2 wins", GameRun.Texts());
+        Click(ClanSubchallengeResultsForm.TypeName, "globalCloseBtn");
+        GameRun.Click(parts[1].FindWidget("btnStartChallenge"));
+        Assert.True(Shown("Your level is too low for this part of the"));
+    }
+
+    [Fact]
+    public void ASoldierHasNoneOfTheLeadersRightsAndTheServerRefusesThem()
+    {
+        JoinIronWolves();
+        Assert.True(Shown("Corvin Ashford"));
+        Form window = Form(ClanInfoForm.TypeName);
+        Assert.False(window.FindWidget("btnChangeMessage").Visible);
+        Assert.False(window.FindWidget("activateAura").Enabled);
+        SetUp("Player");
+        Assert.True(Form(ClanSettingsForm.TypeName).FindWidget("plank_small").Visible);
+        Assert.False(Form(ClanSettingsForm.TypeName).FindWidget("rename").Enabled);
+        AI.RAILocation server = GameCore.getSession().serverLocation;
+        var answers = new System.Collections.Generic.List<int>();
+        server.kickClanMember(HeroId("Corvin Ashford"), (r, s) => answers.Add(r));
+        server.changeMsgOfTheDay("Mine now", (r, s) => answers.Add(r));
+        server.activateClanAura((r, s) => answers.Add(r));
+        server.inviteClanRequest(HeroId("Fenwick the Wanderer"), (r, s) => answers.Add(r));
+        Assert.True(GameRunWaits.Until(() => answers.Count == 4, 20));
+        Assert.All(answers, r => Assert.Equal((int)SharedTypes.ClanActionErrorCode.AccessDenied, r));
+    }
 }
