@@ -168,6 +168,8 @@ namespace GameServer
             LocationMap map = world.getMap(locationId) ?? world.startLocation;
             d.nodeId = map.toGlobalNodeId(nodeId);
             d.armyWeight = world.leadershipOf(army);
+            ClanDescription clan = world.clans.ofHero(heroId);
+            d.clanChevron = clan != null ? clan.chevron : string.Empty;
             return d;
         }
 

@@ -114,18 +114,24 @@ public class ClanTests : IDisposable
         Assert.Contains("Crystals: 500", GameRun.Texts());
     }
 
-    /// <summary>Clicks a member's row in the clan window, then its setup button: the member's settings.</summary>
+    /// <summary>Clicks a member's row in the clan window, then its setup button (again, when the list was made anew).</summary>
     private static void SetUp(string theMember)
     {
-        ClanInfoItemWidget row = null;
-        Form(ClanInfoForm.TypeName).FindWidget("panel").ForEachChild(false, w =>
+        Assert.True(GameRunWaits.Until(() =>
         {
-            ClanInfoItemWidget item = w as ClanInfoItemWidget;
-            row = item != null && item.clanMember != null && item.clanMember.sHeroName == theMember ? item : row;
-        });
-        GameRun.Click(row);
-        Click(ClanInfoForm.TypeName, "setup");
-        Assert.NotNull(Form(ClanSettingsForm.TypeName));
+            ClanInfoItemWidget row = null;
+            Form(ClanInfoForm.TypeName).FindWidget("panel").ForEachChild(false, w =>
+            {
+                ClanInfoItemWidget item = w as ClanInfoItemWidget;
+                row = item != null && item.clanMember != null && item.clanMember.sHeroName == theMember ? item : row;
+            });
+            if (row != null)
+            {
+                GameRun.Click(row);
+                Click(ClanInfoForm.TypeName, "setup");
+            }
+            return Form(ClanSettingsForm.TypeName) != null;
+        }, 20));
     }
 
     [Fact]
@@ -292,6 +298,7 @@ public class ClanTests : IDisposable
         Assert.True(Shown("Aldric the Bold invites you into the clan", 60));
         Assert.Contains("[WOLF] Iron Wolves. Join?", GameRun.Texts());
         Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.clanDescription != null, 20));
         Click("AdventurePanel", "clanBtn");
         Assert.True(Shown("Clan Iron Wolves"));
     }
