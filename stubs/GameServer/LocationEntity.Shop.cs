@@ -60,7 +60,7 @@ namespace GameServer
         private ItemDesc _item(uint itemId)
         {
             ItemDesc item;
-            return world.shopItems.dictItemDefaults.TryGetValue(itemId, out item) ? item : null;
+            return world.items.dictItemDefaults.TryGetValue(itemId, out item) ? item : null;
         }
 
         // ---- the node shop
@@ -129,7 +129,7 @@ namespace GameServer
         {
             KeyValuePair<uint, uint> c = world.creatures.Find(k => k.Key == creatureId);
             uint leadership = player.toHeroDescription(world).leadership;
-            return c.Key == creatureId ? (uint)(leadership * world.shopCoefficients.maxBuyingUnitsLeadershipCoeff) / c.Value : 0;
+            return c.Key == creatureId ? (uint)(leadership * world.coefficients.maxBuyingUnitsLeadershipCoeff) / c.Value : 0;
         }
 
         // ---- the bag
@@ -141,7 +141,7 @@ namespace GameServer
         private bool _wear(uint slotType, uint itemId)
         {
             EquipmentSlotDesc slot = null;
-            foreach (EquipmentSlotDesc s in world.shopItems.getEquipmentDescription().slots.Values)
+            foreach (EquipmentSlotDesc s in world.items.getEquipmentDescription().slots.Values)
             {
                 slot = (uint)s.type == slotType ? s : slot;
             }
@@ -150,7 +150,7 @@ namespace GameServer
             bool done = false;
             lock (players.sync)
             {
-                InventoryItemDescription worn = slot != null ? player.wornOfType(world.shopItems, slot.type) : null;
+                InventoryItemDescription worn = slot != null ? player.wornOfType(world.items, slot.type) : null;
                 if (slot == null || player.level < slot.minLevel)
                 {
                     why = slot == null ? "no such slot" : "the slot opens at level " + slot.minLevel;
@@ -266,7 +266,7 @@ namespace GameServer
                 }
                 else
                 {
-                    gold = (long)Math.Floor(item.itemPrice * world.shopCoefficients.sellEquipmentCoeff) * count;
+                    gold = (long)Math.Floor(item.itemPrice * world.coefficients.sellEquipmentCoeff) * count;
                     player.gold += gold;
                     why = "sold for " + gold + " gold";
                 }
@@ -380,7 +380,7 @@ namespace GameServer
                 {
                     why = "item " + itemId + " was asked for already";
                 }
-                else if (player.askedComponents._requestsList.Count >= world.shopCoefficients.limitCountOfRequestAskCollectionComponent)
+                else if (player.askedComponents._requestsList.Count >= world.coefficients.limitCountOfRequestAskCollectionComponent)
                 {
                     why = "the hero asked for " + player.askedComponents._requestsList.Count + " components already";
                 }
@@ -390,7 +390,7 @@ namespace GameServer
                 }
                 else
                 {
-                    TimeSpan wait = TimeSpan.FromHours(world.shopCoefficients.timeoutActivateRequestAskCollectionComponent);
+                    TimeSpan wait = TimeSpan.FromHours(world.coefficients.timeoutActivateRequestAskCollectionComponent);
                     player.askedComponents.addRequest(itemId, DateTime.UtcNow.Ticks + wait.Ticks);
                     id = "ask-" + player.clientId + "-" + itemId + "-" + DateTime.UtcNow.Ticks;
                     why = "asked " + friends.Count + " friends";

@@ -182,7 +182,7 @@ namespace GameServer
             answer.tradeSessionResult = (int)result;
             answer.lotId = offer != null ? offer.lotId : string.Empty;
             client.onPurchaseResult(answer);
-            if (result == TradeSessionResult.RES_OK && world.shopItems.dictItemDefaults.ContainsKey(offer.itemId))
+            if (result == TradeSessionResult.RES_OK && world.items.dictItemDefaults.ContainsKey(offer.itemId))
             {
                 TryPurchaseItem bought = new TryPurchaseItem();
                 bought.itemId = offer.itemId;

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Xml;
+using Logic;
+using Loot;
 using SharedTypes;
 
 namespace GameServer
@@ -14,6 +16,20 @@ namespace GameServer
     {
         /// <summary>The item mall's lots (mall.xml).</summary>
         public readonly ItemForCreditList2 mall = new ItemForCreditList2();
+        /// <summary>The items' data (data/items.xml, data/equipment_desc.xml): what an item is, its price, its contents.</summary>
+        public readonly ItemsCollection items = new ItemsCollection();
+        /// <summary>The balance table (data/rpg_params.xml), which the client's own rules read too.</summary>
+        public readonly BaseCoefficients coefficients = new BaseCoefficients();
+
+        /// <summary>The data that every part reads, given to the client's rules that the server runs.</summary>
+        private void _loadCommon()
+        {
+            items.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
+            items.loadEquipmentDescription(ResourceLoader.loadData("equipment_desc"));
+            coefficients.loadFromStorageFolder(ResourceLoader.loadData(LogicSession.BASECOEFF_TABLE_FILE_NAME));
+            BattleLogic1.BattleLogic.setBaseCoefficients(coefficients);
+            BattleLogic1.BattleLogic.setItemConstructor(new ItemConstuctor(items));
+        }
 
         /// <summary>
         /// Reads mall.xml: &lt;lot item= price= credits= [cat= label= min_level= max_level=]&gt;&lt;feature key= price=/&gt;&lt;/lot&gt;

@@ -35,7 +35,7 @@ namespace GameServer
             {
                 d.equipment.items.Add(new InventoryItemDescription(worn.itemId, 1) { wearing = true });
                 ItemDesc item;
-                if (!world.shopItems.dictItemDefaults.TryGetValue(worn.itemId, out item))
+                if (!world.items.dictItemDefaults.TryGetValue(worn.itemId, out item))
                 {
                     continue;
                 }

@@ -13,8 +13,6 @@ namespace GameServer
 {
     public sealed partial class World
     {
-        /// <summary>The balance table (data/rpg_params.xml): start army, tiers of the stacks, morale, upgrade costs...</summary>
-        public BaseCoefficients coefficients { get; private set; }
         /// <summary>The items that are spell scrolls (data/items.xml): the spellbook holds the hero's scrolls.</summary>
         public readonly HashSet<uint> scrollItems = new HashSet<uint>();
         /// <summary>The items that are runes: the rune book holds the hero's runes that no slot holds.</summary>
@@ -29,13 +27,8 @@ namespace GameServer
         partial void _loadArmy()
         {
             ArmyUnit.init(ResourceLoader.getArmyUnitData());
-            coefficients = new BaseCoefficients();
-            coefficients.loadFromStorageFolder(ResourceLoader.loadData(LogicSession.BASECOEFF_TABLE_FILE_NAME));
-            BattleLogic1.BattleLogic.setBaseCoefficients(coefficients);
             AbilityBase.loadData();
             RuneManager.instance.loadRunesDataForClient();
-            ItemsCollection items = new ItemsCollection();
-            items.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
             foreach (ItemDesc item in items.itemDefaults)
             {
                 if (item.type == ItemDecl.ItemTypes.Rune)

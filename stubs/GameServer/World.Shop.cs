@@ -13,9 +13,6 @@ namespace GameServer
 {
     public sealed partial class World
     {
-        /// <summary>The items' data (what an item is, its price, its contents, the bonuses of equipment).</summary>
-        public readonly ItemsCollection shopItems = new ItemsCollection();
-        public readonly BaseCoefficients shopCoefficients = new BaseCoefficients();
         /// <summary>The licences and other impacts (data/GlobalBuffs): how long one lasts.</summary>
         public readonly GlobalImpactsCollection shopImpacts = new GlobalImpactsCollection();
         /// <summary>The goods of the node shops: location id -> node uid -> item ids.</summary>
@@ -23,9 +20,6 @@ namespace GameServer
 
         partial void _loadShop()
         {
-            shopItems.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
-            shopItems.loadEquipmentDescription(ResourceLoader.loadData("equipment_desc"));
-            shopCoefficients.loadFromStorageFolder(ResourceLoader.loadData(LogicSession.BASECOEFF_TABLE_FILE_NAME));
             shopImpacts.loadAllData(ResourceLoader.loadData(LogicSession.GLOBAL_BUFFS_FOLDER_NAME, null, true, true));
             ItemsCollections.Manager.loadDataForClientCode();
 
@@ -67,7 +61,7 @@ namespace GameServer
             foreach (uint id in ids)
             {
                 ItemDesc item;
-                if (shopItems.dictItemDefaults.TryGetValue(id, out item))
+                if (items.dictItemDefaults.TryGetValue(id, out item))
                 {
                     NodeShopItemDescription good = new NodeShopItemDescription();
                     good.itemId = id;

@@ -165,6 +165,7 @@ namespace GameServer
                 }
             }
             w._loadMall(mallFile);
+            w._loadCommon();
             w._loadArmy();
             w._loadShop();
             w._loadOffer();
