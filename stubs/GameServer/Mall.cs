@@ -26,6 +26,8 @@ namespace GameServer
         {
             items.loadTemplatesFromStorageFolder(ResourceLoader.loadData("items"));
             items.loadEquipmentDescription(ResourceLoader.loadData("equipment_desc"));
+            // the table names creatures by their tags
+            DataStructs.ArmyUnit.init(ResourceLoader.getArmyUnitData());
             coefficients.loadFromStorageFolder(ResourceLoader.loadData(LogicSession.BASECOEFF_TABLE_FILE_NAME));
             BattleLogic1.BattleLogic.setBaseCoefficients(coefficients);
             BattleLogic1.BattleLogic.setItemConstructor(new ItemConstuctor(items));

@@ -187,11 +187,14 @@ namespace GameServer
         /// <summary>Client ids of the players start here (the server's own node id is below).</summary>
         public const int FIRST_CLIENT_ID = 1001;
         public const string COURIER_NAME = "Royal Courier";
+        /// <summary>Client ids of the server's own heroes (clan members) start here.</summary>
+        public const int FIRST_NPC_ID = 100001;
 
         private readonly object _lock = new object();
         private readonly World _world;
         private readonly List<PlayerState> _all = new List<PlayerState>();
         private int _nextClientId = FIRST_CLIENT_ID;
+        private int _nextNpcId = FIRST_NPC_ID;
 
         public Players(World world)
         {
@@ -231,7 +234,15 @@ namespace GameServer
         {
             lock (_lock)
             {
-                PlayerState p = byName(name) ?? _create(name, string.Empty);
+                PlayerState p = byName(name);
+                if (p == null)
+                {
+                    // apart from the players' ids, which the platform's users are named by
+                    int next = _nextClientId;
+                    _nextClientId = _nextNpcId++;
+                    p = _create(name, string.Empty);
+                    _nextClientId = next;
+                }
                 p.isNpc = true;
                 p.level = level;
                 p.army = _world.startArmy(_world.leadershipOfLevel(level));

@@ -26,7 +26,6 @@ namespace GameServer
 
         partial void _loadArmy()
         {
-            ArmyUnit.init(ResourceLoader.getArmyUnitData());
             AbilityBase.loadData();
             RuneManager.instance.loadRunesDataForClient();
             foreach (ItemDesc item in items.itemDefaults)

@@ -169,7 +169,8 @@ public class ClanTests : IDisposable
     private static ulong HeroId(string theName)
     {
         ulong id = 0;
-        var ids = Enumerable.Range(1001, 20).Select(i => (uint)i).ToList();
+        // the players, then the server's own heroes (GameServer.Players.FIRST_NPC_ID)
+        var ids = Enumerable.Range(1001, 20).Concat(Enumerable.Range(100001, 20)).Select(i => (uint)i).ToList();
         GameCore.getSession().neighbourManager.getInfoByClientId(ids, (heroes, status) => id = heroes.First(h => h.name == theName).heroId.value);
         Assert.True(GameRunWaits.Until(() => id != 0, 20));
         return id;
@@ -314,7 +315,7 @@ public class ClanTests : IDisposable
         var top = PlayerLoop.LastFrame.Where(d => d.text != null && d.rect.y > 200).OrderBy(d => d.rect.y).Select(d => d.text).ToList();
         Assert.True(top.IndexOf("Iron Wolves") < top.IndexOf("Silver Lancers"));
         Assert.Contains("Rating 1450", top);
-        Assert.Contains("inviteClanAnswer(1, 1005) => Ok: joined Iron Wolves", ServerLog());
+        Assert.Contains("inviteClanAnswer(1, 100003) => Ok: joined Iron Wolves", ServerLog());
     }
 
     [Fact]
