@@ -2,6 +2,7 @@
 // reads commands from standard input (README: "Commands of the host").
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -112,6 +113,7 @@ public static class Program
         }
         if (name.StartsWith("arena"))
         {
+            LoadArena();
             return;
         }
         GameObject ground = new GameObject("camera_ground", typeof(BoxCollider));
@@ -128,6 +130,51 @@ public static class Program
         location.SetActive(false);
         location.AddComponent<Location>().adventureCamera = cam;
         location.SetActive(true);
+    }
+
+    /// <summary>
+    /// An arena scene: the battle camera over the grid, the cell and mark templates (children of an inactive
+    /// object, as prefabs) and the Arena with them (its grid comes from Arena.loadingArenaGrid).
+    /// </summary>
+    private static void LoadArena()
+    {
+        GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(MovableCamera), typeof(CameraCinematics), typeof(CameraFreeMove));
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 8, -7);
+        cam.transform.rotation = Quaternion.Euler(55, 0, 0);
+        GameObject prefabs = new GameObject("prefabs");
+        prefabs.SetActive(false);
+        GameObject mark = new GameObject("mark");
+        mark.transform.parent = prefabs.transform;
+        GameObject cellObject = new GameObject("cell");
+        cellObject.transform.parent = prefabs.transform;
+        cellObject.AddComponent<MeshFilter>();
+        cellObject.AddComponent<MeshRenderer>();
+        cellObject.AddComponent<MeshCollider>();
+        cellObject.AddComponent<Gui.ToolTipOwner>();
+        Cell cell = cellObject.AddComponent<Cell>();
+        cell.cellBonesMaterial = Material();
+        cell.cellBonesAvailableTargetHighlightMaterial = Material();
+        cell.cellBonesForMoveHighlightMaterial = Material();
+        cell.cellAoeHighlightMaterial = Material();
+        cell.mouseOverFriendPrefab = mark;
+        cell.mouseOverOtherPrefab = mark;
+        GameObject arenaObject = new GameObject("arena");
+        arenaObject.SetActive(false);
+        Arena arena = arenaObject.AddComponent<Arena>();
+        arena.cellPrefab = cellObject;
+        arena.cellSelectPrefab = mark;
+        arena.cellPathPrefab = mark;
+        arena.cellSegmentsMat = new System.Collections.Generic.List<Material> { Material(), Material(), Material(), Material(), Material(), Material() };
+        arena.outlineSelfMaterial = Material();
+        arena.outlineMouseOverSelfMaterial = Material();
+        arena.outlineEnemyMaterial = Material();
+        arenaObject.SetActive(true);
+    }
+
+    private static Material Material()
+    {
+        return new Material(Shader.Find("Diffuse"));
     }
 
     private static bool Run(string[] w, string line)
@@ -160,6 +207,9 @@ public static class Program
             case "wait":
                 Frames(w[1].EndsWith("s") ? (int)Math.Ceiling(F(w[1].TrimEnd('s')) / FrameTime) : int.Parse(w[1]));
                 break;
+            case "cell":
+                ClickCell(int.Parse(w[1]), int.Parse(w[2]));
+                break;
             case "screen":
                 Console.WriteLine("--- screen " + Screen.width + "x" + Screen.height + " ---");
                 foreach (DrawCall d in PlayerLoop.LastFrame) Console.WriteLine(d);
@@ -171,11 +221,30 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, key NAME, type TEXT, wait N|Ns, screen, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, cell COLUMN ROW, key NAME, type TEXT, wait N|Ns, screen, quit");
                 break;
         }
         return true;
     }
+
+    /// <summary>
+    /// Clicks the centre of a cell of the arena, seen by the battle camera: column from the left, row from the bottom
+    /// of the grid, both from 0 (an empty cell shows nothing on the screen, so no screen position names it).
+    /// </summary>
+    public static void ClickCell(int column, int row)
+    {
+        Arena arena = UnityEngine.Object.FindObjectOfType(typeof(Arena)) as Arena;
+        System.Collections.Generic.List<Battle1.CellBase> cells = new System.Collections.Generic.List<Battle1.CellBase>();
+        arena.bl.arenaBoardBase.enumCells(cells.Add);
+        System.Collections.Generic.List<float> rows = cells.Select(c => (float)Math.Round(c.clientPos.z, 2)).Distinct().OrderBy(z => z).ToList();
+        Battle1.CellBase cell = cells.Where(c => (float)Math.Round(c.clientPos.z, 2) == rows[row]).OrderBy(c => c.clientPos.x).ElementAt(column);
+        Vector3 p = arena.arenaCamera.WorldToScreenPoint(cell.clientPos);
+        // the mouse comes from outside the arena, as a hand would, so that the cell sees it enter
+        Run(new[] { "move", "0", "0" }, string.Empty);
+        Run(new[] { "click", F(p.x), F(Screen.height - p.y) }, string.Empty);
+    }
+
+    private static string F(float f) { return f.ToString(CultureInfo.InvariantCulture); }
 
     private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 

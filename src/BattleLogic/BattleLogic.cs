@@ -132,6 +132,12 @@ namespace BattleLogic1
 
         public bool initByData(InitBattleData data, Arena arena)
         {
+            return initByData(data, arena, (arena != null && arena.loader != null) ? arena.loader.cellsInfo : null);
+        }
+
+        // The battle on the cells of an arena grid; the server's copy has no arena scene.
+        public bool initByData(InitBattleData data, Arena arena, IEnumerable<Battle.CellInfo> cells)
+        {
             if (data == null)
             {
                 _log.Error("BattleLogic.initByData(): no data");
@@ -150,7 +156,6 @@ namespace BattleLogic1
             useAdjustLeadership = data.useAdjustLeadership;
             waveModeData = new WaveModeData(data.waveModeInfo);
 
-            IEnumerable<Battle.CellInfo> cells = (arena != null && arena.loader != null) ? arena.loader.cellsInfo : null;
             if (!arenaBoardBase.init(cells))
             {
                 _log.Error("BattleLogic.initByData(): can't init the board of grid '{0}'", data.arenaGridName);

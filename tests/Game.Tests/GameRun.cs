@@ -28,6 +28,23 @@ public static class GameRun
         Frames(3);
     }
 
+    /// <summary>A fresh start of the program, with the game-server stand-in started beside it as the host starts it.</summary>
+    public static System.Diagnostics.Process StartWithServer()
+    {
+        Start();
+        GameCore.instance.RestartApplication(true);
+        Frames(2);
+        return Program.StartServer();
+    }
+
+    /// <summary>Back to the start of the program; the server stops.</summary>
+    public static void StopServer(System.Diagnostics.Process theServer)
+    {
+        GameCore.instance.RestartApplication(true);
+        theServer.Kill();
+        theServer.WaitForExit();
+    }
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++)

@@ -12,17 +12,12 @@ public class NetworkGameTests : IDisposable
 
     public NetworkGameTests()
     {
-        GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
-        _server = Program.StartServer();
+        _server = GameRun.StartWithServer();
     }
 
     public void Dispose()
     {
-        GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
+        GameRun.StopServer(_server);
     }
 
     private static void Login()

@@ -8,7 +8,8 @@ namespace Logic
     /// <summary>
     /// Loads the scene of an adventure location (LocationClient.enterToLocation) or of a battle arena
     /// (BattleClient.initBattle). While it runs the session's scene is Loading (CommonTasks wait) and the task
-    /// carries BLOCK_LOAD_SCENE (message boxes wait); it waits itself for the message boxes that are open.
+    /// carries BLOCK_LOAD_SCENE (message boxes wait); it waits itself for the message boxes that are open, and for
+    /// the result of a battle that ended to be closed.
     /// It shows the loading screen, switches through the void scene (VoidSceneScript unloads the old scene's
     /// resources), loads the scene and sets the scene's mode and the state Normal once the scene's root object
     /// (Location or Arena) has started, or reports the failure (LogicSession.errorSceneLoading).
@@ -62,7 +63,15 @@ namespace Logic
                 return false;
             }
             LogicSession session = GameCore.getSession();
-            return session != null && !session.hasExecutingTask(BLOCK_LOAD_SCENE);
+            return session != null && !session.hasExecutingTask(BLOCK_LOAD_SCENE) && !_isBattleResultShown(session);
+        }
+
+        /// <summary>A battle that ended keeps its arena until the player has closed its result (BattleResultForm.ExitArena).</summary>
+        private static bool _isBattleResultShown(LogicSession session)
+        {
+            Arena arena = session.arena;
+            return arena != null && arena.bl != null && arena.bl.finished && arena.arenaForm != null
+                && Manager.Singleton.FindForm(arena.arenaForm) != null;
         }
 
         public override bool handleTask()

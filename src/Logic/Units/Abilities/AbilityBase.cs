@@ -207,8 +207,18 @@ namespace RPG
                 }
                 else
                 {
-                    AbilityBase ability = new AbilityBase();
-                    ability.Deserialize(fld);
+                    AbilityBase ability;
+                    if (_parseEnum(fld.GetItemAsString("class", string.Empty), ClassAbility.Damage) == ClassAbility.CounterAttack)
+                    {
+                        CounterattackAbility counterattack = new CounterattackAbility();
+                        counterattack.deserializeCounterattack(fld);
+                        ability = counterattack;
+                    }
+                    else
+                    {
+                        ability = new AbilityBase();
+                        ability.Deserialize(fld);
+                    }
                     if (ability.id == uint.MaxValue)
                     {
                         _Log.Error("AbilityBase.loadData(): ability '{0}' without uid", fld.Name);

@@ -121,12 +121,17 @@ public class SelectedUnit
         }
     }
 
-    /// <summary>Gives the turn to theStack; canInteraction when this client commands it.</summary>
+    /// <summary>Gives the turn to theStack; canInteraction when this client commands it (the form shows its abilities).</summary>
     public void select(UnitStack theStack, bool theCanInteraction)
     {
         stack = theStack;
         canInteraction = theStack != null && theCanInteraction;
         updateMark();
+        _arena.abilityProcessor.resetActiveAbility();
+        if (_arena.arenaForm != null)
+        {
+            _arena.arenaForm.setAbilities(canInteraction ? stack.unitStackBase.unitBase.abilities.FindAll(a => a.isActive) : null, null);
+        }
     }
 
     /// <summary>No unit has the turn.</summary>

@@ -10,7 +10,7 @@ namespace Gui
         private object[] mArgs;
 
         /// <summary>The tool form that shows it, when not the form's default.</summary>
-        public string Form = string.Empty;
+        public string Form;
         public ContextKeyResolver Context;
 
         public string Text

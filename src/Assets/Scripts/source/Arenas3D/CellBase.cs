@@ -30,8 +30,21 @@ namespace Battle1
         /// <summary>Passability and obstacle data of the grid.</summary>
         public readonly Property property;
 
-        /// <summary>The id of the stack standing on the cell, 0 when it is free.</summary>
-        public uint stackId;
+        private uint _stackId;
+
+        /// <summary>The id of the stack standing on the cell, 0 when it is free (the scene's cell shows the same).</summary>
+        public uint stackId
+        {
+            get { return _stackId; }
+            set
+            {
+                _stackId = value;
+                if (cellClient != null)
+                {
+                    cellClient.stackId = value;
+                }
+            }
+        }
 
         /// <summary>The scene object of the cell (set by Arena when it creates the visual cells).</summary>
         public Cell cellClient { get; private set; }
@@ -104,6 +117,7 @@ namespace Battle1
         public void setCellClient(Cell cell)
         {
             cellClient = cell;
+            stackId = _stackId;
         }
 
         public bool isNeighbor(int cellId)

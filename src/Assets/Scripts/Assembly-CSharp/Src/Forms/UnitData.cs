@@ -44,8 +44,10 @@ namespace Gui
             if (FlyJoint == null)
             {
                 FlyJoint = new JointWidget();
+                FlyJoint.MouseVisible = false;
                 _attach(FlyJoint, target, camera, parent);
                 FlyEmitter = new FlyTextEmitterWidget();
+                FlyEmitter.MouseVisible = false;
                 FlyJoint.AddChild(FlyEmitter);
             }
         }

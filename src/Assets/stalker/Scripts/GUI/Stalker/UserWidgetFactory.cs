@@ -57,6 +57,15 @@ namespace Gui
 				case "moving":
 					return new MovingWidget();
 
+				case CustomTooltipAreaWidget.TypeName:
+					return new CustomTooltipAreaWidget();
+
+				case Tablets.AttackButtonWidget.TypeName:
+					return new Tablets.AttackButtonWidget();
+
+				case Tablets.JoystickAnalogWidget.TypeName:
+					return new Tablets.JoystickAnalogWidget();
+
 				case "scroll_button":
 					return new ScrollButtonWidget();
 

@@ -8,8 +8,9 @@ namespace Logic
     /// <summary>
     /// Sets the battle up on the arena once its scene is loaded (queued by BattleClient.initBattle after the
     /// LoadSceneTask of the arena scene): waits until the scene's Arena object has started, gives it the battle's
-    /// data (Arena.initArena), lets the selected unit follow the battle's turns, makes it the session's arena and
-    /// tells the server that this client is ready.
+    /// data (Arena.initArena), lets the selected unit follow the battle's turns and the units' models their stacks'
+    /// cells, makes it the session's arena (the session stops waiting for a battle) and tells the server that this
+    /// client is ready.
     /// A battle that can't be set up is left (the server is asked to let the player escape from it).
     /// </summary>
     public class InitArenaTask : CommonTask
@@ -62,7 +63,9 @@ namespace Logic
             }
 
             arena.selectedUnit.bindBattle(arena.bl);
+            arena.bl.onChanged += theBattle => arena.units.stackUnits.ForEach(theUnit => theUnit.syncPosition());
             GameCore.getSession().setArena(arena);
+            GameCore.getSession().setWaitingForStartBattle(LogicSession.WaitBattleState.NO_WAITING);
             if (_battleClient != null && ZENRAVIA.Server.Battle.RBattleInstance.isValid(_battleClient.battleConnector))
             {
                 _battleClient.battleConnector.clienReadyBattle();

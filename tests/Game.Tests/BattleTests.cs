@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Battle1;
+using BattleClientProtocol;
+using Gui;
+using UnityEngine;
+using Units;
+using Xunit;
+
+// A battle with an army of the map, through the game-server stand-in (started as the host starts it): the node's
+// army and the start, the turns on the arena by the battle rules, the result and the way back to the map.
+public class BattleTests : IDisposable
+{
+    private readonly Process _server;
+
+    public BattleTests()
+    {
+        _server = GameRun.StartWithServer();
+    }
+
+    public void Dispose()
+    {
+        GameRun.StopServer(_server);
+    }
+
+    private static string ServerLog()
+    {
+        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            return new StreamReader(f).ReadToEnd();
+        }
+    }
+
+    /// <summary>The server's log line that matches the pattern, once it is written (Match.Success false if not in time).</summary>
+    private static Match Logged(string thePattern)
+    {
+        Match m = null;
+        GameRunWaits.Until(() => (m = Regex.Match(ServerLog(), thePattern)).Success, 15);
+        return m;
+    }
+
+    /// <summary>Answers the message boxes: yes to the warning before a battle, no (or OK) to the others.</summary>
+    private static void AnswerMessages()
+    {
+        while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
+        {
+            Form box = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
+            string name = GameRun.Texts().Any(t => t.Contains("lost heart")) ? "yesButton" : box.FindWidget("noButton").Visible ? "noButton" : "closeButton";
+            GameRun.Click(box.FindWidget(name));
+        }
+    }
+
+    /// <summary>Logs in, walks to the forest and attacks its wolves: the arena is there, the hero's turn has come.</summary>
+    private static void StartBattleWithWolves()
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20));
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 20));
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+        GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
+        Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
+        ArmyNodeWidget wolves = null;
+        Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
+            .FirstOrDefault(w => w.data.armyId == 1)) != null, 10));
+        // the goblins' button covers the upper left of the wolves' one
+        Geom2d.Rect r = wolves.getArmyButton().WorldRect;
+        Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
+        GameRun.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameRun.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, false);
+        GameRun.Frames(4);
+        Assert.True(GameRunWaits.Until(() => ArmyInfoForm.Form != null, 5));
+        AnswerMessages();
+    }
+
+    private static void Attack()
+    {
+        GameRun.Click(ArmyInfoForm.Form.getStartBattleButton());
+        AnswerMessages();
+        // the camera's flight over the arena blocks the mouse, then the hero's turn has come
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().arena != null && GameRun.Texts().Contains("Your turn")
+            && Manager.Singleton.FindForm(BlockerForm.TypeName) == null, 30));
+    }
+
+    private static Arena Arena
+    {
+        get { return GameCore.getSession().arena; }
+    }
+
+    private static UnitStackBase Stack(uint theId)
+    {
+        return Arena.bl.stackContainer.getStackById(theId);
+    }
+
+    /// <summary>The cell of a stack as the host's cell command names it (column, row).</summary>
+    private static void ClickStack(uint theId)
+    {
+        int cell = Stack(theId).cell.id;
+        Program.ClickCell(cell % 9, cell / 9);
+    }
+
+    private static DamageCalc.Result Forecast(uint theSource, uint theAbility, uint theTarget)
+    {
+        UnitStackBase source = Stack(theSource);
+        return DamageCalc.compute(source.unitBase.getAbilityById(theAbility), source, Stack(theTarget), 1f, Arena.bl);
+    }
+
+    [Fact]
+    public void ANodesArmyShowsItsStacksAndAttackingItLoadsTheArena()
+    {
+        StartBattleWithWolves();
+        Assert.Contains("Wolves", GameRun.Texts());
+        Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image wolf at"));
+        Assert.Contains("Attack", GameRun.Texts());
+        Attack();
+        Assert.True(Logged(@"onStartBattle\(battle 1 against army 1 of node 2\)").Success);
+        Assert.True(Logged(@"startBattleMode\(round 1").Success);
+        Assert.Equal(new[] { "Player", "Wolves" }, Arena.bl.armyOwnerContainer.players.Select(p => p.getName())
+            .Concat(Arena.bl.armyOwnerContainer.mobs.Select(m => Common.TextManager.Singleton.GetText(m.getName()))).ToArray());
+        Assert.Equal(8u, Stack(101).currCount);
+    }
+
+    [Fact]
+    public void TheTurnsOfTheBattleFollowTheRules()
+    {
+        StartBattleWithWolves();
+        Attack();
+        // the archers' turn: a shot at the wolves, its damage as the battle's rules forecast it
+        Assert.Equal(2u, Arena.bl.roundSystem.currMover.stack.id);
+        DamageCalc.Result shot = Forecast(2, 2, 101);
+        ClickStack(101);
+        Match hit = Logged(@"stack 2 uses 2 'shoot': stack 101 -(\d+) health, 8 -> (\d+)");
+        Assert.True(hit.Success);
+        Assert.InRange(ulong.Parse(hit.Groups[1].Value), shot.damageMin, shot.damageMax);
+        Assert.True(GameRunWaits.Until(() => Stack(101).currCount == uint.Parse(hit.Groups[2].Value)
+            && Arena.bl.roundSystem.currMover.stack.id == 1, 10));
+
+        // the peasants may walk 4 cells: a longer walk is refused and the turn stays theirs
+        GameCore.getNetworkClient().battleClient.battleConnector.actionMove(new ActionMove(1, new List<int> { 27, 36, 37, 38, 39, 40 }), false);
+        Assert.True(Logged(@"actionMove\(stack 1 path 27>36>37>38>39>40\) => refused: the path is 5 cells, the stack moves 4").Success);
+
+        // a walk and a hit: the wolves that are left strike back
+        ClickStack(101);
+        Match melee = Logged(@"stack 1 uses 1 'melee_attack': stack 101 -\d+ health, \d+ -> (\d+)");
+        Match counter = Logged(@"stack 101 uses 6 'counterattack': stack 1 -(\d+) health");
+        Assert.True(melee.Success && counter.Success);
+        Assert.True(GameRunWaits.Until(() => Stack(101).currCount == uint.Parse(melee.Groups[1].Value), 10));
+        DamageCalc.Result back = Forecast(101, 6, 1);
+        Assert.InRange(ulong.Parse(counter.Groups[1].Value), back.damageMin, back.damageMax);
+    }
+
+    [Fact]
+    public void TheLastStacksDeathEndsTheBattleWithItsResult()
+    {
+        StartBattleWithWolves();
+        Attack();
+        foreach (uint stack in new uint[] { 2, 1, 3 })
+        {
+            Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == stack, 10));
+            ClickStack(101);
+        }
+        Assert.True(Logged(@"battleFinish\(battle 1, WinHero, round 1, exp 2, gold 12, items \[1x1\]\)").Success);
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Victory!"), 15));
+        string[] result = GameRun.Texts();
+        Assert.Contains("Experience: +2", result);
+        Assert.Contains("Gold: +12", result);
+        Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image potion_heal at"));
+
+        GameRun.Click(Manager.Singleton.FindForm(BattleResultForm.mFormName).FindWidget("BR_closeBtn"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Experience 2 / 100"), 20));
+        Assert.Contains("Gold: 1 012", GameRun.Texts());
+        Assert.True(Logged(@"onSetNodeArmies\(1, \[2:1#4 cooldown").Success);
+    }
+}
