@@ -847,11 +847,12 @@ namespace BattleLogic1
             {
                 armyOwnerContainer.players.ForEach(p => { if (p.friendSpells != null) p.friendSpells.onNewRound(); });
             }
+            // the selected unit takes the turn first, the form's buttons then follow whose turn it is
+            _notifyChanged();
             if (arena != null && arena.arenaForm != null)
             {
                 arena.arenaForm.OnNextTurn(turnInfo);
             }
-            _notifyChanged();
         }
 
         private void _notifyChanged()

@@ -329,16 +329,19 @@ namespace GameServer
             }
         }
 
-        /// <summary>A walk along path: free cells, each beside the one before, no more than the stack's move.</summary>
-        private string _checkPath(UnitStackBase us, List<int> path)
+        /// <summary>
+        /// A walk along path: free cells, each beside the one before, no more than the stack's move (one cell more on
+        /// the way to an attack, as the arena draws an attack's path).
+        /// </summary>
+        private string _checkPath(UnitStackBase us, List<int> path, int extra)
         {
             if (path == null || path.Count == 0 || path[0] != us.cell.id)
             {
                 return "the path does not start at the stack's cell";
             }
-            if (path.Count - 1 > us.maxDist)
+            if (path.Count - 1 > us.maxDist + extra)
             {
-                return "the path is " + (path.Count - 1) + " cells, the stack moves " + us.maxDist;
+                return "the path is " + (path.Count - 1) + " cells, the stack moves " + (us.maxDist + extra);
             }
             for (int i = 1; i < path.Count; ++i)
             {
@@ -363,7 +366,7 @@ namespace GameServer
             {
                 return "the path has no step";
             }
-            refusal = _checkPath(us, a.path);
+            refusal = _checkPath(us, a.path, 0);
             if (refusal != null)
             {
                 return refusal;
@@ -403,7 +406,7 @@ namespace GameServer
                 return "stack " + a.targetId + " is out of the reach of stack " + us.id;
             }
             List<int> path = a.path == null || a.path.Count == 0 ? new List<int> { us.cell.id } : a.path;
-            refusal = path.Count > 1 ? _checkPath(us, path) : path[0] != us.cell.id ? "the path does not start at the stack's cell" : null;
+            refusal = path.Count > 1 ? _checkPath(us, path, 1) : path[0] != us.cell.id ? "the path does not start at the stack's cell" : null;
             if (refusal == null && !bl.arenaBoardBase.getCellById(path[path.Count - 1]).isNeighbor(target.cell.id))
             {
                 refusal = "the path does not end beside stack " + target.id;
@@ -696,7 +699,9 @@ namespace GameServer
             bl._setTurn(_turn);
             if (_turnNum == 1)
             {
-                connection.log("-> startBattleMode(round {0}, stack {1}, queue [{2}])", _round, _current, string.Join(",", _queue));
+                connection.log("-> synchroStartBattleTime(0), startBattleMode(round {0}, stack {1}, queue [{2}])", _round, _current, string.Join(",", _queue));
+                bl.synchroStartBattleTime(0f, 0f);
+                _client.synchroStartBattleTime(0f, 0f);
                 _client.startBattleMode(_delta(), 0f);
             }
             else
@@ -805,11 +810,11 @@ namespace GameServer
                     {
                         List<int> path = us.cell.isNeighbor(e.cell.id) ? new List<int> { us.cell.id }
                             : e.cell.neighbors.Where(n => n != null && bl.arenaBoardBase.isFree(n))
-                                .Select(n => bl.arenaBoardBase.findPath(us.cell.id, n.id, (int)us.maxDist))
+                                .Select(n => bl.arenaBoardBase.findPath(us.cell.id, n.id, (int)us.maxDist + 1))
                                 .Where(p => p != null).OrderBy(p => p.Count).FirstOrDefault();
                         done = path == null ? "no path" : _movedAttack(new ActionMovedAttack(us.id, e.id, ab.id, path), false);
                     }
-                    connection.log("   server's stack {0}: {1} on stack {2}{3}", us.id, ab.tag, e.id, done == null ? string.Empty : ": " + done);
+                    connection.log("   server's stack {0}: {1} on stack {2} from cell {3}{4}", us.id, ab.tag, e.id, us.cell.id, done == null ? string.Empty : ": " + done);
                     if (done == null)
                     {
                         return;

@@ -54,8 +54,8 @@ public class BattleTests : IDisposable
         }
     }
 
-    /// <summary>Logs in, walks to the forest and attacks its wolves: the arena is there, the hero's turn has come.</summary>
-    private static void StartBattleWithWolves()
+    /// <summary>Logs in, walks to the forest and opens an army of the forest (1: the wolves, 2: the goblins).</summary>
+    private static void OpenForestArmy(uint theArmyId)
     {
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
         Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20));
@@ -66,12 +66,12 @@ public class BattleTests : IDisposable
         }
         GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
-        ArmyNodeWidget wolves = null;
-        Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
-            .FirstOrDefault(w => w.data.armyId == 1)) != null, 10));
-        // the goblins' button covers the upper left of the wolves' one
-        Geom2d.Rect r = wolves.getArmyButton().WorldRect;
-        Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
+        ArmyNodeWidget army = null;
+        Assert.True(GameRunWaits.Until(() => (army = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
+            .FirstOrDefault(w => w.data.armyId == theArmyId)) != null, 10));
+        // the two armies overlap: the wolves' button shows at its lower right, the goblins' at its upper left
+        Geom2d.Rect r = army.getArmyButton().WorldRect;
+        Input.SetMouse(theArmyId == 1 ? r.X + r.Width - 8 : r.X + 8, theArmyId == 1 ? r.Y + r.Height - 8 : r.Y + 8);
         GameRun.Frames(1);
         Input.SetKey(KeyCode.Mouse0, true);
         GameRun.Frames(1);
@@ -116,7 +116,7 @@ public class BattleTests : IDisposable
     [Fact]
     public void ANodesArmyShowsItsStacksAndAttackingItLoadsTheArena()
     {
-        StartBattleWithWolves();
+        OpenForestArmy(1);
         Assert.Contains("Wolves", GameRun.Texts());
         Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image wolf at"));
         Assert.Contains("Attack", GameRun.Texts());
@@ -131,7 +131,7 @@ public class BattleTests : IDisposable
     [Fact]
     public void TheTurnsOfTheBattleFollowTheRules()
     {
-        StartBattleWithWolves();
+        OpenForestArmy(1);
         Attack();
         // the archers' turn: a shot at the wolves, its damage as the battle's rules forecast it
         Assert.Equal(2u, Arena.bl.roundSystem.currMover.stack.id);
@@ -158,25 +158,40 @@ public class BattleTests : IDisposable
     }
 
     [Fact]
-    public void TheLastStacksDeathEndsTheBattleWithItsResult()
+    public void TheLastStacksDeathEndsTheBattleWithItsResultAndTheWoundedAreTreated()
     {
-        StartBattleWithWolves();
+        OpenForestArmy(2);
         Attack();
-        foreach (uint stack in new uint[] { 2, 1, 3 })
+        // the archers can't reach the goblins yet: they wait to the end of the round
+        GameRun.Click(Arena.arenaForm.FindWidget("skip"));
+        Assert.True(Logged(@"postponementStepRequest\(stack 2\) => done").Success);
+        foreach (uint stack in new uint[] { 1, 3, 2, 2 })
         {
-            Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == stack, 10));
+            Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == stack && Arena.selectedUnit.canInteraction, 10));
             ClickStack(101);
         }
-        Assert.True(Logged(@"battleFinish\(battle 1, WinHero, round 1, exp 2, gold 12, items \[1x1\]\)").Success);
+        // the goblins' last creature falls to the peasants' counterattack
+        Assert.True(Logged(@"stack 1 uses 6 'counterattack': stack 101 -\d+ health, \d+ -> 0 dead").Success);
+        Assert.True(Logged(@"battleFinish\(battle 1, WinHero, round 2, exp 2, gold 12, items \[10x3\]\)").Success);
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Victory!"), 15));
         string[] result = GameRun.Texts();
         Assert.Contains("Experience: +2", result);
         Assert.Contains("Gold: +12", result);
-        Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image potion_heal at"));
+        Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image rune_shard at"));
 
-        GameRun.Click(Manager.Singleton.FindForm(BattleResultForm.mFormName).FindWidget("BR_closeBtn"));
+        // one peasant fell: he is in treatment, bought back for resurrect_cost * dieCostResurrectCoeff gold
+        Form form = Manager.Singleton.FindForm(BattleResultForm.mFormName);
+        ButtonWidget buyout = form.FindWidget("BR_hero_dead").FindWidgets<ButtonWidget>().Single();
+        GameRun.Click(buyout);
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Treat the wounded"), 5));
+        Assert.Contains("250", GameRun.Texts());
+        GameRun.Click(Manager.Singleton.FindForm(UnitCountForm.TypeName).FindWidget("okBtn"));
+        Assert.True(Logged(@"restoreCreatureRequest\(1001x1\) => 1: treated for 250 gold").Success);
+
+        GameRun.Click(form.FindWidget("BR_closeBtn"));
         Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Experience 2 / 100"), 20));
-        Assert.Contains("Gold: 1 012", GameRun.Texts());
-        Assert.True(Logged(@"onSetNodeArmies\(1, \[2:1#4 cooldown").Success);
+        Assert.Contains("Gold: 762", GameRun.Texts());
+        Assert.Equal(16u, GameCore.getSession().playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count);
+        Assert.True(Logged(@"onSetNodeArmies\(1, \[2:1#1, 2:2#4 cooldown").Success);
     }
 }

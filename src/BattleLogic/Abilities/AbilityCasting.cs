@@ -23,7 +23,8 @@ namespace RPG
         }
 
         // Whether source can reach target with the ability: a moved attack needs a free cell beside the target
-        // within the stack's move (or the target beside it), other abilities their range (0 = whole arena).
+        // within the stack's move and one cell more, as the arena draws an attack's path (or the target beside it),
+        // other abilities their range (0 = whole arena).
         public static bool isInRange(AbilityBase ab, UnitStackBase source, UnitStackBase target, BattleLogic bl, bool alreadyMoved)
         {
             if (source.cell == null || target.cell == null)
@@ -46,7 +47,7 @@ namespace RPG
                 {
                     return false;
                 }
-                int maxDist = (int)source.maxDist;
+                int maxDist = (int)source.maxDist + 1;
                 foreach (CellBase n in target.cell.neighbors)
                 {
                     if (n != null && board.isFree(n) && board.findPath(source.cell.id, n.id, maxDist) != null)

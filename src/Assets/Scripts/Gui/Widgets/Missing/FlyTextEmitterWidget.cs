@@ -117,7 +117,11 @@ namespace Gui
 			}
 			aText.Name = "fly_text";
 			aText.AutoRemove = true;
-			aText.Format(theEntry.TextId, theEntry.Args ?? new object[0]);
+			object[] args = theEntry.Args ?? new object[0];
+			object[] list = new object[args.Length + 1];
+			list[0] = theEntry.TextId;
+			args.CopyTo(list, 1);
+			aText.Format(list);
 			aText.Start();
 			AddChild(aText);
 		}
