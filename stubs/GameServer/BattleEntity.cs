@@ -95,8 +95,12 @@ namespace GameServer
 
         // ---- the start data
 
-        /// <summary>The hero's side: his army as stacks on the cells of one edge of the arena.</summary>
-        public static Player heroSide(World world, PlayerState p, SideType side)
+        /// <summary>
+        /// The hero's side: his army as stacks on the cells of one edge of the arena, his scrolls, the spells that his
+        /// friends lend (each friend the spell of the first scroll in his bag, else the first spell that a scroll casts;
+        /// each once a battle, one a round).
+        /// </summary>
+        public static Player heroSide(World world, Players players, PlayerState p, SideType side)
         {
             Player player = new Player();
             player.objectId = new ObjectId(p.heroId);
@@ -110,6 +114,17 @@ namespace GameServer
                     player.hotSpells.scrolls.Add(item.itemId);
                 }
             }
+            foreach (ulong friendId in p.friends)
+            {
+                PlayerState friend = players.byHeroId(friendId);
+                uint spell = friend == null ? uint.MaxValue : friend.inventory.items.Where(i => world.scrollSpells.ContainsKey(i.itemId))
+                    .Select(i => world.scrollSpells[i.itemId]).DefaultIfEmpty(world.scrollSpells.Values.DefaultIfEmpty(uint.MaxValue).Min()).First();
+                if (spell != uint.MaxValue)
+                {
+                    player.friendSpells.spellsList.Add(new FriendSpells.SpellData { heroId = new ObjectId(friendId), spellId = spell, online = friend.isOnline });
+                }
+            }
+            player.friendSpells.spellsLeft = (uint)player.friendSpells.spellsList.Count;
             return player;
         }
 
@@ -703,6 +718,8 @@ namespace GameServer
                 bl.synchroStartBattleTime(0f, 0f);
                 _client.synchroStartBattleTime(0f, 0f);
                 _client.startBattleMode(_delta(), 0f);
+                // the player's switch of auto battle shows its state (and may be used from now on)
+                _client.setAutoBattleState(heroId, _auto.Contains(heroId));
             }
             else
             {

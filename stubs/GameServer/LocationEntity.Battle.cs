@@ -80,7 +80,7 @@ namespace GameServer
                 else
                 {
                     BattleClientProtocol.InitBattleData init = BattleEntity.initData(world,
-                        BattleEntity.heroSide(world, player, SideType.LEFT),
+                        BattleEntity.heroSide(world, players, player, SideType.LEFT),
                         BattleEntity.mobSide(world, armyId, ObjectId.getObjectIdByMobUid(nodeId), SideType.RIGHT), null);
                     battle = new BattleEntity(connection, init, player.clientId + (int)player.nodeArmySessions);
                     PlayerState p = player;

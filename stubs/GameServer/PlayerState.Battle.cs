@@ -63,6 +63,23 @@ namespace GameServer
             {
                 d.unitsSklep.reserve.Add(new ArmyStoreDescription(s.creature_id, s.count));
             }
+            // the scrolls of the bag stand in the spellbook and, unless another part set the panel, on the panel of hot spells
+            bool panelSet = d.hotSpells.scrolls.Count > 0;
+            foreach (InventoryItemDescription item in inventory.items)
+            {
+                if (world.scrollSpells.ContainsKey(item.itemId) && !item.wearing && d.spellbook.findScroll(item.itemId) == null)
+                {
+                    d.spellbook.scrolls.Add(new SpellbookDescription.ScrollInfo { itemId = item.itemId, count = (uint)item.count });
+                    if (!panelSet && d.hotSpells.scrolls.Count < HotSpellSlots)
+                    {
+                        d.hotSpells.scrolls.Add(item.itemId);
+                    }
+                }
+            }
+            d.hotSpellsSlots = Math.Max(d.hotSpellsSlots, HotSpellSlots);
         }
+
+        /// <summary>The slots of the first row of the panel of hot spells (HotScrollsWidget).</summary>
+        public const int HotSpellSlots = 6;
     }
 }

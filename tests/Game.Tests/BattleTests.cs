@@ -54,8 +54,7 @@ public class BattleTests : IDisposable
         }
     }
 
-    /// <summary>Logs in, walks to the forest and opens an army of the forest (1: the wolves, 2: the goblins).</summary>
-    private static void OpenForestArmy(uint theArmyId)
+    private static void Login()
     {
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
         Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20));
@@ -64,6 +63,11 @@ public class BattleTests : IDisposable
             Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 20));
             GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         }
+    }
+
+    /// <summary>Walks to the forest and opens one of its armies (1: the wolves, 2: the goblins).</summary>
+    private static void OpenForestArmy(uint theArmyId)
+    {
         GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
         ArmyNodeWidget army = null;
@@ -116,6 +120,7 @@ public class BattleTests : IDisposable
     [Fact]
     public void ANodesArmyShowsItsStacksAndAttackingItLoadsTheArena()
     {
+        Login();
         OpenForestArmy(1);
         Assert.Contains("Wolves", GameRun.Texts());
         Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image wolf at"));
@@ -131,6 +136,7 @@ public class BattleTests : IDisposable
     [Fact]
     public void TheTurnsOfTheBattleFollowTheRules()
     {
+        Login();
         OpenForestArmy(1);
         Attack();
         // the archers' turn: a shot at the wolves, its damage as the battle's rules forecast it
@@ -158,8 +164,59 @@ public class BattleTests : IDisposable
     }
 
     [Fact]
+    public void TheHeroCastsSpellsHasNoAutoBattleWithoutItsLicenceAndFlees()
+    {
+        Login();
+        // a fireball scroll bought in the mall stands on the panel of hot spells; the courier, a friend, lends a spell
+        AI.RAILocation location = GameCore.getSession().serverLocation;
+        location.getItemMallTradeContext(2, 0, 1, (theContext, theStatus) =>
+            location.sendMessage((int)Protocol.MESSAGES.MALL_INTERACTION, Protocol.ObjectId.invalidId, "2:1:lot_2:100:-2147483648:" + theContext, 0));
+        location.sendFriendRequest(1001, (theResult, theStatus) => { });
+        Assert.True(Logged(@"MALL_INTERACTION, ""2:1:lot_2:100:-2147483648:trade-1002-1""\) => RES_OK").Success);
+        Assert.True(Logged(@"sendFriendRequest\(1001\) => 1").Success);
+        OpenForestArmy(2);
+        Attack();
+        RPG.AbilityBase fireball = RPG.AbilityBase.getAbilityById(3);
+        DamageCalc.Result forecast = DamageCalc.compute(fireball, Stack(2), Stack(101), 1f, Arena.bl);
+        SpellbookQuickScrollWidget scroll = Arena.arenaForm.hotScrollPanel.FindWidget("quickScroll0") as SpellbookQuickScrollWidget;
+        Assert.True(scroll.Visible && scroll.scrollsCount == 1);
+        GameRun.Click(scroll);
+        Assert.Equal(3u, Arena.abilityProcessor.activeAbility.id);
+        ClickStack(101);
+        Match hit = Logged(@"stack 2 uses 3 'fireball': stack 101 -(\d+) health, 12 -> (\d+)");
+        Assert.True(Logged(@"actionUseSpell\(scroll 2 on stack 101\) => done").Success && hit.Success);
+        Assert.InRange(ulong.Parse(hit.Groups[1].Value), forecast.damageMin, forecast.damageMax);
+        // the turn goes on: a second scroll is refused, the friend's spell is not
+        Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == 2 && Arena.selectedUnit.canInteraction, 10));
+        BattleClientProtocol.ActionUseSpell again = new BattleClientProtocol.ActionUseSpell(Arena.currPlayer.objectId, 101, 2);
+        GameCore.getNetworkClient().battleClient.battleConnector.actionUseSpell(again, false);
+        Assert.True(Logged(@"actionUseSpell\(scroll 2 on stack 101\) => refused: (the hero has no scroll 2|a spell was cast in this turn already)").Success);
+        Assert.True(Arena.currPlayer.player.friendSpells.canUse(new Protocol.ObjectId(1001)));
+        Arena.bl.actionUseFriendSpell(Stack(101), new Protocol.ObjectId(1001));
+        Assert.True(Logged(@"actionUseFriendSpell\(spell 3 of hero 1001 on stack 101\) => done").Success);
+        Assert.Equal(2, Regex.Matches(ServerLog(), "stack 2 uses 3 'fireball'").Count);
+
+        // the key A asks for auto battle: without the licence the client says so; the server too refuses it
+        GameRun.Press(KeyCode.A);
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Auto battle needs its licence."), 5));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        bool autoBattle = true;
+        GameCore.getNetworkClient().battleClient.battleConnector.autoBattleSwithRequest(true, (theState, theStatus) => autoBattle = theState);
+        Assert.True(Logged(@"autoBattleSwithRequest\(True\) => false: the hero has no auto battle licence").Success);
+        Assert.True(GameRunWaits.Until(() => !autoBattle, 5));
+
+        // fleeing is losing
+        GameRun.Click(Arena.arenaForm.FindWidget("run"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 5));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged(@"battleFinish\(battle 1, EscapeHero, round 1, exp 0, gold 0").Success);
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You fled"), 15));
+    }
+
+    [Fact]
     public void TheLastStacksDeathEndsTheBattleWithItsResultAndTheWoundedAreTreated()
     {
+        Login();
         OpenForestArmy(2);
         Attack();
         // the archers can't reach the goblins yet: they wait to the end of the round

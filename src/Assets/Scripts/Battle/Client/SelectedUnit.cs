@@ -121,7 +121,10 @@ public class SelectedUnit
         }
     }
 
-    /// <summary>Gives the turn to theStack; canInteraction when this client commands it (the form shows its abilities).</summary>
+    /// <summary>
+    /// Gives the turn to theStack; canInteraction when this client commands it (the form shows its abilities, the
+    /// hot spells may be cast).
+    /// </summary>
     public void select(UnitStack theStack, bool theCanInteraction)
     {
         stack = theStack;
@@ -131,6 +134,10 @@ public class SelectedUnit
         if (_arena.arenaForm != null)
         {
             _arena.arenaForm.setAbilities(canInteraction ? stack.unitStackBase.unitBase.abilities.FindAll(a => a.isActive) : null, null);
+            if (_arena.arenaForm.hotScrollPanel != null)
+            {
+                _arena.arenaForm.hotScrollPanel.setEnabled(canInteraction);
+            }
         }
     }
 
