@@ -78,6 +78,12 @@ namespace GameServer
             bl.stackContainer.enumStacks(null, us => _startCounts[us.id] = us.currCount, false);
         }
 
+        /// <summary>The game connection of the hero whose battle it is.</summary>
+        public GameConnection owner
+        {
+            get { return connection; }
+        }
+
         public override int typeId
         {
             get { return RBattleInstance._typeId; }

@@ -15,6 +15,15 @@ namespace GameServer
     {
         partial void _enterBattle()
         {
+            lock (_server.players.sync)
+            {
+                // a battle of a connection that closed is dropped (the stand-in restores no battle)
+                if (player.battle != null && player.battle.owner != this)
+                {
+                    log("battle {0} of an earlier connection dropped", player.battle.battleId);
+                    player.battle = null;
+                }
+            }
             sendNodeArmies();
         }
 
