@@ -17,7 +17,8 @@ namespace GameServer
         public readonly HashSet<uint> scrollItems = new HashSet<uint>();
         /// <summary>The items that are runes: the rune book holds the hero's runes that no slot holds.</summary>
         public readonly HashSet<uint> runeItems = new HashSet<uint>();
-        private readonly Dictionary<uint, uint> _scrollSpells = new Dictionary<uint, uint>();
+        /// <summary>The spell that each scroll item casts (data/items: abilityToCast of the Scroll items).</summary>
+        public readonly Dictionary<uint, uint> scrollSpells = new Dictionary<uint, uint>();
         /// <summary>The booster items (their "booster" folder in data/items.xml): the creatures that opening one draws from.</summary>
         public readonly Dictionary<uint, List<StackDescription>> boosters = new Dictionary<uint, List<StackDescription>>();
         /// <summary>Quick scroll slots and their rows of a new hero (data/player_params.xml).</summary>
@@ -37,7 +38,7 @@ namespace GameServer
                 if (item.type == ItemDecl.ItemTypes.Scroll)
                 {
                     scrollItems.Add(item.uid);
-                    _scrollSpells[item.uid] = item.abilityToCast;
+                    scrollSpells[item.uid] = item.abilityToCast;
                 }
             }
             foreach (CStorageItem i in ResourceLoader.loadData("items").Items)
@@ -70,7 +71,7 @@ namespace GameServer
         public uint scrollSpell(uint scrollItemId)
         {
             uint spell;
-            return _scrollSpells.TryGetValue(scrollItemId, out spell) ? spell : uint.MaxValue;
+            return scrollSpells.TryGetValue(scrollItemId, out spell) ? spell : uint.MaxValue;
         }
     }
 }

@@ -124,8 +124,8 @@ public class ArmyTests : ServerGameTest
         string[] texts = GameRun.Texts();
         Assert.Contains("Peasants", texts);
         Assert.Contains("Damage: 1-2", texts);
-        Assert.Contains("Health: 6", texts);
-        Hover(UnitFullInfoForm.form.FindWidget("features_panel").FirstChild.Value);
+        Assert.Contains("Health: 5", texts);
+        Hover(UnitFullInfoForm.form.FindWidget("abilities_panel").FirstChild.Value);
         Assert.Contains("Strikes an adjacent enemy.", GameRun.Texts());
         GameRun.Click(UnitFullInfoForm.form.FindWidget("globalCloseBtn"));
         Assert.Null(Manager.Singleton.FindForm(UnitFullInfoForm.TypeName));
