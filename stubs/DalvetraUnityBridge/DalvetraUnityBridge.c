@@ -1,7 +1,8 @@
 /* Stand-in for the native Dalvetra platform bridge (DalvetraUnityBridge): the signed-in platform user comes from
    settings (environment variables DALVETRA_USER_ID, DALVETRA_USER_NAME, DALVETRA_FIRST_NAME, DALVETRA_LAST_NAME,
    DALVETRA_GENDER, DALVETRA_AVATAR_URL, DALVETRA_BIRTHDAY, DALVETRA_ACCESS_CODE), and so are the user's platform friends
-   (DALVETRA_FRIENDS: "id:name" entries separated by commas); purchases are never paid. */
+   (DALVETRA_FRIENDS: "id:name" entries separated by commas) and the store's prices (DALVETRA_PRICES); purchases are
+   never paid. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -91,9 +92,33 @@ void Purchase(const char *productId, const char *additionalInfo)
 
 void ConsumePurchase(const char *purchaseToken) { (void)purchaseToken; }
 
+/* The store's price list: DALVETRA_PRICES, "productId=price" entries separated by commas; a product it doesn't list
+   has no price (""). */
+static const char *DEFAULT_PRICES = "com.fenbenix.kingsbounty.20gem=$1.99,com.fenbenix.kingsbounty.50gem=$4.99,"
+    "com.fenbenix.kingsbounty.100gem=$9.99,com.fenbenix.kingsbounty.250and20gem=$24.99,"
+    "com.fenbenix.kingsbounty.500gem=$49.99,com.fenbenix.kingsbounty.20and20gem=$1.99,"
+    "com.fenbenix.kingsbounty.50and50gem=$4.99,com.fenbenix.kingsbounty.100and100gem=$9.99";
+
 void GetProductsFormattedPrices(int nProducts, const char **products, char **prices, int capacity)
 {
-    for (int i = 0; i < nProducts; i++) copy("", prices[i], capacity);
+    const char *list = setting("DALVETRA_PRICES", DEFAULT_PRICES);
+    for (int i = 0; i < nProducts; i++)
+    {
+        char price[64] = "";
+        size_t n = strlen(products[i]);
+        for (const char *p = list; p && *p; p = strchr(p, ',') ? strchr(p, ',') + 1 : NULL)
+        {
+            if (strncmp(p, products[i], n) == 0 && p[n] == '=')
+            {
+                size_t k = strcspn(p + n + 1, ",");
+                if (k > sizeof price - 1) k = sizeof price - 1;
+                memcpy(price, p + n + 1, k);
+                price[k] = 0;
+                break;
+            }
+        }
+        copy(price, prices[i], capacity);
+    }
 }
 
 void GetActivePurchasesTokens(int *nProducts, char **products, char **tokens, int capacity)

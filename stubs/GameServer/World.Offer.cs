@@ -1,17 +1,40 @@
 // Stand-in for the game's servers: the data of the offers part: the goods of the game-money minishop
-// (data/rpg_params.xml gameMoneyMiniShop), sent with the mall's price list.
+// (data/rpg_params.xml gameMoneyMiniShop) and the packs of crystals for real money (mall.xml crystal), sent with the
+// mall's price list; the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using SharedTypes;
+
 namespace GameServer
 {
     public sealed partial class World
     {
+        /// <summary>GAME_SERVER_OFFER_EVENTS, one event a ';': its words split at ':' ("red_brilliant:2").</summary>
+        public readonly List<string[]> offerEvents = new List<string[]>();
+
         partial void _loadOffer()
         {
+            string events = Environment.GetEnvironmentVariable("GAME_SERVER_OFFER_EVENTS") ?? string.Empty;
+            foreach (string e in events.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                offerEvents.Add(e.Split(':'));
+            }
             foreach (uint itemId in coefficients.gameMoneyMiniShopList)
             {
                 if (!mall.gameMoneyMiniShopList.Contains(itemId))
                 {
                     mall.gameMoneyMiniShopList.Add(itemId);
                 }
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.Load(mallFile);
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("crystal"))
+            {
+                CrystalForReal pack = new CrystalForReal();
+                pack.itemId = _uint(e, "item");
+                pack.centPrice = pack.socCurrencyPrice = _uint(e, "cents");
+                (e.GetAttribute("red_brilliant") == "true" ? mall.crystalForRedBrilliant : mall.crystalForReal).Add(pack);
             }
         }
     }

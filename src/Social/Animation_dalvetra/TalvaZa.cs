@@ -56,7 +56,7 @@ namespace TalvaZa
 			public static extern void ConsumePurchase(string purchaseToken);
 
 			[DllImport("DalvetraUnityBridge")]
-			public static extern void GetProductsFormattedPrices(int nProducts, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr,  SizeParamIndex=0)] string[] products,  [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex=0)] StringBuilder[] prices, int priceNameCapacity);
+			public static extern void GetProductsFormattedPrices(int nProducts, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr,  SizeParamIndex=0)] string[] products,  IntPtr[] prices, int priceNameCapacity);
 
 			[DllImport("DalvetraUnityBridge")]
 			public static extern void GetActivePurchasesTokens(ref int nProducts, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr,  SizeParamIndex=0)] StringBuilder[] products , [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex=0)] StringBuilder[] tokens, int stringCapacity);
@@ -161,13 +161,16 @@ namespace TalvaZa
 		public static Dictionary<string, string> GetProductsFormattedPrices()
 		{
 			var productIds  = Loot.CrystalPacks.ProductId2ItemId.Keys.ToArray();
-			var pricesBuffers = new StringBuilder[productIds.Length];
+			var pricesBuffers = new IntPtr[productIds.Length];
 			for (int i = 0; i < pricesBuffers.Length; i++)
-				pricesBuffers[i] = new StringBuilder(1024);
+				pricesBuffers[i] = Marshal.AllocHGlobal(1024);
 			DLL.GetProductsFormattedPrices(productIds.Length, productIds, pricesBuffers, 1024);
 			var result = new Dictionary<string, string>();
 			for (int i = 0; i < pricesBuffers.Length; i++)
-				result[productIds[i]] = pricesBuffers[i].ToString();
+			{
+				result[productIds[i]] = Marshal.PtrToStringAnsi(pricesBuffers[i]);
+				Marshal.FreeHGlobal(pricesBuffers[i]);
+			}
 			return result;
 		}
 		

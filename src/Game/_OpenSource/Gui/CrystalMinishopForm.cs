@@ -344,6 +344,7 @@ namespace Gui
                 if (crystalItem == null)
                     continue;
 				CrystalMiniShopRowWidget row = new CrystalMiniShopRowWidget ();
+				row.Position = new Vector(0, row.Height * mPanel.ChildCount);
 				mPanel.AddChild (row);
 				row.itemId = crystalItem.itemId;
 				row.Price = crystalItem.strPrice;
