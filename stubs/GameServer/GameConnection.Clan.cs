@@ -27,7 +27,7 @@ namespace GameServer
             sendClan();
             if (invite != null)
             {
-                sendClanEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, invite, "from " + invite.heroName + " into " + invite.fullClanName);
+                deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, invite, false);
             }
         }
 
@@ -77,20 +77,6 @@ namespace GameServer
                     clan.name, clan.chevron, clan.members.Count, clan.points));
                 client.updateClanDescription(clan);
             }
-        }
-
-        /// <summary>A stored event of the clans part for the player (onPopStoredEvents), from this connection's own thread.</summary>
-        public void sendClanEvent(EVENT_MESSAGE_TYPES type, Network.Core.BinSaver.IDataStruct data, string what)
-        {
-            later(0, () =>
-            {
-                PlayerRuntimeEventsData evt = new PlayerRuntimeEventsData(type, data);
-                evt.time = unixTime();
-                PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
-                events.events.Add(evt);
-                log("-> onPopStoredEvents([{0} {1}])", type, what);
-                client.onPopStoredEvents(events);
-            });
         }
     }
 }

@@ -106,23 +106,28 @@ namespace GameServer
         /// <summary>An event for the target: sent now if he is online (with his description first), else kept.</summary>
         public void deliver(PlayerState target, EVENT_MESSAGE_TYPES type, IDataStruct data, bool describe)
         {
-            PlayerRuntimeEventsData evt = new PlayerRuntimeEventsData(type, data);
-            evt.time = unixTime();
+            deliver(target, new List<PlayerRuntimeEventsData> { new PlayerRuntimeEventsData(type, data) }, describe);
+        }
+
+        /// <summary>Events for the target, in one list: sent now if he is online (with his description first), else kept.</summary>
+        public void deliver(PlayerState target, List<PlayerRuntimeEventsData> events, bool describe)
+        {
+            int now = unixTime();
+            events.ForEach(e => e.time = now);
             GameConnection online;
             lock (_server.players.sync)
             {
                 online = target.connection;
                 if (online == null)
                 {
-                    target.storedEvents.Add(evt);
+                    target.storedEvents.AddRange(events);
                 }
             }
             if (online == null)
             {
-                log("{0} is offline: {1} kept for him", target, evt);
+                log("{0} is offline: {1} kept for him", target, string.Join(", ", events));
                 return;
             }
-            List<PlayerRuntimeEventsData> events = new List<PlayerRuntimeEventsData> { evt };
             if (online == this)
             {
                 // this connection's own calls and steps hold its lock: in order, at once

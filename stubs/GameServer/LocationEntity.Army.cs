@@ -217,9 +217,7 @@ namespace GameServer
             }
             log("useInventoryItem", itemId.ToString(), string.Format("=> booster opened: {0}x{1}, {2}x{3}, {4}x{5} given, {6} more",
                 opened.creature1, opened.count1, opened.creature2, opened.count2, opened.creature3, opened.count3, opened.fullBoosterRest));
-            PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
-            events.events.Add(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BOOSTER_OPENED, opened) { time = GameConnection.unixTime() });
-            client.onPopStoredEvents(events);
+            connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BOOSTER_OPENED, opened, false);
             connection.sendHeroDescription();
             return true;
         }

@@ -153,11 +153,11 @@ namespace GameServer
         }
 
         /// <summary>A stored event of the clans part for a hero, if he is online.</summary>
-        private void _tell(PlayerState hero, EVENT_MESSAGE_TYPES type, Network.Core.BinSaver.IDataStruct data, string what)
+        private void _tell(PlayerState hero, EVENT_MESSAGE_TYPES type, Network.Core.BinSaver.IDataStruct data)
         {
             if (hero != null && hero.connection != null)
             {
-                hero.connection.sendClanEvent(type, data, what);
+                connection.deliver(hero, type, data, false);
             }
         }
 
@@ -198,7 +198,7 @@ namespace GameServer
                     default:
                         clan.members.Remove(member);
                         what = name + " is expelled";
-                        _tell(target, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_CLAN_MEMBER_KICK, new StringDataStruct(clan.name), "out of " + clan.name);
+                        _tell(target, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_CLAN_MEMBER_KICK, new StringDataStruct(clan.name));
                         break;
                 }
                 return ClanActionErrorCode.Ok;
@@ -240,7 +240,7 @@ namespace GameServer
                     PlayerState hero = players.byHeroId(member.heroId);
                     if (hero != player)
                     {
-                        _tell(hero, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_CLAN_DISSOLVE, new StringDataStruct(clan.name), clan.name + " dissolved");
+                        _tell(hero, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_CLAN_DISSOLVE, new StringDataStruct(clan.name));
                     }
                 }
                 what = clan.name + " is no more";
@@ -477,7 +477,7 @@ namespace GameServer
                 {
                     _sendClanTo(_heroesOf(clan));
                     BuyClanPointsData data = new BuyClanPointsData { clanId = clan.clanId, itemsCount = (uint)itemsCount, points = itemsCount * (long)desc.value };
-                    connection.sendClanEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BUY_CLAN_POINTS, data, data.points + " points for " + clan.name);
+                    connection.deliver(p, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_BUY_CLAN_POINTS, data, false);
                 };
                 answer.tradeContext = openTrade(offer);
             }
@@ -625,7 +625,7 @@ namespace GameServer
             object result = _answer("inviteClanRequest", targetHeroId.ToString(), code, what);
             if (sent != null)
             {
-                target.connection.sendClanEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, sent, "from " + player.name + " into " + clan.name);
+                connection.deliver(target, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, sent, false);
             }
             if (told != null)
             {

@@ -220,7 +220,7 @@ namespace GameServer
             connection.log("-> onAddHistoryQuest(quest {0} completed)", archive.UID);
             client.onAddHistoryQuest(archive);
             addLevelUpEvents(up, events);
-            popEvents(events);
+            connection.deliver(player, events, false);
             sendActorStates();
             if (up != null)
             {
@@ -408,23 +408,9 @@ namespace GameServer
             }
             List<PlayerRuntimeEventsData> events = new List<PlayerRuntimeEventsData>();
             addLevelUpEvents(up, events);
-            popEvents(events);
+            connection.deliver(player, events, false);
             sendActorStates();
             sendNodesActivity();
-        }
-
-        /// <summary>onPopStoredEvents: events that the server stored for the hero, at the present time.</summary>
-        public void popEvents(List<PlayerRuntimeEventsData> events)
-        {
-            PlayerRuntimeEventsDataList list = new PlayerRuntimeEventsDataList();
-            int now = GameConnection.unixTime();
-            foreach (PlayerRuntimeEventsData e in events)
-            {
-                e.time = now;
-                list.events.Add(e);
-            }
-            connection.log("-> onPopStoredEvents([{0}])", string.Join(", ", events.ConvertAll(e => e.ToString())));
-            client.onPopStoredEvents(list);
         }
 
         // ---- valor medals
@@ -498,7 +484,7 @@ namespace GameServer
             log("sendMessage", "VALOR_MEDAL_REWARD_ANSWER, \"" + choice + "\", session " + session, outcome);
             if (money > 0)
             {
-                popEvents(new List<PlayerRuntimeEventsData> { new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_MONEY_CHANGED, new Int64DataStruct(money)) });
+                connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_MONEY_CHANGED, new Int64DataStruct(money), false);
                 connection.sendHeroDescription();
             }
         }

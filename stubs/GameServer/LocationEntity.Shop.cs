@@ -243,7 +243,7 @@ namespace GameServer
             log("useInventoryItem", itemId.ToString(), "=> " + why);
             if (done)
             {
-                connection.sendStoredEvent(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_ITEM_USED, new Int32DataStruct((int)itemId)));
+                connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_ITEM_USED, new Int32DataStruct((int)itemId), false);
                 connection.sendHeroDescription();
             }
         }
@@ -274,7 +274,7 @@ namespace GameServer
             log("sellEquipmentItem", itemId + ", " + count, "=> " + why);
             if (gold > 0 || why.StartsWith("sold", StringComparison.Ordinal))
             {
-                connection.sendStoredEvent(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_EQUIPMENT_ITEM_SOLD, new EquipmentItemSoldData(itemId, count)));
+                connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_EQUIPMENT_ITEM_SOLD, new EquipmentItemSoldData(itemId, count), false);
                 connection.sendHeroDescription();
             }
         }
@@ -405,7 +405,7 @@ namespace GameServer
                     ask.itemId = itemId;
                     ask.collectionTemplateId = templateId;
                     ask.clientId = player.clientId;
-                    connection.sendStoredEvent(friend, new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, ask));
+                    connection.deliver(friend, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, ask, false);
                 }
             }
             connection.sendHeroDescription();

@@ -194,7 +194,7 @@ namespace GameServer
                 bought.visiblePrice = (uint)(offer.price * count);
                 bought.featurePrices = new List<FeatureTablePriceItem>();
                 bought.featureKey = offer.featureKey;
-                connection.sendStoredEvent(new PlayerRuntimeEventsData(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PURCHASE_FOR_VIRTUAL_MONEY, bought));
+                connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PURCHASE_FOR_VIRTUAL_MONEY, bought, false);
             }
             if (result == TradeSessionResult.RES_OK && offer.notify != null)
             {

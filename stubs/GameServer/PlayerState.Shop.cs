@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: what the shops, the bag and the workshop keep of a player: the equipment he wears
-// (items of the bag marked wearing), his licences, the workshop's collections he completed, the components he asked
-// his friends for, and the stored events that wait for him to come online.
+// (items of the bag marked wearing), his licences, the workshop's collections he completed and the components he asked
+// his friends for.
 using System;
 using System.Collections.Generic;
 using Loot;
@@ -18,8 +18,6 @@ namespace GameServer
         public readonly List<uint> craftedItems = new List<uint>();
         /// <summary>The components the hero asked his friends for, until the request may be made again.</summary>
         public readonly ListAskCollectionItems askedComponents = new ListAskCollectionItems();
-        /// <summary>Stored events for the player sent while he was offline: sent when he enters.</summary>
-        public readonly List<PlayerRuntimeEventsData> waitingEvents = new List<PlayerRuntimeEventsData>();
 
         /// <summary>The worn item of this equipment type, or null.</summary>
         public InventoryItemDescription wornOfType(ItemsCollection items, ItemDecl.ItemTypes type)

@@ -327,7 +327,7 @@ public class ShopTests : IDisposable
             workshop = OpenWorkshop();
             Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
             GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
-            Assert.True(Logged("stored event MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) waits"));
+            Assert.True(Logged("MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) kept for him"));
             Assert.True(Logged("asked 1 friends"));
             Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
         }
