@@ -3,7 +3,6 @@
 // that has room, once, when he may join a clan and has none; later his clan again whenever it changes, and the
 // clans' stored events (an invitation, a kick, a dissolved clan).
 using System;
-using Protocol;
 using SharedTypes;
 
 namespace GameServer

@@ -1,6 +1,5 @@
 // Stand-in for the game's servers: what the shops, the bag and the workshop send to the client at the entering: the
 // node shops of the location and the workshop's collections.
-using Protocol;
 using SharedTypes;
 
 namespace GameServer

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using DataStructs;
-using Protocol;
 using DataStructs.UpgradeUnit;
 using Logic;
 using SharedTypes;

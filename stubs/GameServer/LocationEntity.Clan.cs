@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Loot;
 using Network.Core.RClasses;
 using Newtonsoft.Json;
-using Protocol;
 using SharedTypes.GlobalImpacts;
 using SharedTypes;
 using Action = SharedTypes.ClanDescription.ClanAction;

@@ -89,14 +89,6 @@ namespace GameServer
                 case 3:
                     _sendMessage(i32(pars, 1), u64(pars, 2), text(pars, 3), i32(pars, 4));
                     return true;
-                case 9:
-                {
-                    uint slot = u32(pars, 1), item = u32(pars, 2);
-                    // the stand-in keeps no inventory: the hero has no item to wear
-                    result = false;
-                    log("wearInventoryItem", slot + ", " + item, "=> false (the hero has no item " + item + ")");
-                    return true;
-                }
                 case 20:
                     result = encode(_removeFriend(u64(pars, 1)));
                     return true;
@@ -412,66 +404,24 @@ namespace GameServer
             {
                 case 0: name = "getDungeonTradeContext"; result = string.Empty; break;
                 case 1: name = "startApvpBattleRequest"; result = false; break;
-                case 4: name = "changeActiveRuneRequest"; result = encode(0u); break;
-                case 5: name = "setScrollOnHotSpellsPanel"; result = null; break;
                 case 6: name = "setDungeonSendedRequestsPlayers"; result = encode(0u); break;
-                case 7: name = "acceptDungeonRequest"; result = false; break;
                 case 8: name = "getPvpTop"; result = empty<PvpTopHeroes>(); break;
-                case 10: name = "rejectFriendRequest"; result = encode(0u); break;
                 case 11: name = "clientCancelsPvPBattleRequest"; result = null; break;
-                case 12: name = "createCollectionItemRequest"; result = empty<CreateCollectionItem>(); break;
                 case 13: name = "getUnitResurrectionTradeContext"; result = string.Empty; break;
-                case 14: name = "setFirstCollectedItems"; result = null; break;
-                case 15: name = "increaseToALeader"; result = -1; break;
                 case 16: name = "getPveLadderRecordsByCharacterIds"; result = emptyList<PveChallengeLadderRecord>(); break;
-                case 17: name = "getClanHeroNames"; result = empty<ClanHeroNames>(); break;
-                case 18: name = "inviteClanAnswer"; result = -1; break;
-                case 19: name = "changeMsgOfTheDay"; result = -1; break;
                 case 21: name = "getApvpOpponent"; result = empty<BattleHeroDescription>(); break;
-                case 22: name = "getCreateClanTradeContext"; result = empty<ClanTradeContext>(); break;
-                case 23: name = "sendGiftToPlayer"; result = null; break;
                 case 24: name = "getSimpleExternalLink"; result = string.Empty; break;
                 case 25: name = "clearOTOState"; result = null; break;
-                case 26: name = "restoreCreatureRequest"; result = empty<ArmyStoreDescription>(); break;
-                case 27: name = "dissolveClan"; result = -1; break;
-                case 29: name = "getBuyClanPointsTradeContext"; result = empty<ClanTradeContext>(); break;
                 case 31: name = "tryStartBattleWithPlayer"; result = null; break;
-                case 32: name = "decreaseToASolder"; result = -1; break;
-                case 33: name = "getResetNodeArmyCooldownTradeContext"; result = string.Empty; break;
-                case 34: name = "givePowerRuneFirstTime"; result = false; break;
-                case 35: name = "activateClanAura"; result = -1; break;
-                case 36: name = "setTutorialFriendData"; result = null; break;
-                case 37: name = "upgradeCreatureRequest"; result = empty<UpgradeCreatureResult>(); break;
-                case 38: name = "acceptAllDungeonRequests"; result = false; break;
-                case 39: name = "sellEquipmentItem"; result = null; break;
-                case 40: name = "upgradeSpellRequest"; result = null; break;
-                case 43: name = "getUnlockNodeKeyTradeContext"; result = string.Empty; break;
-                case 44: name = "getClanTop"; result = empty<ClanTop>(); break;
-                case 46: name = "donateItems"; result = -1; break;
-                case 47: name = "inviteClanRequest"; result = -1; break;
                 case 48: name = "patrolCloseRequest"; result = byte.MaxValue; break;
-                case 49: name = "acceptAllFriendRequest"; result = encode(0u); break;
                 case 50: name = "sendSubscriptionCompleted"; result = null; break;
                 case 51: name = "patrolStartRequest"; result = byte.MaxValue; break;
-                case 52: name = "rejectAllFriendRequest"; result = encode(0u); break;
-                case 53: name = "increaseToAOfficer"; result = -1; break;
                 case 54: name = "leavePvPPool"; result = null; break;
-                case 55: name = "getBuyPowerRuneTradeContext"; result = string.Empty; break;
-                case 56: name = "leaveClan"; result = -1; break;
                 case 57: name = "updateSteamDlcPlayerData"; result = null; break;
-                case 58: name = "getRenameClanTradeContext"; result = empty<ClanTradeContext>(); break;
                 case 59: name = "getRePickApvpOpponentTradeContext"; result = empty<RePickApvpOpponentContext>(); break;
-                case 60: name = "getClanInfo"; result = empty<ClanInfo>(); break;
                 case 61: name = "getDungeonRequestLinkId"; result = string.Empty; break;
-                case 62: name = "askCollectionComponentRequest"; result = string.Empty; break;
-                case 63: name = "changeGag"; result = null; break;
                 case 64: name = "tryJoinPvPPool"; result = empty<TryJoinPvPPoolResult>(); break;
-                case 66: name = "getUnitUpgradeTradeContext"; result = string.Empty; break;
-                case 67: name = "useInventoryItem"; result = null; break;
-                case 68: name = "acceptFriendRequest"; result = encode(0u); break;
                 case 69: name = "getShareRewardLinkId"; result = string.Empty; break;
-                case 70: name = "resurrectCreaturesFitCurrentLeadership"; result = -1; break;
-                case 71: name = "kickClanMember"; result = -1; break;
                 default:
                     result = null;
                     log("method" + methodId, ObjToLogText.Get(pars), "unknown method id");

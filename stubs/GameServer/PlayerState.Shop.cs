@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using Loot;
-using Protocol;
 using SharedTypes;
 using SharedTypes.GlobalImpacts;
 

@@ -1,7 +1,6 @@
 // Stand-in for the game's servers: base of the server-hosted entities that the client calls through the program's
 // R-proxies (RAILocation, RINeighbourManager...). Each decodes the parameters as its proxy encodes them (the keys that
 // the proxy's parameters dictionary uses) and encodes the result as the proxy's processResponse reads it.
-using System;
 using System.Collections.Generic;
 using Network.Core;
 using Network.Core.BinSaver;

@@ -3,7 +3,6 @@
 // (SocialNetworkDefaultApi.CallPHPCommonEnumerable, DalvetraApi.CallPHP adds uid); the statistics go to
 // <canvas>/kontagent/...; the networks' own web APIs that the client calls go to <canvas><their host>/ (NetworkApis).
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;

@@ -4,10 +4,8 @@
 // hold (the loot of the enemy armies, the respawn time of a beaten army, the arena).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Xml;
-using Experience;
 using Logic;
 using RPG;
 using SharedTypes;

@@ -1,9 +1,7 @@
 // Stand-in for the game's servers: the data of the clans part: the game's coefficients (data/rpg_params.xml: the clan
 // rules and the clan level table), the items (data/items.xml) and the licences (data/GlobalBuffs) read through the
 // program's own loaders, and the clans that the server keeps (Clans, clans.xml).
-using BattleLogic1;
 using Logic;
-using Loot;
 using Shared.GlobalImpacts;
 using Shared.GlobalImpacts.GlobalBuffs;
 
