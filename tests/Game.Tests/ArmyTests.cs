@@ -5,6 +5,7 @@ using Gui;
 using Logic;
 using SharedTypes;
 using Xunit;
+using static GameRun;
 
 // The army part of the game through the program's start and the server stand-in: the army manager, unit info,
 // upgrades, the spellbook, resurrection and feeding, the booster and runes.
@@ -19,41 +20,11 @@ public class ArmyTests : ServerGameTest
         get { return GameCore.getSession().playerData.description; }
     }
 
-    /// <summary>Logs in and closes the two message boxes that the server sends at the first login.</summary>
-    private static void LoginToTheMap()
-    {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && Manager.Singleton.FindForm("AdventurePanel") != null
-            && GameRun.Texts().Contains("Leadership: 50"), 20));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 20));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
-    }
-
-    private static bool Logged(string theText)
-    {
-        return GameRunWaits.Until(() => GameRun.ServerLog().Contains(theText), 10);
-    }
-
-    private static void Cheat(string theCommand)
-    {
-        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
-        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
-    }
-
     private static ArmyManagerForm OpenArmy()
     {
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
         Assert.NotNull(ArmyManagerForm.Form);
         return ArmyManagerForm.Form;
-    }
-
-    private static void Hover(Widget theWidget)
-    {
-        UnityEngine.Input.SetMouse(theWidget.WorldRect.Center.X, theWidget.WorldRect.Center.Y);
-        GameRun.Frames(20);
     }
 
     private static Geom2d.Vector Center(Form theForm, string thePanel, string theName)
@@ -64,7 +35,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void TheArmyManagerMovesStacksBetweenTheArmyTheReserveAndTheGarrisonThroughTheServer()
     {
-        LoginToTheMap();
+        Login();
         Cheat("level 8"); // the garrison opens at minPvPLevel
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Leadership: 120"), 10));
         ArmyManagerForm form = OpenArmy();
@@ -87,7 +58,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void TheServerRefusesAnArmyBeyondTheHerosCreaturesTiersAndLeadership()
     {
-        LoginToTheMap();
+        Login();
         Cheat("creature 1001 40");
         Cheat("creature 1003 5");
         Func<uint, uint, List<StackDescription>> army = (creature, count) => new List<StackDescription>
@@ -111,7 +82,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void AStackShowsItsCreaturesInfoAndFullInfoWithParametersAndAbilityTooltips()
     {
-        LoginToTheMap();
+        Login();
         ArmyManagerForm form = OpenArmy();
         Widget stack = form.FindWidget("armyPanel").FindWidget("0");
         GameRun.Click(stack);
@@ -134,7 +105,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void TheGeneralUpgradesAStackForCrystalsThroughTheTradePipeline()
     {
-        LoginToTheMap();
+        Login();
         ArmyManagerForm form = OpenArmy();
         GameRun.Click(form.FindWidget("armyPanel").FindWidget("0")); // the peasants
         GameRun.Click(form.unitInfoWidget.FindWidget("btnUpgrade"));
@@ -156,7 +127,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void UpgradesTakeTheirGoldBooksAndCrystalsOrAreRefused()
     {
-        LoginToTheMap();
+        Login();
         LogicSession session = GameCore.getSession();
         UpgradeCreatureResult answer = null;
         session.serverLocation.upgradeCreatureRequest(Peasant, (r, status) => answer = r); // no book of tactics
@@ -191,7 +162,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void TheSpellbookSetsAQuickSlotAndUpgradesTheScrollsSpellOnTheServer()
     {
-        LoginToTheMap();
+        Login();
         LogicSession session = GameCore.getSession();
         session.serverLocation.upgradeSpellRequest(3); // the fireball's first upgrade asks hero level 3
         Assert.True(Logged("upgradeSpellRequest(3) => refused: no upgrade of spell 3 after level 0 for 1000 gold at level 1"));
@@ -228,7 +199,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void TheGraveyardsCreaturesAreResurrectedForGoldAndTheHungryFed()
     {
-        LoginToTheMap();
+        Login();
         Cheat("kill 1001 5"); // as a lost battle: 5 peasants in the graveyard, and their morale lower
         BuyInTheMall(PlayerFood, 5); // what the food form's buy button buys
         ArmyManagerForm form = OpenArmy();
@@ -252,7 +223,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void ResurrectionAndFeedingAreRefusedWithoutTheirGoldFoodOrDead()
     {
-        LoginToTheMap();
+        Login();
         LogicSession session = GameCore.getSession();
         session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
         Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: creature 1001 is not hungry"));
@@ -278,7 +249,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void ABoostersThreeCreaturesShowInTheBoosterFormAndJoinTheReserve()
     {
-        LoginToTheMap();
+        Login();
         BuyInTheMall(18, 25); // a full booster, 25 crystals
         GameCore.getSession().serverLocation.useInventoryItem(18); // as the bag uses it
         Assert.True(Logged("useInventoryItem(18) => booster opened: "));
@@ -297,7 +268,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void ARuneOfTheBookGoesIntoAnAttackSlotThroughTheServer()
     {
-        LoginToTheMap();
+        Login();
         BuyInTheMall(20, 40); // a power rune, 40 crystals
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("spellbookBtn"));
         Form book = SpellbookForm.Form;
@@ -317,7 +288,7 @@ public class ArmyTests : ServerGameTest
     [Fact]
     public void RuneSlotsHoldOnlyTheHerosRunesAndThePowerRuneIsFreeOnce()
     {
-        LoginToTheMap();
+        Login();
         LogicSession session = GameCore.getSession();
         RunesData.Panels panels = new RunesData.Panels();
         panels.attackPanel[0] = new RunesData.Item(20, 1); // the hero has no rune

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Battle1;
@@ -10,39 +9,12 @@ using Gui;
 using UnityEngine;
 using Units;
 using Xunit;
+using static GameRun;
 
 // A battle with an army of the map, through the game-server stand-in (started as the host starts it): the node's
 // army and the start, the turns on the arena by the battle rules, the result and the way back to the map.
-public class BattleTests : IDisposable
+public class BattleTests : ServerGameTest
 {
-    private readonly Process _server;
-
-    public BattleTests()
-    {
-        _server = GameRun.StartWithServer();
-    }
-
-    public void Dispose()
-    {
-        GameRun.Stop(_server);
-    }
-
-    private static string ServerLog()
-    {
-        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            return new StreamReader(f).ReadToEnd();
-        }
-    }
-
-    /// <summary>The server's log line that matches the pattern, once it is written (Match.Success false if not in time).</summary>
-    private static Match Logged(string thePattern)
-    {
-        Match m = null;
-        GameRunWaits.Until(() => (m = Regex.Match(ServerLog(), thePattern)).Success, 15);
-        return m;
-    }
-
     /// <summary>Answers the message boxes: yes to the warning before a battle, no (or OK) to the others.</summary>
     private static void AnswerMessages()
     {
@@ -51,17 +23,6 @@ public class BattleTests : IDisposable
             Form box = Manager.Singleton.FindForm(InfoMessageForm.TypeName);
             string name = GameRun.Texts().Any(t => t.Contains("lost heart")) ? "yesButton" : box.FindWidget("noButton").Visible ? "noButton" : "closeButton";
             GameRun.Click(box.FindWidget(name));
-        }
-    }
-
-    private static void Login()
-    {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 20));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         }
     }
 
@@ -126,8 +87,8 @@ public class BattleTests : IDisposable
         Assert.Contains(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image wolf at"));
         Assert.Contains("Attack", GameRun.Texts());
         Attack();
-        Assert.True(Logged(@"onStartBattle\(battle 1 against army 1 of node 2\)").Success);
-        Assert.True(Logged(@"startBattleMode\(round 1").Success);
+        Assert.True(LoggedMatch(@"onStartBattle\(battle 1 against army 1 of node 2\)").Success);
+        Assert.True(LoggedMatch(@"startBattleMode\(round 1").Success);
         Assert.Equal(new[] { "Player", "Wolves" }, Arena.bl.armyOwnerContainer.players.Select(p => p.getName())
             .Concat(Arena.bl.armyOwnerContainer.mobs.Select(m => Common.TextManager.Singleton.GetText(m.getName()))).ToArray());
         Assert.Equal(8u, Stack(101).currCount);
@@ -143,7 +104,7 @@ public class BattleTests : IDisposable
         Assert.Equal(2u, Arena.bl.roundSystem.currMover.stack.id);
         DamageCalc.Result shot = Forecast(2, 2, 101);
         ClickStack(101);
-        Match hit = Logged(@"stack 2 uses 2 'shoot': stack 101 -(\d+) health, 8 -> (\d+)");
+        Match hit = LoggedMatch(@"stack 2 uses 2 'shoot': stack 101 -(\d+) health, 8 -> (\d+)");
         Assert.True(hit.Success);
         Assert.InRange(ulong.Parse(hit.Groups[1].Value), shot.damageMin, shot.damageMax);
         Assert.True(GameRunWaits.Until(() => Stack(101).currCount == uint.Parse(hit.Groups[2].Value)
@@ -151,12 +112,12 @@ public class BattleTests : IDisposable
 
         // the peasants may walk 4 cells: a longer walk is refused and the turn stays theirs
         GameCore.getNetworkClient().battleClient.battleConnector.actionMove(new ActionMove(1, new List<int> { 27, 36, 37, 38, 39, 40 }), false);
-        Assert.True(Logged(@"actionMove\(stack 1 path 27>36>37>38>39>40\) => refused: the path is 5 cells, the stack moves 4").Success);
+        Assert.True(LoggedMatch(@"actionMove\(stack 1 path 27>36>37>38>39>40\) => refused: the path is 5 cells, the stack moves 4").Success);
 
         // a walk and a hit: the wolves that are left strike back
         ClickStack(101);
-        Match melee = Logged(@"stack 1 uses 1 'melee_attack': stack 101 -\d+ health, \d+ -> (\d+)");
-        Match counter = Logged(@"stack 101 uses 6 'counterattack': stack 1 -(\d+) health");
+        Match melee = LoggedMatch(@"stack 1 uses 1 'melee_attack': stack 101 -\d+ health, \d+ -> (\d+)");
+        Match counter = LoggedMatch(@"stack 101 uses 6 'counterattack': stack 1 -(\d+) health");
         Assert.True(melee.Success && counter.Success);
         Assert.True(GameRunWaits.Until(() => Stack(101).currCount == uint.Parse(melee.Groups[1].Value), 10));
         DamageCalc.Result back = Forecast(101, 6, 1);
@@ -168,23 +129,21 @@ public class BattleTests : IDisposable
     {
         ulong friend;
         // a friend (another player's request, as the server's settings name it, accepted) lends a spell
-        GameRun.Stop(_server);
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", "friend_request:Aldric");
-        Process server = GameRun.StartWithServer();
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", null);
+        GameRun.Stop(this.server);
+        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Aldric");
         try
         {
-            GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+            StartGame();
             Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().playerData.description.friendshipRequests.Count == 1, 20));
             AI.RAILocation location = GameCore.getSession().serverLocation;
             friend = GameCore.getSession().playerData.description.friendshipRequests[0].fromPlayer;
             location.acceptFriendRequest((uint)friend, (theResult, theStatus) => { });
-            Assert.True(Logged(@"acceptFriendRequest\(" + friend + @"\) => 1").Success);
+            Assert.True(LoggedMatch(@"acceptFriendRequest\(" + friend + @"\) => 1").Success);
             AnswerMessages();
             // the new hero's fireball scroll on the panel of hot spells, as the spellbook puts it there
             GameCore.getSession().playerData.description.setHotSpell(2, 0);
             location.setScrollOnHotSpellsPanel(0, 2);
-            Assert.True(Logged(@"setScrollOnHotSpellsPanel\(0, 2\)").Success);
+            Assert.True(LoggedMatch(@"setScrollOnHotSpellsPanel\(0, 2\)").Success);
             CastAndFlee(friend);
         }
         finally
@@ -204,17 +163,17 @@ public class BattleTests : IDisposable
         GameRun.Click(scroll);
         Assert.Equal(3u, Arena.abilityProcessor.activeAbility.id);
         ClickStack(101);
-        Match hit = Logged(@"stack 2 uses 3 'fireball': stack 101 -(\d+) health, 12 -> (\d+)");
-        Assert.True(Logged(@"actionUseSpell\(scroll 2 on stack 101\) => done").Success && hit.Success);
+        Match hit = LoggedMatch(@"stack 2 uses 3 'fireball': stack 101 -(\d+) health, 12 -> (\d+)");
+        Assert.True(LoggedMatch(@"actionUseSpell\(scroll 2 on stack 101\) => done").Success && hit.Success);
         Assert.InRange(ulong.Parse(hit.Groups[1].Value), forecast.damageMin, forecast.damageMax);
         // the turn goes on: a second scroll is refused, the friend's spell is not
         Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == 2 && Arena.selectedUnit.canInteraction, 10));
         BattleClientProtocol.ActionUseSpell again = new BattleClientProtocol.ActionUseSpell(Arena.currPlayer.objectId, 101, 2);
         GameCore.getNetworkClient().battleClient.battleConnector.actionUseSpell(again, false);
-        Assert.True(Logged(@"actionUseSpell\(scroll 2 on stack 101\) => refused: (the hero has no scroll 2|a spell was cast in this turn already)").Success);
+        Assert.True(LoggedMatch(@"actionUseSpell\(scroll 2 on stack 101\) => refused: (the hero has no scroll 2|a spell was cast in this turn already)").Success);
         Assert.True(Arena.currPlayer.player.friendSpells.canUse(new Protocol.ObjectId(theFriend)));
         Arena.bl.actionUseFriendSpell(Stack(101), new Protocol.ObjectId(theFriend));
-        Assert.True(Logged(@"actionUseFriendSpell\(spell 3 of hero " + theFriend + @" on stack 101\) => done").Success);
+        Assert.True(LoggedMatch(@"actionUseFriendSpell\(spell 3 of hero " + theFriend + @" on stack 101\) => done").Success);
         Assert.Equal(2, Regex.Matches(ServerLog(), "stack 2 uses 3 'fireball'").Count);
 
         // the key A asks for auto battle: without the licence the client says so; the server too refuses it
@@ -223,14 +182,14 @@ public class BattleTests : IDisposable
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
         bool autoBattle = true;
         GameCore.getNetworkClient().battleClient.battleConnector.autoBattleSwithRequest(true, (theState, theStatus) => autoBattle = theState);
-        Assert.True(Logged(@"autoBattleSwithRequest\(True\) => false: the hero has no auto battle licence").Success);
+        Assert.True(LoggedMatch(@"autoBattleSwithRequest\(True\) => false: the hero has no auto battle licence").Success);
         Assert.True(GameRunWaits.Until(() => !autoBattle, 5));
 
         // fleeing is losing
         GameRun.Click(Arena.arenaForm.FindWidget("run"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 5));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
-        Assert.True(Logged(@"battleFinish\(battle 1, EscapeHero, round 1, exp 0, gold 0").Success);
+        Assert.True(LoggedMatch(@"battleFinish\(battle 1, EscapeHero, round 1, exp 0, gold 0").Success);
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You fled"), 15));
     }
 
@@ -242,15 +201,15 @@ public class BattleTests : IDisposable
         Attack();
         // the archers wait to the end of the round; then each turn of the hero strikes the goblins
         GameRun.Click(Arena.arenaForm.FindWidget("skip"));
-        Assert.True(Logged(@"postponementStepRequest\(stack 2\) => done").Success);
+        Assert.True(LoggedMatch(@"postponementStepRequest\(stack 2\) => done").Success);
         for (int turn = 0; turn < 8 && !Regex.IsMatch(ServerLog(), "battleFinish"); turn++)
         {
             if (!GameRunWaits.Until(() => Regex.IsMatch(ServerLog(), "battleFinish") || Arena.bl.roundSystem.currMover.stack.id < 100 && Arena.selectedUnit.canInteraction, 10)) break;
             if (!Regex.IsMatch(ServerLog(), "battleFinish")) ClickStack(101);
         }
         // the goblins' last creature falls to the peasants' counterattack
-        Assert.True(Logged(@"stack 1 uses 6 'counterattack': stack 101 -\d+ health, \d+ -> 0 dead").Success);
-        Assert.True(Logged(@"battleFinish\(battle 1, WinHero, round 2, exp 2, gold 12, items \[10x3\]\)").Success);
+        Assert.True(LoggedMatch(@"stack 1 uses 6 'counterattack': stack 101 -\d+ health, \d+ -> 0 dead").Success);
+        Assert.True(LoggedMatch(@"battleFinish\(battle 1, WinHero, round 2, exp 2, gold 12, items \[10x3\]\)").Success);
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Victory!"), 15));
         string[] result = GameRun.Texts();
         Assert.Contains("Experience: +2", result);
@@ -264,12 +223,12 @@ public class BattleTests : IDisposable
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("How many to resurrect?"), 5));
         Assert.Contains("250", GameRun.Texts());
         GameRun.Click(Manager.Singleton.FindForm(UnitCountForm.TypeName).FindWidget("okBtn"));
-        Assert.True(Logged(@"restoreCreatureRequest\(1001x1\) => 1: treated for 250 gold").Success);
+        Assert.True(LoggedMatch(@"restoreCreatureRequest\(1001x1\) => 1: treated for 250 gold").Success);
 
         GameRun.Click(form.FindWidget("BR_closeBtn"));
         Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Experience 2 / 100"), 20));
         Assert.Contains("Gold: 762", GameRun.Texts());
         Assert.Equal(20u, GameCore.getSession().playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count);
-        Assert.True(Logged(@"onSetNodeArmies\(1, \[2:1#1, 2:2#4 cooldown").Success);
+        Assert.True(LoggedMatch(@"onSetNodeArmies\(1, \[2:1#1, 2:2#4 cooldown").Success);
     }
 }

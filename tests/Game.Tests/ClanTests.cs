@@ -1,36 +1,13 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // The clans, from the map's Clan button, through the game-server stand-in (started as the host starts it).
-public class ClanTests : IDisposable
+public class ClanTests : ServerGameTest
 {
-    private readonly Process _server;
-
-    public ClanTests()
-    {
-        GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
-        _server = Program.StartServer();
-    }
-
-    public void Dispose()
-    {
-        GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
-    }
-
-    private static bool Shown(string theText, float theSeconds = 20)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
-    }
-
     private static Form Form(string theName)
     {
         return Manager.Singleton.FindForm(theName);
@@ -44,14 +21,9 @@ public class ClanTests : IDisposable
     /// <summary>Plays, closes the server's two boxes, takes the level that clans ask and crystals, opens the clan window.</summary>
     private static void OpenClanWindow()
     {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(Shown(message, 60));
-            Click(InfoMessageForm.TypeName, "closeButton");
-        }
-        GameCore.getSession().test_ExecuteCheatCommand("level 8");
-        GameCore.getSession().test_ExecuteCheatCommand("crystals 500");
+        Login();
+        Cheat("level 8");
+        Cheat("crystals 500");
         Assert.True(Shown("Crystals: 500"));
         Click("AdventurePanel", "clanBtn");
         Assert.True(Shown("Iron Wolves"));
@@ -67,14 +39,6 @@ public class ClanTests : IDisposable
             GameRun.Frames(2);
         }
         Click(ClanEditForm.TypeName, "actionBtn");
-    }
-
-    private static string ServerLog()
-    {
-        using (var s = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            return new StreamReader(s).ReadToEnd();
-        }
     }
 
     private static void CreateClan(string theFullName, string theShortName)
@@ -295,7 +259,7 @@ public class ClanTests : IDisposable
         OpenClanWindow();
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(Shown("Aldric the Bold invites you into the clan", 60));
         Assert.Contains("[WOLF] Iron Wolves. Join?", GameRun.Texts());
         Click(InfoMessageForm.TypeName, "yesButton");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Gui;
 using UnityEngine;
 using Xunit;
@@ -30,20 +31,89 @@ public static class GameRun
         Frames(3);
     }
 
-    /// <summary>A new start of the program with the server stand-in beside it (as the host starts it).</summary>
-    public static System.Diagnostics.Process StartWithServer()
+    /// <summary>
+    /// A new start of the program with the server stand-in beside it (as the host starts it), the server with one more
+    /// setting of its environment (theVariable = theValue) if one is named.
+    /// </summary>
+    public static System.Diagnostics.Process StartWithServer(string theVariable = null, string theValue = null)
     {
         Start();
         GameCore.instance.RestartApplication(true);
         Frames(2);
-        return Program.StartServer();
+        string old = theVariable != null ? Environment.GetEnvironmentVariable(theVariable) : null;
+        if (theVariable != null)
+        {
+            Environment.SetEnvironmentVariable(theVariable, theValue);
+        }
+        System.Diagnostics.Process server = Program.StartServer();
+        if (theVariable != null)
+        {
+            Environment.SetEnvironmentVariable(theVariable, old);
+        }
+        return server;
     }
 
     public static void Stop(System.Diagnostics.Process theServer)
     {
-        GameCore.instance.RestartApplication(true);
-        theServer.Kill();
-        theServer.WaitForExit();
+        try
+        {
+            GameCore.instance.RestartApplication(true);
+        }
+        finally
+        {
+            theServer.Kill();
+            theServer.WaitForExit();
+        }
+    }
+
+    /// <summary>Clicks the login screen's button that starts the game.</summary>
+    public static void StartGame()
+    {
+        Click(Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+    }
+
+    /// <summary>Waits until the adventure map shows the new hero's panel.</summary>
+    public static bool OnTheMap()
+    {
+        return GameRunWaits.Until(() => Location.instance != null && Manager.Singleton.FindForm("AdventurePanel") != null
+            && Texts().Contains("Leadership: 50"), 60);
+    }
+
+    /// <summary>Logs in to the map and closes the two message boxes that the server sends at the first login.</summary>
+    public static void Login()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        CloseTheServersMessages();
+    }
+
+    /// <summary>Closes the welcome message and the gift's notice that the server sends at the first login.</summary>
+    public static void CloseTheServersMessages()
+    {
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(Shown(message));
+            Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+    }
+
+    /// <summary>Closes the message boxes while one comes within two seconds: their texts, a line a box.</summary>
+    public static string CloseMessages()
+    {
+        string boxes = string.Empty;
+        while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
+        {
+            boxes += string.Join(" ", Texts()) + "\n";
+            Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
+        }
+        return boxes;
+    }
+
+    /// <summary>The client's debug command, once the server has answered it.</summary>
+    public static void Cheat(string theCommand)
+    {
+        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
+        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
     }
 
     public static void Frames(int n)
@@ -90,6 +160,33 @@ public static class GameRun
         {
             return r.ReadToEnd();
         }
+    }
+
+    /// <summary>Waits until the server's log holds the text.</summary>
+    public static bool Logged(string theText, float theSeconds = 20)
+    {
+        return GameRunWaits.Until(() => ServerLog().Contains(theText), theSeconds);
+    }
+
+    /// <summary>The server's log line that matches the pattern, once it is written (Match.Success false if not in time).</summary>
+    public static Match LoggedMatch(string thePattern, float theSeconds = 20)
+    {
+        Match m = null;
+        GameRunWaits.Until(() => (m = Regex.Match(ServerLog(), thePattern)).Success, theSeconds);
+        return m;
+    }
+
+    /// <summary>Waits until a text that the frame draws contains this one.</summary>
+    public static bool Shown(string theText, float theSeconds = 20)
+    {
+        return GameRunWaits.Until(() => Texts().Any(t => t.Contains(theText)), theSeconds);
+    }
+
+    /// <summary>Moves the mouse onto the middle of a widget and lets its hover show.</summary>
+    public static void Hover(Widget theWidget)
+    {
+        Input.SetMouse(theWidget.WorldRect.Center.X, theWidget.WorldRect.Center.Y);
+        Frames(20);
     }
 
     public static void Press(KeyCode theKey)
@@ -144,34 +241,11 @@ public abstract class ServerGameTest : IDisposable
     /// <summary>Starts the server with one more setting of its environment (theVariable = theValue).</summary>
     protected ServerGameTest(string theVariable, string theValue)
     {
-        GameRun.Start();
-        GameCore.instance.RestartApplication(true);
-        GameRun.Frames(2);
-        string old = theVariable != null ? Environment.GetEnvironmentVariable(theVariable) : null;
-        if (theVariable != null)
-        {
-            Environment.SetEnvironmentVariable(theVariable, theValue);
-        }
-        server = Program.StartServer();
-        if (theVariable != null)
-        {
-            Environment.SetEnvironmentVariable(theVariable, old);
-        }
+        server = GameRun.StartWithServer(theVariable, theValue);
     }
 
     public virtual void Dispose()
     {
-        GameCore.instance.RestartApplication(true);
-        server.Kill();
-        server.WaitForExit();
-    }
-
-    /// <summary>What the server has logged so far (player-data/server.log).</summary>
-    protected static string serverLog()
-    {
-        using (StreamReader reader = new StreamReader(new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-        {
-            return reader.ReadToEnd();
-        }
+        GameRun.Stop(server);
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;

@@ -1,33 +1,15 @@
-using System;
 using System.Diagnostics;
-using System.Linq;
 using Gui;
-using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // From login to the adventure map through the game-server stand-in (started as the host starts it).
 public class NetworkGameTests : ServerGameTest
 {
-    private static void Login()
-    {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-    }
-
-    private static bool OnTheMap()
-    {
-        return GameRunWaits.Until(() => Location.instance != null && Manager.Singleton.FindForm("AdventurePanel") != null
-            && GameRun.Texts().Contains("Leadership: 50"), 20);
-    }
-
-    private static bool Shown(string theText)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
-    }
-
     [Fact]
     public void LoginEndsOnTheMapWithTheHeroTheServerSent()
     {
-        Login();
+        StartGame();
         Assert.True(OnTheMap());
         Assert.Equal("Player", Tablet.snUserName);
         string[] texts = GameRun.Texts();
@@ -41,7 +23,7 @@ public class NetworkGameTests : ServerGameTest
     [Fact]
     public void AServerMessageBoxAndAStoredMailEventReachTheScreen()
     {
-        Login();
+        StartGame();
         Assert.True(OnTheMap());
         Assert.True(Shown("Welcome to the realm!"));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
@@ -55,12 +37,6 @@ public class NetworkGameTests : ServerGameTest
     public void MovingToANeighbourNodeIsConfirmedByTheServer()
     {
         Login();
-        Assert.True(OnTheMap());
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(Shown(message));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
         MapNodeWiget forest = Location.instance.getNodeGameObject(2).widget;
         GameRun.Click(forest.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => Location.instance.isMoving, 10));
@@ -70,21 +46,17 @@ public class NetworkGameTests : ServerGameTest
     [Fact]
     public void AVersionMismatchDisconnectsWithItsMessage()
     {
-        this.server.Kill();
-        this.server.WaitForExit();
-        Environment.SetEnvironmentVariable("GAME_SERVER_VERSION_HASH", "another-version");
-        Process server = Program.StartServer();
-        Environment.SetEnvironmentVariable("GAME_SERVER_VERSION_HASH", null);
+        GameRun.Stop(this.server);
+        Process server = GameRun.StartWithServer("GAME_SERVER_VERSION_HASH", "another-version");
         try
         {
-            Login();
+            StartGame();
             Assert.True(Shown("This version of the game does not match the server."));
             Assert.Null(Location.instance);
         }
         finally
         {
-            server.Kill();
-            server.WaitForExit();
+            GameRun.Stop(server);
         }
     }
 }

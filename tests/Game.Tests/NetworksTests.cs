@@ -6,6 +6,7 @@ using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 using Id = SocialNetworkApi.SocialNetworkId;
 
 // The social networks: each one's login through the program's start (the setting social_network, as GameCore reads
@@ -25,17 +26,9 @@ public class NetworksTests : IDisposable
 
     public void Dispose()
     {
-        try
-        {
-            GameCore.socialNetworkID = Id.SocialNetworkDalvetra;
-            PlayerPrefs.SetString("login_sn", "NONE");
-            GameCore.instance.RestartApplication(true);
-        }
-        finally
-        {
-            _server.Kill();
-            _server.WaitForExit();
-        }
+        GameCore.socialNetworkID = Id.SocialNetworkDalvetra;
+        PlayerPrefs.SetString("login_sn", "NONE");
+        GameRun.Stop(_server);
     }
 
     private static void Start(Id theNetwork)
@@ -44,28 +37,10 @@ public class NetworksTests : IDisposable
         GameCore.instance.RestartApplication(true);
     }
 
-    private static bool OnTheMap()
+    /// <summary>Waits until the web page's stand-in has logged the text.</summary>
+    private static bool PageLogged(string theText)
     {
-        return GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20);
-    }
-
-    private static bool Logged(string theFile, string theText)
-    {
-        return GameRunWaits.Until(() => File.Exists(theFile) && File.ReadAllText(theFile).Contains(theText), 10);
-    }
-
-    private static void CloseTheServersMessages()
-    {
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 10));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
-    }
-
-    private static string ServerLog
-    {
-        get { return Path.Combine(Application.persistentDataPath, "server.log"); }
+        return GameRunWaits.Until(() => File.Exists(WebPage.Page.logFile) && File.ReadAllText(WebPage.Page.logFile).Contains(theText), 10);
     }
 
     [Theory]
@@ -79,8 +54,8 @@ public class NetworksTests : IDisposable
     {
         Start(theNetwork);
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "GET " + theScript + " action=auth  " + theSession));
-        Assert.Contains("new player Vera Webb", File.ReadAllText(ServerLog));
+        Assert.True(Logged("GET " + theScript + " action=auth  " + theSession));
+        Assert.Contains("new player Vera Webb", ServerLog());
 
         // the friends bar's data: the user and the friends that the page gives, those who play with their heroes
         List<FriendsBarItem> items = null;
@@ -101,9 +76,9 @@ public class NetworksTests : IDisposable
 
         // an invite and a wall post go to the page
         GameCore.getSession().inviteFriends(false);
-        Assert.True(Logged(WebPage.Page.logFile, "page: InvitePrompt("));
+        Assert.True(PageLogged("page: InvitePrompt("));
         GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e1", Title = "A post" });
-        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e1, "));
+        Assert.True(PageLogged("page: PublishPrompt(e1, "));
     }
 
     [Fact]
@@ -111,9 +86,9 @@ public class NetworksTests : IDisposable
     {
         Start(Id.SocialNetworkDefault);
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "GET callback.kg.php action=auth  ?kongregate_user_id=1"));
+        Assert.True(Logged("GET callback.kg.php action=auth  ?kongregate_user_id=1"));
         GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e2", Title = "A post" });
-        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e2, A post"));
+        Assert.True(PageLogged("page: PublishPrompt(e2, A post"));
     }
 
     [Fact]
@@ -123,7 +98,7 @@ public class NetworksTests : IDisposable
         Assert.True(OnTheMap());
         CloseTheServersMessages();
         GameCore.getItemsStoreApi().OpenPaymentPrompt(GameCore.getSession().itemsCollection.getItemDefaults(7), 100, 1, false);
-        Assert.True(Logged(WebPage.Page.logFile, "page: PaymentPrompt(7, "));
+        Assert.True(PageLogged("page: PaymentPrompt(7, "));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("The payment was not made."), 10));
         Assert.Contains("Crystals: 50", GameRun.Texts());
     }
@@ -134,10 +109,10 @@ public class NetworksTests : IDisposable
         GameCore.socialNetworkID = Id.SocialNetworkGuest;
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "POST callback.ga.php action=auth deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier));
-        Assert.Contains("new player Player_" + SystemInfo.deviceUniqueIdentifier, File.ReadAllText(ServerLog));
+        Assert.True(Logged("POST callback.ga.php action=auth deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier));
+        Assert.Contains("new player Player_" + SystemInfo.deviceUniqueIdentifier, ServerLog());
     }
 
     [Fact]
@@ -147,10 +122,10 @@ public class NetworksTests : IDisposable
         GameRun.Frames(2);
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnLoginFB"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You are logged in as Vera Webb."), 10));
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "POST callback.php action=auth"));
-        Assert.Contains("?access_token=1.", File.ReadAllText(ServerLog));
+        Assert.True(Logged("POST callback.php action=auth"));
+        Assert.Contains("?access_token=1.", ServerLog());
 
         List<FriendsBarItem> items = null;
         // (asked again while the map's friends bar has its own request under way)
@@ -170,7 +145,7 @@ public class NetworksTests : IDisposable
         Assert.True(GameRunWaits.Until(() => sentTo != null, 10));
         Assert.Equal(new[] { "9" }, sentTo);
         GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e3", Title = "A post", Image = "awards/level.png" });
-        Assert.True(Logged(ServerLog, "POST /graph.facebook.com/1/feed?access_token=1."));
+        Assert.True(Logged("POST /graph.facebook.com/1/feed?access_token=1."));
     }
 
     [Fact]
@@ -178,7 +153,7 @@ public class NetworksTests : IDisposable
     {
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
         int clientId = GameCore.getNetworkClient().clientId;
         CloseTheServersMessages();
@@ -186,9 +161,9 @@ public class NetworksTests : IDisposable
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Connect your Facebook account to this game?"), 10));
         GameRun.Click(Manager.Singleton.FindForm(FBActivateForm.TypeName).FindWidget("btnYes"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your accounts are joined."), 10));
-        Assert.True(Logged(ServerLog, "POST callback.php action=convertsnid snid=al1"));
+        Assert.True(Logged("POST callback.php action=convertsnid snid=al1"));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
         Assert.Equal(clientId, GameCore.getNetworkClient().clientId);
     }

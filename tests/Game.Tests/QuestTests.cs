@@ -6,35 +6,15 @@ using Gui;
 using Logic;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Quests and the actors who give them, text events, level-ups with their awards, valor medals and locked nodes, from
 // the program's start through the game-server stand-in (started as the host starts it).
 public class QuestTests : ServerGameTest
 {
-    public override void Dispose()
-    {
-        base.Dispose();
-        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", null);
-    }
-
     private static LogicSession Session
     {
         get { return GameCore.getSession(); }
-    }
-
-    /// <summary>Logs in to the map and closes the server's welcome and gift messages.</summary>
-    private static void Enter()
-    {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Any(t => t.Contains("Welcome to the realm!")), 60));
-        Press("closeButton");
-        Assert.True(Shown("You received a gift from Royal Courier"));
-        Press("closeButton");
-    }
-
-    private static bool Shown(string theText)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
     }
 
     /// <summary>Clicks a widget of the topmost form.</summary>
@@ -43,11 +23,6 @@ public class QuestTests : ServerGameTest
         Widget widget = Manager.Singleton.GetFocusForm().FindWidget(theWidget);
         Assert.True(widget != null, "no " + theWidget + " on " + Manager.Singleton.GetFocusForm().GetTypeName());
         GameRun.Click(widget);
-    }
-
-    private static bool Logged(string theText)
-    {
-        return GameRunWaits.Until(() => serverLog().Contains(theText), 10);
     }
 
     private static void TalkToTheElder()
@@ -62,21 +37,16 @@ public class QuestTests : ServerGameTest
     private static void WalkTo(uint theNode)
     {
         string arrived = "setPlayerNodeId(" + theNode + ", false): arrived";
-        Func<int> arrivals = () => serverLog().Split('\n').Count(l => l.Contains(arrived));
+        Func<int> arrivals = () => ServerLog().Split('\n').Count(l => l.Contains(arrived));
         int before = arrivals();
         GameRun.Click(Location.instance.getNodeGameObject(theNode).widget.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => arrivals() > before && Location.instance.currentNode.uid == theNode && !Location.instance.isMoving, 20));
     }
 
-    private static void Cheat(string theCommand)
-    {
-        Session.test_ExecuteCheatCommand(theCommand);
-    }
-
     [Fact]
     public void TheElderOffersHisQuestsAndTakingOneAddsIt()
     {
-        Enter();
+        Login();
         TalkToTheElder();
         Assert.True(Shown("Wolves roam the Forest"));
         Press("answer2");
@@ -93,7 +63,7 @@ public class QuestTests : ServerGameTest
     [Fact]
     public void TheJournalFollowsAQuestFromItsCountersToTheHistory()
     {
-        Enter();
+        Login();
         foreach (string offer in new[] { "Wolves roam", "Nobody has come back" })
         {
             TalkToTheElder();
@@ -131,13 +101,11 @@ public class QuestTests : ServerGameTest
     {
         string events = Path.Combine(Application.persistentDataPath, "events.xml");
         File.WriteAllText(events, "<events><event id=\"7\" type=\"Tournament\" button=\"Ok\" seconds=\"25\" show_time=\"true\" /></events>");
-        server.Kill();
-        server.WaitForExit();
-        Environment.SetEnvironmentVariable("GAME_SERVER_EVENTS", events);
-        Process eventsServer = Program.StartServer();
+        GameRun.Stop(server);
+        Process eventsServer = GameRun.StartWithServer("GAME_SERVER_EVENTS", events);
         try
         {
-            Enter();
+            Login();
             Func<TextEventActorWidget> actor = () => Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true);
             Assert.True(GameRunWaits.Until(() => actor() != null && GameRun.Texts().Any(t => t.EndsWith(" s") && t.Contains(" min ")), 10));
             GameRun.Frames(30);
@@ -150,15 +118,14 @@ public class QuestTests : ServerGameTest
         }
         finally
         {
-            eventsServer.Kill();
-            eventsServer.WaitForExit();
+            GameRun.Stop(eventsServer);
         }
     }
 
     [Fact]
     public void ExperienceCrossingLevelsShowsTheLevelUpAndTheAwardsThatTheDataLists()
     {
-        Enter();
+        Login();
         Cheat("exp 99");
         Assert.True(Logged("\"exp 99\") => exp set"));
         GameRun.Frames(20);
@@ -170,13 +137,13 @@ public class QuestTests : ServerGameTest
         Assert.True(Shown("A new level!"));
         Press("globalCloseBtn");
         Assert.True(Shown("Level 3"));
-        Assert.Single(serverLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
     }
 
     [Fact]
     public void WonBattlesMoveTheQuestsCountersAndEarnTheNodesValorMedalOnce()
     {
-        Enter();
+        Login();
         TalkToTheElder();
         Assert.True(Shown("Wolves roam the Forest"));
         Press("answer1");
@@ -196,13 +163,13 @@ public class QuestTests : ServerGameTest
         Assert.True(Logged("battle won on node 4 against army 0"));
         GameRun.Frames(20);
         Assert.True(Session.playerData.isValorNode(1, 4));
-        Assert.Single(serverLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
+        Assert.Single(ServerLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
     }
 
     [Fact]
     public void ALockedNodeShowsItsKeysPriceAndItsKeyOpensTheWay()
     {
-        Enter();
+        Login();
         Widget river = Location.instance.getNodeGameObject(3).widget.FindWidget("node_name");
         Assert.NotNull(Location.instance.getNodeDisabledState(3));
         Cheat("gold 100");

@@ -3,6 +3,7 @@ using Audio;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // The "..." button's settings on the map: each switch changes what it names and is kept in the player's prefs.
 public class SettingsTests : ServerGameTest
@@ -24,12 +25,7 @@ public class SettingsTests : ServerGameTest
     [Fact]
     public void EachSwitchChangesWhatItNamesAndIsKept()
     {
-        GameRun.Click(LoginForm.instance.FindWidget("btnStartGame"));
-        for (int box = 0; box < 2; ++box)
-        {
-            Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 20));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
+        Login();
         Form map = Manager.Singleton.FindForm("AdventurePanel");
         GameRun.Click(map.FindWidget("setting"));
         Assert.Contains("Friendship requests", GameRun.Texts());
@@ -50,7 +46,7 @@ public class SettingsTests : ServerGameTest
         GameRun.Frames(12);
         Assert.Contains("Sounds are off: turn them on (H)", GameRun.Texts());
         GameRun.Click(map.FindWidget("friend_request_menu_item"));
-        Assert.True(GameRunWaits.Until(() => serverLog().Contains("setAutoRejectFrienshipRequests"), 10));
+        Assert.True(Logged("setAutoRejectFrienshipRequests"));
 
         GameRun.Click(map.FindWidget("setting"));
         Assert.DoesNotContain("Friendship requests", GameRun.Texts());

@@ -1,62 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Gui;
 using Logic;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // The shops, the purchases and the bag, through the program's start and the server stand-in.
-public class ShopTests : IDisposable
+public class ShopTests : ServerGameTest
 {
-    private readonly Process _server;
-
-    public ShopTests()
-    {
-        _server = GameRun.StartWithServer();
-    }
-
-    public void Dispose()
-    {
-        GameRun.Stop(_server);
-    }
-
-    /// <summary>Logs in and closes the welcome message and the gift's notice.</summary>
-    private static void Login()
-    {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 40));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(Shown(message));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
-    }
-
-    private static bool Shown(string theText)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 20);
-    }
-
     private static bool Drawn(string theImage)
     {
         return GameRunWaits.Until(() => PlayerLoop.LastFrame.Any(d => d.texture != null && d.texture.name == theImage), 10);
-    }
-
-    private static string ServerLog()
-    {
-        string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "server.log");
-        using (FileStream s = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            return new StreamReader(s).ReadToEnd();
-        }
-    }
-
-    private static bool Logged(string theLine)
-    {
-        return GameRunWaits.Until(() => ServerLog().Contains(theLine), 20);
     }
 
     private static Form OpenNodeShop()
@@ -289,7 +246,7 @@ public class ShopTests : IDisposable
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("globalCloseBtn"));
         Assert.True(Shown("To the bag"));
         Assert.True(Shown("0/3"));
-        Assert.True(GameRunWaits.Until(() => System.Text.RegularExpressions.Regex.IsMatch(ServerLog(), "createCollectionItemRequest\\(1, False\\) => (Normal: item 12|Special: item 11) x1 made"), 20));
+        Assert.True(LoggedMatch("createCollectionItemRequest\\(1, False\\) => (Normal: item 12|Special: item 11) x1 made").Success);
         Assert.Equal(1ul, GameCore.getSession().playerData.description.inventory.countItems(12) + GameCore.getSession().playerData.description.inventory.countItems(11));
     }
 
@@ -309,21 +266,16 @@ public class ShopTests : IDisposable
         Assert.True(Logged("=> \"\": the hero has no friend to ask"));
 
         // a friend: another player's request, as the server's settings name it, accepted
-        GameRun.Stop(_server);
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", "friend_request:Friend");
-        Process server = GameRun.StartWithServer();
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", null);
+        GameRun.Stop(this.server);
+        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Friend");
         try
         {
-            GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+            StartGame();
             Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().playerData.description.friendshipRequests.Count == 1, 40));
             session = GameCore.getSession();
             session.serverLocation.acceptFriendRequest((uint)session.playerData.description.friendshipRequests[0].fromPlayer, (result, status) => { });
             Assert.True(Logged("acceptFriendRequest("));
-            while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
-            {
-                GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-            }
+            CloseMessages();
             workshop = OpenWorkshop();
             Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
             GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));

@@ -1,11 +1,11 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Friends, invites, gifts, mail, chat and the server's stored events: from login through the server stand-in, whose
 // settings (GAME_SERVER_PLAYER_EVENTS) name what the other players do.
@@ -17,28 +17,19 @@ public class SocialTests : IDisposable
 
     private Process _server;
 
-    public SocialTests()
-    {
-        GameRun.Start();
-    }
-
     public void Dispose()
     {
-        GameCore.instance.RestartApplication(true);
-        _server.Kill();
-        _server.WaitForExit();
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", null);
+        GameRun.Stop(_server);
         setenv("DALVETRA_FRIENDS", string.Empty, 1);
         setenv("DALVETRA_USER_NAME", "Player", 1);
         setenv("DALVETRA_USER_ID", "1", 1);
     }
 
-    /// <summary>Starts the server with the other players' events, logs in and closes the message boxes.</summary>
-    private void Play(string theEvents)
+    /// <summary>Starts the server with the other players' events, logs in and closes the message boxes: their texts.</summary>
+    private string Play(string theEvents)
     {
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", theEvents);
-        _server = Program.StartServer();
-        Login();
+        _server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", theEvents);
+        return Login();
     }
 
     /// <summary>Logs in (as the Dalvetra user of that name) and closes the message boxes: their texts.</summary>
@@ -49,41 +40,16 @@ public class SocialTests : IDisposable
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
         int entered = Entered();
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         // on the map, the server's events sent (after the chat), the player in the friends bar
         Assert.True(GameRunWaits.Until(() => Location.instance != null && Location.instance.form != null
             && Entered() > entered && GameRun.Texts().Contains(theUser), 20));
-        string boxes = string.Empty;
-        while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
-        {
-            boxes += string.Join(" ", GameRun.Texts()) + "\n";
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
-        return boxes;
+        return CloseMessages();
     }
 
     private static int Entered()
     {
         return ServerLog().Split(new[] { "<- getChatClient =>" }, StringSplitOptions.None).Length;
-    }
-
-    private static string ServerLog()
-    {
-        using (FileStream f = new FileStream(Path.Combine(Application.persistentDataPath, "server.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        using (StreamReader r = new StreamReader(f))
-        {
-            return r.ReadToEnd();
-        }
-    }
-
-    private static bool Logged(string theText)
-    {
-        return GameRunWaits.Until(() => ServerLog().Contains(theText), 10);
-    }
-
-    private static bool Shown(string theText)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), 10);
     }
 
     private static void Click(Widget theWidget, string theChild)
@@ -121,13 +87,6 @@ public class SocialTests : IDisposable
         Assert.Null(MailForm.Form);
         Assert.Equal("1", MailCounter());
     }
-    private static void Hover(Widget theWidget)
-    {
-        Geom2d.Rect r = theWidget.WorldRect;
-        Input.SetMouse(r.X + r.Width / 2, r.Y + r.Height / 2);
-        GameRun.Frames(3);
-    }
-
     private static FriendItemWidget FriendInBar(string theName)
     {
         FriendItemWidget found = null;
@@ -241,9 +200,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void StoredEventsReachTheScreenAndWaitForAnAbsentPlayer()
     {
-        Environment.SetEnvironmentVariable("GAME_SERVER_PLAYER_EVENTS", "popup:The castle gates close at dusk;castle_attack:Aldric:lost;gift:Aldric;friend_request:Brenna");
-        _server = Program.StartServer();
-        string boxes = Login();
+        string boxes = Play("popup:The castle gates close at dusk;castle_attack:Aldric:lost;gift:Aldric;friend_request:Brenna");
         Assert.Contains("The castle gates close at dusk", boxes);
         Assert.Contains("You received a gift from Royal Courier.", boxes);
         Assert.Contains("You received a gift from Royal Courier.", boxes);

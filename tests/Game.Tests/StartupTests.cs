@@ -51,7 +51,7 @@ public class StartupTests
     public void StartGameLogsInWithThePlatformAccountAndAuthorizes()
     {
         Tablet.snUserName = string.Empty;
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        GameRun.StartGame();
         Assert.Equal("Player", Tablet.snUserName);
         Assert.Null(LoginForm.instance);
         Assert.Equal(SocialNetworkApi.SocialNetworkId.SocialNetworkDalvetra, GameCore.getSocialNetworkApi().GetSocialNetworkId());

@@ -2,6 +2,7 @@ using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // A new hero is led through the tutorial's first steps on the map (data/tutorials.xml); the parts he has done stay done.
 public class TutorialTests : ServerGameTest
@@ -20,7 +21,7 @@ public class TutorialTests : ServerGameTest
     [Fact]
     public void ANewHeroIsLedThroughTheFirstStepsAndTheDoneStepsStayDone()
     {
-        GameRun.Click(LoginForm.instance.FindWidget("btnStartGame"));
+        StartGame();
         Form welcome = Shown(TutorialBigForm.TypeName, "Welcome, hero!");
         Form map = Manager.Singleton.FindForm("AdventurePanel");
         Assert.False(map.FindWidget("mailPanel").Visible);
@@ -37,7 +38,7 @@ public class TutorialTests : ServerGameTest
         Assert.True(map.FindWidget("settingPanel").Visible);
         GameRun.Click(Shown(TutorialDescriptionForm.TypeName, "To the Forest").FindWidget("ok_button"));
         Assert.False(TutorialManager.Singleton.Started);
-        Assert.True(GameRunWaits.Until(() => serverLog().Contains("CustomSettings.commit(Tutorial_Start=1)"), 10));
+        Assert.True(Logged("CustomSettings.commit(Tutorial_Start=1)"));
 
         GameRun.Click(map.FindWidget("setting"));
         GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
@@ -52,10 +53,10 @@ public class TutorialTests : ServerGameTest
         Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.tutorialFriendData.isInit, 10));
 
         // the same hero again: the server gives back the flags of the parts done
-        Assert.True(GameRunWaits.Until(() => serverLog().Contains("Tutorial_FinalPart=1"), 10));
+        Assert.True(Logged("Tutorial_FinalPart=1"));
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(LoginForm.instance.FindWidget("btnStartGame"));
+        StartGame();
         Assert.True(GameRunWaits.Until(() => Location.instance != null && Manager.Singleton.FindForm("AdventurePanel") != null, 20));
         GameRun.Frames(20);
         Assert.Null(Manager.Singleton.FindForm(TutorialBigForm.TypeName));
