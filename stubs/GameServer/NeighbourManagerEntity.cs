@@ -37,38 +37,14 @@ namespace GameServer
             switch (methodId)
             {
                 case 0:
-                {
-                    List<uint> ids = _list<uint>(pars, 1, ListDeserializer.fromArray_UInt32);
-                    List<PlayerState> found = new List<PlayerState>();
-                    foreach (uint id in ids)
-                    {
-                        _add(found, players.byClientId((int)id));
-                    }
-                    result = _answer("getInfoByClientId", string.Join(",", ids), found);
+                    result = _answer("getInfoByClientId", _list<uint>(pars, 1, ListDeserializer.fromArray_UInt32), id => players.byClientId((int)id));
                     return true;
-                }
                 case 1:
-                {
-                    List<ulong> ids = _list<ulong>(pars, 1, ListDeserializer.fromArray_UInt64);
-                    List<PlayerState> found = new List<PlayerState>();
-                    foreach (ulong id in ids)
-                    {
-                        _add(found, players.byHeroId(id));
-                    }
-                    result = _answer("getInfoByHeroId", string.Join(",", ids), found);
+                    result = _answer("getInfoByHeroId", _list<ulong>(pars, 1, ListDeserializer.fromArray_UInt64), players.byHeroId);
                     return true;
-                }
                 case 2:
-                {
-                    List<string> ids = _list<string>(pars, 1, ListDeserializer.fromArray_String);
-                    List<PlayerState> found = new List<PlayerState>();
-                    foreach (string id in ids)
-                    {
-                        _add(found, players.bySocNetworkId(id));
-                    }
-                    result = _answer("getInfoBySocNetworkIds", string.Join(",", ids), found);
+                    result = _answer("getInfoBySocNetworkIds", _list<string>(pars, 1, ListDeserializer.fromArray_String), players.bySocNetworkId);
                     return true;
-                }
                 case 3:
                 {
                     bool reject = flag(pars, 1);
@@ -85,16 +61,18 @@ namespace GameServer
             }
         }
 
-        private static void _add(List<PlayerState> found, PlayerState p)
+        /// <summary>The heroes of the ids that the server knows (each once).</summary>
+        private object _answer<T>(string method, List<T> ids, System.Func<T, PlayerState> find)
         {
-            if (p != null && !found.Contains(p))
+            List<PlayerState> found = new List<PlayerState>();
+            foreach (T id in ids)
             {
-                found.Add(p);
+                PlayerState p = find(id);
+                if (p != null && !found.Contains(p))
+                {
+                    found.Add(p);
+                }
             }
-        }
-
-        private object _answer(string method, string args, List<PlayerState> found)
-        {
             List<SimpleHeroDescription> heroes = new List<SimpleHeroDescription>();
             List<string> names = new List<string>();
             lock (players.sync)
@@ -105,7 +83,7 @@ namespace GameServer
                     names.Add(p.ToString());
                 }
             }
-            log(method, args, "=> [" + string.Join(", ", names) + "]");
+            log(method, string.Join(",", ids), "=> [" + string.Join(", ", names) + "]");
             return ListSerializer.toArray(heroes);
         }
     }

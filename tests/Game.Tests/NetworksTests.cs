@@ -43,6 +43,24 @@ public class NetworksTests : IDisposable
         return GameRunWaits.Until(() => File.Exists(WebPage.Page.logFile) && File.ReadAllText(WebPage.Page.logFile).Contains(theText), 10);
     }
 
+    /// <summary>
+    /// The friends bar's data, once it holds the user and the two friends (asked again while the map's friends bar has
+    /// its own request under way).
+    /// </summary>
+    private static List<FriendsBarItem> FriendsBarItems()
+    {
+        List<FriendsBarItem> items = null;
+        Assert.True(GameRunWaits.Until(() =>
+        {
+            if (items == null)
+            {
+                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
+            }
+            return items != null && items.Count == 3;
+        }, 10));
+        return items;
+    }
+
     [Theory]
     [InlineData(Id.SocialNetworkVKontakte, "callback.vk.php", "?viewer_id=1", "vk")]
     [InlineData(Id.SocialNetworkOdnoklassniki, "callback.od.php", "?logged_user_id=1", "od")]
@@ -58,16 +76,7 @@ public class NetworksTests : IDisposable
         Assert.Contains("new player Vera Webb", ServerLog());
 
         // the friends bar's data: the user and the friends that the page gives, those who play with their heroes
-        List<FriendsBarItem> items = null;
-        // (asked again while the map's friends bar has its own request under way)
-        Assert.True(GameRunWaits.Until(() =>
-        {
-            if (items == null)
-            {
-                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-            }
-            return items != null && items.Count == 3;
-        }, 10));
+        List<FriendsBarItem> items = FriendsBarItems();
         Assert.Equal(new[] { thePrefix + "1", thePrefix + "8", thePrefix + "9" }, items.Select(i => i.mSocNetId));
         Assert.Equal(new[] { FriendsBarItem.ItemStatus.User, FriendsBarItem.ItemStatus.AppUser, FriendsBarItem.ItemStatus.Invite },
             items.Select(i => i.mStatus));
@@ -127,16 +136,7 @@ public class NetworksTests : IDisposable
         Assert.True(Logged("POST callback.php action=auth"));
         Assert.Contains("?access_token=1.", ServerLog());
 
-        List<FriendsBarItem> items = null;
-        // (asked again while the map's friends bar has its own request under way)
-        Assert.True(GameRunWaits.Until(() =>
-        {
-            if (items == null)
-            {
-                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-            }
-            return items != null && items.Count == 3;
-        }, 10));
+        List<FriendsBarItem> items = FriendsBarItems();
         Assert.Equal(new[] { "fb1", "fb8", "fb9" }, items.Select(i => i.mSocNetId));
 
         List<string> sentTo = null;
