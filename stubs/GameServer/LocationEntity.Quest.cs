@@ -286,6 +286,7 @@ namespace GameServer
         public void onBattleWon(uint nodeUid, uint armyId)
         {
             connection.log("battle won on node {0} against army {1}", nodeUid, armyId);
+            _tutorialBattleWon();
             _count(true, armyId);
             uint node = _map.toGlobalNodeId(nodeUid);
             uint limit;

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: the tutorial's part of a player's state. The hero's custom flags (Logic.CustomFlag:
 // the tutorial's parts done or turned off...) are kept as the client commits them (RICustomSettings) and sent back in
-// his description; the friend whom the tutorial battle shows is kept as setTutorialFriendData gives him.
+// his description; the friend whom the tutorial battle shows is kept as setTutorialFriendData gives him; whether the
+// tutorial ended.
 using System.Collections.Generic;
 using SharedTypes;
 
@@ -12,6 +13,8 @@ namespace GameServer
         public List<ClientFlag> clientFlags = new List<ClientFlag>();
         /// <summary>The friend of the tutorial battle; replaced whole when the client gives another (so descriptions may share it).</summary>
         public TutorialFriendData tutorialFriend = new TutorialFriendData();
+        /// <summary>The tutorial's battle was won: the tutorial ended with its award.</summary>
+        public bool tutorialEnded;
 
         partial void _seedTutorial(World world)
         {

@@ -182,20 +182,18 @@ public class QuestTests : ServerGameTest
         Press("answer1");
         Cheat("win 2 1");
         Assert.True(GameRunWaits.Until(() => Session.playerData.getActiveQuestDesc(1) != null && Session.playerData.getActiveQuestDesc(1).isComplete, 10));
-        Cheat("win 4 0");
-        Cheat("win 4 0");
-        Assert.True(GameRunWaits.Until(() => Session.playerData.getValorNodeVictoriesInfo(1, 4).count == 2, 10));
+        Assert.True(GameRunWaits.Until(() => Session.playerData.getValorNodeVictoriesInfo(1, 2).count == 1, 10));
         Assert.Null(Manager.Singleton.FindForm("ValorMedalFormSmall"));
-        Cheat("win 4 0");
+        Cheat("win 2 2");
         Assert.True(Shown("You receive 100 gold and the creatures you choose."));
-        Assert.Contains("Ruins", GameRun.Texts());
+        Assert.Contains("Forest", GameRun.Texts());
         Press("BR_share");
         Assert.True(Logged("=> 100 gold and creature 1003 x2"));
         Assert.True(Shown("Gold: 1 100"));
-        Cheat("win 4 0");
-        Assert.True(Logged("battle won on node 4 against army 0"));
+        Cheat("win 2 0");
+        Assert.True(Logged("battle won on node 2 against army 0"));
         GameRun.Frames(20);
-        Assert.True(Session.playerData.isValorNode(1, 4));
+        Assert.True(Session.playerData.isValorNode(1, 2));
         Assert.Single(serverLog().Split('\n'), l => l.Contains("onSetValorMedalReward"));
     }
 
