@@ -3,7 +3,6 @@
 // that has room, once, when he may join a clan and has none; later his clan again whenever it changes, and the
 // clans' stored events (an invitation, a kick, a dissolved clan).
 using System;
-using Protocol;
 using SharedTypes;
 
 namespace GameServer
@@ -27,7 +26,7 @@ namespace GameServer
             sendClan();
             if (invite != null)
             {
-                sendClanEvent(EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, invite, "from " + invite.heroName + " into " + invite.fullClanName);
+                deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_CLAN, invite, false);
             }
         }
 
@@ -77,20 +76,6 @@ namespace GameServer
                     clan.name, clan.chevron, clan.members.Count, clan.points));
                 client.updateClanDescription(clan);
             }
-        }
-
-        /// <summary>A stored event of the clans part for the player (onPopStoredEvents), from this connection's own thread.</summary>
-        public void sendClanEvent(EVENT_MESSAGE_TYPES type, Network.Core.BinSaver.IDataStruct data, string what)
-        {
-            later(0, () =>
-            {
-                PlayerRuntimeEventsData evt = new PlayerRuntimeEventsData(type, data);
-                evt.time = unixTime();
-                PlayerRuntimeEventsDataList events = new PlayerRuntimeEventsDataList();
-                events.events.Add(evt);
-                log("-> onPopStoredEvents([{0} {1}])", type, what);
-                client.onPopStoredEvents(events);
-            });
         }
     }
 }
