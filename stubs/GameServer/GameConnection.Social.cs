@@ -19,7 +19,7 @@ namespace GameServer
         private RIChatClient _chat;
         private readonly Dictionary<long, RIChatRoomForClient> _rooms = new Dictionary<long, RIChatRoomForClient>();
 
-        /// <summary>Entering: the gifts he may still send today, the events kept for him, the chat.</summary>
+        /// <summary>Entering: the gifts he may still send today, the events kept for him, the friends he invited, the chat.</summary>
         partial void _enterSocial()
         {
             sendGiftState(new GiftOperationResult { operationResult = (int)GiftOperationError.UpdatePlayersGiftState });
@@ -33,6 +33,13 @@ namespace GameServer
             {
                 _popStoredEvents(stored, false);
             }
+            List<string> invites;
+            lock (_server.players.sync)
+            {
+                invites = new List<string>(player.invitedFriends);
+            }
+            log("-> OnSetInvites([{0}])", string.Join(", ", invites));
+            client.OnSetInvites(invites);
             log("-> getChatClient()");
             client.getChatClient(_onChatClient);
         }

@@ -139,6 +139,9 @@ namespace GameServer
                 case "convertsnid":
                     answer = _convertSnId(_caller(script, query, form, out name), form["snid"]);
                     break;
+                case "checkinvite":
+                    answer = _checkInvite(_caller(script, query, form, out name), _abbr(script), form["uids"]);
+                    break;
                 default:
                     answer = new JObject { { "status_code", 0 } };
                     break;
@@ -155,7 +158,7 @@ namespace GameServer
         /// </summary>
         private string _caller(string script, NameValueCollection query, NameValueCollection form, out string name)
         {
-            string abbr = script == "callback.php" ? "fb" : script.Substring(9, script.Length - 13);
+            string abbr = _abbr(script);
             string uid = form["uid"];
             name = form["name"];
             SocialUser user = null;
@@ -262,6 +265,44 @@ namespace GameServer
                 p.socNetworkId = snId;
                 return new JObject { { "status_code", 0 }, { "level", (int)p.level } };
             }
+        }
+
+        /// <summary>The social network's abbreviation of a callback script (callback.php is Facebook's).</summary>
+        private static string _abbr(string script)
+        {
+            return script == "callback.php" ? "fb" : script.Substring(9, script.Length - 13);
+        }
+
+        /// <summary>
+        /// The friends (uids of the caller's network) that the caller invited: kept in his state (OnSetInvites at his
+        /// entering) and, those that are new, sent to him at once (MESSAGE_TYPE_INVITE_TO_GAME).
+        /// </summary>
+        private JObject _checkInvite(string snId, string abbr, string uids)
+        {
+            List<string> added = new List<string>();
+            PlayerState p = snId == null ? null : _players.bySocNetworkId(snId);
+            GameConnection connection;
+            lock (_players.sync)
+            {
+                if (p == null)
+                {
+                    return new JObject { { "status_code", -1 }, { "error", "no user" } };
+                }
+                foreach (string uid in (uids ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (!p.invitedFriends.Contains(abbr + uid))
+                    {
+                        p.invitedFriends.Add(abbr + uid);
+                        added.Add(abbr + uid);
+                    }
+                }
+                connection = p.connection;
+            }
+            if (connection != null && added.Count > 0)
+            {
+                connection.later(0, () => connection.deliver(p, SharedTypes.EVENT_MESSAGE_TYPES.MESSAGE_TYPE_INVITE_TO_GAME, new SharedTypes.InviteToGame { socNetworkIds = added }, false));
+            }
+            return new JObject { { "status_code", 0 }, { "invited", added.Count } };
         }
 
         /// <summary>Whether an account of the social network id exists (status_code 0 with its level) or not (1).</summary>

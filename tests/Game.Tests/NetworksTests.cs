@@ -18,7 +18,7 @@ public class NetworksTests : IDisposable
     {
         // the user's id stays the default (1): the native FacebookNet stand-in reads the process's own environment
         Environment.SetEnvironmentVariable("SOCIAL_USER_NAME", "Vera Webb");
-        Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "8:Anna Smith:app:female,9:Boris Petrov");
+        Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "100008:Anna Smith:app:female,100009:Boris Petrov,100007:Carla Diaz");
         GameRun.Start();
         _server = Program.StartServer();
     }
@@ -68,42 +68,63 @@ public class NetworksTests : IDisposable
         get { return Path.Combine(Application.persistentDataPath, "server.log"); }
     }
 
+    /// <summary>The names of the friends bar's entries (the player and the friends who play).</summary>
+    private static string[] BarNames()
+    {
+        return Location.instance.form.friendsPanel.FindWidgets<FriendItemWidget>()
+            .Where(w => w.state == FriendItemWidget.State.Normal).Select(w => w._item.mName).OrderBy(n => n).ToArray();
+    }
+
+    /// <summary>Clicks the friends bar's invite place, if the network has one (false if not).</summary>
+    private static bool ClickTheInvitePlace()
+    {
+        FriendItemWidget slot = Location.instance.form.friendsPanel.FindWidget<FriendItemWidget>(w => w.state == FriendItemWidget.State.Invite);
+        if (slot != null)
+        {
+            GameRun.Click(slot.FindWidget("back_invite"));
+        }
+        return slot != null;
+    }
+
+    /// <summary>Gains a level (the server's cheat) and clicks Share on the level-up form, if it has one (false if not).</summary>
+    private static bool ShareTheNewLevel()
+    {
+        GameCore.getSession().test_ExecuteCheatCommand("exp 100");
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(LevelUpForm.TypeName) != null, 10));
+        Widget share = Manager.Singleton.FindForm(LevelUpForm.TypeName).FindWidget("BR_share");
+        if (share.Visible)
+        {
+            GameRun.Click(share);
+        }
+        return share.Visible;
+    }
+
     [Theory]
-    [InlineData(Id.SocialNetworkVKontakte, "callback.vk.php", "?viewer_id=1", "vk")]
-    [InlineData(Id.SocialNetworkOdnoklassniki, "callback.od.php", "?logged_user_id=1", "od")]
-    [InlineData(Id.SocialNetworkMoiMir, "callback.mm.php", "?vid=1", "mm")]
-    [InlineData(Id.SocialNetworkKongregate, "callback.kg.php", "?kongregate_user_id=1", "kg")]
-    [InlineData(Id.SocialNetworkArmorGames, "callback.ag.php", "?user_id=1", "ag")]
-    [InlineData(Id.SocialNetworkAvocado, "callback.av.php", "?uid=1", "av")]
-    public void AWebPagesUserPlaysOnTheMapWithTheFriendsAndDialogsOfThePage(Id theNetwork, string theScript, string theSession, string thePrefix)
+    [InlineData(Id.SocialNetworkVKontakte, "callback.vk.php", "?viewer_id=1", true)]
+    [InlineData(Id.SocialNetworkOdnoklassniki, "callback.od.php", "?logged_user_id=1", true)]
+    [InlineData(Id.SocialNetworkMoiMir, "callback.mm.php", "?vid=1", true)]
+    [InlineData(Id.SocialNetworkKongregate, "callback.kg.php", "?kongregate_user_id=1", true)]
+    [InlineData(Id.SocialNetworkArmorGames, "callback.ag.php", "?user_id=1", false)]
+    [InlineData(Id.SocialNetworkAvocado, "callback.av.php", "?uid=1", true)]
+    public void AWebPagesUserPlaysOnTheMapWithTheFriendsAndDialogsOfThePage(Id theNetwork, string theScript, string theSession, bool theDialogs)
     {
         Start(theNetwork);
         Assert.True(OnTheMap());
         Assert.True(Logged(ServerLog, "GET " + theScript + " action=auth  " + theSession));
         Assert.Contains("new player Vera Webb", File.ReadAllText(ServerLog));
 
-        // the friends bar's data: the user and the friends that the page gives, those who play with their heroes
-        List<FriendsBarItem> items = null;
-        // (asked again while the map's friends bar has its own request under way)
-        Assert.True(GameRunWaits.Until(() =>
-        {
-            if (items == null)
-            {
-                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-            }
-            return items != null && items.Count == 3;
-        }, 10));
-        Assert.Equal(new[] { thePrefix + "1", thePrefix + "8", thePrefix + "9" }, items.Select(i => i.mSocNetId));
-        Assert.Equal(new[] { FriendsBarItem.ItemStatus.User, FriendsBarItem.ItemStatus.AppUser, FriendsBarItem.ItemStatus.Invite },
-            items.Select(i => i.mStatus));
-        Assert.Contains("Vera Webb", items[0].mName);
-        Assert.Contains("Boris", items[2].mName);
+        // the friends bar: the user and the friend who plays (the page's other friend doesn't)
+        Assert.True(GameRunWaits.Until(() => BarNames().SequenceEqual(new[] { "Anna Smith", "Vera Webb" }), 10));
+        CloseTheServersMessages();
 
-        // an invite and a wall post go to the page
-        GameCore.getSession().inviteFriends(false);
-        Assert.True(Logged(WebPage.Page.logFile, "page: InvitePrompt("));
-        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e1", Title = "A post" });
-        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e1, "));
+        // the bar's invite place and the new level's Share open the page's dialogs (Armor Games has neither)
+        Assert.Equal(theDialogs, ClickTheInvitePlace());
+        Assert.Equal(theDialogs, ShareTheNewLevel());
+        if (theDialogs)
+        {
+            Assert.True(Logged(WebPage.Page.logFile, "page: InvitePrompt("));
+            Assert.True(Logged(WebPage.Page.logFile, "A new level!, "));
+        }
     }
 
     [Fact]
@@ -112,8 +133,9 @@ public class NetworksTests : IDisposable
         Start(Id.SocialNetworkDefault);
         Assert.True(OnTheMap());
         Assert.True(Logged(ServerLog, "GET callback.kg.php action=auth  ?kongregate_user_id=1"));
-        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e2", Title = "A post" });
-        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(e2, A post"));
+        CloseTheServersMessages();
+        Assert.True(ShareTheNewLevel());
+        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(, A new level!, "));
     }
 
     [Fact]
@@ -152,24 +174,25 @@ public class NetworksTests : IDisposable
         Assert.True(Logged(ServerLog, "POST callback.php action=auth"));
         Assert.Contains("?access_token=1.", File.ReadAllText(ServerLog));
 
-        List<FriendsBarItem> items = null;
-        // (asked again while the map's friends bar has its own request under way)
-        Assert.True(GameRunWaits.Until(() =>
-        {
-            if (items == null)
-            {
-                GameCore.getFriendsBarCache().RequestFriends(x => items = x);
-            }
-            return items != null && items.Count == 3;
-        }, 10));
-        Assert.Equal(new[] { "fb1", "fb8", "fb9" }, items.Select(i => i.mSocNetId));
+        // the invite place lists the friends who don't play; one invited through Facebook's requests is left out then
+        Assert.True(GameRunWaits.Until(() => BarNames().SequenceEqual(new[] { "Anna Smith", "Vera Webb" }), 10));
+        CloseTheServersMessages();
+        Assert.True(ClickTheInvitePlace());
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Carla Diaz") && GameRun.Texts().Contains("Boris Petrov"), 10));
+        GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget<FriendListItemWidget>(w => w.FriendName == "Boris Petrov"));
+        GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget("inviteButton"));
+        Assert.True(Logged(ServerLog, "POST /graph.facebook.com/me/apprequests to=100009&"));
+        Assert.True(Logged(ServerLog, "onPopStoredEvents([MESSAGE_TYPE_INVITE_TO_GAME"));
+        GameRun.Frames(2);
+        Assert.True(ClickTheInvitePlace());
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Carla Diaz"), 10));
+        Assert.DoesNotContain("Boris Petrov", GameRun.Texts());
+        GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget("globalCloseBtn"));
 
-        List<string> sentTo = null;
-        GameCore.getSocialNetworkApi().OpenAppRequestsPrompt("Invite", null, new List<string> { "fb9", "fb5" }, "t", "m", null, "u",
-            (done, users) => sentTo = users);
-        Assert.True(GameRunWaits.Until(() => sentTo != null, 10));
-        Assert.Equal(new[] { "9" }, sentTo);
-        GameCore.getSocialNetworkApi().Publish(new SharingInfo { SharingType = SharingInfo.Type.Sharing, EventKey = "e3", Title = "A post", Image = "awards/level.png" });
+        // the new level's award is shared on the wall
+        Assert.True(ShareTheNewLevel());
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm("AwardDialog") != null, 10));
+        GameRun.Click(Manager.Singleton.FindForm("AwardDialog").FindWidget("btnShare"));
         Assert.True(Logged(ServerLog, "POST /graph.facebook.com/1/feed?access_token=1."));
     }
 
@@ -182,7 +205,10 @@ public class NetworksTests : IDisposable
         Assert.True(OnTheMap());
         int clientId = GameCore.getNetworkClient().clientId;
         CloseTheServersMessages();
-        GameCore.getSession().inviteFriends(false);
+        // the friends bar's invite place: double experience for each friend who comes; Dalvetra asks to connect Facebook
+        Assert.True(ClickTheInvitePlace());
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.StartsWith("Play with your friends: each friend who comes")), 10));
+        GameRun.Click(Manager.Singleton.FindForm(InviteFriendForm.TypeName).FindWidget("yesButton"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Connect your Facebook account to this game?"), 10));
         GameRun.Click(Manager.Singleton.FindForm(FBActivateForm.TypeName).FindWidget("btnYes"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your accounts are joined."), 10));

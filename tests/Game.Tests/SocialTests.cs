@@ -279,15 +279,4 @@ public class SocialTests : IDisposable
         Assert.True(Logged("friendship request of Aldric#1003 to Player#1002: refused by his auto-reject"));
         Assert.Equal("1", MailCounter());
     }
-    [Fact]
-    public void TheInviteSlotOffersDoubleExperienceAndDalvetraAsksToConnectFacebook()
-    {
-        Play(string.Empty);
-        FriendItemWidget slot = Location.instance.form.friendsPanel.FindWidget<FriendItemWidget>(w => w.state == FriendItemWidget.State.Invite);
-        GameRun.Click(slot.FindWidget("back_invite"));
-        Assert.True(Shown("Play with your friends: each friend who comes"));
-        Click(Manager.Singleton.FindForm(InviteFriendForm.TypeName), "yesButton");
-        Assert.Null(Manager.Singleton.FindForm(InviteFriendForm.TypeName));
-        Assert.True(Shown("Connect your Facebook account to this game?"));
-    }
 }
