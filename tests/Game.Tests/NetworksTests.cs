@@ -6,6 +6,7 @@ using System.Linq;
 using Gui;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 using Id = SocialNetworkApi.SocialNetworkId;
 
 // The social networks: each one's login through the program's start (the setting social_network, as GameCore reads
@@ -25,17 +26,9 @@ public class NetworksTests : IDisposable
 
     public void Dispose()
     {
-        try
-        {
-            GameCore.socialNetworkID = Id.SocialNetworkDalvetra;
-            PlayerPrefs.SetString("login_sn", "NONE");
-            GameCore.instance.RestartApplication(true);
-        }
-        finally
-        {
-            _server.Kill();
-            _server.WaitForExit();
-        }
+        GameCore.socialNetworkID = Id.SocialNetworkDalvetra;
+        PlayerPrefs.SetString("login_sn", "NONE");
+        GameRun.Stop(_server);
     }
 
     private static void Start(Id theNetwork)
@@ -44,28 +37,10 @@ public class NetworksTests : IDisposable
         GameCore.instance.RestartApplication(true);
     }
 
-    private static bool OnTheMap()
+    /// <summary>Waits until the web page's stand-in has logged the text.</summary>
+    private static bool PageLogged(string theText)
     {
-        return GameRunWaits.Until(() => Location.instance != null && GameRun.Texts().Contains("Leadership: 50"), 20);
-    }
-
-    private static bool Logged(string theFile, string theText)
-    {
-        return GameRunWaits.Until(() => File.Exists(theFile) && File.ReadAllText(theFile).Contains(theText), 10);
-    }
-
-    private static void CloseTheServersMessages()
-    {
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(message)), 10));
-            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        }
-    }
-
-    private static string ServerLog
-    {
-        get { return Path.Combine(Application.persistentDataPath, "server.log"); }
+        return GameRunWaits.Until(() => File.Exists(WebPage.Page.logFile) && File.ReadAllText(WebPage.Page.logFile).Contains(theText), 10);
     }
 
     /// <summary>The names of the friends bar's entries (the player and the friends who play).</summary>
@@ -110,8 +85,8 @@ public class NetworksTests : IDisposable
     {
         Start(theNetwork);
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "GET " + theScript + " action=auth  " + theSession));
-        Assert.Contains("new player Vera Webb", File.ReadAllText(ServerLog));
+        Assert.True(Logged("GET " + theScript + " action=auth  " + theSession));
+        Assert.Contains("new player Vera Webb", ServerLog());
 
         // the friends bar: the user and the friend who plays (the page's other friend doesn't)
         Assert.True(GameRunWaits.Until(() => BarNames().SequenceEqual(new[] { "Anna Smith", "Vera Webb" }), 10));
@@ -122,8 +97,8 @@ public class NetworksTests : IDisposable
         Assert.Equal(theDialogs, ShareTheNewLevel());
         if (theDialogs)
         {
-            Assert.True(Logged(WebPage.Page.logFile, "page: InvitePrompt("));
-            Assert.True(Logged(WebPage.Page.logFile, "A new level!, "));
+            Assert.True(PageLogged("page: InvitePrompt("));
+            Assert.True(PageLogged("A new level!, "));
         }
     }
 
@@ -132,10 +107,10 @@ public class NetworksTests : IDisposable
     {
         Start(Id.SocialNetworkDefault);
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "GET callback.kg.php action=auth  ?kongregate_user_id=1"));
+        Assert.True(Logged("GET callback.kg.php action=auth  ?kongregate_user_id=1"));
         CloseTheServersMessages();
         Assert.True(ShareTheNewLevel());
-        Assert.True(Logged(WebPage.Page.logFile, "page: PublishPrompt(, A new level!, "));
+        Assert.True(PageLogged("page: PublishPrompt(, A new level!, "));
     }
 
     [Fact]
@@ -145,7 +120,7 @@ public class NetworksTests : IDisposable
         Assert.True(OnTheMap());
         CloseTheServersMessages();
         GameCore.getItemsStoreApi().OpenPaymentPrompt(GameCore.getSession().itemsCollection.getItemDefaults(7), 100, 1, false);
-        Assert.True(Logged(WebPage.Page.logFile, "page: PaymentPrompt(7, "));
+        Assert.True(PageLogged("page: PaymentPrompt(7, "));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("The payment was not made."), 10));
         Assert.Contains("Crystals: 50", GameRun.Texts());
     }
@@ -156,10 +131,10 @@ public class NetworksTests : IDisposable
         GameCore.socialNetworkID = Id.SocialNetworkGuest;
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "POST callback.ga.php action=auth deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier));
-        Assert.Contains("new player Player_" + SystemInfo.deviceUniqueIdentifier, File.ReadAllText(ServerLog));
+        Assert.True(Logged("POST callback.ga.php action=auth deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier));
+        Assert.Contains("new player Player_" + SystemInfo.deviceUniqueIdentifier, ServerLog());
     }
 
     [Fact]
@@ -169,10 +144,10 @@ public class NetworksTests : IDisposable
         GameRun.Frames(2);
         GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnLoginFB"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("You are logged in as Vera Webb."), 10));
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
-        Assert.True(Logged(ServerLog, "POST callback.php action=auth"));
-        Assert.Contains("?access_token=1.", File.ReadAllText(ServerLog));
+        Assert.True(Logged("POST callback.php action=auth"));
+        Assert.Contains("?access_token=1.", ServerLog());
 
         // the invite place lists the friends who don't play; one invited through Facebook's requests is left out then
         Assert.True(GameRunWaits.Until(() => BarNames().SequenceEqual(new[] { "Anna Smith", "Vera Webb" }), 10));
@@ -181,8 +156,8 @@ public class NetworksTests : IDisposable
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Carla Diaz") && GameRun.Texts().Contains("Boris Petrov"), 10));
         GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget<FriendListItemWidget>(w => w.FriendName == "Boris Petrov"));
         GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget("inviteButton"));
-        Assert.True(Logged(ServerLog, "POST /graph.facebook.com/me/apprequests to=100009&"));
-        Assert.True(Logged(ServerLog, "onPopStoredEvents([MESSAGE_TYPE_INVITE_TO_GAME"));
+        Assert.True(Logged("POST /graph.facebook.com/me/apprequests to=100009&"));
+        Assert.True(Logged("onPopStoredEvents([MESSAGE_TYPE_INVITE_TO_GAME"));
         GameRun.Frames(2);
         Assert.True(ClickTheInvitePlace());
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Carla Diaz"), 10));
@@ -193,7 +168,7 @@ public class NetworksTests : IDisposable
         Assert.True(ShareTheNewLevel());
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm("AwardDialog") != null, 10));
         GameRun.Click(Manager.Singleton.FindForm("AwardDialog").FindWidget("btnShare"));
-        Assert.True(Logged(ServerLog, "POST /graph.facebook.com/1/feed?access_token=1."));
+        Assert.True(Logged("POST /graph.facebook.com/1/feed?access_token=1."));
     }
 
     [Fact]
@@ -201,7 +176,7 @@ public class NetworksTests : IDisposable
     {
         GameCore.instance.RestartApplication(true);
         GameRun.Frames(2);
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
         int clientId = GameCore.getNetworkClient().clientId;
         CloseTheServersMessages();
@@ -212,9 +187,9 @@ public class NetworksTests : IDisposable
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Connect your Facebook account to this game?"), 10));
         GameRun.Click(Manager.Singleton.FindForm(FBActivateForm.TypeName).FindWidget("btnYes"));
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your accounts are joined."), 10));
-        Assert.True(Logged(ServerLog, "POST callback.php action=convertsnid snid=al1"));
+        Assert.True(Logged("POST callback.php action=convertsnid snid=al1"));
         GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("closeButton"));
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        StartGame();
         Assert.True(OnTheMap());
         Assert.Equal(clientId, GameCore.getNetworkClient().clientId);
     }
