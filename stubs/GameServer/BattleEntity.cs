@@ -102,17 +102,17 @@ namespace GameServer
         // ---- the start data
 
         /// <summary>
-        /// The hero's side: his army as stacks on the cells of one edge of the arena, his scrolls, the spells that his
+        /// The hero's side: his army (or the one given: his garrison) as stacks on the cells of one edge of the arena, his scrolls, the spells that his
         /// friends lend (each friend the spell of the first scroll in his bag, else the first spell that a scroll casts;
         /// each once a battle, one a round).
         /// </summary>
-        public static Player heroSide(World world, Players players, PlayerState p, SideType side)
+        public static Player heroSide(World world, Players players, PlayerState p, SideType side, List<StackDescription> army = null)
         {
             Player player = new Player();
             player.objectId = new ObjectId(p.heroId);
             player.side = side;
             player.battleHeroDesc = new BattleHeroDescription(p.toHeroDescription(world));
-            player.army = stacks(world, p.army, side, 1);
+            player.army = stacks(world, army ?? p.army, side, side == SideType.LEFT ? 1u : 201u);
             foreach (InventoryItemDescription item in p.inventory.items)
             {
                 if (world.scrollSpells.ContainsKey(item.itemId) && !player.hotSpells.scrolls.Contains(item.itemId))

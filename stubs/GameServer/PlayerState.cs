@@ -269,6 +269,14 @@ namespace GameServer
             }
         }
 
+        public List<PlayerState> findAll(Predicate<PlayerState> match)
+        {
+            lock (_lock)
+            {
+                return _all.FindAll(match);
+            }
+        }
+
         public PlayerState byName(string name)
         {
             lock (_lock)

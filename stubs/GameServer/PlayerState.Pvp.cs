@@ -1,0 +1,36 @@
+// Stand-in for the game's servers: what the server keeps of a player for the battles between heroes: his rated
+// standing (Elo rating, rated wins and losses) and whether he waits in the rated pool.
+using System;
+using SharedTypes;
+
+namespace GameServer
+{
+    public sealed partial class PlayerState
+    {
+        public double eloRating = World.START_ELO;
+        public uint winsRPvp;
+        public uint losesRPvp;
+        /// <summary>Counts the joinings of the rated pool (0: not in it), so that a match of an earlier one does nothing.</summary>
+        public int poolEntry;
+        public bool inPool;
+
+        partial void _describePvp(HeroDescription d, World world)
+        {
+            d.pvpHeroInfo = new PvpHeroInfo { eloRating = eloRating, winsRPvp = winsRPvp, losesRPvp = losesRPvp };
+        }
+
+        /// <summary>The Elo change of this hero's rated battle against other (score 1: won, 0: lost); other takes the opposite.</summary>
+        public int rate(PlayerState other, bool won)
+        {
+            double expected = 1 / (1 + Math.Pow(10, (other.eloRating - eloRating) / 400));
+            int delta = (int)Math.Round(World.ELO_K * ((won ? 1 : 0) - expected));
+            eloRating += delta;
+            other.eloRating -= delta;
+            winsRPvp += won ? 1u : 0u;
+            losesRPvp += won ? 0u : 1u;
+            other.winsRPvp += won ? 0u : 1u;
+            other.losesRPvp += won ? 1u : 0u;
+            return delta;
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using Gui;
+using SharedTypes;
+using Xunit;
+
+// The battles between heroes and the other battles through the program's start and the server stand-in: the rated
+// duel, the raid, the PvE challenge ladder, dungeons with friends, the patrol and battle invites.
+public class PvpTests : ServerGameTest
+{
+    private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003; // data/army_units.xml
+
+    private static bool Shown(string theText, float theSeconds = 10)
+    {
+        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
+    }
+
+    private static bool Logged(string theText, float theSeconds = 10)
+    {
+        return GameRunWaits.Until(() => GameRun.ServerLog().Contains(theText), theSeconds);
+    }
+
+    private static void Cheat(string theCommand)
+    {
+        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
+        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
+    }
+
+    private static Form Form(string theAlias)
+    {
+        return Manager.Singleton.FindForm(theAlias);
+    }
+
+    private static void Click(string theForm, string theWidget)
+    {
+        Assert.True(GameRunWaits.Until(() => Form(theForm) != null && Form(theForm).FindWidget(theWidget) != null, 10), theForm + "." + theWidget);
+        GameRun.Click(Form(theForm).FindWidget(theWidget));
+    }
+
+    /// <summary>Logs in, closes the server's two first messages, and makes the hero of that level.</summary>
+    private static void Login(int theLevel)
+    {
+        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
+        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
+        {
+            Assert.True(Shown(message, 30));
+            Click(InfoMessageForm.TypeName, "closeButton");
+        }
+        Cheat("level " + theLevel);
+    }
+
+    /// <summary>A duel's army: the peasants and archers of a new hero and 10 swordsmen in the third stack.</summary>
+    private static void ThreeStacks()
+    {
+        Cheat("creature 1003 10");
+        GameCore.getSession().sendUpdateArmyStacks(new List<StackDescription> { new StackDescription(Peasant, 20),
+            new StackDescription(Archer, 10), new StackDescription(Swordsman, 10), new StackDescription(), new StackDescription() }, true);
+        Assert.True(Logged("onSetArmyDescription([1001x20,1002x10,1003x10,"));
+    }
+
+    /// <summary>Flees from the battle under way and closes its result.</summary>
+    private static void Flee()
+    {
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null, 30));
+        Click(ArenaForm.TypeName, "run");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Shown("You fled", 20));
+        Click(BattleResultForm.mPVPFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Form("AdventurePanel") != null, 20));
+    }
+
+    [Fact]
+    public void ARatedDuelMatchesAServersHeroAndItsEndMovesTheRatings()
+    {
+        Login(8);
+        ThreeStacks();
+        Click("AdventurePanel", "duelBtn");
+        Assert.True(Shown("Rating: 1200"));
+        Assert.True(GameRunWaits.Until(() => Form(ArmySelectorForm.TypeName).FindWidget("rating_table").FirstChild != null, 10));
+        Click(ArmySelectorForm.TypeName, "startBtn");
+        Assert.True(Shown("Seeking an opponent"));
+        Assert.True(Logged("tryJoinPvPPool(4294967295, 0) => Ok"));
+        Assert.True(Logged("rated battle against "));
+        Flee();
+        Assert.True(Logged("rating -16 to 1184"));
+
+        Click("AdventurePanel", "duelBtn");
+        Assert.True(Shown("Rating: 1184"));
+        Assert.Contains("Losses: 1", GameRun.Texts());
+        Assert.True(Shown("1216")); // the opponent's rating in the table
+    }
+
+    [Fact]
+    public void TheRatedPoolRefusesASmallArmyAndACancelledRequestStartsNoBattle()
+    {
+        Login(8);
+        GameCore.getSession().tryJoinPvPPool(uint.MaxValue, ClanPvPChallenge.Subchallenge.IndexNumber.Unknown);
+        Assert.True(Logged("tryJoinPvPPool(4294967295, 0) => Error_ArmyTooSmall"));
+        Click(InfoMessageForm.TypeName, "closeButton");
+
+        ThreeStacks();
+        Click("AdventurePanel", "duelBtn");
+        Click(ArmySelectorForm.TypeName, "startBtn");
+        Click(SeekingRatedMatchForm.TypeName, "seekRatedMatchBtn");
+        Assert.True(Logged("leavePvPPool() => onStartBattleFailed(PlayerLeftPvPPool): the hero left the pool"));
+        Assert.True(Shown("You left the queue of the duels."));
+        Assert.False(Logged("onStartBattle(", 5));
+        Assert.False(GameCore.getSession().waitingForStartBattle);
+    }
+}
