@@ -1,12 +1,15 @@
 // Stand-in for the game's servers: the battles between heroes on the location object: the rated pool
 // (tryJoinPvPPool, leavePvPPool: after its seek time it matches the player with the server's hero of the nearest
-// rating and starts a rated battle, whose end moves both Elo ratings) and the rating table (getPvpTop).
+// rating and starts a rated battle, whose end moves both Elo ratings), the rating table (getPvpTop) and the raid
+// (getApvpOpponent: the castle of the hero of the nearest rating; getRePickApvpOpponentTradeContext: another one, a
+// purchase; startApvpBattleRequest: a battle against the castle's guard, whose win takes some of his gold).
 // The opponent is a hero that the server keeps; the battle's server plays his stacks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Battle1;
 using BattleClientProtocol;
+using Logic;
 using SharedTypes;
 using ZENRAVIA.Server.Battle;
 using ZENRAVIAClient.UnityClient;
@@ -29,6 +32,15 @@ namespace GameServer
                     return;
                 case 8:
                     result = encode(_pvpTop());
+                    return;
+                case 21:
+                    result = encode(_raidOpponent());
+                    return;
+                case 59:
+                    result = encode(_repickContext());
+                    return;
+                case 1:
+                    result = _startRaid(u64(pars, 1), flag(pars, 2));
                     return;
                 default:
                     done = false;
@@ -158,6 +170,126 @@ namespace GameServer
             RBattleInstance proxy = connection.publishBattle(battle);
             connection.log("-> onStartBattle(battle {0}, countdown {1}): {2}", battle.battleId, countdown, what);
             client.onStartBattle(proxy, countdown);
+        }
+
+        /// <summary>The heroes whose castle the hero may raid: within apvp_delta_level_bound levels, guarded, the nearest rating first (under players.sync).</summary>
+        private List<PlayerState> _raidTargets()
+        {
+            PlayerState me = player, courier = players.courier;
+            return players.findAll(p => p != me && p != courier && Math.Abs((int)p.level - (int)me.level) <= world.coefficients.aPvpDeltaLevelBound
+                    && p.defenders.Exists(s => s.count > 0)).OrderBy(p => Math.Abs(p.eloRating - me.eloRating)).ThenBy(p => p.heroId).ToList();
+        }
+
+        /// <summary>getApvpOpponent: the castle that the raid shows, the same until it is raided or another is bought.</summary>
+        private BattleHeroDescription _raidOpponent()
+        {
+            BattleHeroDescription d = new BattleHeroDescription();
+            PlayerState o = null;
+            lock (players.sync)
+            {
+                List<PlayerState> targets = player.level >= world.coefficients.aPvPStartLevel ? _raidTargets() : new List<PlayerState>();
+                o = targets.Find(p => p.heroId == player.raidOpponent) ?? targets.FirstOrDefault();
+                player.raidOpponent = o != null ? o.heroId : 0;
+                if (o != null)
+                {
+                    d = new BattleHeroDescription(o.toHeroDescription(world));
+                    d.garrisonArmyDescription = new ArmyDescription { stacks = o.defenders };
+                }
+            }
+            log("getApvpOpponent", string.Empty, o != null ? "=> " + o + " level " + o.level + " rating " + o.eloRating + " guarded by ["
+                + string.Join(",", d.garrisonArmyDescription.stacks.Select(s => s.creature_id + "x" + s.count)) + "]" : "=> none within reach");
+            return d;
+        }
+
+        /// <summary>
+        /// getRePickApvpOpponentTradeContext: a purchase of the mall's lot of rePickApvpOpponentItemId at the price of the
+        /// hero's legion (its feature); paid, the raid shows the next castle and MESSAGE_TYPE_RESET_APVP_OPPONENT follows.
+        /// </summary>
+        private RePickApvpOpponentContext _repickContext()
+        {
+            RePickApvpOpponentContext c = new RePickApvpOpponentContext();
+            PlayerState p = player;
+            int legion;
+            TradeOffer offer;
+            lock (players.sync)
+            {
+                legion = world.clans.ratings.getLegion(p.eloRating);
+                offer = p.raidOpponent != 0 ? mallOffer(world.coefficients.rePickApvpOpponentItemId, legion) : null;
+            }
+            if (offer != null)
+            {
+                offer.what = "another raid opponent";
+                offer.apply = count =>
+                {
+                    List<PlayerState> targets = _raidTargets();
+                    int i = targets.FindIndex(t => t.heroId == p.raidOpponent);
+                    p.raidOpponent = targets.Count > 0 ? targets[(i + 1) % targets.Count].heroId : 0;
+                };
+                offer.notify = () => connection.deliver(p, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_RESET_APVP_OPPONENT, null, false);
+                c.tradeContext = openTrade(offer);
+            }
+            log("getRePickApvpOpponentTradeContext", string.Empty, offer != null
+                ? "=> \"" + c.tradeContext + "\" (" + offer.price + " " + offer.currency + ", legion " + legion + ")" : "=> \"\": no raid opponent to change");
+            return c;
+        }
+
+        /// <summary>startApvpBattleRequest(defender, fromPool): a battle against the guard of that hero's castle (fromPool: the raid's opponent).</summary>
+        private bool _startRaid(ulong defender, bool fromPool)
+        {
+            PlayerState target = players.byHeroId(defender);
+            BattleEntity battle = null;
+            string why = null;
+            lock (players.sync)
+            {
+                player.updateMove(DateTime.UtcNow);
+                if (player.level < world.coefficients.aPvPStartLevel)
+                {
+                    why = "raids open at level " + world.coefficients.aPvPStartLevel;
+                }
+                else if (target == null || target == player || !target.defenders.Exists(s => s.count > 0))
+                {
+                    why = "no castle of hero " + defender + " to raid";
+                }
+                else if (fromPool && player.raidOpponent != defender)
+                {
+                    why = "hero " + defender + " is not the raid's opponent";
+                }
+                else if (player.battle != null || player.isMoving || player.inPool || !player.army.Exists(s => s.count > 0))
+                {
+                    why = "the hero is in a battle, walking, waiting or without an army";
+                }
+                else
+                {
+                    player.raidOpponent = 0;
+                    battle = _pvpBattle(target, target.defenders, BattleMode.AsyncPvp, r => _raided(target, r));
+                }
+            }
+            log("startApvpBattleRequest", defender + ", " + fromPool, battle != null ? "=> true" : "=> false: " + why);
+            if (battle != null)
+            {
+                connection.later(0, () => _startPvp(battle, false, "raid on the castle of " + target));
+            }
+            return battle != null;
+        }
+
+        /// <summary>A raid's end moves both ratings; a won raid takes gold from the defender (battleReward_Gold_AsyncPvpCoeff of the reward, by his legion).</summary>
+        private void _raided(PlayerState defender, BattleResult r)
+        {
+            _rated(defender, r);
+            if (r.heroBattleEndType != BattleEndType.WinHero)
+            {
+                return;
+            }
+            lock (players.sync)
+            {
+                BaseCoefficients bc = world.coefficients;
+                long stolen = Math.Min(defender.gold, (long)(r.goldReward.baseGold * bc.battleReward_Gold_AsyncPvpCoeff
+                    * bc.getStolenGoldByLegionCoeff(world.clans.ratings.getLegion(defender.eloRating))));
+                defender.gold -= stolen;
+                player.gold += stolen;
+                r.goldReward.stolenGold = (int)stolen;
+            }
+            connection.log("   raid {0}: {1} gold taken from {2}", r.battleId, r.goldReward.stolenGold, defender);
         }
 
         /// <summary>getPvpTop: the heroes (players and the server's heroes) by Elo rating, PVP_TOP_SIZE of them.</summary>

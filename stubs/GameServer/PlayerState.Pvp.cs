@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: what the server keeps of a player for the battles between heroes: his rated
-// standing (Elo rating, rated wins and losses) and whether he waits in the rated pool.
+// standing (Elo rating, rated wins and losses), whether he waits in the rated pool and the castle his raid shows.
 using System;
+using System.Collections.Generic;
 using SharedTypes;
 
 namespace GameServer
@@ -13,6 +14,14 @@ namespace GameServer
         /// <summary>Counts the joinings of the rated pool (0: not in it), so that a match of an earlier one does nothing.</summary>
         public int poolEntry;
         public bool inPool;
+        /// <summary>The hero whose castle the raid shows (0: none picked yet).</summary>
+        public ulong raidOpponent;
+
+        /// <summary>The army that guards his castle: his garrison, or a server's hero's army when he left none.</summary>
+        public List<StackDescription> defenders
+        {
+            get { return slots(isNpc && !garrison.Exists(s => s.count > 0) ? army : garrison); }
+        }
 
         partial void _describePvp(HeroDescription d, World world)
         {

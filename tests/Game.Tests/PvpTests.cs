@@ -33,7 +33,7 @@ public class PvpTests : ServerGameTest
 
     private static void Click(string theForm, string theWidget)
     {
-        Assert.True(GameRunWaits.Until(() => Form(theForm) != null && Form(theForm).FindWidget(theWidget) != null, 10), theForm + "." + theWidget);
+        Assert.True(GameRunWaits.Until(() => Form(theForm) != null && Form(theForm).FindWidget(theWidget) != null && Form(theForm).FindWidget(theWidget).Enabled, 10), theForm + "." + theWidget);
         GameRun.Click(Form(theForm).FindWidget(theWidget));
     }
 
@@ -106,5 +106,45 @@ public class PvpTests : ServerGameTest
         Assert.True(Shown("You left the queue of the duels."));
         Assert.False(Logged("onStartBattle(", 5));
         Assert.False(GameCore.getSession().waitingForStartBattle);
+    }
+
+    [Fact]
+    public void ARaidShowsACastlesGuardAnotherOneForCrystalsAndAttacksIt()
+    {
+        Login(8);
+        Click("AdventurePanel", "raidBtn");
+        Assert.True(Shown("Fenwick the Wanderer"));
+        Assert.True(Logged("getApvpOpponent() => Fenwick the Wanderer#100001 level 9 rating 1200 guarded by [1001x43,1002x21,1003x8,"));
+        Click(GarrisonArmyInfoForm.TypeName, "repick_button");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Logged("=> RES_OK: another raid opponent x1 for 10 Crystal"));
+        Assert.True(Shown("Gisela Brightwater"));
+        Assert.True(Shown("Crystals: 40"));
+
+        Click(GarrisonArmyInfoForm.TypeName, "btnStartBattle");
+        Assert.True(Logged("startApvpBattleRequest(100002, True) => true"));
+        Assert.True(Logged("onStartBattle(battle 1, countdown False): raid on the castle of Gisela Brightwater#100002"));
+        Assert.True(Logged("vs Gisela Brightwater RIGHT [201:1001x40@"));
+        Assert.True(Shown("Your turn", 30));
+    }
+
+    [Fact]
+    public void AnotherRaidOpponentIsRefusedWithoutTheCrystals()
+    {
+        Login(8);
+        Cheat("crystals 5");
+        Click("AdventurePanel", "raidBtn");
+        Click(GarrisonArmyInfoForm.TypeName, "repick_button");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Click("AskBuyMoneyForm", "noButton"); // "not enough crystals"
+        Assert.DoesNotContain("MALL_INTERACTION", GameRun.ServerLog());
+
+        // the server refuses it too, when asked
+        string context = null;
+        GameCore.getSession().serverLocation.getRePickApvpOpponentTradeContext((c, status) => context = c.tradeContext);
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        GameCore.getSession().sendBuyItemInItemMall(60, context, 1, "lot_60", 10, 0);
+        Assert.True(Logged("=> RES_INSUFFICIENT_CRYSTALS"));
+        Assert.True(Shown("Fenwick the Wanderer"));
     }
 }
