@@ -160,14 +160,15 @@ namespace GameServer
 
         /// <summary>
         /// Feeds a creature type whose morale is below its tier's maximum: its food (feedCreatureMoralCost of the tier,
-        /// in food items) leaves the bag and its morale is full. Null, or why not.
+        /// in food items) leaves the bag and its morale is full. A type without an entry has neutral morale (0, as the
+        /// client's MoralUnitDataList and the army info form's feeding price count it). Null, or why not.
         /// </summary>
         public string feed(uint creatureId)
         {
             ArmyUnit unit = ArmyUnit.getDescByCreatureId(creatureId);
             MoralUnitData m = morale.findData(creatureId);
             float max = unit != null ? BaseCoefficients.getMaxCreatureMoralByTier(unit.tier, 0f) : 0f;
-            if (unit == null || m == null || m.moral >= max)
+            if (unit == null || m != null && m.moral >= max)
             {
                 return "creature " + creatureId + " is not hungry";
             }
@@ -175,6 +176,11 @@ namespace GameServer
             if (!takeItem(FOOD_ITEM_ID, food))
             {
                 return "the bag has not " + food + " food";
+            }
+            if (m == null)
+            {
+                m = new MoralUnitData { creatureId = creatureId };
+                morale.listMoral.Add(m);
             }
             m.moral = max;
             return null;

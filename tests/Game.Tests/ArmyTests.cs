@@ -216,13 +216,17 @@ public class ArmyTests : ServerGameTest
         Assert.Equal(2u, Hero.hotSpells.scrolls[0]);
     }
 
-    private static void BuyInTheMall(uint theItem, ulong thePrice)
+    /// <summary>Buys one of what the count picker (BuyingByCrystalForm) offers; crystals ask a confirmation first.</summary>
+    private static void BuyInThePicker(bool theCrystals)
     {
-        string context = null;
-        GameCore.getSession().serverLocation.getItemMallTradeContext(theItem, 0, 1, (c, status) => context = c);
-        Assert.True(GameRunWaits.Until(() => context != null, 10));
-        GameCore.getSession().sendBuyItemInItemMall(theItem, context, 1, "lot_" + theItem, thePrice, int.MinValue);
-        Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(theItem) > 0, 10));
+        Func<Form> picker = () => Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll) ?? Manager.Singleton.FindForm(BuyingByCrystalForm.TypeName);
+        Assert.True(GameRunWaits.Until(() => picker() != null, 10));
+        GameRun.Click(picker().FindWidget("buyBtn"));
+        if (theCrystals)
+        {
+            Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 10));
+            GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        }
     }
 
     [Fact]
@@ -230,7 +234,6 @@ public class ArmyTests : ServerGameTest
     {
         LoginToTheMap();
         Cheat("kill 1001 5"); // as a lost battle: 5 peasants in the graveyard, and their morale lower
-        BuyInTheMall(PlayerFood, 5); // what the food form's buy button buys
         ArmyManagerForm form = OpenArmy();
         GameRun.Click(form.graveyardBtn);
         GameRun.Click(form.FindWidget("unitsStorePanel").FindWidget("peasant"));
@@ -239,14 +242,21 @@ public class ArmyTests : ServerGameTest
         Assert.Contains("25", GameRun.Texts()); // 5 peasants at resurrect_cost 5
         GameRun.Click(count.FindWidget("okBtn"));
         Assert.True(Logged("onResurrectCreatures([1001x5]) => resurrected into the reserve"));
-        Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 5 && Hero.money == 970, 10));
+        Assert.True(GameRunWaits.Until(() => Hero.unitsStore.getCreatureCountByCreatureId(Peasant) == 5 && Hero.money == 975, 10));
 
         GameRun.Click(form.tavernBtn);
         GameRun.Click(form.FindWidget("unitsStorePanel").FindWidget("peasant"));
         GameRun.Click(form.unitInfoWidget.FindWidget("btnFeed"));
-        GameRun.Click(Manager.Singleton.FindForm(FoodsStackForm.TypeName).FindWidget("yes_button"));
+        Form food = Manager.Singleton.FindForm(FoodsStackForm.TypeName);
+        Assert.False(food.FindWidget("yes_button").Enabled);
+        GameRun.Click(food.FindWidget("buy_button"));
+        BuyInThePicker(false);
+        Assert.True(GameRunWaits.Until(() => food.FindWidget("yes_button").Enabled, 10)); // the form follows the bag
+        GameRun.Click(food.FindWidget("yes_button"));
         Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 fed"));
         Assert.True(GameRunWaits.Until(() => Hero.listMoralCreatures.getCreatureMoral(Peasant, 0) == 10 && Hero.inventory.countItems(PlayerFood) == 0, 10));
+        GameCore.getSession().armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
+        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: creature 1001 is not hungry"));
     }
 
     [Fact]
@@ -254,11 +264,9 @@ public class ArmyTests : ServerGameTest
     {
         LoginToTheMap();
         LogicSession session = GameCore.getSession();
-        session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
-        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: creature 1001 is not hungry"));
+        session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Archer, 1) });
+        Assert.True(Logged("onFeedCreatures([1002x1]) => 1002 refused: the bag has not 1 food")); // neutral morale, below the maximum
         Cheat("kill 1001 15");
-        session.armyManager.onFeedCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 1) });
-        Assert.True(Logged("onFeedCreatures([1001x1]) => 1001 refused: the bag has not 1 food"));
         session.armyManager.onResurrectCreatures(new List<ArmyStoreDescription> { new ArmyStoreDescription(Peasant, 16) });
         Assert.True(Logged("onResurrectCreatures([1001x16]) => refused: the graveyard has not 16 of creature 1001"));
 
@@ -279,8 +287,32 @@ public class ArmyTests : ServerGameTest
     public void ABoostersThreeCreaturesShowInTheBoosterFormAndJoinTheReserve()
     {
         LoginToTheMap();
-        BuyInTheMall(18, 25); // a full booster, 25 crystals
-        GameCore.getSession().serverLocation.useInventoryItem(18); // as the bag uses it
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("premiumShopBtn"));
+        Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
+        Assert.DoesNotContain("Full booster", GameRun.Texts()); // below the fold of the royal shop
+        Geom2d.Rect bar = shop.FindWidget("itemsScroll").WorldRect;
+        Geom2d.Vector low = new Geom2d.Vector(bar.X + bar.Width / 2, bar.Y + bar.Height - 10), high = new Geom2d.Vector(low.X, bar.Y + 10);
+        for (int i = 0; i < 3; ++i)
+        {
+            GameRun.Drag(low, low); // a click on the scroll bar under its thumb
+        }
+        Assert.Contains("Full booster", GameRun.Texts());
+        Widget lot = null;
+        shop.ForEachChild(true, w => lot = w is ShopItemPremiumWidget && ((ShopItemPremiumWidget)w).itemDesc.uid == 18 ? w : lot);
+        GameRun.Click(lot.FindWidget("buyButton"));
+        BuyInThePicker(true);
+        Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(18) == 1, 10));
+        for (int i = 0; i < 3; ++i)
+        {
+            GameRun.Drag(high, high); // back up: the shop keeps its place for the next opening
+        }
+        GameRun.Click(shop.FindWidget("globalCloseBtn"));
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
+        Widget slot = null;
+        InventoryForm.Form.ForEachChild(true, w => slot = w is InventorySlotWidget && ((InventorySlotWidget)w).baseItemId == 18 ? w : slot);
+        GameRun.Click(slot);
+        GameRun.Click(InventoryForm.Form.FindWidget("useBtn"));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
         Assert.True(Logged("useInventoryItem(18) => booster opened: "));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(BoosterForm.TypeName) != null, 10));
         Form booster = Manager.Singleton.FindForm(BoosterForm.TypeName);
@@ -298,12 +330,15 @@ public class ArmyTests : ServerGameTest
     public void ARuneOfTheBookGoesIntoAnAttackSlotThroughTheServer()
     {
         LoginToTheMap();
-        BuyInTheMall(20, 40); // a power rune, 40 crystals
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("spellbookBtn"));
         Form book = SpellbookForm.Form;
         GameRun.Click(book.FindWidget("runebookTabBtn"));
         Assert.Contains("Attack runes", GameRun.Texts());
         GameRun.Click(book.FindWidget("book_rune_0")); // the power rune (pos_in_book 0 of runes.xml)
+        GameRun.Click(book.FindWidget("btnBuy")); // 40 crystals
+        BuyInThePicker(true);
+        Assert.True(GameRunWaits.Until(() => Hero.runesData.findRuneInStore(20) != null && Hero.runesData.findRuneInStore(20).count == 1, 10));
+        GameRun.Click(book.FindWidget("book_rune_0"));
         GameRun.Click(book.FindWidget("attack_rune_0"));
         Form moving = Manager.Singleton.FindForm(MovingRunesForm.TypeName);
         Assert.NotNull(moving);

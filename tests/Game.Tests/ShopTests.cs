@@ -157,6 +157,8 @@ public class ShopTests : IDisposable
         Assert.True(Shown("You sold Iron sword x1."));
 
         ulong potions = GameCore.getSession().playerData.description.inventory.countItems(1);
+        ClickSlot(1);
+        Assert.False(InventoryForm.Form.FindWidget("useBtn").Enabled); // the data gives a potion no use from the bag
         ClickSlot(34);
         GameRun.Click(InventoryForm.Form.FindWidget("useBtn"));
         ClickYes();

@@ -134,13 +134,17 @@ namespace Logic
 
         #region hero description
 
-        /// <summary>Инвентарь в описании героя есть всегда (пустой, если сервер его не прислал).</summary>
+        /// <summary>
+        /// Инвентарь в описании героя есть всегда (пустой, если сервер его не прислал); подписчики на изменение
+        /// инвентаря узнают о новом описании.
+        /// </summary>
         public void checkInventoryFulfill()
         {
             if (description != null && description.inventory == null)
             {
                 description.inventory = new InventoryDescription();
             }
+            inventoryHelper.raiseInventoryUpdatedEvent();
         }
 
         /// <summary>Активная армия и гарнизон в описании героя есть всегда.</summary>

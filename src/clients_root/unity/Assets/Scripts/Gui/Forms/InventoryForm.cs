@@ -560,17 +560,10 @@ namespace Gui
 
 		private static bool _isUsable(ItemDesc item)
 		{
-			switch (item.category)
-			{
-				case ItemDecl.ItemCategories.Consumable:
-					// the scrolls are cast in battle, not used from the bag
-					return item.type != ItemDecl.ItemTypes.Scroll;
-				case ItemDecl.ItemCategories.Container:
-				case ItemDecl.ItemCategories.Info:
-					return true;
-				default:
-					return false;
-			}
+			// what the data gives a use (as the server reads it): a licence, a set's contents, a booster (opened from the
+			// bag, BoosterOpenedResult.activatedFromInventary); scrolls are cast in battle, runes go into the rune book's
+			// slots, food feeds the army
+			return item.type == ItemDecl.ItemTypes.License || item.itemContents.Count > 0 || item.type == ItemDecl.ItemTypes.FullBooster;
 		}
 
 		/// <summary>Puts the equipment of theSlot on (from the bag) or takes it off (from its equipment slot).</summary>
