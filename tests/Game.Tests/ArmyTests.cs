@@ -341,4 +341,21 @@ public class ArmyTests : ServerGameTest
         session.serverLocation.givePowerRuneFirstTime((g, status) => given = g);
         Assert.True(GameRunWaits.Until(() => given == false, 10));
     }
+
+    [Fact]
+    public void BeforeAMuchStrongerEnemyThePowerRuneIsOfferedTheFirstFree()
+    {
+        Login();
+        Cheat("level 3");
+        Cheat("kill 1001 19");
+        Cheat("kill 1002 10"); // a peasant left against eight wolves
+        ActivateAuraStrengtheningForm.iBattleCount = 3; // powerRune_freqOffer battles since the last offer
+        BattleTests.OpenForestArmy(1);
+        GameRun.Click(ArmyInfoForm.Form.getStartBattleButton());
+        Assert.True(Shown("The enemy is three times as strong as")); // the offer of the rune of power, 40 crystals
+        GameRun.Click(Manager.Singleton.FindForm(ActivateAuraStrengtheningForm.TypeName).FindWidget("activateBtn"));
+        Assert.True(Logged("givePowerRuneFirstTime() => true: the power rune is active"));
+        Assert.True(Logged("=> onStartBattle(battle "));
+        Assert.True(BattleTests.InTheArena());
+    }
 }

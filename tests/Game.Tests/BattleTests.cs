@@ -16,7 +16,7 @@ using static GameRun;
 public class BattleTests : ServerGameTest
 {
     /// <summary>Answers the message boxes: yes to the warning before a battle, no (or OK) to the others.</summary>
-    private static void AnswerMessages()
+    internal static void AnswerMessages()
     {
         while (GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 2))
         {
@@ -27,7 +27,7 @@ public class BattleTests : ServerGameTest
     }
 
     /// <summary>Walks to the forest and opens one of its armies (1: the wolves, 2: the goblins).</summary>
-    private static void OpenForestArmy(uint theArmyId)
+    internal static void OpenForestArmy(uint theArmyId)
     {
         GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
         Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
@@ -50,9 +50,14 @@ public class BattleTests : ServerGameTest
     {
         GameRun.Click(ArmyInfoForm.Form.getStartBattleButton());
         AnswerMessages();
-        // the camera's flight over the arena blocks the mouse, then the hero's turn has come
-        Assert.True(GameRunWaits.Until(() => GameCore.getSession().arena != null && GameRun.Texts().Contains("Your turn")
-            && Manager.Singleton.FindForm(BlockerForm.TypeName) == null, 30));
+        Assert.True(InTheArena());
+    }
+
+    /// <summary>Waits for the camera's flight over the arena, which blocks the mouse, until the hero's turn has come.</summary>
+    internal static bool InTheArena()
+    {
+        return GameRunWaits.Until(() => GameCore.getSession().arena != null && GameRun.Texts().Contains("Your turn")
+            && Manager.Singleton.FindForm(BlockerForm.TypeName) == null, 30);
     }
 
     private static Arena Arena
