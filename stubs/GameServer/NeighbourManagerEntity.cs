@@ -53,6 +53,7 @@ namespace GameServer
                         player.autoRejectFriendshipRequests = reject;
                     }
                     log("setAutoRejectFrienshipRequests", reject.ToString(), "=> kept");
+                    connection.sendHeroDescription();
                     return true;
                 }
                 default:

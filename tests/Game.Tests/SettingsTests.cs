@@ -45,8 +45,13 @@ public class SettingsTests : ServerGameTest
         Input.SetMouse(sound.WorldRect.X + 4, sound.WorldRect.Y + 4);
         GameRun.Frames(12);
         Assert.Contains("Sounds are off: turn them on (H)", GameRun.Texts());
-        GameRun.Click(map.FindWidget("friend_request_menu_item"));
-        Assert.True(Logged("setAutoRejectFrienshipRequests"));
+        Widget requests = map.FindWidget("friend_request_menu_item");
+        GameRun.Click(requests);
+        Assert.True(Logged("setAutoRejectFrienshipRequests(False)"));
+        // locked until the server's answer (the hero's description) comes
+        Assert.True(GameRunWaits.Until(() => requests.Enabled, 10));
+        GameRun.Click(requests);
+        Assert.True(Logged("setAutoRejectFrienshipRequests(True)"));
 
         GameRun.Click(map.FindWidget("setting"));
         Assert.DoesNotContain("Friendship requests", GameRun.Texts());

@@ -923,6 +923,11 @@ public class Location : MonoBehaviour
 			}
 		}
 		updatePlayerWidget();
+		// the server's answer to the settings' friendship requests switch (it carries autoRejectFrienshipRequests)
+		if (form != null)
+		{
+			form.setEnabledAutoRejectCB(true);
+		}
 	}
 
 	/// <summary>The quests changed: the quest button, the actors and the quest armies.</summary>
