@@ -73,8 +73,9 @@ namespace GameServer
             }
             if (path == "me/apprequests")
             {
-                // the recipients among the friends, as FacebookApi reads them ("0": none)
-                string[] to = (form["to"] ?? string.Empty).Split(',').Where(id => friends.Any(f => f.id == id)).ToArray();
+                // the recipients among the friends, as the client's network ids ("fb" + uid, as Invite50FriendsForm
+                // reads them; "0": none)
+                string[] to = (form["to"] ?? string.Empty).Split(',').Where(id => friends.Any(f => f.id == id)).Select(id => "fb" + id).ToArray();
                 return to.Length == 0 ? "0" : string.Join(",", to);
             }
             status = 404;

@@ -19,7 +19,7 @@ public class NetworksTests : IDisposable
     {
         // the user's id stays the default (1): the native FacebookNet stand-in reads the process's own environment
         Environment.SetEnvironmentVariable("SOCIAL_USER_NAME", "Vera Webb");
-        Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "100008:Anna Smith:app:female,100009:Boris Petrov,100007:Carla Diaz");
+        Environment.SetEnvironmentVariable("SOCIAL_FRIENDS", "8:Anna Smith:app:female,9:Boris Petrov,7:Carla Diaz");
         GameRun.Start();
         _server = Program.StartServer();
     }
@@ -156,7 +156,7 @@ public class NetworksTests : IDisposable
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Carla Diaz") && GameRun.Texts().Contains("Boris Petrov"), 10));
         GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget<FriendListItemWidget>(w => w.FriendName == "Boris Petrov"));
         GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget("inviteButton"));
-        Assert.True(Logged("POST /graph.facebook.com/me/apprequests to=100009&"));
+        Assert.True(Logged("POST /graph.facebook.com/me/apprequests to=9&"));
         Assert.True(Logged("onPopStoredEvents([MESSAGE_TYPE_INVITE_TO_GAME"));
         GameRun.Frames(2);
         Assert.True(ClickTheInvitePlace());
