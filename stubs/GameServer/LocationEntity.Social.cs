@@ -80,6 +80,21 @@ namespace GameServer
             }
         }
 
+        partial void _messageSocial(MESSAGES message, ulong objectTo, string strData, int data, ref bool done)
+        {
+            if (message == MESSAGES.SET_FRIENDS_COUNT)
+            {
+                // the friends who play, platform friends too: they open the nodes that friends lock
+                lock (players.sync)
+                {
+                    player.friendsPlaying = data;
+                }
+                log("sendMessage", "SET_FRIENDS_COUNT, " + data, "=> kept");
+                sendNodesActivity();
+                done = true;
+            }
+        }
+
         private bool _gmCheat(string command)
         {
             string[] words = (command ?? string.Empty).Split(' ');

@@ -73,7 +73,7 @@ namespace GameServer
                 return 0;
             }
             uint flags = info.minLevel > level ? NodeActivityFlags.LOCK_BY_CONDITION : 0;
-            bool opened = unlockedNodes.Contains(globalNodeId) || (info.friendsCount > 0 && friends.Count >= info.friendsCount);
+            bool opened = unlockedNodes.Contains(globalNodeId) || (info.friendsCount > 0 && Math.Max(friends.Count, friendsPlaying) >= info.friendsCount);
             if (!opened)
             {
                 flags |= info.flags & ~NodeActivityFlags.LOCK_BY_CONDITION;

@@ -22,6 +22,8 @@ namespace GameServer
         /// <summary>Muted in the chat until this unix time (0: not muted).</summary>
         public int gagUntil;
         public int gmLevel;
+        /// <summary>The friends who play, as his client counts them with his platform's friends (SET_FRIENDS_COUNT).</summary>
+        public int friendsPlaying;
         /// <summary>The social network ids of the friends he invited to the game (OnSetInvites).</summary>
         public readonly List<string> invitedFriends = new List<string>();
 

@@ -219,6 +219,16 @@ public class SocialTests : IDisposable
     }
 
     [Fact]
+    public void PlatformFriendsWhoPlayOpenTheNodeThatFriendsLock()
+    {
+        // three platform friends who play (the events make them players), none a friend in the game: the River opens
+        setenv("DALVETRA_FRIENDS", "1003:Ann,1004:Bob,1005:Cid", 1);
+        Play("gift:Ann;gift:Bob;gift:Cid");
+        Assert.True(Logged("sendMessage(SET_FRIENDS_COUNT, 3) => kept"));
+        Assert.True(LoggedMatch(@"setHeroNodesActivity\(closed \[\], open \[[\d,]*65539").Success);
+    }
+
+    [Fact]
     public void AutoRejectTurnsTheNextRequestsAway()
     {
         Play("friend_request:Aldric");
