@@ -61,5 +61,14 @@ public class TutorialTests : ServerGameTest
         GameRun.Frames(20);
         Assert.Null(Manager.Singleton.FindForm(TutorialBigForm.TypeName));
         Assert.True(Manager.Singleton.FindForm("AdventurePanel").FindWidget("mailPanel").Visible);
+
+        // the end award's Share asks to connect Facebook, then the army's hint shows: the box is answered first
+        FBActivateForm.show(null);
+        TutorialManager.Singleton.Show(TutorialPart.Quest_Army);
+        Shown(TutorialToolTipForm.TypeName, "Your army");
+        GameRun.Click(Manager.Singleton.FindForm(FBActivateForm.TypeName).FindWidget("btnNo"));
+        Assert.Null(Manager.Singleton.FindForm(FBActivateForm.TypeName));
+        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(ArmyManagerForm.TypeName) != null, 10));
     }
 }

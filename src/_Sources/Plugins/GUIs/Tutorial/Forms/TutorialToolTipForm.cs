@@ -157,9 +157,21 @@ namespace Gui
 				_hitCheckHelper(mMusicMenuButton, thePos) ||
 				_hitCheckHelper(mSoundMenuButton, thePos) ||
 				_hitCheckHelper(mFullscreenMenuButton, thePos) ||
-				_hitCheckHelper(mQualityButton, thePos))
+				_hitCheckHelper(mQualityButton, thePos) ||
+				_modalBelow())
 				return false;
 			return true;
+		}
+
+		/// A box opened before the hint that waits for an answer (a modal form) takes the mouse until it is answered.
+		private bool _modalBelow()
+		{
+			for (System.Collections.Generic.LinkedListNode<FormData> it = Manager.Singleton.FindForm(this); it != null; it = it.Previous)
+			{
+				if (it.Value.Modal)
+					return true;
+			}
+			return false;
 		}
 
 		public override void KeyDown(UnityEngine.KeyCode key)
