@@ -20,8 +20,8 @@ public abstract class OfferTest : ServerGameTest
     /// <summary>Buys one of the goods that the count form offers, and says yes to paying in crystals.</summary>
     protected static void BuyOne()
     {
-        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll) != null, 10));
-        Click(Manager.Singleton.FindForm(BuyingByCrystalForm.TypeNameAll).FindWidget("buyBtn"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.GetFocusForm() is BuyingByCrystalForm, 10));
+        Click(Manager.Singleton.GetFocusForm().FindWidget("buyBtn"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 10));
         Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
     }
@@ -103,5 +103,51 @@ public class RedBrilliantTests : OfferTest
         Assert.Contains("100 and 100 more", Texts());
         Assert.Contains("$9.99", Texts());
         BuyUnpaid(offer.FindWidget("buttonPanel").FirstChild.Value, "com.fenbenix.kingsbounty.20and20gem");
+    }
+}
+
+public class TacticBookMinishopTests : OfferTest
+{
+    [Fact]
+    public void TheUpgradeWithoutBooksOpensTheTacticBookMinishop()
+    {
+        Login();
+        Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("armyManagerBtn"));
+        Click(ArmyManagerForm.Form.FindWidget("armyPanel").FindWidget("0")); // the peasants
+        Click(ArmyManagerForm.Form.unitInfoWidget.FindWidget("btnUpgrade"));
+        Click(UpgradeCreatureForm.theForm.instructorLeftWidget.button); // the captain: gold and a book of tactics
+        Form shop = Manager.Singleton.FindForm(TacticBookMinishopForm.TypeName);
+        Assert.NotNull(shop);
+        Assert.True(Shown("Tactic book"));
+        Click(shop.FindWidget("buyItemButton"));
+        BuyOne();
+        Assert.True(Logged("MALL_INTERACTION, \"14:1:lot_14:30:"));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.GetMoney(SharedTypes.MoneyType.Crystal) == 20, 10));
+        Assert.True(GameRunWaits.Until(() => Texts().Contains("You have 1"), 10)); // the book in the bag
+    }
+}
+
+public class PremiumLicenseTests : OfferTest
+{
+    [Fact]
+    public void TheAuraBoughtInItsShopShowsOnTheBarWithItsTimeLeft()
+    {
+        Login();
+        Widget bar = Manager.Singleton.FindForm("AdventurePanel").FindWidget("premium_license_bar");
+        Assert.True(Shown("No royal aura"));
+        Click(bar.FindWidget("shop_button"));
+        Form shop = Manager.Singleton.FindForm(PremiumLicenseShopForm.TypeName);
+        Assert.NotNull(shop);
+        Assert.True(Shown("Gold from battles +"));
+        Click(shop.FindWidget("buy_button_bronze"));
+        BuyOne();
+        Assert.True(Logged("MALL_INTERACTION, \"4:1:lot_4:50:"));
+        Assert.True(Shown("You got Bronze premium. Use it now?"));
+        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("useInventoryItem(4) => licence 786433"));
+        Click(shop.FindWidget("globalCloseBtn"));
+        Assert.True(Shown("Royal aura"));
+        Assert.DoesNotContain("No royal aura", Texts());
+        Assert.Matches(@"^\d+ d \d+ h$", ((RichTextWidget)bar.FindWidget("timer_label")).Text); // the time left
     }
 }

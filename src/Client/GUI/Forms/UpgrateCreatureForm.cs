@@ -343,7 +343,7 @@ namespace Gui
             {
                 TacticBookMinishopForm.show();
             }
-            else if (haveBooks < needMoney)
+            else if (haveMoney < needMoney)
             {
                 GameMoneyMinishopForm.show();
             }
