@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: what the offers part keeps of a player: the red brilliant's visit (its offer of
-// crystals for real money).
+// crystals for real money) and his days in a row for the daily reward.
 using SharedTypes;
 
 namespace GameServer
@@ -8,6 +8,15 @@ namespace GameServer
     {
         /// <summary>When the red brilliant came and until when it stays (unix times; 0: not there).</summary>
         public int rubyStart, rubyEnd;
+
+        /// <summary>The day (unix days) of the last daily reward, or of the hero's creation; the days in a row it made.</summary>
+        public int rewardDay, rewardLevel;
+
+        partial void _seedOffer(World world)
+        {
+            // the day a hero is made counts as played: its first reward comes at the next day's first login
+            rewardDay = GameConnection.unixTime() / 86400;
+        }
 
         partial void _describeOffer(HeroDescription d, World world)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: the data of the offers part: the goods of the game-money minishop
 // (data/rpg_params.xml gameMoneyMiniShop) and the packs of crystals for real money (mall.xml crystal), sent with the
-// mall's price list; the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
+// mall's price list; the daily rewards (mall.xml daily); the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -10,6 +10,16 @@ namespace GameServer
 {
     public sealed partial class World
     {
+        /// <summary>The reward of a day in a row (mall.xml daily): gold, an item (0: none) and its count.</summary>
+        public sealed class DailyReward
+        {
+            public uint gold, itemId;
+            public int count;
+        }
+
+        /// <summary>The daily rewards by day in a row (day 1 first).</summary>
+        public readonly List<DailyReward> dailyRewards = new List<DailyReward>();
+
         /// <summary>GAME_SERVER_OFFER_EVENTS, one event a ';': its words split at ':' ("red_brilliant:2").</summary>
         public readonly List<string[]> offerEvents = new List<string[]>();
 
@@ -35,6 +45,10 @@ namespace GameServer
                 pack.itemId = _uint(e, "item");
                 pack.centPrice = pack.socCurrencyPrice = _uint(e, "cents");
                 (e.GetAttribute("red_brilliant") == "true" ? mall.crystalForRedBrilliant : mall.crystalForReal).Add(pack);
+            }
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("daily"))
+            {
+                dailyRewards.Add(new DailyReward { gold = _uint(e, "gold"), itemId = _uint(e, "item"), count = (int)Math.Max(1, _uint(e, "count")) });
             }
         }
     }

@@ -151,3 +151,27 @@ public class PremiumLicenseTests : OfferTest
         Assert.Matches(@"^\d+ d \d+ h$", ((RichTextWidget)bar.FindWidget("timer_label")).Text); // the time left
     }
 }
+
+public class DailyRewardTests : OfferTest
+{
+    public DailyRewardTests()
+        : base("GAME_SERVER_OFFER_EVENTS", "daily_reward:3")
+    {
+    }
+
+    [Fact]
+    public void TheFirstLoginOfTheThirdDayInARowGivesThatDaysReward()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(Logged("daily reward of day 3: 300 gold, item 14 x1"));
+        Assert.True(Shown("Your reward for playing today: 300 gold"));
+        Form form = Manager.Singleton.FindForm(DailyRewardForm.TypeName);
+        Assert.True(form.FindWidget("reward_select_3").Visible);
+        Assert.Contains("and Tactic book x1", Texts());
+        Click(form.FindWidget("closeBtn2"));
+        Assert.Null(Manager.Singleton.FindForm(DailyRewardForm.TypeName));
+        CloseTheServersMessages();
+        Assert.Contains("Gold: 1 300", Texts());
+    }
+}
