@@ -164,14 +164,36 @@ public class DailyRewardTests : OfferTest
     {
         StartGame();
         Assert.True(OnTheMap());
-        Assert.True(Logged("daily reward of day 3: 300 gold, item 14 x1"));
+        Assert.True(Logged("daily reward of day 3: 300 gold, item 43 x1"));
         Assert.True(Shown("Your reward for playing today: 300 gold"));
         Form form = Manager.Singleton.FindForm(DailyRewardForm.TypeName);
         Assert.True(form.FindWidget("reward_select_3").Visible);
-        Assert.Contains("and Tactic book x1", Texts());
+        Assert.Contains("and Adventurer's pack x1", Texts());
         Click(form.FindWidget("closeBtn2"));
         Assert.Null(Manager.Singleton.FindForm(DailyRewardForm.TypeName));
         CloseTheServersMessages();
         Assert.Contains("Gold: 1 300", Texts());
+    }
+
+    [Fact]
+    public void ThePackOfTheDailyRewardOpensFromTheBagAndShowsWhatItHeld()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(DailyRewardForm.TypeName) != null, 10));
+        Click(Manager.Singleton.FindForm(DailyRewardForm.TypeName).FindWidget("closeBtn2"));
+        CloseTheServersMessages();
+        Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
+        InventorySlotWidget pack = null;
+        InventoryForm.Form.ForEachChild(true, w => pack = (w as InventorySlotWidget)?.baseItemId == 43 ? (InventorySlotWidget)w : pack);
+        Click(pack);
+        Click(InventoryForm.Form.FindWidget("useBtn"));
+        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("useInventoryItem(43) => used, Item 1 x3, Item 14 x1"));
+        Assert.True(Shown("You opened Adventurer's pack"));
+        Assert.Contains("Healing potion x3", Texts());
+        Assert.Contains("Tactic book x1", Texts());
+        Click(Manager.Singleton.FindForm(PackOpen.GetTypeName(PackOpen.Mode.Small)).FindWidget("btnApply"));
+        Assert.Null(Manager.Singleton.FindForm(PackOpen.GetTypeName(PackOpen.Mode.Small)));
     }
 }
