@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: the data of the offers part: the goods of the game-money minishop
 // (data/rpg_params.xml gameMoneyMiniShop) and the packs of crystals for real money (mall.xml crystal), sent with the
-// mall's price list; the daily rewards (mall.xml daily); the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
+// mall's price list with the special offers (mall.xml special, each from the server's start for its hours); the
+// daily rewards (mall.xml daily); the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -45,6 +46,18 @@ namespace GameServer
                 pack.itemId = _uint(e, "item");
                 pack.centPrice = pack.socCurrencyPrice = _uint(e, "cents");
                 (e.GetAttribute("red_brilliant") == "true" ? mall.crystalForRedBrilliant : mall.crystalForReal).Add(pack);
+            }
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("special"))
+            {
+                SpecialOffer offer = new SpecialOffer();
+                offer.primaryLotID = e.GetAttribute("lot");
+                offer.count = Math.Max(1, _uint(e, "count"));
+                offer.priority = _uint(e, "priority");
+                offer.endTime = e.HasAttribute("hours") ? (uint)(GameConnection.unixTime() + _uint(e, "hours") * 3600) : 0;
+                offer.payConditionType = (uint)PAYMENT_CONDITION_TYPE.PLAYER_PAYER_ANY;
+                offer.saleAbilities = new List<uint>();
+                offer.secondaryLotId = new List<string>(e.GetAttribute("secondary").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+                mall.specialOffers.Add(offer);
             }
             foreach (XmlElement e in doc.DocumentElement.SelectNodes("daily"))
             {

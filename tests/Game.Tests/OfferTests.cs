@@ -197,3 +197,24 @@ public class DailyRewardTests : OfferTest
         Assert.Null(Manager.Singleton.FindForm(PackOpen.GetTypeName(PackOpen.Mode.Small)));
     }
 }
+
+public class SpecialOfferTests : OfferTest
+{
+    [Fact]
+    public void TheSalesEventOpensTheSpecialOfferWhichSellsItsLot()
+    {
+        Login();
+        Click(Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true).FindWidget("actorButton"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
+        Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
+        Form offer = Manager.Singleton.FindForm(SpecialOfferForm.TypeName);
+        Assert.NotNull(offer);
+        Assert.True(Shown("Special offer: Adventurer's pack"));
+        Assert.Contains("Buy 1", Texts());
+        Click(offer.FindWidget("buyBtn"));
+        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("MALL_INTERACTION, \"43:1:lot_43:20:"));
+        Assert.True(Shown("Crystals: 30"));
+        Assert.Null(Manager.Singleton.FindForm(SpecialOfferForm.TypeName));
+    }
+}
