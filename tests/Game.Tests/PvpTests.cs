@@ -3,28 +3,13 @@ using System.Linq;
 using Gui;
 using SharedTypes;
 using Xunit;
+using static GameRun;
 
 // The battles between heroes and the other battles through the program's start and the server stand-in: the rated
 // duel, the raid, the PvE challenge ladder, dungeons with friends, the patrol and battle invites.
 public class PvpTests : ServerGameTest
 {
     private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003; // data/army_units.xml
-
-    private static bool Shown(string theText, float theSeconds = 10)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
-    }
-
-    private static bool Logged(string theText, float theSeconds = 10)
-    {
-        return GameRunWaits.Until(() => GameRun.ServerLog().Contains(theText), theSeconds);
-    }
-
-    private static void Cheat(string theCommand)
-    {
-        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
-        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
-    }
 
     private static Form Form(string theAlias)
     {
@@ -40,12 +25,7 @@ public class PvpTests : ServerGameTest
     /// <summary>Logs in, closes the server's two first messages, and makes the hero of that level.</summary>
     private static void Login(int theLevel)
     {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(Shown(message, 30));
-            Click(InfoMessageForm.TypeName, "closeButton");
-        }
+        GameRun.Login();
         Cheat("level " + theLevel);
     }
 
