@@ -102,6 +102,7 @@ namespace GameServer
         /// <summary>A node army that the hero beat stands again after its cooldown, as a new appearance; the win counts for the quests.</summary>
         private void _armyBeaten(PlayerState p, uint nodeId, uint armyId, BattleResult r)
         {
+            pveWave(p, armyId, r);
             if (r.heroBattleEndType != BattleEndType.WinHero)
             {
                 return;

@@ -2,7 +2,8 @@
 // (tryJoinPvPPool, leavePvPPool: after its seek time it matches the player with the server's hero of the nearest
 // rating and starts a rated battle, whose end moves both Elo ratings), the rating table (getPvpTop) and the raid
 // (getApvpOpponent: the castle of the hero of the nearest rating; getRePickApvpOpponentTradeContext: another one, a
-// purchase; startApvpBattleRequest: a battle against the castle's guard, whose win takes some of his gold).
+// purchase; startApvpBattleRequest: a battle against the castle's guard, whose win takes some of his gold) and the
+// PvE challenges' ladders (a won battle against a challenge's army is a wave; getPveLadderRecordsByCharacterIds).
 // The opponent is a hero that the server keeps; the battle's server plays his stacks.
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.Linq;
 using Battle1;
 using BattleClientProtocol;
 using Logic;
+using Network.Core.RClasses;
 using SharedTypes;
 using ZENRAVIA.Server.Battle;
 using ZENRAVIAClient.UnityClient;
@@ -41,6 +43,9 @@ namespace GameServer
                     return;
                 case 1:
                     result = _startRaid(u64(pars, 1), flag(pars, 2));
+                    return;
+                case 16:
+                    result = ListSerializer.toArray(_pveRecords(u32(pars, 1), _list<ulong>(pars, 2, ListDeserializer.fromArray_UInt64)));
                     return;
                 default:
                     done = false;
@@ -290,6 +295,61 @@ namespace GameServer
                 r.goldReward.stolenGold = (int)stolen;
             }
             connection.log("   raid {0}: {1} gold taken from {2}", r.battleId, r.goldReward.stolenGold, defender);
+        }
+
+        /// <summary>getPveLadderRecordsByCharacterIds(armyId, heroIds): the lines of those heroes (friends) in the challenge of that army.</summary>
+        private List<PveChallengeLadderRecord> _pveRecords(uint armyId, List<ulong> heroIds)
+        {
+            List<PveChallengeLadderRecord> records;
+            lock (players.sync)
+            {
+                records = heroIds.Select(players.byHeroId).Where(p => p != null).Select(p => p.pveRecord(armyId)).Where(r => r != null).ToList();
+            }
+            log("getPveLadderRecordsByCharacterIds", armyId + ", [" + string.Join(",", heroIds) + "]", "=> " + records.Count + " records");
+            return records;
+        }
+
+        /// <summary>
+        /// The end of a battle against a node army: when it is a PvE challenge's army, a win is one more wave (in a row:
+        /// the best row is the ladder's place), a loss starts the row again; the heroes online get the new ladder.
+        /// </summary>
+        public void pveWave(PlayerState p, uint armyId, BattleResult r)
+        {
+            PveChallenge c = world.pveChallengeOfArmy(armyId);
+            if (c == null)
+            {
+                return;
+            }
+            bool won = r.heroBattleEndType == BattleEndType.WinHero, leader;
+            PveChallengeLadder ladder;
+            List<PlayerState> online;
+            lock (players.sync)
+            {
+                ulong before = world.pveLadder(players, armyId).top.Select(e => e.heroId).FirstOrDefault();
+                PveChallengeStat s;
+                if (!p.pveStats.TryGetValue(armyId, out s))
+                {
+                    p.pveStats[armyId] = s = new PveChallengeStat { armyId = armyId, startPlayerLevel = p.level };
+                }
+                int run;
+                p.pveRun.TryGetValue(armyId, out run);
+                p.pveRun[armyId] = run = won ? run + 1 : 0;
+                if (won)
+                {
+                    s.numWinWaves++;
+                    s.maxWinWave = Math.Max(s.maxWinWave, run);
+                    s.lastWinTime = (int)(DateTime.UtcNow - PlayerState.UnixEpoch).TotalSeconds;
+                }
+                ladder = world.pveLadder(players, armyId);
+                leader = won && ladder.top[0].heroId != before;
+                online = players.findAll(o => o.connection != null);
+            }
+            connection.log("   PvE challenge {0}: {1}, wave {2} in a row; -> updatePveChallengeLadderInfo({0}, [{3}], {4}) to {5} online",
+                c._id, won ? "won" : "lost", p.pveRun[armyId], string.Join(", ", ladder.top.Select(e => e.heroName + " " + e.maxWavesDefeated + "/" + e.numWavesDefeated)), leader, online.Count);
+            foreach (PlayerState o in online)
+            {
+                o.connection.client.updatePveChallengeLadderInfo(c._id, ladder, leader);
+            }
         }
 
         /// <summary>getPvpTop: the heroes (players and the server's heroes) by Elo rating, PVP_TOP_SIZE of them.</summary>

@@ -1,7 +1,9 @@
 // Stand-in for the game's servers: what the server keeps of a player for the battles between heroes: his rated
-// standing (Elo rating, rated wins and losses), whether he waits in the rated pool and the castle his raid shows.
+// standing (Elo rating, rated wins and losses), whether he waits in the rated pool, the castle his raid shows and his
+// waves of the PvE challenges.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SharedTypes;
 
 namespace GameServer
@@ -17,6 +19,11 @@ namespace GameServer
         /// <summary>The hero whose castle the raid shows (0: none picked yet).</summary>
         public ulong raidOpponent;
 
+        /// <summary>His waves of each PvE challenge, by its army.</summary>
+        public readonly Dictionary<uint, PveChallengeStat> pveStats = new Dictionary<uint, PveChallengeStat>();
+        /// <summary>The waves he won in a row of each PvE challenge (a lost wave starts it again).</summary>
+        public readonly Dictionary<uint, int> pveRun = new Dictionary<uint, int>();
+
         /// <summary>The army that guards his castle: his garrison, or a server's hero's army when he left none.</summary>
         public List<StackDescription> defenders
         {
@@ -26,6 +33,15 @@ namespace GameServer
         partial void _describePvp(HeroDescription d, World world)
         {
             d.pvpHeroInfo = new PvpHeroInfo { eloRating = eloRating, winsRPvp = winsRPvp, losesRPvp = losesRPvp };
+            d.listPveChallengesStat.list = pveStats.Values.ToList();
+        }
+
+        /// <summary>His line of a PvE challenge's ladder (no waves: null).</summary>
+        public PveChallengeLadderRecord pveRecord(uint armyId)
+        {
+            PveChallengeStat s;
+            return pveStats.TryGetValue(armyId, out s) ? new PveChallengeLadderRecord { heroId = heroId, heroLevel = level, heroName = name,
+                maxWavesDefeated = s.maxWinWave, numWavesDefeated = (int)s.numWinWaves, time = s.lastWinTime } : null;
         }
 
         /// <summary>The Elo change of this hero's rated battle against other (score 1: won, 0: lost); other takes the opposite.</summary>

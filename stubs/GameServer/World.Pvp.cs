@@ -1,5 +1,11 @@
 // Stand-in for the game's servers: the rules of the battles between heroes (rated duels, raids, battle invites) that
-// the client's data doesn't hold: the Elo rating a hero starts with and its step, and how long the rated pool seeks.
+// the client's data doesn't hold: the Elo rating a hero starts with and its step, how long the rated pool seeks, and
+// the PvE challenges (battle.xml: pve_challenge, an army of the map whose waves the heroes' ladder counts).
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using SharedTypes;
+
 namespace GameServer
 {
     public sealed partial class World
@@ -12,5 +18,42 @@ namespace GameServer
         public static double poolSeekSeconds = 3;
         /// <summary>Heroes in the rating table (getPvpTop).</summary>
         public const int PVP_TOP_SIZE = 100;
+        /// <summary>Heroes in a PvE challenge's ladder (updatePveChallengeLadderInfo).</summary>
+        public const int PVE_TOP_SIZE = 100;
+
+        /// <summary>The PvE challenges: &lt;pve_challenge id= army= min_level= max_level=&gt; with &lt;award type=bronze|silver|gold item= count=/&gt;.</summary>
+        public readonly List<PveChallenge> pveChallenges = new List<PveChallenge>();
+
+        partial void _loadPvp()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(battleFile);
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("pve_challenge"))
+            {
+                PveChallenge c = new PveChallenge { _id = _uint(e, "id"), armyId = _uint(e, "army"), minPlayerLevel = _uint(e, "min_level"), maxPlayerLevel = _uint(e, "max_level") };
+                foreach (XmlElement a in e.SelectNodes("award"))
+                {
+                    string type = a.GetAttribute("type");
+                    (type == "gold" ? c.goldAward : type == "silver" ? c.silverAward : c.bronzeAward).Add(
+                        new ClanPvPChallenge.Subchallenge.AwardDescription { itemId = _uint(a, "item"), count = _uint(a, "count") });
+                }
+                pveChallenges.Add(c);
+            }
+        }
+
+        /// <summary>A PvE challenge's ladder: the heroes with waves of its army, the best row first (under players.sync).</summary>
+        public PveChallengeLadder pveLadder(Players players, uint armyId)
+        {
+            PveChallengeLadder ladder = new PveChallengeLadder();
+            ladder.top = players.findAll(p => p.pveStats.ContainsKey(armyId)).Select(p => p.pveRecord(armyId))
+                .OrderByDescending(e => e.maxWavesDefeated).ThenByDescending(e => e.numWavesDefeated).ThenBy(e => e.time).Take(PVE_TOP_SIZE).ToList();
+            return ladder;
+        }
+
+        /// <summary>The PvE challenge whose army this is (null: a plain army).</summary>
+        public PveChallenge pveChallengeOfArmy(uint armyId)
+        {
+            return pveChallenges.FirstOrDefault(c => c.armyId == armyId);
+        }
     }
 }

@@ -127,4 +127,44 @@ public class PvpTests : ServerGameTest
         Assert.True(Logged("=> RES_INSUFFICIENT_CRYSTALS"));
         Assert.True(Shown("Fenwick the Wanderer"));
     }
+
+    [Fact]
+    public void APveChallengesWonWaveTakesTheLadder()
+    {
+        Login(8);
+        ThreeStacks();
+        GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
+        ArmyNodeWidget wolves = null; // the Forest's wolves are the challenge's army
+        Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
+            .FirstOrDefault(w => w.data.armyId == 1)) != null && Logged("setPlayerNodeId(2, false): arrived", 0), 20));
+        Geom2d.Rect r = wolves.getArmyButton().WorldRect; // the goblins' button covers its upper left
+        UnityEngine.Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, true);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, false);
+        if (GameRunWaits.Until(() => Form(InfoMessageForm.TypeName) != null, 3))
+        {
+            GameRun.Click(Form(InfoMessageForm.TypeName).FindWidget("noButton")); // no friends invited
+        }
+        Click(ArmyInfoForm.TypeName, "btnLeader");
+        Assert.True(Shown("Challenge of the levels 1 to 20"));
+        Click(PVEChallenegeForm.TypeName, "startBtn");
+
+        // each turn of the hero strikes the wolves
+        for (int turn = 0; turn < 12 && !Logged("battleFinish", 0); turn++)
+        {
+            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null
+                && GameCore.getSession().arena.bl.roundSystem.currMover.stack.id < 100 && GameCore.getSession().arena.selectedUnit.canInteraction, 20);
+            Units.UnitStackBase target = GameCore.getSession().arena == null ? null : GameCore.getSession().arena.bl.stackContainer.getStackById(101);
+            if (!Logged("battleFinish", 0) && target != null)
+            {
+                Program.ClickCell(target.cell.id % 9, target.cell.id / 9);
+            }
+        }
+        Assert.True(Logged("PvE challenge 1: won, wave 1 in a row; -> updatePveChallengeLadderInfo(1, [Player 1/1], True) to 1 online"));
+        Click(BattleResultForm.mFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().pveLadders[1].top.Count == 1, 20));
+        Assert.Equal(1, GameCore.getSession().playerData.description.listPveChallengesStat.findData(1).maxWinWave);
+    }
 }
