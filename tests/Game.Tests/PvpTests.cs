@@ -3,28 +3,13 @@ using System.Linq;
 using Gui;
 using SharedTypes;
 using Xunit;
+using static GameRun;
 
 // The battles between heroes and the other battles through the program's start and the server stand-in: the rated
 // duel, the raid, the PvE challenge ladder, dungeons with friends, the patrol and battle invites.
 public class PvpTests : ServerGameTest
 {
     private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003; // data/army_units.xml
-
-    private static bool Shown(string theText, float theSeconds = 10)
-    {
-        return GameRunWaits.Until(() => GameRun.Texts().Any(t => t.Contains(theText)), theSeconds);
-    }
-
-    private static bool Logged(string theText, float theSeconds = 10)
-    {
-        return GameRunWaits.Until(() => GameRun.ServerLog().Contains(theText), theSeconds);
-    }
-
-    private static void Cheat(string theCommand)
-    {
-        GameCore.getSession().test_ExecuteCheatCommand(theCommand);
-        Assert.True(Logged("test_ExecuteCheatCommand(\"" + theCommand + "\") => "));
-    }
 
     private static Form Form(string theAlias)
     {
@@ -40,12 +25,7 @@ public class PvpTests : ServerGameTest
     /// <summary>Logs in, closes the server's two first messages, and makes the hero of that level.</summary>
     private static void Login(int theLevel)
     {
-        GameRun.Click(GameRun.Find<ButtonExWidget>(LoginForm.instance, "btnStartGame"));
-        foreach (string message in new[] { "Welcome to the realm!", "You received a gift from Royal Courier" })
-        {
-            Assert.True(Shown(message, 30));
-            Click(InfoMessageForm.TypeName, "closeButton");
-        }
+        GameRun.Login();
         Cheat("level " + theLevel);
     }
 
@@ -146,5 +126,45 @@ public class PvpTests : ServerGameTest
         GameCore.getSession().sendBuyItemInItemMall(60, context, 1, "lot_60", 10, 0);
         Assert.True(Logged("=> RES_INSUFFICIENT_CRYSTALS"));
         Assert.True(Shown("Fenwick the Wanderer"));
+    }
+
+    [Fact]
+    public void APveChallengesWonWaveTakesTheLadder()
+    {
+        Login(8);
+        ThreeStacks();
+        GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
+        ArmyNodeWidget wolves = null; // the Forest's wolves are the challenge's army
+        Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
+            .FirstOrDefault(w => w.data.armyId == 1)) != null && Logged("setPlayerNodeId(2, false): arrived", 0), 20));
+        Geom2d.Rect r = wolves.getArmyButton().WorldRect; // the goblins' button covers its upper left
+        UnityEngine.Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, true);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, false);
+        if (GameRunWaits.Until(() => Form(InfoMessageForm.TypeName) != null, 3))
+        {
+            GameRun.Click(Form(InfoMessageForm.TypeName).FindWidget("noButton")); // no friends invited
+        }
+        Click(ArmyInfoForm.TypeName, "btnLeader");
+        Assert.True(Shown("Challenge of the levels 1 to 20"));
+        Click(PVEChallenegeForm.TypeName, "startBtn");
+
+        // each turn of the hero strikes the wolves
+        for (int turn = 0; turn < 12 && !Logged("battleFinish", 0); turn++)
+        {
+            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null
+                && GameCore.getSession().arena.bl.roundSystem.currMover.stack.id < 100 && GameCore.getSession().arena.selectedUnit.canInteraction, 20);
+            Units.UnitStackBase target = GameCore.getSession().arena == null ? null : GameCore.getSession().arena.bl.stackContainer.getStackById(101);
+            if (!Logged("battleFinish", 0) && target != null)
+            {
+                Program.ClickCell(target.cell.id % 9, target.cell.id / 9);
+            }
+        }
+        Assert.True(Logged("PvE challenge 1: won, wave 1 in a row; -> updatePveChallengeLadderInfo(1, [Player 1/1], True) to 1 online"));
+        Click(BattleResultForm.mFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().pveLadders[1].top.Count == 1, 20));
+        Assert.Equal(1, GameCore.getSession().playerData.description.listPveChallengesStat.findData(1).maxWinWave);
     }
 }
