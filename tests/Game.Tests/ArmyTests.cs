@@ -262,10 +262,10 @@ public class ArmyTests : ServerGameTest
         Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
         Assert.DoesNotContain("Full booster", GameRun.Texts()); // below the fold of the royal shop
         Geom2d.Rect bar = shop.FindWidget("itemsScroll").WorldRect;
-        Geom2d.Vector low = new Geom2d.Vector(bar.X + bar.Width / 2, bar.Y + bar.Height - 10), high = new Geom2d.Vector(low.X, bar.Y + 10);
-        for (int i = 0; i < 3; ++i)
+        for (int i = 1; i < 10 && !GameRun.Texts().Contains("Full booster"); ++i)
         {
-            GameRun.Drag(low, low); // a click on the scroll bar under its thumb
+            Geom2d.Vector at = new Geom2d.Vector(bar.X + bar.Width / 2, bar.Y + bar.Height * i / 10);
+            GameRun.Drag(at, at); // a click further down the scroll bar
         }
         Assert.Contains("Full booster", GameRun.Texts());
         Widget lot = null;
@@ -273,10 +273,8 @@ public class ArmyTests : ServerGameTest
         GameRun.Click(lot.FindWidget("buyButton"));
         BuyInThePicker(true);
         Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(18) == 1, 10));
-        for (int i = 0; i < 3; ++i)
-        {
-            GameRun.Drag(high, high); // back up: the shop keeps its place for the next opening
-        }
+        Geom2d.Vector top = new Geom2d.Vector(bar.X + bar.Width / 2, bar.Y + 10);
+        GameRun.Drag(top, top); // back up: the shop keeps its place for the next opening
         GameRun.Click(shop.FindWidget("globalCloseBtn"));
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
         Widget slot = null;
