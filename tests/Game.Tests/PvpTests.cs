@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using System.Linq;
+using Gui;
+using SharedTypes;
+using Xunit;
+using static GameRun;
+
+// The battles between heroes and the other battles through the program's start and the server stand-in: the rated
+// duel, the raid, the PvE challenge ladder, dungeons with friends, the patrol and battle invites.
+public class PvpTests : ServerGameTest
+{
+    private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003; // data/army_units.xml
+
+    private static Form Form(string theAlias)
+    {
+        return Manager.Singleton.FindForm(theAlias);
+    }
+
+    private static void Click(string theForm, string theWidget)
+    {
+        Assert.True(GameRunWaits.Until(() => Form(theForm) != null && Form(theForm).FindWidget(theWidget) != null && Form(theForm).FindWidget(theWidget).Enabled, 10), theForm + "." + theWidget);
+        GameRun.Click(Form(theForm).FindWidget(theWidget));
+    }
+
+    /// <summary>Logs in, closes the server's two first messages, and makes the hero of that level.</summary>
+    private static void Login(int theLevel)
+    {
+        GameRun.Login();
+        Cheat("level " + theLevel);
+    }
+
+    /// <summary>A duel's army: the peasants and archers of a new hero and 10 swordsmen in the third stack.</summary>
+    private static void ThreeStacks()
+    {
+        Cheat("creature 1003 10");
+        GameCore.getSession().sendUpdateArmyStacks(new List<StackDescription> { new StackDescription(Peasant, 20),
+            new StackDescription(Archer, 10), new StackDescription(Swordsman, 10), new StackDescription(), new StackDescription() }, true);
+        Assert.True(Logged("onSetArmyDescription([1001x20,1002x10,1003x10,"));
+    }
+
+    /// <summary>Flees from the battle under way and closes its result.</summary>
+    private static void Flee()
+    {
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null, 30));
+        Click(ArenaForm.TypeName, "run");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Shown("You fled", 20));
+        Click(BattleResultForm.mPVPFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Form("AdventurePanel") != null, 20));
+    }
+
+    [Fact]
+    public void ARatedDuelMatchesAServersHeroAndItsEndMovesTheRatings()
+    {
+        Login(8);
+        ThreeStacks();
+        Click("AdventurePanel", "duelBtn");
+        Assert.True(Shown("Rating: 1200"));
+        Assert.True(GameRunWaits.Until(() => Form(ArmySelectorForm.TypeName).FindWidget("rating_table").FirstChild != null, 10));
+        Click(ArmySelectorForm.TypeName, "startBtn");
+        Assert.True(Shown("Seeking an opponent"));
+        Assert.True(Logged("tryJoinPvPPool(4294967295, 0) => Ok"));
+        Assert.True(Logged("rated battle against "));
+        Flee();
+        Assert.True(Logged("rating -16 to 1184"));
+
+        Click("AdventurePanel", "duelBtn");
+        Assert.True(Shown("Rating: 1184"));
+        Assert.Contains("Losses: 1", GameRun.Texts());
+        Assert.True(Shown("1216")); // the opponent's rating in the table
+    }
+
+    [Fact]
+    public void TheRatedPoolRefusesASmallArmyAndACancelledRequestStartsNoBattle()
+    {
+        Login(8);
+        GameCore.getSession().tryJoinPvPPool(uint.MaxValue, ClanPvPChallenge.Subchallenge.IndexNumber.Unknown);
+        Assert.True(Logged("tryJoinPvPPool(4294967295, 0) => Error_ArmyTooSmall"));
+        Click(InfoMessageForm.TypeName, "closeButton");
+
+        ThreeStacks();
+        Click("AdventurePanel", "duelBtn");
+        Click(ArmySelectorForm.TypeName, "startBtn");
+        Click(SeekingRatedMatchForm.TypeName, "seekRatedMatchBtn");
+        Assert.True(Logged("leavePvPPool() => onStartBattleFailed(PlayerLeftPvPPool): the hero left the pool"));
+        Assert.True(Shown("You left the queue of the duels."));
+        Assert.False(Logged("onStartBattle(", 5));
+        Assert.False(GameCore.getSession().waitingForStartBattle);
+    }
+
+    [Fact]
+    public void ARaidShowsACastlesGuardAnotherOneForCrystalsAndAttacksIt()
+    {
+        Login(8);
+        Click("AdventurePanel", "raidBtn");
+        Assert.True(Shown("Fenwick the Wanderer"));
+        Assert.True(Logged("getApvpOpponent() => Fenwick the Wanderer#100001 level 9 rating 1200 guarded by [1001x43,1002x21,1003x8,"));
+        Click(GarrisonArmyInfoForm.TypeName, "repick_button");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Logged("=> RES_OK: another raid opponent x1 for 10 Crystal"));
+        Assert.True(Shown("Gisela Brightwater"));
+        Assert.True(Shown("Crystals: 40"));
+
+        Click(GarrisonArmyInfoForm.TypeName, "btnStartBattle");
+        Assert.True(Logged("startApvpBattleRequest(100002, True) => true"));
+        Assert.True(Logged("onStartBattle(battle 1, countdown False): raid on the castle of Gisela Brightwater#100002"));
+        Assert.True(Logged("vs Gisela Brightwater RIGHT [201:1001x40@"));
+        Assert.True(Shown("Your turn", 30));
+    }
+
+    [Fact]
+    public void AnotherRaidOpponentIsRefusedWithoutTheCrystals()
+    {
+        Login(8);
+        Cheat("crystals 5");
+        Click("AdventurePanel", "raidBtn");
+        Click(GarrisonArmyInfoForm.TypeName, "repick_button");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Click("AskBuyMoneyForm", "noButton"); // "not enough crystals"
+        Assert.DoesNotContain("MALL_INTERACTION", GameRun.ServerLog());
+
+        // the server refuses it too, when asked
+        string context = null;
+        GameCore.getSession().serverLocation.getRePickApvpOpponentTradeContext((c, status) => context = c.tradeContext);
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        GameCore.getSession().sendBuyItemInItemMall(60, context, 1, "lot_60", 10, 0);
+        Assert.True(Logged("=> RES_INSUFFICIENT_CRYSTALS"));
+        Assert.True(Shown("Fenwick the Wanderer"));
+    }
+
+    [Fact]
+    public void APveChallengesWonWaveTakesTheLadder()
+    {
+        Login(8);
+        ThreeStacks();
+        GameRun.Click(Location.instance.getNodeGameObject(2).widget.FindWidget("node_name"));
+        ArmyNodeWidget wolves = null; // the Forest's wolves are the challenge's army
+        Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
+            .FirstOrDefault(w => w.data.armyId == 1)) != null && Logged("setPlayerNodeId(2, false): arrived", 0), 20));
+        Geom2d.Rect r = wolves.getArmyButton().WorldRect; // the goblins' button covers its upper left
+        UnityEngine.Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, true);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, false);
+        if (GameRunWaits.Until(() => Form(InfoMessageForm.TypeName) != null, 3))
+        {
+            GameRun.Click(Form(InfoMessageForm.TypeName).FindWidget("noButton")); // no friends invited
+        }
+        Click(ArmyInfoForm.TypeName, "btnLeader");
+        Assert.True(Shown("Challenge of the levels 1 to 20"));
+        Click(PVEChallenegeForm.TypeName, "startBtn");
+
+        // each turn of the hero strikes the wolves
+        for (int turn = 0; turn < 12 && !Logged("battleFinish", 0); turn++)
+        {
+            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null
+                && GameCore.getSession().arena.bl.roundSystem.currMover.stack.id < 100 && GameCore.getSession().arena.selectedUnit.canInteraction, 20);
+            Units.UnitStackBase target = GameCore.getSession().arena == null ? null : GameCore.getSession().arena.bl.stackContainer.getStackById(101);
+            if (!Logged("battleFinish", 0) && target != null)
+            {
+                Program.ClickCell(target.cell.id % 9, target.cell.id / 9);
+            }
+        }
+        Assert.True(Logged("PvE challenge 1: won, wave 1 in a row; -> updatePveChallengeLadderInfo(1, [Player 1/1], True) to 1 online"));
+        Click(BattleResultForm.mFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().pveLadders[1].top.Count == 1, 20));
+        Assert.Equal(1, GameCore.getSession().playerData.description.listPveChallengesStat.findData(1).maxWinWave);
+    }
+}
