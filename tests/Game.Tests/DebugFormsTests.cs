@@ -1,3 +1,4 @@
+using System.Linq;
 using Audio;
 using Gui;
 using UnityEngine;
@@ -63,6 +64,11 @@ public class DebugFormsTests
         Form particles = Toggle(panel, TestParticleEmitterForm.TypeName);
         GameRun.Click(particles.FindWidget("start_button"));
         Assert.Contains("cannot start \"prefabs/gui_effects/fx_upgrade_suc\"", GameRun.Texts());
+
+        Form crowns = Toggle(panel, RollCrownForm_test.TypeName);
+        GameRun.Click(crowns.FindWidget("btn_create"));
+        GameRun.Click(crowns.FindWidget("btn_right"));
+        Assert.True(GameRunWaits.Until(() => PlayerLoop.LastFrame.Any(d => d.texture != null && d.texture.name == "crown_upgraded"), 10));
 
         GameRun.Click(panel.FindWidget("close_button"));
         Assert.Null(Manager.Singleton.FindForm(TestParticleEmitterForm.TypeName));
