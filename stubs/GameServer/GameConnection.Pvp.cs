@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: the battles between heroes on a game connection: a player who enters again is
-// not in the rated pool any more (its seek ended with his connection); he gets the PvE challenges and their ladders.
+// not in the rated pool any more (its seek ended with his connection); he gets the PvE challenges and their ladders;
+// another player's battle invite (battle_invite:NAME of GAME_SERVER_PLAYER_EVENTS).
 using System.Linq;
 
 namespace GameServer
@@ -23,6 +24,25 @@ namespace GameServer
                 }
                 client.updatePveChallengeLadderInfo(c._id, ladder, false);
             }
+        }
+
+        /// <summary>A friendly battle of this connection's hero against the other's army.</summary>
+        public void friendBattle(PlayerState other)
+        {
+            _location.friendBattle(other);
+        }
+
+        /// <summary>The other player invites the hero to a battle (onBattleInviteRequest), answered by BATTLE_INVITE_RESPONSE.</summary>
+        private void _battleInvited(PlayerState other)
+        {
+            int requestId;
+            lock (_server.players.sync)
+            {
+                requestId = ++World.battleInvites;
+                player.battleInvites[requestId] = other.heroId;
+            }
+            log("-> onBattleInviteRequest({0}, {1})", other, requestId);
+            client.onBattleInviteRequest(new Protocol.ObjectId(other.heroId), requestId);
         }
     }
 }

@@ -297,7 +297,7 @@ namespace GameServer
 
         /// <summary>
         /// After each entering, the events of World.loginEvents, in turn: friend_request:NAME, gift:NAME,
-        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, dungeon_request:NAME, chat:NAME:TEXT,
+        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, dungeon_request:NAME, battle_invite:NAME, chat:NAME:TEXT,
         /// private_chat:NAME:TEXT, popup:TEXT.
         /// NAME is a player of the server (a new hero of the game data the first time, a Dalvetra user "al" + client id).
         /// </summary>
@@ -340,6 +340,9 @@ namespace GameServer
                         break;
                     case "dungeon_request":
                         _dungeonHelpAsked(other);
+                        break;
+                    case "battle_invite":
+                        _battleInvited(other);
                         break;
                     case "chat":
                     case "private_chat":

@@ -3,7 +3,8 @@
 // rating and starts a rated battle, whose end moves both Elo ratings), the rating table (getPvpTop) and the raid
 // (getApvpOpponent: the castle of the hero of the nearest rating; getRePickApvpOpponentTradeContext: another one, a
 // purchase; startApvpBattleRequest: a battle against the castle's guard, whose win takes some of his gold) and the
-// PvE challenges' ladders (a won battle against a challenge's army is a wave; getPveLadderRecordsByCharacterIds).
+// PvE challenges' ladders (a won battle against a challenge's army is a wave; getPveLadderRecordsByCharacterIds) and
+// the battle invites (tryStartBattleWithPlayer, BATTLE_INVITE_RESPONSE: a friendly battle against the other's army).
 // The opponent is a hero that the server keeps; the battle's server plays his stacks.
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using Battle1;
 using BattleClientProtocol;
 using Logic;
 using Network.Core.RClasses;
+using Protocol;
 using SharedTypes;
 using ZENRAVIA.Server.Battle;
 using ZENRAVIAClient.UnityClient;
@@ -43,6 +45,9 @@ namespace GameServer
                     return;
                 case 1:
                     result = _startRaid(u64(pars, 1), flag(pars, 2));
+                    return;
+                case 31:
+                    _invite(u64(pars, 1));
                     return;
                 case 16:
                     result = ListSerializer.toArray(_pveRecords(u32(pars, 1), _list<ulong>(pars, 2, ListDeserializer.fromArray_UInt64)));
@@ -295,6 +300,116 @@ namespace GameServer
                 r.goldReward.stolenGold = (int)stolen;
             }
             connection.log("   raid {0}: {1} gold taken from {2}", r.battleId, r.goldReward.stolenGold, defender);
+        }
+
+        partial void _messagePvp(MESSAGES message, ulong objectTo, string strData, int data, ref bool done)
+        {
+            if (message != MESSAGES.BATTLE_INVITE_RESPONSE)
+            {
+                return;
+            }
+            done = true;
+            PlayerState inviter = null;
+            lock (players.sync)
+            {
+                ulong from;
+                if (player.battleInvites.TryGetValue(data, out from))
+                {
+                    player.battleInvites.Remove(data);
+                    inviter = players.byHeroId(from);
+                }
+            }
+            log("sendMessage", message + ", \"" + strData + "\", " + data, inviter == null ? "=> no such invite" : "=> the answer to " + inviter + "'s invite");
+            if (inviter == null)
+            {
+                return;
+            }
+            GameConnection other = inviter.connection;
+            if (strData != "Y")
+            {
+                if (other != null)
+                {
+                    other.log("-> onBattleInviteRequestCanceled({0}, {1})", player, strData == "N" ? "OpponentDeclinedBattle" : "OpponentCantJoinBattle");
+                    other.client.onBattleInviteRequestCanceled(new ObjectId(player.heroId), (int)(strData == "N" ? BattleStartErrorCodes.OpponentDeclinedBattle : BattleStartErrorCodes.OpponentCantJoinBattle));
+                }
+                return;
+            }
+            // the battle's server plays one client: an inviter online plays against this hero's army, else this hero against his
+            if (other != null)
+            {
+                other.friendBattle(player);
+            }
+            else
+            {
+                friendBattle(inviter);
+            }
+        }
+
+        /// <summary>tryStartBattleWithPlayer(hero): the invite goes to that player when he can answer it, else the refusal comes back.</summary>
+        private void _invite(ulong heroId)
+        {
+            PlayerState target;
+            BattleStartErrorCodes code = BattleStartErrorCodes.NoError;
+            int requestId = 0;
+            lock (players.sync)
+            {
+                player.updateMove(DateTime.UtcNow);
+                target = players.byHeroId(heroId) ?? players.byClientId((int)heroId);
+                if (target == player)
+                {
+                    code = BattleStartErrorCodes.CantStartBattleWithMyself;
+                }
+                else if (target == null || target.connection == null)
+                {
+                    code = BattleStartErrorCodes.OpponentIsOffline;
+                }
+                else if (target.battle != null)
+                {
+                    code = BattleStartErrorCodes.OpponentIsInBattle;
+                }
+                else if (player.battle != null || player.isMoving)
+                {
+                    code = player.battle != null ? BattleStartErrorCodes.PlayerIsInBattle : BattleStartErrorCodes.PlayerIsWalking;
+                }
+                else if (!player.army.Exists(s => s.count > 0))
+                {
+                    code = BattleStartErrorCodes.CantStartBattleWithEmptyPlayerArmy;
+                }
+                else
+                {
+                    requestId = ++World.battleInvites;
+                    target.battleInvites[requestId] = player.heroId;
+                }
+            }
+            log("tryStartBattleWithPlayer", heroId.ToString(), code == BattleStartErrorCodes.NoError ? "=> invite " + requestId + " to " + target
+                : "=> onBattleInviteRequestCanceled(" + code + ")");
+            if (code != BattleStartErrorCodes.NoError)
+            {
+                client.onBattleInviteRequestCanceled(new ObjectId(heroId), (int)code);
+                return;
+            }
+            target.connection.client.onBattleInviteRequest(new ObjectId(player.heroId), requestId);
+        }
+
+        /// <summary>A friendly battle (FriendPvp) of the hero against the other hero's army, which the battle's server plays.</summary>
+        public void friendBattle(PlayerState other)
+        {
+            BattleEntity battle = null;
+            lock (players.sync)
+            {
+                player.updateMove(DateTime.UtcNow);
+                if (player.battle == null && !player.isMoving && player.army.Exists(s => s.count > 0) && other.army.Exists(s => s.count > 0))
+                {
+                    battle = _pvpBattle(other, other.army, BattleMode.FriendPvp, null);
+                }
+            }
+            if (battle == null)
+            {
+                connection.log("-> onBattleInviteRequestCanceled({0}, CantStartBattleWithEmptyEnemyArmy): a hero is in a battle, walking or without an army", other);
+                client.onBattleInviteRequestCanceled(new ObjectId(other.heroId), (int)BattleStartErrorCodes.CantStartBattleWithEmptyEnemyArmy);
+                return;
+            }
+            _startPvp(battle, false, "friendly battle against " + other);
         }
 
         /// <summary>getPveLadderRecordsByCharacterIds(armyId, heroIds): the lines of those heroes (friends) in the challenge of that army.</summary>

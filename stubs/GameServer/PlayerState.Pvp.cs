@@ -19,6 +19,8 @@ namespace GameServer
         /// <summary>The hero whose castle the raid shows (0: none picked yet).</summary>
         public ulong raidOpponent;
 
+        /// <summary>The battle invites that wait for his answer: request id, the inviter's hero id.</summary>
+        public readonly Dictionary<int, ulong> battleInvites = new Dictionary<int, ulong>();
         /// <summary>His waves of each PvE challenge, by its army.</summary>
         public readonly Dictionary<uint, PveChallengeStat> pveStats = new Dictionary<uint, PveChallengeStat>();
         /// <summary>The waves he won in a row of each PvE challenge (a lost wave starts it again).</summary>

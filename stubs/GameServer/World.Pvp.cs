@@ -18,6 +18,8 @@ namespace GameServer
         public static double poolSeekSeconds = 3;
         /// <summary>Heroes in the rating table (getPvpTop).</summary>
         public const int PVP_TOP_SIZE = 100;
+        /// <summary>The last battle invite's request id.</summary>
+        public static int battleInvites;
         /// <summary>Heroes in a PvE challenge's ladder (updatePveChallengeLadderInfo).</summary>
         public const int PVE_TOP_SIZE = 100;
 

@@ -167,4 +167,55 @@ public class PvpTests : ServerGameTest
         Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().pveLadders[1].top.Count == 1, 20));
         Assert.Equal(1, GameCore.getSession().playerData.description.listPveChallengesStat.findData(1).maxWinWave);
     }
+
+    private System.Diagnostics.Process _otherServer;
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        if (_otherServer != null)
+        {
+            GameRun.Stop(_otherServer);
+        }
+    }
+
+    /// <summary>Starts the server again with what another player does (GAME_SERVER_PLAYER_EVENTS), logs in and waits for the invite.</summary>
+    private void Play(string theEvents)
+    {
+        GameRun.Stop(server);
+        _otherServer = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", theEvents);
+        StartGame();
+        Assert.True(OnTheMap());
+        // the server's first messages come before and after the invite
+        Assert.True(GameRunWaits.Until(() =>
+        {
+            if (Form(InfoMessageForm.TypeName) != null)
+            {
+                GameRun.Click(Form(InfoMessageForm.TypeName).FindWidget("closeButton"));
+            }
+            return Form(InviteRequestForm.TypeName) != null;
+        }, 30));
+    }
+
+    [Fact]
+    public void AnAcceptedBattleInviteStartsAFriendlyBattle()
+    {
+        Play("battle_invite:Aldric");
+        Assert.True(Shown("Aldric challenges you to a friendly battle."));
+        Click(InviteRequestForm.TypeName, "yes_button");
+        Assert.True(Logged("-> onStartBattle(battle 1, countdown False): friendly battle against Aldric#"));
+        CloseMessages();
+        Flee();
+    }
+
+    [Fact]
+    public void ADeclinedInviteStartsNoBattleAndAnOfflinePlayerIsNotInvited()
+    {
+        Play("battle_invite:Aldric");
+        Click(InviteRequestForm.TypeName, "no_button");
+        Assert.True(Logged("BATTLE_INVITE_RESPONSE, \"N\", 1) => the answer to Aldric#"));
+        GameCore.getSession().serverLocation.tryStartBattleWithPlayer(new Protocol.ObjectId(1003)); // Aldric is not in the game
+        Assert.True(Logged("tryStartBattleWithPlayer(1003) => onBattleInviteRequestCanceled(OpponentIsOffline)"));
+        Assert.False(Logged("onStartBattle(", 3));
+    }
 }
