@@ -1,7 +1,8 @@
 // Stand-in for the game's servers: what the offers part sends after each entering: the daily reward at the first
 // login of a day (MESSAGE_TYPE_KING_REWARD), and the events of GAME_SERVER_OFFER_EVENTS, whose condition the stand-in
 // doesn't keep: red_brilliant:HOURS (the red brilliant's visit with its offer of crystals), daily_reward:DAYS (at his
-// first entering, the hero played the DAYS - 1 days before today in a row).
+// first entering, the hero played the DAYS - 1 days before today in a row), advertisement:1 (the advertisement's
+// purchase dialog: the client shows the special offer or the premium licence's).
 using System;
 using SharedTypes;
 
@@ -27,6 +28,11 @@ namespace GameServer
                     }
                     log("event red_brilliant: the red brilliant stays {0} h", n);
                     sendHeroDescription();
+                }
+                else if (words[0] == "advertisement")
+                {
+                    log("event advertisement: the purchase dialog");
+                    deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_SHOW_ADVERTISEMENT_PURCHASE_DIALOG, null, false);
                 }
                 else if (words[0] == "daily_reward" && !player.welcomed)
                 {

@@ -218,3 +218,22 @@ public class SpecialOfferTests : OfferTest
         Assert.Null(Manager.Singleton.FindForm(SpecialOfferForm.TypeName));
     }
 }
+
+public class AdvertisementTests : OfferTest
+{
+    public AdvertisementTests()
+        : base("GAME_SERVER_OFFER_EVENTS", "advertisement:1")
+    {
+    }
+
+    [Fact]
+    public void TheAdvertisementShowsTheSpecialOfferOrTheGoldAuraToAHeroWithoutAura()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(Logged("event advertisement: the purchase dialog"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null
+            || Manager.Singleton.FindForm(PremiumLicenseShopSpecialForm.TypeName) != null, 10));
+        Assert.True(Shown(Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null ? "Special offer: Adventurer's pack" : "The gold aura for "));
+    }
+}

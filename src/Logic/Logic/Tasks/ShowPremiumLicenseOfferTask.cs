@@ -5,7 +5,7 @@ namespace Logic
 {
     /// <summary>
     /// Предложение купить премиум-лицензию одного уровня (бронза, серебро, золото): окно особого предложения
-    /// лицензии; выполняется, пока окно открыто. Если у героя уже есть премиум-лицензия или такой лицензии
+    /// лицензии (и продления той, что скоро кончится); выполняется, пока окно открыто. Если такой лицензии
     /// нет в магазине, ничего не показывает.
     /// </summary>
     class ShowPremiumLicenseOfferTask : ShowFormTask
@@ -38,10 +38,6 @@ namespace Logic
         protected override Form showForm()
         {
             LogicSession session = GameCore.getSession();
-            if (session.playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount))
-            {
-                return null;
-            }
             PremiumLicenseShop shop = session.premiumLicenseShop;
             PremiumLicenseShop.Item item = shop != null ? shop.items.Find(i => i.grade == _grade) : null;
             if (item == null)

@@ -21,7 +21,7 @@ namespace Logic
 
         protected override Form showForm()
         {
-            return Manager.Singleton.ActivateForm(SpecialOfferForm.TypeName, true);
+            return SpecialOfferForm.Show();
         }
     }
 }
