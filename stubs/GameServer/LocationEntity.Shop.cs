@@ -39,6 +39,10 @@ namespace GameServer
                     result = _askComponent(u32(pars, 1), i32(pars, 2));
                     break;
                 case 67:
+                    if (_item(u32(pars, 1)) is ItemDesc box && box.type == ItemDecl.ItemTypes.LotteryBox)
+                    {
+                        return; // the offers part opens lottery boxes
+                    }
                     _use(u32(pars, 1));
                     break;
                 default:

@@ -1,7 +1,8 @@
 // Stand-in for the game's servers: the data of the offers part: the goods of the game-money minishop
 // (data/rpg_params.xml gameMoneyMiniShop) and the packs of crystals for real money (mall.xml crystal), sent with the
 // mall's price list with the special offers (mall.xml special, each from the server's start for its hours); the
-// daily rewards (mall.xml daily); the offer events of its settings (GAME_SERVER_OFFER_EVENTS).
+// lottery boxes' lots (mall.xml lottery); the daily rewards (mall.xml daily); the offer events of its settings
+// (GAME_SERVER_OFFER_EVENTS).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -20,6 +21,15 @@ namespace GameServer
 
         /// <summary>The daily rewards by day in a row (day 1 first).</summary>
         public readonly List<DailyReward> dailyRewards = new List<DailyReward>();
+
+        /// <summary>A lot of a lottery box (mall.xml lottery): the box, the item and count it gives, its weight in the draw.</summary>
+        public sealed class LotteryLot
+        {
+            public uint boxId, itemId;
+            public int count, weight;
+        }
+
+        public readonly List<LotteryLot> lotteryLots = new List<LotteryLot>();
 
         /// <summary>GAME_SERVER_OFFER_EVENTS, one event a ';': its words split at ':' ("red_brilliant:2").</summary>
         public readonly List<string[]> offerEvents = new List<string[]>();
@@ -58,6 +68,10 @@ namespace GameServer
                 offer.saleAbilities = new List<uint>();
                 offer.secondaryLotId = new List<string>(e.GetAttribute("secondary").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                 mall.specialOffers.Add(offer);
+            }
+            foreach (XmlElement e in doc.DocumentElement.SelectNodes("lottery"))
+            {
+                lotteryLots.Add(new LotteryLot { boxId = _uint(e, "box"), itemId = _uint(e, "item"), count = (int)Math.Max(1, _uint(e, "count")), weight = (int)Math.Max(1, _uint(e, "weight")) });
             }
             foreach (XmlElement e in doc.DocumentElement.SelectNodes("daily"))
             {

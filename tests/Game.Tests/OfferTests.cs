@@ -17,6 +17,16 @@ public abstract class OfferTest : ServerGameTest
         return Manager.Singleton.FindForm("AdventurePanel").FindWidget("hero_info_bar").FindWidget(theButton);
     }
 
+    /// <summary>Logs in, takes the daily reward that the server sends, and closes the first login's messages.</summary>
+    protected static void LoginTakingTheDailyReward()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(DailyRewardForm.TypeName) != null, 10));
+        Click(Manager.Singleton.FindForm(DailyRewardForm.TypeName).FindWidget("closeBtn2"));
+        CloseTheServersMessages();
+    }
+
     /// <summary>Buys one of the goods that the count form offers, and says yes to paying in crystals.</summary>
     protected static void BuyOne()
     {
@@ -178,11 +188,7 @@ public class DailyRewardTests : OfferTest
     [Fact]
     public void ThePackOfTheDailyRewardOpensFromTheBagAndShowsWhatItHeld()
     {
-        StartGame();
-        Assert.True(OnTheMap());
-        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(DailyRewardForm.TypeName) != null, 10));
-        Click(Manager.Singleton.FindForm(DailyRewardForm.TypeName).FindWidget("closeBtn2"));
-        CloseTheServersMessages();
+        LoginTakingTheDailyReward();
         Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
         InventorySlotWidget pack = null;
         InventoryForm.Form.ForEachChild(true, w => pack = (w as InventorySlotWidget)?.baseItemId == 43 ? (InventorySlotWidget)w : pack);
@@ -207,8 +213,8 @@ public class SpecialOfferTests : OfferTest
         Click(Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true).FindWidget("actorButton"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
         Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null, 10));
         Form offer = Manager.Singleton.FindForm(SpecialOfferForm.TypeName);
-        Assert.NotNull(offer);
         Assert.True(Shown("Special offer: Adventurer's pack"));
         Assert.Contains("Buy 1", Texts());
         Click(offer.FindWidget("buyBtn"));
@@ -235,5 +241,35 @@ public class AdvertisementTests : OfferTest
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null
             || Manager.Singleton.FindForm(PremiumLicenseShopSpecialForm.TypeName) != null, 10));
         Assert.True(Shown(Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null ? "Special offer: Adventurer's pack" : "The gold aura for "));
+    }
+}
+
+public class LotteryBoxTests : OfferTest
+{
+    public LotteryBoxTests()
+        : base("GAME_SERVER_OFFER_EVENTS", "daily_reward:2")
+    {
+    }
+
+    [Fact]
+    public void TheLuckyBoxOfTheDailyRewardDrawsThreePrizesIntoTheBag()
+    {
+        LoginTakingTheDailyReward();
+        GameCore.getSession().serverLocation.useInventoryItem(44);
+        System.Text.RegularExpressions.Match drawn = LoggedMatch(@"useInventoryItem\(44\) => lottery box opened: (\d+)x(\d+), (\d+)x(\d+), (\d+)x(\d+)");
+        Assert.True(drawn.Success);
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(LotteryBoxForm.TypeName) != null, 10));
+        Form box = Manager.Singleton.FindForm(LotteryBoxForm.TypeName);
+        Assert.True(Shown("Lucky box"));
+        Assert.True(GameRunWaits.Until(() => box.FindWidget("buyBtn").Visible, 10)); // the three slots open in turn
+        Assert.True(Shown("Buy another one"));
+        foreach (int i in new[] { 1, 3, 5 })
+        {
+            string name = GameCore.getSession().itemsCollection.getItemDefaults(uint.Parse(drawn.Groups[i].Value)).name;
+            Assert.Contains(Common.TextManager.Singleton.GetText(name), Texts());
+        }
+        Assert.Equal(0ul, GameCore.getSession().playerData.description.inventory.countItems(44));
+        Click(box.FindWidget("globalCloseBtn"));
+        Assert.Null(Manager.Singleton.FindForm(LotteryBoxForm.TypeName));
     }
 }
