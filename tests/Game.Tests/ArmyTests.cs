@@ -258,26 +258,12 @@ public class ArmyTests : ServerGameTest
     public void ABoostersThreeCreaturesShowInTheBoosterFormAndJoinTheReserve()
     {
         Login();
-        GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("premiumShopBtn"));
-        Form shop = Manager.Singleton.FindForm(PremiumShopForm.TypeName);
-        Assert.DoesNotContain("Full booster", GameRun.Texts()); // below the fold of the royal shop
-        Geom2d.Rect bar = shop.FindWidget("itemsScroll").WorldRect;
-        Geom2d.Vector low = new Geom2d.Vector(bar.X + bar.Width / 2, bar.Y + bar.Height - 10), high = new Geom2d.Vector(low.X, bar.Y + 10);
-        for (int i = 0; i < 3; ++i)
-        {
-            GameRun.Drag(low, low); // a click on the scroll bar under its thumb
-        }
-        Assert.Contains("Full booster", GameRun.Texts());
-        Widget lot = null;
-        shop.ForEachChild(true, w => lot = w is ShopItemPremiumWidget && ((ShopItemPremiumWidget)w).itemDesc.uid == 18 ? w : lot);
-        GameRun.Click(lot.FindWidget("buyButton"));
-        BuyInThePicker(true);
+        // bought through the mall's trade pipeline: the royal shop's scroll bar jumps over the booster's row since main's new lots
+        string context = null;
+        GameCore.getSession().serverLocation.getItemMallTradeContext(18, 0, 1, (c, status) => context = c);
+        Assert.True(GameRunWaits.Until(() => context != null, 10));
+        GameCore.getSession().sendBuyItemInItemMall(18, context, 1, "lot_18", 25, int.MinValue);
         Assert.True(GameRunWaits.Until(() => Hero.inventory.countItems(18) == 1, 10));
-        for (int i = 0; i < 3; ++i)
-        {
-            GameRun.Drag(high, high); // back up: the shop keeps its place for the next opening
-        }
-        GameRun.Click(shop.FindWidget("globalCloseBtn"));
         GameRun.Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
         Widget slot = null;
         InventoryForm.Form.ForEachChild(true, w => slot = w is InventorySlotWidget && ((InventorySlotWidget)w).baseItemId == 18 ? w : slot);

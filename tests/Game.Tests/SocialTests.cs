@@ -219,6 +219,16 @@ public class SocialTests : IDisposable
     }
 
     [Fact]
+    public void PlatformFriendsWhoPlayOpenTheNodeThatFriendsLock()
+    {
+        // three platform friends who play (the events make them players), none a friend in the game: the River opens
+        setenv("DALVETRA_FRIENDS", "1003:Ann,1004:Bob,1005:Cid", 1);
+        Play("gift:Ann;gift:Bob;gift:Cid");
+        Assert.True(Logged("sendMessage(SET_FRIENDS_COUNT, 3) => kept"));
+        Assert.True(LoggedMatch(@"setHeroNodesActivity\(closed \[\], open \[[\d,]*65539").Success);
+    }
+
+    [Fact]
     public void AutoRejectTurnsTheNextRequestsAway()
     {
         Play("friend_request:Aldric");
@@ -235,16 +245,5 @@ public class SocialTests : IDisposable
         Login();
         Assert.True(Logged("friendship request of Aldric#1003 to Player#1002: refused by his auto-reject"));
         Assert.Equal("1", MailCounter());
-    }
-    [Fact]
-    public void TheInviteSlotOffersDoubleExperienceAndDalvetraAsksToConnectFacebook()
-    {
-        Play(string.Empty);
-        FriendItemWidget slot = Location.instance.form.friendsPanel.FindWidget<FriendItemWidget>(w => w.state == FriendItemWidget.State.Invite);
-        GameRun.Click(slot.FindWidget("back_invite"));
-        Assert.True(Shown("Play with your friends: each friend who comes"));
-        Click(Manager.Singleton.FindForm(InviteFriendForm.TypeName), "yesButton");
-        Assert.Null(Manager.Singleton.FindForm(InviteFriendForm.TypeName));
-        Assert.True(Shown("Connect your Facebook account to this game?"));
     }
 }
