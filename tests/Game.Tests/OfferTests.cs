@@ -210,6 +210,7 @@ public class SpecialOfferTests : OfferTest
     public void TheSalesEventOpensTheSpecialOfferWhichSellsItsLot()
     {
         Login();
+        Assert.True(GameRunWaits.Until(() => Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true) != null, 10));
         Click(Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true).FindWidget("actorButton"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
         Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
@@ -218,6 +219,7 @@ public class SpecialOfferTests : OfferTest
         Assert.True(Shown("Special offer: Adventurer's pack"));
         Assert.Contains("Buy 1", Texts());
         Click(offer.FindWidget("buyBtn"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 10));
         Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
         Assert.True(Logged("MALL_INTERACTION, \"43:1:lot_43:20:"));
         Assert.True(Shown("Crystals: 30"));
