@@ -4,7 +4,8 @@
 // (getApvpOpponent: the castle of the hero of the nearest rating; getRePickApvpOpponentTradeContext: another one, a
 // purchase; startApvpBattleRequest: a battle against the castle's guard, whose win takes some of his gold) and the
 // PvE challenges' ladders (a won battle against a challenge's army is a wave; getPveLadderRecordsByCharacterIds) and
-// the battle invites (tryStartBattleWithPlayer, BATTLE_INVITE_RESPONSE: a friendly battle against the other's army).
+// the battle invites (tryStartBattleWithPlayer, BATTLE_INVITE_RESPONSE: a friendly battle against the other's army)
+// and the patrol (patrolStartRequest: its battles against the map's armies; patrolCloseRequest: its rewards).
 // The opponent is a hero that the server keeps; the battle's server plays his stacks.
 using System;
 using System.Collections.Generic;
@@ -51,6 +52,12 @@ namespace GameServer
                     return;
                 case 16:
                     result = ListSerializer.toArray(_pveRecords(u32(pars, 1), _list<ulong>(pars, 2, ListDeserializer.fromArray_UInt64)));
+                    return;
+                case 51:
+                    result = _patrolStart(_param<byte>(pars, 1));
+                    return;
+                case 48:
+                    result = _patrolClose();
                     return;
                 default:
                     done = false;
@@ -482,6 +489,146 @@ namespace GameServer
             }
             log("getPvpTop", string.Empty, "=> " + string.Join(", ", top.topHeroes.Select(e => e.name + " " + e.rating)));
             return top;
+        }
+
+        /// <summary>
+        /// patrolStartRequest(length): the army patrols for the length's hours (1 and 3 for all; 6, 12 and 24 with the
+        /// pathfinder's or the premium licence), when no patrol is open or cooling down and the army is not empty.
+        /// Its battles (patrolModeBtlCont of rpg_params) are against armies of the hero's node, else of his map,
+        /// spread over the patrol: won when the army's leadership, by a random coefficient between patrolModeMinRndCoeff
+        /// and patrolModeMaxRndCoeff, is at least the enemy's; a win gives gold, experience (BattleReward, at the shares
+        /// of patrolModeChanceMoneyReward and patrolModeChanceUnitsReward) or creatures of the beaten army.
+        /// </summary>
+        private byte _patrolStart(byte length)
+        {
+            PatrolModeErrorCode code = PatrolModeErrorCode.Ok;
+            PatrolModeLength l = (PatrolModeLength)length;
+            BaseCoefficients bc = world.coefficients;
+            int now = GameConnection.unixTime(), hours = length;
+            uint battles = l == PatrolModeLength.OneHour ? bc.patrolModeBtlCont1 : l == PatrolModeLength.ThreeHours ? bc.patrolModeBtlCont3
+                : l == PatrolModeLength.SixHours ? bc.patrolModeBtlCont6 : l == PatrolModeLength.TwelveHours ? bc.patrolModeBtlCont12
+                : l == PatrolModeLength.Day ? bc.patrolModeBtlCont24 : 0;
+            lock (players.sync)
+            {
+                if (player.patrol != null && !player.patrol.canStart(now))
+                {
+                    code = PatrolModeErrorCode.PatrolNotClose;
+                }
+                else if (battles == 0 || l > PatrolModeLength.ThreeHours && !_licensed(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePathfinder, now)
+                    && !_licensed(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount, now))
+                {
+                    code = PatrolModeErrorCode.IncorrectPatrolLength;
+                }
+                else if (player.army.TrueForAll(s => s.count == 0 || s.creature_id == uint.MaxValue))
+                {
+                    code = PatrolModeErrorCode.EmptyArmy;
+                }
+                else
+                {
+                    // a shorter patrol (World.patrolSeconds) ends sooner: its start lies that much earlier
+                    int seconds = World.patrolSeconds > 0 ? Math.Min(World.patrolSeconds, hours * 3600) : hours * 3600;
+                    PatrolModeData patrol = new PatrolModeData { length = l, startTime = now + seconds - hours * 3600, rewardModifier = 1 };
+                    List<NodeArmyInfo> armies = (_map.nodes.getNodeInfo(player.nodeId)?.armyInfo ?? new List<NodeArmyInfo>()).ToList();
+                    if (armies.Count == 0)
+                    {
+                        armies = _map.nodes.Nodes.Values.Where(n => n.armyInfo != null).SelectMany(n => n.armyInfo).ToList();
+                    }
+                    double power = world.leadershipOf(player.army);
+                    for (int i = 0; i < battles && armies.Count > 0; i++)
+                    {
+                        ArmyTemplate enemy = world.armyTemplates.getArmy(armies[_chance.Next(armies.Count)].armyId);
+                        double enemyPower = world.leadershipOf(enemy.stacks);
+                        PatrolResult r = new PatrolResult { eventTime = now + (int)(seconds * (i + 1L) / (battles + 1)), armyId = enemy.uid, armyLevel = enemy.level };
+                        double chance = _chance.NextDouble();
+                        r.patrolResultType = power * (bc.patrolModeMinRndCoeff + chance * (bc.patrolModeMaxRndCoeff - bc.patrolModeMinRndCoeff)) >= enemyPower
+                            ? PatrolResultType.Victory : PatrolResultType.Defeat;
+                        double kind = _chance.NextDouble();
+                        StackDescription prisoners = enemy.stacks.FirstOrDefault(s => s.count > 0);
+                        if (r.patrolResultType == PatrolResultType.Defeat)
+                        {
+                            // nothing to win
+                        }
+                        else if (kind < bc.patrolModeChanceMoneyReward || prisoners == null)
+                        {
+                            r.item.type = PatrolResultItemType.Money;
+                            r.item.param = (uint)(BattleReward.Gold.forKilled(enemyPower) * bc.patrolModeRewardCoeff);
+                        }
+                        else if (kind < bc.patrolModeChanceMoneyReward + bc.patrolModeChanceExpReward)
+                        {
+                            r.item.type = PatrolResultItemType.Experience;
+                            r.item.param = (uint)(BattleReward.Experience.forWinner(new BattleHeroDescription { level = player.level },
+                                new BattleHeroDescription { level = enemy.level }, enemyPower, false, false) * bc.patrolModeRewardCoeff);
+                        }
+                        else
+                        {
+                            r.item.type = PatrolResultItemType.Creatures;
+                            r.item.param = prisoners.creature_id;
+                            r.item.addParam = Math.Max(1u, (uint)(prisoners.count * bc.patrolModeRewardCoeff / 10));
+                        }
+                        patrol.listRewards.Add(r);
+                    }
+                    patrol.finishMoney = (uint)_chance.Next((int)bc.patrolModeRewardAddonMoneyMin, (int)bc.patrolModeRewardAddonMoneyMax + 1)
+                        + bc.patrolModeRewardAddMoneyPerLvl * player.level;
+                    player.patrol = patrol;
+                }
+            }
+            PatrolModeData p = player.patrol;
+            log("patrolStartRequest", l.ToString(), "=> " + code + (code != PatrolModeErrorCode.Ok ? string.Empty
+                : ": " + string.Join(", ", p.listRewards.Select(r => r.patrolResultType + " " + r.armyId + (r.item.type != PatrolResultItemType.IncorrectValue ? " " + r.item.type + " " + r.item.param : string.Empty)))
+                + ", at the end " + p.finishMoney + " gold, ends at " + p.getEstimatedFinishTime()));
+            if (code == PatrolModeErrorCode.Ok)
+            {
+                connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PATROL_STARTED, new Int32DataStruct(hours), true);
+            }
+            return (byte)code;
+        }
+
+        /// <summary>
+        /// patrolCloseRequest: ends the open patrol (the cooldown patrolModeCooldown starts); the hero gets the rewards of
+        /// the battles that are past and, for a patrol that ran to its end, its gold.
+        /// </summary>
+        private byte _patrolClose()
+        {
+            int now = GameConnection.unixTime();
+            PatrolModeData p = player.patrol;
+            if (p == null || p.timeClosePatrol > 0)
+            {
+                log("patrolCloseRequest", string.Empty, "=> PatrolNotStarted");
+                return (byte)PatrolModeErrorCode.PatrolNotStarted;
+            }
+            bool aborted = p.isProcess(now);
+            long gold = aborted ? 0 : p.finishMoney;
+            uint exp = 0;
+            LevelUpData levelUp;
+            lock (players.sync)
+            {
+                foreach (PatrolResult r in p.listRewards.Where(r => r.eventTime <= now && r.patrolResultType == PatrolResultType.Victory))
+                {
+                    gold += r.item.type == PatrolResultItemType.Money ? r.item.param : 0;
+                    exp += r.item.type == PatrolResultItemType.Experience ? r.item.param : 0;
+                    if (r.item.type == PatrolResultItemType.Creatures)
+                    {
+                        player.giveCreatures(r.item.param, r.item.addParam);
+                    }
+                }
+                p.timeClosePatrol = now;
+                player.gold += gold;
+                levelUp = player.setExp(player.exp + exp, world);
+            }
+            log("patrolCloseRequest", string.Empty, "=> Ok: " + (aborted ? "aborted" : "finished") + ", " + gold + " gold, " + exp + " experience");
+            connection.deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_PATROL_FINISHED, new Int32DataStruct(aborted ? 1 : 0), true);
+            if (levelUp != null)
+            {
+                sendLevelUp(levelUp);
+            }
+            return (byte)PatrolModeErrorCode.Ok;
+        }
+
+        /// <summary>Whether the hero holds that licence and it has not expired.</summary>
+        private bool _licensed(Shared.GlobalImpacts.GlobalImpactsIds id, int now)
+        {
+            SharedTypes.GlobalImpacts.GlobalImpactDescription licence;
+            return SharedTypes.GlobalImpacts.GlobalImpactDescription.licenseIsPresent(player.licenses, id, out licence) && (licence.expDateTime == 0 || licence.expDateTime > now);
         }
     }
 }

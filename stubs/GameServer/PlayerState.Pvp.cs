@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: what the server keeps of a player for the battles between heroes: his rated
 // standing (Elo rating, rated wins and losses), whether he waits in the rated pool, the castle his raid shows and his
-// waves of the PvE challenges.
+// waves of the PvE challenges and his patrol.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +25,8 @@ namespace GameServer
         public readonly Dictionary<uint, PveChallengeStat> pveStats = new Dictionary<uint, PveChallengeStat>();
         /// <summary>The waves he won in a row of each PvE challenge (a lost wave starts it again).</summary>
         public readonly Dictionary<uint, int> pveRun = new Dictionary<uint, int>();
+        /// <summary>His last patrol (null: none yet).</summary>
+        public PatrolModeData patrol;
 
         /// <summary>The army that guards his castle: his garrison, or a server's hero's army when he left none.</summary>
         public List<StackDescription> defenders
@@ -36,6 +38,7 @@ namespace GameServer
         {
             d.pvpHeroInfo = new PvpHeroInfo { eloRating = eloRating, winsRPvp = winsRPvp, losesRPvp = losesRPvp };
             d.listPveChallengesStat.list = pveStats.Values.ToList();
+            d.patrolModeData = patrol;
         }
 
         /// <summary>His line of a PvE challenge's ladder (no waves: null).</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: the rules of the battles between heroes (rated duels, raids, battle invites) that
 // the client's data doesn't hold: the Elo rating a hero starts with and its step, how long the rated pool seeks, and
 // the PvE challenges (battle.xml: pve_challenge, an army of the map whose waves the heroes' ladder counts).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -22,6 +23,8 @@ namespace GameServer
         public static int battleInvites;
         /// <summary>Heroes in a PvE challenge's ladder (updatePveChallengeLadderInfo).</summary>
         public const int PVE_TOP_SIZE = 100;
+        /// <summary>GAME_SERVER_PATROL_SECONDS: a patrol lasts at most that many seconds (0: its hours).</summary>
+        public static int patrolSeconds = int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PATROL_SECONDS"), out patrolSeconds) ? patrolSeconds : 0;
 
         /// <summary>The PvE challenges: &lt;pve_challenge id= army= min_level= max_level=&gt; with &lt;award type=bronze|silver|gold item= count=/&gt;.</summary>
         public readonly List<PveChallenge> pveChallenges = new List<PveChallenge>();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Gui;
 using SharedTypes;
 using Xunit;
@@ -217,5 +218,41 @@ public class PvpTests : ServerGameTest
         GameCore.getSession().serverLocation.tryStartBattleWithPlayer(new Protocol.ObjectId(1003)); // Aldric is not in the game
         Assert.True(Logged("tryStartBattleWithPlayer(1003) => onBattleInviteRequestCanceled(OpponentIsOffline)"));
         Assert.False(Logged("onStartBattle(", 3));
+    }
+
+    [Fact]
+    public void APatrolFightsTheMapsArmiesAndItsEndBringsTheRewards()
+    {
+        GameRun.Stop(server);
+        _otherServer = GameRun.StartWithServer("GAME_SERVER_PATROL_SECONDS", "10");
+        GameRun.Login();
+        Click("AdventurePanel", "patrolBtn");
+        Assert.True(Shown("1 hour"));
+        GameRun.Click(((PatrolSelectButtonWidget)Form(PatrolModeStartForm.TypeName).FindWidget("start_btn1")).button);
+        Click(PatrolModeStartForm.TypeName, "startButton");
+        Click(InfoMessageForm.TypeName, "yesButton");
+        Assert.True(Logged("patrolStartRequest(OneHour) => Ok: "));
+        Assert.True(Shown("The army set out on patrol"));
+        Assert.True(Shown("Battles: 2, won: ", 30));
+        Click(PatrolModeProcessForm.TypeName, "cancelButton");
+        Match end = LoggedMatch(@"patrolCloseRequest\(\) => Ok: finished, (\d+) gold");
+        Assert.True(end.Success);
+        Assert.True(Shown("Your army is back from patrol."));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.money == 1000 + long.Parse(end.Groups[1].Value), 10));
+    }
+
+    [Fact]
+    public void APatrolOfSixHoursNeedsTheLicenceAndAnOpenPatrolRefusesAnother()
+    {
+        GameRun.Login();
+        AI.RAILocation location = GameCore.getSession().serverLocation;
+        location.patrolStartRequest((byte)PatrolModeLength.SixHours, (r, s) => { });
+        Assert.True(Logged("patrolStartRequest(SixHours) => IncorrectPatrolLength"));
+        location.patrolStartRequest((byte)PatrolModeLength.OneHour, (r, s) => { });
+        Assert.True(Logged("patrolStartRequest(OneHour) => Ok"));
+        location.patrolStartRequest((byte)PatrolModeLength.ThreeHours, (r, s) => { });
+        Assert.True(Logged("patrolStartRequest(ThreeHours) => PatrolNotClose"));
+        location.patrolCloseRequest((r, s) => { });
+        Assert.True(Logged("patrolCloseRequest() => Ok: aborted, 0 gold, 0 experience"));
     }
 }
