@@ -2,7 +2,8 @@
 // login of a day (MESSAGE_TYPE_KING_REWARD), and the events of GAME_SERVER_OFFER_EVENTS, whose condition the stand-in
 // doesn't keep: red_brilliant:HOURS (the red brilliant's visit with its offer of crystals), daily_reward:DAYS (at his
 // first entering, the hero played the DAYS - 1 days before today in a row), advertisement:1 (the advertisement's
-// purchase dialog: the client shows the special offer or the premium licence's).
+// purchase dialog: the client shows the special offer or the premium licence's), royal_support:CREATURE:COUNT[:...]
+// (the royal support's reinforcement: the creatures join the hero, MESSAGE_TYPE_REINFORCEMENT lists them).
 using System;
 using SharedTypes;
 
@@ -34,6 +35,10 @@ namespace GameServer
                     log("event advertisement: the purchase dialog");
                     deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_SHOW_ADVERTISEMENT_PURCHASE_DIALOG, null, false);
                 }
+                else if (words[0] == "royal_support")
+                {
+                    _royalSupport(words);
+                }
                 else if (words[0] == "daily_reward" && !player.welcomed)
                 {
                     lock (_server.players.sync)
@@ -45,6 +50,34 @@ namespace GameServer
                 }
             }
             _dailyReward();
+        }
+
+        /// <summary>The creatures of royal_support:CREATURE:COUNT[:CREATURE:COUNT...] (types of the game data) join the hero.</summary>
+        private void _royalSupport(string[] words)
+        {
+            ArmyStoreDescriptionList support = new ArmyStoreDescriptionList();
+            for (int i = 1; i + 1 < words.Length; i += 2)
+            {
+                uint creatureId, count;
+                if (!uint.TryParse(words[i], out creatureId) || !uint.TryParse(words[i + 1], out count) || count == 0
+                    || !world.creatures.Exists(c => c.Key == creatureId))
+                {
+                    log("event royal_support: no creature '{0}:{1}'", words[i], words[i + 1]);
+                    return;
+                }
+                support.armyStore.Add(new ArmyStoreDescription(creatureId, count));
+            }
+            if (support.armyStore.Count == 0)
+            {
+                log("event royal_support: no creatures");
+                return;
+            }
+            lock (_server.players.sync)
+            {
+                support.armyStore.ForEach(s => player.giveCreatures(s.creature_id, s.count));
+            }
+            log("event royal_support: {0}", string.Join(", ", support.armyStore.ConvertAll(s => s.creature_id + " x" + s.count)));
+            deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_REINFORCEMENT, support, true);
         }
 
         /// <summary>

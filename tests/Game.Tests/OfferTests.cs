@@ -275,3 +275,27 @@ public class LotteryBoxTests : OfferTest
         Assert.Null(Manager.Singleton.FindForm(LotteryBoxForm.TypeName));
     }
 }
+
+public class RoyalSupportTests : OfferTest
+{
+    public RoyalSupportTests()
+        : base("GAME_SERVER_OFFER_EVENTS", "royal_support:1002:12:1005:4")
+    {
+    }
+
+    [Fact]
+    public void TheRoyalSupportShowsTheCreaturesThatJoinedTheHero()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(Logged("event royal_support: 1002 x12, 1005 x4"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(RoyalSupportForm.TypeName) != null, 10));
+        Assert.True(Shown("Archers x12"));
+        Assert.Contains("Wolves", Texts());
+        SharedTypes.HeroDescription hero = GameCore.getSession().playerData.description;
+        Assert.True(GameRunWaits.Until(() => hero.activeArmyDescription.stacks[1].count == 22
+            && hero.unitsStore.getCreatureCountByCreatureId(1005) == 4, 10)); // archers 10 + 12, wolves into the reserve
+        Click(Manager.Singleton.FindForm(RoyalSupportForm.TypeName).FindWidget("royalSupportFormCloseBtn2"));
+        Assert.Null(Manager.Singleton.FindForm(RoyalSupportForm.TypeName));
+    }
+}
