@@ -30,7 +30,7 @@ namespace GameServer
         /// <summary>onSetNodeArmies: every army of the nodes of the hero's map (data/locations: node armies).</summary>
         public void sendNodeArmies()
         {
-            List<NodeArmyDescription> armies = new List<NodeArmyDescription>();
+            List<NodeArmyDescription> armies = new List<NodeArmyDescription>(), dungeons = new List<NodeArmyDescription>();
             List<string> text = new List<string>();
             LocationMap map;
             lock (_server.players.sync)
@@ -38,24 +38,26 @@ namespace GameServer
                 map = world.getMap(player.locationId) ?? world.startLocation;
                 foreach (NodeDescription node in map.nodes.Nodes.Values)
                 {
-                    if (node.armyInfo == null)
+                    List<NodeArmyInfo> all = new List<NodeArmyInfo>(node.armyInfo ?? new List<NodeArmyInfo>());
+                    all.AddRange(node.dungeonArmyInfo ?? new List<NodeDungeonArmyInfo>());
+                    foreach (NodeArmyInfo info in all)
                     {
-                        continue;
-                    }
-                    foreach (NodeArmyInfo info in node.armyInfo)
-                    {
+                        if (info is NodeDungeonArmyInfo)
+                        {
+                            player.dungeon(node.uid, info.armyId, world.dungeonLimit(info.armyId));
+                        }
                         NodeArmyDescription d = nodeArmyDescription(map, node.uid, info.armyId);
                         if (d != null)
                         {
-                            armies.Add(d);
+                            (info is NodeDungeonArmyInfo ? dungeons : armies).Add(d);
                             text.Add(node.uid + ":" + info.armyId + "#" + d.army.armySessionId
                                 + (d.cooldownTime != 0 ? " cooldown" : string.Empty));
                         }
                     }
                 }
             }
-            log("-> onSetNodeArmies({0}, [{1}], [])", map.locationId, string.Join(", ", text));
-            client.onSetNodeArmies((uint)map.locationId, armies, new List<NodeArmyDescription>());
+            log("-> onSetNodeArmies({0}, [{1}], {2} dungeon)", map.locationId, string.Join(", ", text), dungeons.Count);
+            client.onSetNodeArmies((uint)map.locationId, armies, dungeons);
         }
 
         /// <summary>The army of a node as the hero sees it (under the players' lock); null for an unknown template.</summary>

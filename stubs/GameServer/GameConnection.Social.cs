@@ -40,6 +40,7 @@ namespace GameServer
             }
             log("-> OnSetInvites([{0}])", string.Join(", ", invites));
             client.OnSetInvites(invites);
+            sendDungeons();
             log("-> getChatClient()");
             client.getChatClient(_onChatClient);
         }
@@ -461,8 +462,7 @@ namespace GameServer
                 PlayerState caller = _server.players.byClientId((int)info.fromPlayer);
                 if (caller != null)
                 {
-                    deliver(caller, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_DUNGEON_ACCEPT, new HeroDungeonRequest { nodeId = info.nodeId, armyId = info.armyId,
-                        acceptedClient = player.clientId, limitCount = 1 }, false);
+                    helpersCome(caller, info.nodeId, info.armyId, player.clientId);
                 }
             }
             return accepted.Count > 0;

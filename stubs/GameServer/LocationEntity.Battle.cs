@@ -54,8 +54,9 @@ namespace GameServer
                 player.updateMove(DateTime.UtcNow);
                 nodeId = player.nodeId;
                 NodeDescription node = _map.nodes.getNodeInfo(nodeId);
-                NodeArmyInfo info = node == null || node.armyInfo == null ? null
-                    : node.armyInfo.Find(a => player.nodeArmy(nodeId, a.armyId).sessionId == sessionId);
+                bool dungeon = f.Length > 1 && f[1] == "1";
+                List<NodeArmyInfo> armies = node == null ? null : dungeon ? node.dungeonArmyInfo?.ConvertAll<NodeArmyInfo>(a => a) : node.armyInfo;
+                NodeArmyInfo info = armies == null ? null : armies.Find(a => player.nodeArmy(nodeId, a.armyId).sessionId == sessionId);
                 armyId = info != null ? info.armyId : uint.MaxValue;
                 if (player.isMoving)
                 {
@@ -65,9 +66,13 @@ namespace GameServer
                 {
                     code = BattleStartErrorCodes.PlayerIsInBattle;
                 }
-                else if (info == null || f.Length > 1 && f[1] == "1" || world.armyTemplates.getArmy(armyId) == null)
+                else if (info == null || world.armyTemplates.getArmy(armyId) == null)
                 {
                     code = BattleStartErrorCodes.CantFindArmyById;
+                }
+                else if (dungeon && !player.dungeon(nodeId, armyId, world.dungeonLimit(armyId)).canStartBattle())
+                {
+                    code = BattleStartErrorCodes.DungeonArmyNotEnoughFriends;
                 }
                 else if (player.nodeArmy(nodeId, armyId).cooldownEnd > DateTime.UtcNow)
                 {
@@ -85,7 +90,7 @@ namespace GameServer
                     battle = new BattleEntity(connection, init, player.clientId + (int)player.nodeArmySessions);
                     PlayerState p = player;
                     uint armyNode = nodeId, army = armyId;
-                    battle.onFinish = r => _armyBeaten(p, armyNode, army, r);
+                    battle.onFinish = r => _armyBeaten(p, armyNode, army, r, dungeon);
                 }
             }
             if (battle == null)
@@ -100,7 +105,7 @@ namespace GameServer
         }
 
         /// <summary>A node army that the hero beat stands again after its cooldown, as a new appearance; the win counts for the quests.</summary>
-        private void _armyBeaten(PlayerState p, uint nodeId, uint armyId, BattleResult r)
+        private void _armyBeaten(PlayerState p, uint nodeId, uint armyId, BattleResult r, bool dungeon)
         {
             pveWave(p, armyId, r);
             if (r.heroBattleEndType != BattleEndType.WinHero)
@@ -115,6 +120,10 @@ namespace GameServer
                 r.armyCooldownTime = DateTime.SpecifyKind(state.cooldownEnd, DateTimeKind.Unspecified).ToBinary();
             }
             onBattleWon(nodeId, armyId);
+            if (dungeon)
+            {
+                connection.dungeonBeaten(p, nodeId, armyId);
+            }
         }
 
         /// <summary>

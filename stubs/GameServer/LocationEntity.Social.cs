@@ -75,7 +75,7 @@ namespace GameServer
                     _changeGag(i32(pars, 1), text(pars, 2), flag(pars, 3), i32(pars, 4));
                     return;
                 default:
-                    done = false;
+                    done = _callDungeon(methodId, pars, ref result);
                     return;
             }
         }

@@ -78,6 +78,7 @@ namespace GameServer
                     table.chances.Add(entry);
                 }
                 armyLoot[_uint(e, "id")] = table;
+                dungeonFriends[_uint(e, "id")] = (int)_uint(e, "dungeon_friends");
             }
         }
 

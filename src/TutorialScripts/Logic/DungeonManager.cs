@@ -159,6 +159,7 @@ namespace Logic
             {
                 acceptedRequests.Add(new AcceptedHeroDungeonRequest(request));
             }
+            Gui.DungeonFriendsForm.updateData();
             _raiseAccept();
         }
 
