@@ -212,7 +212,8 @@ public class SpecialOfferTests : OfferTest
         Login();
         Assert.True(GameRunWaits.Until(() => Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true) != null, 10));
         Click(Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true).FindWidget("actorButton"));
-        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null, 10));
+        // the form shows itself when its picture has loaded (or failed to)
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null && Manager.Singleton.FindForm(TextEventForm.TypeName).Visible, 10));
         Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null, 10));
         Form offer = Manager.Singleton.FindForm(SpecialOfferForm.TypeName);
