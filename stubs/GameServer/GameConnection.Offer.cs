@@ -3,7 +3,8 @@
 // doesn't keep: red_brilliant:HOURS (the red brilliant's visit with its offer of crystals), daily_reward:DAYS (at his
 // first entering, the hero played the DAYS - 1 days before today in a row), advertisement:1 (the advertisement's
 // purchase dialog: the client shows the special offer or the premium licence's), royal_support:CREATURE:COUNT[:...]
-// (the royal support's reinforcement: the creatures join the hero, MESSAGE_TYPE_REINFORCEMENT lists them).
+// (the royal support's reinforcement: the creatures join the hero, MESSAGE_TYPE_REINFORCEMENT lists them),
+// steam_dlc:NAME (the Steam user owns the DLC NAME of rpg_params steam_dlc: MESSAGE_TYPE_ACTIVATE_STEAM_DLC, once).
 using System;
 using SharedTypes;
 
@@ -16,7 +17,11 @@ namespace GameServer
             foreach (string[] words in world.offerEvents)
             {
                 int n;
-                if (words.Length < 2 || !int.TryParse(words[1], out n) || n <= 0)
+                if (words.Length == 2 && words[0] == "steam_dlc")
+                {
+                    _steamDlc(words[1]);
+                }
+                else if (words.Length < 2 || !int.TryParse(words[1], out n) || n <= 0)
                 {
                     log("unknown offer event '{0}'", string.Join(":", words));
                 }
@@ -78,6 +83,29 @@ namespace GameServer
             }
             log("event royal_support: {0}", string.Join(", ", support.armyStore.ConvertAll(s => s.creature_id + " x" + s.count)));
             deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_REINFORCEMENT, support, true);
+        }
+
+        /// <summary>The DLC's items go to the bag the first time the hero enters as its owner; the client shows them.</summary>
+        private void _steamDlc(string name)
+        {
+            SteamDlc.DlcDescription dlc;
+            if (!world.coefficients.steamDlcContainer.tryGetDlc(name, out dlc))
+            {
+                log("event steam_dlc: no DLC '{0}'", name);
+                return;
+            }
+            lock (_server.players.sync)
+            {
+                if (!player.steamDlcs.Add(name))
+                {
+                    return;
+                }
+                dlc.items.ForEach(i => player.giveItem(i.itemId, i.count));
+            }
+            log("event steam_dlc: {0} activated, {1}", name, string.Join(", ", dlc.items.ConvertAll(i => i.itemId + " x" + i.count)));
+            ActivateSteamDlcResult activated = new ActivateSteamDlcResult();
+            activated.list.Add(name);
+            deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_ACTIVATE_STEAM_DLC, activated, true);
         }
 
         /// <summary>

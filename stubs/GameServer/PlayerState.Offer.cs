@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: what the offers part keeps of a player: the red brilliant's visit (its offer of
-// crystals for real money) and his days in a row for the daily reward.
+// crystals for real money), his days in a row for the daily reward and the Steam DLCs activated for him.
+using System.Collections.Generic;
 using SharedTypes;
 
 namespace GameServer
@@ -11,6 +12,9 @@ namespace GameServer
 
         /// <summary>The day (unix days) of the last daily reward, or of the hero's creation; the days in a row it made.</summary>
         public int rewardDay, rewardLevel;
+
+        /// <summary>The names of the Steam DLCs whose items the hero got.</summary>
+        public readonly HashSet<string> steamDlcs = new HashSet<string>();
 
         partial void _seedOffer(World world)
         {

@@ -137,6 +137,30 @@ public class TacticBookMinishopTests : OfferTest
     }
 }
 
+public class LicenseMinishopTests : OfferTest
+{
+    [Fact]
+    public void ThePatrolsBuyOpensTheLicenceMinishopAndTheUsedLicenceShowsItsTimeLeft()
+    {
+        Login();
+        Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("patrolBtn"));
+        Form patrol = Manager.Singleton.FindForm(PatrolModeStartForm.TypeName);
+        Click(patrol.FindWidget("license_pathfinder_add_btn"));
+        Form shop = Manager.Singleton.FindForm(LicenseMinishopForm.TypeName);
+        Assert.NotNull(shop);
+        Assert.True(Shown("Pathfinder's licence"));
+        Click(shop.FindWidget("buyItemButton"));
+        BuyOne();
+        Assert.True(Logged("MALL_INTERACTION, \"45:1:lot_45:40:"));
+        Assert.True(Shown("You got Pathfinder's licence. Use it now?"));
+        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("useInventoryItem(45) => licence 524289"));
+        Click(shop.FindWidget("globalCloseBtn"));
+        Assert.True(GameRunWaits.Until(() => ((RichTextWidget)patrol.FindWidget("time_pathfinder_txt")).Text != "none", 10));
+        Assert.Matches(@"^\d+ h \d+ min$", ((RichTextWidget)patrol.FindWidget("time_pathfinder_txt")).Text);
+    }
+}
+
 public class PremiumLicenseTests : OfferTest
 {
     [Fact]
@@ -298,5 +322,27 @@ public class RoyalSupportTests : OfferTest
             && hero.unitsStore.getCreatureCountByCreatureId(1005) == 4, 10)); // archers 10 + 12, wolves into the reserve
         Click(Manager.Singleton.FindForm(RoyalSupportForm.TypeName).FindWidget("royalSupportFormCloseBtn2"));
         Assert.Null(Manager.Singleton.FindForm(RoyalSupportForm.TypeName));
+    }
+}
+
+public class SteamDlcTests : OfferTest
+{
+    public SteamDlcTests()
+        : base("GAME_SERVER_OFFER_EVENTS", "steam_dlc:knights_pack")
+    {
+    }
+
+    [Fact]
+    public void AnOwnedDlcShowsTheItemsItPutInTheBag()
+    {
+        StartGame();
+        Assert.True(OnTheMap());
+        Assert.True(Logged("event steam_dlc: knights_pack activated, 3 x1, 1 x5"));
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SteamDlcForm.TypeName) != null, 10));
+        Assert.True(Shown("Healing potion"));
+        Assert.Contains("Iron sword", Texts());
+        Click(Manager.Singleton.FindForm(SteamDlcForm.TypeName).FindWidget("okBtn"));
+        Assert.Null(Manager.Singleton.FindForm(SteamDlcForm.TypeName));
+        Assert.True(GameRunWaits.Until(() => GameCore.getSession().playerData.description.inventory.countItems(1) == 8, 10)); // 3 of the start
     }
 }

@@ -91,7 +91,8 @@ namespace Gui
 		/// Gives the arguments of the widget's text ("{0}", "{1}"... of its TextId: TextId = "LF_Message_UserInfo",
 		/// then Format(userName)). A widget without a text id shows the first argument as its text id (or format),
 		/// with the arguments numbered over the whole list: Format("MT_Error") shows the text MT_Error,
-		/// Format("UCInstrContent_CostCrystal", price) the text with "{1}" = price, Format(count) the count.
+		/// Format("UCInstrContent_CostCrystal", price) the text with "{1}" = price, Format(count) the count; a text
+		/// that uses "{0}" (never its own id) takes the arguments after the id from "{0}" ("PMS_TimeMin", minutes).
 		public void Format(params object[] theList)
 		{
 			mArgs = theList ?? new object[0];
@@ -395,7 +396,13 @@ namespace Gui
 			{
 				string format = mArgs.Length > 0 && mArgs[0] != null
 					? System.Convert.ToString(mArgs[0], System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
-				text = TextManager.Singleton.ParseAndFormat(format, _ResolveContext, mArgs);
+				object[] args = mArgs;
+				if (mArgs.Length > 1 && TextManager.Singleton.GetText(format).Contains("{0}"))
+				{
+					args = new object[mArgs.Length - 1];
+					System.Array.Copy(mArgs, 1, args, 0, args.Length);
+				}
+				text = TextManager.Singleton.ParseAndFormat(format, _ResolveContext, args);
 			}
 			else
 			{
