@@ -39,13 +39,14 @@ public class PvpTests : ServerGameTest
         Assert.True(Logged("onSetArmyDescription([1001x20,1002x10,1003x10,"));
     }
 
-    /// <summary>Flees from the battle under way and closes its result.</summary>
-    private static void Flee()
+    /// <summary>Flees from the battle under way and closes its result (which shows theResult too).</summary>
+    private static void Flee(string theResult = "You fled")
     {
         Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Your turn") && Form(BlockerForm.TypeName) == null, 30));
         Click(ArenaForm.TypeName, "run");
         Click(InfoMessageForm.TypeName, "yesButton");
         Assert.True(Shown("You fled", 20));
+        Assert.True(Shown(theResult));
         Click(BattleResultForm.mPVPFormName, "BR_closeBtn");
         Assert.True(GameRunWaits.Until(() => Form("AdventurePanel") != null, 20));
     }
@@ -62,8 +63,7 @@ public class PvpTests : ServerGameTest
         Assert.True(Shown("Seeking an opponent"));
         Assert.True(Logged("tryJoinPvPPool(4294967295, 0) => Ok"));
         Assert.True(Logged("rated battle against "));
-        Flee();
-        Assert.True(Logged("rating -16 to 1184"));
+        Flee("Rating: 1184 (-16)");
 
         Click("AdventurePanel", "duelBtn");
         Assert.True(Shown("Rating: 1184"));
@@ -107,6 +107,8 @@ public class PvpTests : ServerGameTest
         Assert.True(Logged("onStartBattle(battle 1, countdown False): raid on the castle of Gisela Brightwater#100002"));
         Assert.True(Logged("vs Gisela Brightwater RIGHT [201:1001x40@"));
         Assert.True(Shown("Your turn", 30));
+        Assert.Null(Form(GarrisonArmyInfoForm.TypeName));
+        Assert.Contains("Rating 1200", GameRun.Texts()); // the heroes' ratings in the arena
     }
 
     [Fact]
