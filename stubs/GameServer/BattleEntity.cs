@@ -44,6 +44,8 @@ namespace GameServer
         private readonly List<uint> _queue = new List<uint>();
         private readonly HashSet<uint> _postponed = new HashSet<uint>();
         private readonly HashSet<uint> _counterUsed = new HashSet<uint>();
+        /// <summary>The stacks that defend (their Defence ability) until their next turn, with the percent it added.</summary>
+        private readonly Dictionary<uint, int> _defending = new Dictionary<uint, int>();
         private readonly Dictionary<uint, uint> _startCounts = new Dictionary<uint, uint>();
         private readonly DateTime _startTime = DateTime.UtcNow;
         private RIBattleClient _client;
@@ -458,7 +460,8 @@ namespace GameServer
             {
                 return "stack " + us.id + " has no ability " + a.abilityId + " or there is no stack " + a.targetId;
             }
-            if ((ab.movedAttack && !us.cell.isNeighbor(target.cell.id)) || !ab.canCast(us, target, bl, null, bl.roundSystem.currMover.alreadyMoved))
+            if (ab.classAbility == ClassAbility.Defence ? target != us
+                : (ab.movedAttack && !us.cell.isNeighbor(target.cell.id)) || !ab.canCast(us, target, bl, null, bl.roundSystem.currMover.alreadyMoved))
             {
                 return "stack " + us.id + " can't use ability " + ab.id + " on stack " + target.id;
             }
@@ -638,7 +641,12 @@ namespace GameServer
                 UnitStackBase us = td.stack;
                 ulong before = us.totalHealth;
                 uint countBefore = us.currCount;
-                if (ab.classAbility == ClassAbility.Healing || ab.classAbility == ClassAbility.Hot)
+                if (ab.classAbility == ClassAbility.Defence)
+                {
+                    _defending[us.id] = (int)(ab.power * 100);
+                    us.incParamBaseVal(RpgParams.Defence, 0, _defending[us.id]);
+                }
+                else if (ab.classAbility == ClassAbility.Healing || ab.classAbility == ClassAbility.Hot)
                 {
                     ulong value = DamageCalc.heal(ab, source, us, td.powerCoeff, us.isDead);
                     if (us.isDead)
@@ -707,6 +715,11 @@ namespace GameServer
                 }
             }
             _current = _queue[0];
+            int defence;
+            if (_defending.TryGetValue(_current, out defence) && _defending.Remove(_current))
+            {
+                bl.stackContainer.getStackById(_current).incParamBaseVal(RpgParams.Defence, 0, -defence);
+            }
             ++_turnNum;
             _spellCast = false;
             _turn = new TurnInfo();

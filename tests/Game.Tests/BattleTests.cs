@@ -190,6 +190,11 @@ public class BattleTests : ServerGameTest
         Assert.True(LoggedMatch(@"autoBattleSwithRequest\(True\) => false: the hero has no auto battle licence").Success);
         Assert.True(GameRunWaits.Until(() => !autoBattle, 5));
 
+        // Defend ends the archers' turn, their defence raised until their next turn
+        GameRun.Click(Arena.arenaForm.FindWidget("shield"));
+        Assert.True(Logged("stack 2 uses 7 'defence'"));
+        Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == 1 && Arena.selectedUnit.canInteraction, 10));
+
         // fleeing is losing
         GameRun.Click(Arena.arenaForm.FindWidget("run"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(InfoMessageForm.TypeName) != null, 5));
