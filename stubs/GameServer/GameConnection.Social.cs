@@ -323,6 +323,11 @@ namespace GameServer
                 }
                 bool created;
                 PlayerState other = _server.players.getOrCreate(words[1], null, out created);
+                if (other == player)
+                {
+                    // what other players do: not the hero himself
+                    continue;
+                }
                 lock (_server.players.sync)
                 {
                     if (string.IsNullOrEmpty(other.socNetworkId))

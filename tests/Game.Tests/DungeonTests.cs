@@ -1,17 +1,57 @@
+using System.Collections.Generic;
 using System.Linq;
 using Gui;
+using SharedTypes;
 using UnityEngine;
 using Xunit;
 using static GameRun;
 
 // Dungeons with friends: the cave's guardians (a dungeon army of the map) ask a crew of two helpers before their
-// battle: friends who answer the hero's call, or helpers hired for crystals.
+// battle: friends who answer the hero's call, or helpers hired for crystals. Aldric (another player) calls the hero.
 public class DungeonTests : ServerGameTest
 {
+    public DungeonTests()
+        : base("GAME_SERVER_PLAYER_EVENTS", "dungeon_request:Aldric")
+    {
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        SocialTests.setenv("DALVETRA_USER_NAME", "Player", 1);
+        SocialTests.setenv("DALVETRA_USER_ID", "1", 1);
+    }
+
     [Fact]
-    public void ADungeonBattleStartsOnceItsCrewIsHired()
+    public void AFriendsCallForHelpAnsweredInTheMailPutsTheHeroInHisCrew()
     {
         Login();
+        GameRun.Click(Location.instance.form.FindWidget("mailBtn"));
+        Assert.True(Shown("Aldric calls you to help against Cave"));
+        GameRun.Click(MailForm.Form.FindWidget<DungeonMessageWidget>().FindWidget("acceptButton"));
+        Assert.True(LoggedMatch(@"acceptDungeonRequest\(1003, \d+\) => True").Success);
+        Assert.True(Logged("Aldric#1003 is offline: MESSAGE_TYPE_DUNGEON_ACCEPT(HeroDungeonRequest) kept for him"));
+        Assert.True(Shown("No calls for help"));
+
+        // Aldric comes into the game: the hero is one of his crew
+        SocialTests.Login("Aldric", "1003");
+        Assert.True(Logged("[Aldric#1003] -> OnSetDungeons([5:4 1/2]"));
+        GameRun.Click(Location.instance.form.FindWidget("mailBtn"));
+        Assert.True(Shown("Player came to help against Cave guardians at"));
+        Assert.DoesNotContain("Aldric calls you to help against Cave", GameRun.Texts());
+    }
+
+    [Fact]
+    public void ADungeonIsFoughtOnceItsCrewIsHiredAndItsWinIsTheDungeonDone()
+    {
+        Login();
+        // an army stronger than the guardians: swordsmen and knights of the reserve in the stacks of their tiers
+        Cheat("level 5");
+        Cheat("creature 1003 18");
+        Cheat("creature 1004 6");
+        GameCore.getSession().sendUpdateArmyStacks(new List<StackDescription> { new StackDescription(1001, 20),
+            new StackDescription(1002, 10), new StackDescription(1003, 18), new StackDescription(), new StackDescription(1004, 6) }, true);
+        Assert.True(Logged("1004x6], True) => taken"));
         foreach (uint node in new uint[] { 2, 4, 5 })
         {
             if (node == 4)
@@ -50,5 +90,47 @@ public class DungeonTests : ServerGameTest
         BattleTests.AnswerMessages();
         Assert.True(Logged("=> onStartBattle(battle 1 against army 4 of node 5)"));
         Assert.True(BattleTests.InTheArena());
+
+        // each stack strikes the nearest guardians (or waits while they are out of its reach)
+        Arena arena = GameCore.getSession().arena;
+        for (int turn = 0; turn < 40 && !Logged("battleFinish", 0); turn++)
+        {
+            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn")
+                && arena.bl.roundSystem.currMover.stack.id < 100 && arena.selectedUnit.canInteraction, 20);
+            Units.UnitStackBase mover = arena.bl.roundSystem.currMover.stack;
+            Units.UnitStackBase target = arena.bl.stackContainer.findAll(s => s.id > 100 && !s.isDead)
+                .OrderBy(s => arena.bl.arenaBoardBase.getDistance(mover.cell, s.cell)).FirstOrDefault();
+            if (Logged("battleFinish", 0) || target == null)
+            {
+                break;
+            }
+            if (mover.id > 100)
+            {
+                continue;
+            }
+            int steps = Count("nextStep(");
+            // above the cell's middle, where the bar of the stack below it is drawn
+            Vector3 at = arena.arenaCamera.WorldToScreenPoint(target.cell.clientPos);
+            Geom2d.Vector point = new Geom2d.Vector((int)at.x, (int)(Screen.height - at.y) - 15);
+            Input.SetMouse(0, 0);
+            GameRun.Frames(1);
+            GameRun.Drag(point, point);
+            if (!GameRunWaits.Until(() => Count("nextStep(") > steps || Logged("battleFinish", 0), 3))
+            {
+                GameRun.Click(arena.arenaForm.FindWidget("skip"));
+            }
+        }
+        Assert.True(LoggedMatch(@"battleFinish\(battle 1, WinHero, round \d+, exp \d+, gold \d+, items \[12x1\]\)").Success);
+        Assert.True(Logged("-> onPopStoredEvents([MESSAGE_TYPE_DUNGEON_COMPLETE(HeroDungeonSimpleInfo)])"));
+        Assert.True(LoggedMatch(@"OnSetDungeons\(\[5:4 0/2\], 0 friends called\)\s+\S+ \S+ -> battleFinish").Success);
+        Assert.True(Shown("Victory!"));
+        // the client's dungeon is done: no helpers left in it
+        Logic.DungeonManager dungeons = GameCore.getSession().playerData.dungeonManager;
+        Assert.True(GameRunWaits.Until(() => dungeons.getDungeonInfo(5, 4) == null || dungeons.getDungeonInfo(5, 4).getAcceptedRequests() == 0, 10));
+    }
+
+    private static int Count(string theText)
+    {
+        return ServerLog().Split(new[] { theText }, System.StringSplitOptions.None).Length;
     }
 }

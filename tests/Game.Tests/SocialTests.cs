@@ -13,7 +13,7 @@ public class SocialTests : IDisposable
 {
     // the Dalvetra bridge reads its settings from the process environment
     [DllImport("libc")]
-    private static extern int setenv(string theName, string theValue, int theOverwrite);
+    internal static extern int setenv(string theName, string theValue, int theOverwrite);
 
     private Process _server;
 
@@ -33,7 +33,7 @@ public class SocialTests : IDisposable
     }
 
     /// <summary>Logs in (as the Dalvetra user of that name) and closes the message boxes: their texts.</summary>
-    private static string Login(string theUser = "Player", string theUserId = "1")
+    internal static string Login(string theUser = "Player", string theUserId = "1")
     {
         setenv("DALVETRA_USER_NAME", theUser, 1);
         setenv("DALVETRA_USER_ID", theUserId, 1);
