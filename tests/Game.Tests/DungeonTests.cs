@@ -109,7 +109,7 @@ public class DungeonTests : ServerGameTest
                 continue;
             }
             int steps = Count("nextStep(");
-            // above the cell's middle, where the bar of the stack below it is drawn
+            // above the cell's middle: a moved attack comes from the side of the cell that is clicked
             Vector3 at = arena.arenaCamera.WorldToScreenPoint(target.cell.clientPos);
             Geom2d.Vector point = new Geom2d.Vector((int)at.x, (int)(Screen.height - at.y) - 15);
             Input.SetMouse(0, 0);
