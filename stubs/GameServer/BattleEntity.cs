@@ -577,10 +577,8 @@ namespace GameServer
 
         private object _switchAutoBattle(bool on)
         {
-            SharedTypes.GlobalImpacts.GlobalImpactDescription licence;
-            List<SharedTypes.GlobalImpacts.GlobalImpactDescription> licences = bl.armyOwnerContainer.getPlayer(heroId).battleHeroDesc.licenses;
-            bool allowed = !on || (SharedTypes.GlobalImpacts.GlobalImpactDescription.licenseIsPresent(licences, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseAutoBattle, out licence)
-                && (licence.expDateTime == 0 || licence.expDateTime > GameConnection.unixTime()));
+            bool allowed = !on || PlayerState.hasLicence(bl.armyOwnerContainer.getPlayer(heroId).battleHeroDesc.licenses,
+                Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseAutoBattle, GameConnection.unixTime());
             bool state = allowed ? on : _auto.Contains(heroId);
             if (state)
             {

@@ -73,7 +73,7 @@ namespace GameServer
             d.nodeId = nodeId;
             d.army = army;
             d.cooldownPeriod = world.armyCooldownSeconds;
-            d.pveChallengeId = world.pveChallengeOfArmy(armyId) != null ? world.pveChallengeOfArmy(armyId)._id : 0;
+            d.pveChallengeId = world.pveChallengeOfArmy(armyId)?._id ?? 0;
             if (state.cooldownEnd > DateTime.UtcNow)
             {
                 d.cooldownTime = DateTime.SpecifyKind(state.cooldownEnd, DateTimeKind.Unspecified).ToBinary();

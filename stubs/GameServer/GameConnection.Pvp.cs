@@ -33,7 +33,7 @@ namespace GameServer
         }
 
         /// <summary>The other player invites the hero to a battle (onBattleInviteRequest), answered by BATTLE_INVITE_RESPONSE.</summary>
-        private void _battleInvited(PlayerState other)
+        public void battleInvited(PlayerState other)
         {
             int requestId;
             lock (_server.players.sync)

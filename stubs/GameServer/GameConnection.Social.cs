@@ -355,7 +355,7 @@ namespace GameServer
                         _dungeonHelpAsked(other);
                         break;
                     case "battle_invite":
-                        _battleInvited(other);
+                        battleInvited(other);
                         break;
                     case "chat":
                     case "private_chat":

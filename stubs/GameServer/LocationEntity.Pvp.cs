@@ -357,7 +357,6 @@ namespace GameServer
         {
             PlayerState target;
             BattleStartErrorCodes code = BattleStartErrorCodes.NoError;
-            int requestId = 0;
             lock (players.sync)
             {
                 player.updateMove(DateTime.UtcNow);
@@ -382,20 +381,15 @@ namespace GameServer
                 {
                     code = BattleStartErrorCodes.CantStartBattleWithEmptyPlayerArmy;
                 }
-                else
-                {
-                    requestId = ++World.battleInvites;
-                    target.battleInvites[requestId] = player.heroId;
-                }
             }
-            log("tryStartBattleWithPlayer", heroId.ToString(), code == BattleStartErrorCodes.NoError ? "=> invite " + requestId + " to " + target
+            log("tryStartBattleWithPlayer", heroId.ToString(), code == BattleStartErrorCodes.NoError ? "=> the invite to " + target
                 : "=> onBattleInviteRequestCanceled(" + code + ")");
             if (code != BattleStartErrorCodes.NoError)
             {
                 client.onBattleInviteRequestCanceled(new ObjectId(heroId), (int)code);
                 return;
             }
-            target.connection.client.onBattleInviteRequest(new ObjectId(player.heroId), requestId);
+            target.connection.battleInvited(player);
         }
 
         /// <summary>A friendly battle (FriendPvp) of the hero against the other hero's army, which the battle's server plays.</summary>
@@ -514,8 +508,8 @@ namespace GameServer
                 {
                     code = PatrolModeErrorCode.PatrolNotClose;
                 }
-                else if (battles == 0 || l > PatrolModeLength.ThreeHours && !_licensed(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePathfinder, now)
-                    && !_licensed(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount, now))
+                else if (battles == 0 || l > PatrolModeLength.ThreeHours && !PlayerState.hasLicence(player.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePathfinder, now)
+                    && !PlayerState.hasLicence(player.licenses, Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicensePremiumAccount, now))
                 {
                     code = PatrolModeErrorCode.IncorrectPatrolLength;
                 }
@@ -622,13 +616,6 @@ namespace GameServer
                 sendLevelUp(levelUp);
             }
             return (byte)PatrolModeErrorCode.Ok;
-        }
-
-        /// <summary>Whether the hero holds that licence and it has not expired.</summary>
-        private bool _licensed(Shared.GlobalImpacts.GlobalImpactsIds id, int now)
-        {
-            SharedTypes.GlobalImpacts.GlobalImpactDescription licence;
-            return SharedTypes.GlobalImpacts.GlobalImpactDescription.licenseIsPresent(player.licenses, id, out licence) && (licence.expDateTime == 0 || licence.expDateTime > now);
         }
     }
 }

@@ -12,6 +12,13 @@ namespace GameServer
     public sealed partial class PlayerState
     {
         public readonly List<GlobalImpactDescription> licenses = new List<GlobalImpactDescription>();
+
+        /// <summary>Whether the licences hold one of that type that has not expired at now (unix time).</summary>
+        public static bool hasLicence(List<GlobalImpactDescription> licences, Shared.GlobalImpacts.GlobalImpactsIds id, int now)
+        {
+            GlobalImpactDescription licence;
+            return GlobalImpactDescription.licenseIsPresent(licences, id, out licence) && (licence.expDateTime == 0 || licence.expDateTime > now);
+        }
         /// <summary>The workshop's collections whose parts the hero gathered (HeroCollection.collectedItems).</summary>
         public readonly List<int> collectedTemplates = new List<int>();
         public readonly List<uint> craftedItems = new List<uint>();
