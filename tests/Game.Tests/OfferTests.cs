@@ -27,6 +27,17 @@ public abstract class OfferTest : ServerGameTest
         CloseTheServersMessages();
     }
 
+    /// <summary>Opens the bag, selects the item's slot, clicks Use and says yes.</summary>
+    protected static void UseFromTheBag(uint theItemId)
+    {
+        Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
+        InventorySlotWidget slot = null;
+        InventoryForm.Form.ForEachChild(true, w => slot = (w as InventorySlotWidget)?.baseItemId == theItemId ? (InventorySlotWidget)w : slot);
+        Click(slot);
+        Click(InventoryForm.Form.FindWidget("useBtn"));
+        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+    }
+
     /// <summary>Buys one of the goods that the count form offers, and says yes to paying in crystals.</summary>
     protected static void BuyOne()
     {
@@ -213,12 +224,7 @@ public class DailyRewardTests : OfferTest
     public void ThePackOfTheDailyRewardOpensFromTheBagAndShowsWhatItHeld()
     {
         LoginTakingTheDailyReward();
-        Click(Manager.Singleton.FindForm("AdventurePanel").FindWidget("bagBtn"));
-        InventorySlotWidget pack = null;
-        InventoryForm.Form.ForEachChild(true, w => pack = (w as InventorySlotWidget)?.baseItemId == 43 ? (InventorySlotWidget)w : pack);
-        Click(pack);
-        Click(InventoryForm.Form.FindWidget("useBtn"));
-        Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        UseFromTheBag(43);
         Assert.True(Logged("useInventoryItem(43) => used, Item 1 x3, Item 14 x1"));
         Assert.True(Shown("You opened Adventurer's pack"));
         Assert.Contains("Healing potion x3", Texts());
@@ -282,7 +288,7 @@ public class LotteryBoxTests : OfferTest
     public void TheLuckyBoxOfTheDailyRewardDrawsThreePrizesIntoTheBag()
     {
         LoginTakingTheDailyReward();
-        GameCore.getSession().serverLocation.useInventoryItem(44);
+        UseFromTheBag(44);
         System.Text.RegularExpressions.Match drawn = LoggedMatch(@"useInventoryItem\(44\) => lottery box opened: (\d+)x(\d+), (\d+)x(\d+), (\d+)x(\d+)");
         Assert.True(drawn.Success);
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(LotteryBoxForm.TypeName) != null, 10));
@@ -294,6 +300,7 @@ public class LotteryBoxTests : OfferTest
         {
             string name = GameCore.getSession().itemsCollection.getItemDefaults(uint.Parse(drawn.Groups[i].Value)).name;
             Assert.Contains(Common.TextManager.Singleton.GetText(name), Texts());
+            Assert.True(GameCore.getSession().playerData.description.inventory.countItems(uint.Parse(drawn.Groups[i].Value)) >= ulong.Parse(drawn.Groups[i + 1].Value));
         }
         Assert.Equal(0ul, GameCore.getSession().playerData.description.inventory.countItems(44));
         Click(box.FindWidget("globalCloseBtn"));

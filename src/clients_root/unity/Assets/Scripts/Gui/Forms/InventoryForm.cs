@@ -561,9 +561,10 @@ namespace Gui
 		private static bool _isUsable(ItemDesc item)
 		{
 			// what the data gives a use (as the server reads it): a licence, a set's contents, a booster (opened from the
-			// bag, BoosterOpenedResult.activatedFromInventary); scrolls are cast in battle, runes go into the rune book's
-			// slots, food feeds the army
-			return item.type == ItemDecl.ItemTypes.License || item.itemContents.Count > 0 || item.type == ItemDecl.ItemTypes.FullBooster;
+			// bag, BoosterOpenedResult.activatedFromInventary), a lottery box (LotteryBoxForm shows its draw); scrolls are
+			// cast in battle, runes go into the rune book's slots, food feeds the army
+			return item.type == ItemDecl.ItemTypes.License || item.itemContents.Count > 0 || item.type == ItemDecl.ItemTypes.FullBooster
+				|| item.type == ItemDecl.ItemTypes.LotteryBox;
 		}
 
 		/// <summary>Puts the equipment of theSlot on (from the bag) or takes it off (from its equipment slot).</summary>
