@@ -48,6 +48,27 @@ namespace GameServer
             }
         }
 
+        /// <summary>
+        /// A picture that the server's data names under the canvas (events.xml's image, "events/NAME"): the blank
+        /// placeholder of that name in events/ beside the program. False when there is none.
+        /// </summary>
+        private bool _picture(HttpListenerContext ctx)
+        {
+            string path = ctx.Request.Url.AbsolutePath;
+            string file = Path.Combine(AppContext.BaseDirectory, "events", Path.GetFileName(path));
+            if (!path.StartsWith(new Uri(_settings.canvas).AbsolutePath + "events/", StringComparison.Ordinal) || !File.Exists(file))
+            {
+                return false;
+            }
+            byte[] bytes = File.ReadAllBytes(file);
+            Log.line("web", "{0} {1} -> 200 image/png, {2} bytes", ctx.Request.HttpMethod, path, bytes.Length);
+            ctx.Response.ContentType = "image/png";
+            ctx.Response.ContentLength64 = bytes.Length;
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            ctx.Response.OutputStream.Close();
+            return true;
+        }
+
         private void _run()
         {
             while (_listener.IsListening)
@@ -61,7 +82,13 @@ namespace GameServer
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => _serve(ctx));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    if (!_picture(ctx))
+                    {
+                        _serve(ctx);
+                    }
+                });
             }
         }
 

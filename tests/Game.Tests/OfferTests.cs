@@ -244,6 +244,7 @@ public class SpecialOfferTests : OfferTest
         Click(Location.instance.form.actorsPanel.FindWidget<TextEventActorWidget>(w => true).FindWidget("actorButton"));
         // the form shows itself when its picture has loaded (or failed to)
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(TextEventForm.TypeName) != null && Manager.Singleton.FindForm(TextEventForm.TypeName).Visible, 10));
+        Assert.True(Logged("GET /events/sale.png -> 200 image/png")); // its blank placeholder
         Click(Manager.Singleton.FindForm(TextEventForm.TypeName).FindWidget("actionBtn"));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(SpecialOfferForm.TypeName) != null, 10));
         Form offer = Manager.Singleton.FindForm(SpecialOfferForm.TypeName);
