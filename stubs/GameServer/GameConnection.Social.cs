@@ -305,8 +305,8 @@ namespace GameServer
 
         /// <summary>
         /// After each entering, the events of World.loginEvents, in turn: friend_request:NAME, gift:NAME,
-        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, dungeon_request:NAME, battle_invite:NAME, chat:NAME:TEXT,
-        /// private_chat:NAME:TEXT, popup:TEXT.
+        /// castle_attack:NAME:won|lost[:GOLD], collection:NAME:ITEM, collection_answer:NAME, dungeon_request:NAME,
+        /// battle_invite:NAME, chat:NAME:TEXT, private_chat:NAME:TEXT, popup:TEXT.
         /// NAME is a player of the server (a new hero of the game data the first time, a Dalvetra user "al" + client id).
         /// </summary>
         private void _playLoginEvents()
@@ -350,6 +350,9 @@ namespace GameServer
                         break;
                     case "collection":
                         _collectionPartGiven(other, more);
+                        break;
+                    case "collection_answer":
+                        _componentAsksAnswered(other);
                         break;
                     case "dungeon_request":
                         _dungeonHelpAsked(other);
@@ -419,14 +422,56 @@ namespace GameServer
                 log("collection: no item '{0}' in the data", item);
                 return;
             }
+            _collectionPartGiven(giver, itemId, -1);
+        }
+
+        /// <summary>The giver's part of a collection (of that template, -1: none named) goes to the hero's bag.</summary>
+        private void _collectionPartGiven(PlayerState giver, uint itemId, int templateId)
+        {
             lock (_server.players.sync)
             {
                 player.giveItem(itemId, 1);
             }
             AskCollectionItemData data = new AskCollectionItemData();
             data.itemId = itemId;
+            data.collectionTemplateId = templateId;
             data.clientId = giver.clientId;
             deliver(player, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, data, true);
+        }
+
+        /// <summary>
+        /// The friend answers the hero's asks for a component that reached him (the wall post of the workshop's Ask,
+        /// LocationEntity._askComponent), once each: the part goes to the hero's bag, named as the friend's
+        /// (MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM), and the friend gets giveCollectionItem_RewardItemId of
+        /// rpg_params in his bag (MESSAGE_TYPE_COLLECTION_COMPONENT_REWARD_FOR_HELP, his first click on the link).
+        /// </summary>
+        private void _componentAsksAnswered(PlayerState friend)
+        {
+            List<PlayerState.ComponentAsk> asks;
+            uint reward = world.coefficients.giveCollectionItem_RewardItemId;
+            lock (_server.players.sync)
+            {
+                asks = player.componentAsks.FindAll(a => a.friends.Remove(friend));
+            }
+            if (asks.Count == 0)
+            {
+                log("collection_answer: {0} has no ask of the hero to answer", friend);
+            }
+            foreach (PlayerState.ComponentAsk ask in asks)
+            {
+                log("collection_answer: {0} answers ask {1} (item {2}): his reward item {3}", friend, ask.id, ask.itemId, reward);
+                _collectionPartGiven(friend, ask.itemId, ask.templateId);
+                lock (_server.players.sync)
+                {
+                    friend.giveItem(reward, 1);
+                }
+                AcceptCollectionItemData helped = new AcceptCollectionItemData();
+                helped.askData.itemId = ask.itemId;
+                helped.askData.collectionTemplateId = ask.templateId;
+                helped.askData.clientId = player.clientId;
+                helped.eventType = ExternalLinkEventType.FirstClick;
+                deliver(friend, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_REWARD_FOR_HELP, helped, true);
+            }
         }
         /// <summary>The other player calls for help against the first dungeon army of the hero's map.</summary>
         private void _dungeonHelpAsked(PlayerState caller)

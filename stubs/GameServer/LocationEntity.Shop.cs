@@ -356,8 +356,9 @@ namespace GameServer
         /// <summary>
         /// askCollectionComponentRequest(item, template): the hero asks his friends for an askable component, at most
         /// limitCountOfRequestAskCollectionComponent requests at once, one a component until
-        /// timeoutActivateRequestAskCollectionComponent hours have passed. Each friend gets the request as a stored
-        /// event (MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, in his mail). The answer is the request's id ("": refused).
+        /// timeoutActivateRequestAskCollectionComponent hours have passed. The answer is the request's id, the link of
+        /// the wall post ("": refused); the ask is kept with the friends asked until they answer it (the settings'
+        /// collection_answer:NAME, GameConnection._componentAsksAnswered).
         /// </summary>
         private string _askComponent(uint itemId, int templateId)
         {
@@ -397,21 +398,11 @@ namespace GameServer
                     TimeSpan wait = TimeSpan.FromHours(world.coefficients.timeoutActivateRequestAskCollectionComponent);
                     player.askedComponents.addRequest(itemId, DateTime.UtcNow.Ticks + wait.Ticks);
                     id = "ask-" + player.clientId + "-" + itemId + "-" + DateTime.UtcNow.Ticks;
-                    why = "asked " + friends.Count + " friends";
+                    player.componentAsks.Add(new PlayerState.ComponentAsk { id = id, itemId = itemId, templateId = templateId, friends = friends });
+                    why = "asked " + friends.Count + " friends: " + string.Join(", ", friends);
                 }
             }
             log("askCollectionComponentRequest", itemId + ", " + templateId, "=> \"" + id + "\": " + why);
-            if (!string.IsNullOrEmpty(id))
-            {
-                foreach (PlayerState friend in friends)
-                {
-                    AskCollectionItemData ask = new AskCollectionItemData();
-                    ask.itemId = itemId;
-                    ask.collectionTemplateId = templateId;
-                    ask.clientId = player.clientId;
-                    connection.deliver(friend, EVENT_MESSAGE_TYPES.MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM, ask, false);
-                }
-            }
             connection.sendHeroDescription();
             return id;
         }

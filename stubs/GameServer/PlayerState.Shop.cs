@@ -24,6 +24,16 @@ namespace GameServer
         public readonly List<uint> craftedItems = new List<uint>();
         /// <summary>The components the hero asked his friends for, until the request may be made again.</summary>
         public readonly ListAskCollectionItems askedComponents = new ListAskCollectionItems();
+        /// <summary>The hero's asks for a component (by their link id), each with the friends who may still answer it.</summary>
+        public readonly List<ComponentAsk> componentAsks = new List<ComponentAsk>();
+
+        public sealed class ComponentAsk
+        {
+            public string id;
+            public uint itemId;
+            public int templateId;
+            public List<PlayerState> friends;
+        }
 
         /// <summary>The worn item of this equipment type, or null.</summary>
         public InventoryItemDescription wornOfType(ItemsCollection items, ItemDecl.ItemTypes type)

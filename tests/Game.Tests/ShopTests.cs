@@ -267,9 +267,9 @@ public class ShopTests : ServerGameTest
         GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
         Assert.True(Logged("=> \"\": the hero has no friend to ask"));
 
-        // a friend: another player's request, as the server's settings name it, accepted
+        // a friend: another player's request, as the server's settings name it, accepted; he answers the hero's asks
         GameRun.Stop(this.server);
-        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Friend");
+        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Friend;collection_answer:Friend");
         try
         {
             StartGame();
@@ -277,17 +277,29 @@ public class ShopTests : ServerGameTest
             session = GameCore.getSession();
             session.serverLocation.acceptFriendRequest((uint)session.playerData.description.friendshipRequests[0].fromPlayer, (result, status) => { });
             Assert.True(Logged("acceptFriendRequest("));
+            Assert.True(Logged("collection_answer: Friend#1003 has no ask of the hero to answer"));
             CloseMessages();
             workshop = OpenWorkshop();
             Assert.True(GameRunWaits.Until(() => Component(workshop, 10).FindWidget("ask_button").Enabled, 10));
             GameRun.Click(Component(workshop, 10).FindWidget("ask_button"));
-            Assert.True(Logged("MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM(AskCollectionItemData) kept for him"));
-            Assert.True(Logged("asked 1 friends"));
+            Assert.True(Logged("asked 1 friends: Friend#1003"));
             Assert.True(session.playerData.description.listAskCollectionItems.containsItem(10));
+            Assert.DoesNotContain("MESSAGE_TYPE_COLLECTION_COMPONENT_GIVE_ITEM", ServerLog()); // the ask is the wall post
+
+            // the hero comes again: the friend answered, his part is in the hero's bag and the friend has his reward
+            SocialTests.Login();
+            Assert.True(Logged("collection_answer: Friend#1003 answers ask ask-1002-10-"));
+            Assert.True(Shown("Friend sent you a part for your collection."));
+            Assert.Equal(1ul, GameCore.getSession().playerData.description.inventory.countItems(10));
+            SocialTests.Login("Friend", "1003");
+            Assert.True(Shown("You sent Player Rune shard for his collection. Your reward:")); // Rune shard, the reward item
+            Assert.Equal(1ul, GameCore.getSession().playerData.description.inventory.countItems(10));
         }
         finally
         {
             GameRun.Stop(server);
+            SocialTests.setenv("DALVETRA_USER_NAME", "Player", 1);
+            SocialTests.setenv("DALVETRA_USER_ID", "1", 1);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Logic
 
             ItemDesc item = GameCore.getSession().itemsCollection.getItemDefaults(_itemId);
             string itemName = item != null ? TextManager.Singleton.GetText(item.name) : _itemId.ToString();
-            string image = item != null && !string.IsNullOrEmpty(item.icon) ? "textures/" + item.icon : string.Empty;
+            string image = item != null && !string.IsNullOrEmpty(item.icon) ? "textures/" + System.IO.Path.ChangeExtension(item.icon, null) : string.Empty;
 
             string dialogTitle = string.IsNullOrEmpty(title)
                 ? TextManager.Singleton.GetText("ExternalLinkGift_Title_" + _type)
