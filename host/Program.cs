@@ -218,6 +218,12 @@ public static class Program
                 Input.SetKey(key, false);
                 Frames(1);
                 break;
+            case "press":
+            case "release":
+                // holds a key or mouse button down across frames until its release (Mouse1: the right button)
+                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true), w[0].ToLowerInvariant() == "press");
+                Frames(1);
+                break;
             case "type":
                 Input.Type(line.Substring(line.IndexOf(' ') + 1));
                 Frames(1);
@@ -248,7 +254,7 @@ public static class Program
                 Frames(1);
                 break;
             default:
-                Console.WriteLine("host: commands are move X Y, click X Y, drag X1 Y1 X2 Y2, cell COLUMN ROW, key NAME, type TEXT, cheat TEXT, wait N|Ns, screen, form ALIAS, quit");
+                Console.WriteLine("host: commands are move X Y, click X Y, drag X1 Y1 X2 Y2, cell COLUMN ROW, key NAME, press NAME, release NAME, type TEXT, cheat TEXT, wait N|Ns, screen, form ALIAS, quit");
                 break;
         }
         return true;
