@@ -550,6 +550,8 @@ namespace GameServer
         {
             if (!_endIfOver())
             {
+                // the turn again under a new number: the client drops the cast spell and may give the stack its order
+                ++_turnNum;
                 _sendTurn();
             }
         }
@@ -748,7 +750,7 @@ namespace GameServer
             }
             else
             {
-                uint turn = _turnNum;
+                TurnInfo turn = _turn;
                 connection.later(_turn.commonTurnTime, () => _timeOut(turn));
             }
         }
@@ -799,9 +801,9 @@ namespace GameServer
         }
 
         /// <summary>The turn's time ran out: the stack loses its turn.</summary>
-        private void _timeOut(uint turn)
+        private void _timeOut(TurnInfo turn)
         {
-            if (finished || turn != _turnNum)
+            if (finished || turn != _turn)
             {
                 return;
             }
@@ -812,10 +814,10 @@ namespace GameServer
 
         private void _playLater()
         {
-            uint turn = _turnNum;
+            TurnInfo turn = _turn;
             connection.later(aiTurnSeconds, () =>
             {
-                if (!finished && turn == _turnNum && _auto.Contains(_ownerOfTurn))
+                if (!finished && turn == _turn && _auto.Contains(_ownerOfTurn))
                 {
                     _play();
                 }
