@@ -171,15 +171,22 @@ public class BattleTests : ServerGameTest
         Match hit = LoggedMatch(@"stack 2 uses 3 'fireball': stack 101 -(\d+) health, 12 -> (\d+)");
         Assert.True(LoggedMatch(@"actionUseSpell\(scroll 2 on stack 101\) => done").Success && hit.Success);
         Assert.InRange(ulong.Parse(hit.Groups[1].Value), forecast.damageMin, forecast.damageMax);
-        // the turn goes on: a second scroll is refused, the friend's spell is not
-        Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == 2 && Arena.selectedUnit.canInteraction, 10));
+        // the turn goes on, the scroll no longer chosen (the archers' shot is): a second scroll is refused
+        Assert.True(GameRunWaits.Until(() => Arena.bl.roundSystem.currMover.stack.id == 2 && Arena.selectedUnit.canInteraction
+            && Arena.abilityProcessor.activeAbility.id == 2, 10));
         BattleClientProtocol.ActionUseSpell again = new BattleClientProtocol.ActionUseSpell(Arena.currPlayer.objectId, 101, 2);
         GameCore.getNetworkClient().battleClient.battleConnector.actionUseSpell(again, false);
         Assert.True(LoggedMatch(@"actionUseSpell\(scroll 2 on stack 101\) => refused: (the hero has no scroll 2|a spell was cast in this turn already)").Success);
-        Assert.True(Arena.currPlayer.player.friendSpells.canUse(new Protocol.ObjectId(theFriend)));
-        Arena.bl.actionUseFriendSpell(Stack(101), new Protocol.ObjectId(theFriend));
+        // the friend's spell, chosen on the friends bar, is cast at the wolves
+        Assert.True(Shown("Friends: 1"));
+        Widget spell = null;
+        Arena.arenaForm.friendsPanel.ForEachChild(true, w => spell = w.Name == "spell_button" && w.Visible ? w : spell);
+        GameRun.Click(spell);
+        Assert.Equal(new Protocol.ObjectId(theFriend), Arena.friendSpellManager.getSelectHeroId());
+        ClickStack(101);
         Assert.True(LoggedMatch(@"actionUseFriendSpell\(spell 3 of hero " + theFriend + @" on stack 101\) => done").Success);
         Assert.Equal(2, Regex.Matches(ServerLog(), "stack 2 uses 3 'fireball'").Count);
+        Assert.True(GameRunWaits.Until(() => Arena.selectedUnit.canInteraction && GameRun.Texts().Contains("Friends: 0"), 10));
 
         // the key A asks for auto battle: without the licence the client says so; the server too refuses it
         GameRun.Press(KeyCode.A);

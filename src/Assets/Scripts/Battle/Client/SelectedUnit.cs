@@ -131,6 +131,8 @@ public class SelectedUnit
         canInteraction = theStack != null && theCanInteraction;
         updateMark();
         _arena.abilityProcessor.resetActiveAbility();
+        // the friends' spells may be chosen in this player's turn only
+        _arena.friendSpellManager.update(canInteraction, _arena.currPlayer.player, _arena.currPlayer.opponentObjectId);
         if (_arena.arenaForm != null)
         {
             _arena.arenaForm.setAbilities(canInteraction ? stack.unitStackBase.unitBase.abilities.FindAll(a => a.isActive) : null, null);
