@@ -128,8 +128,9 @@ namespace GameServer
         // ---- walking on the map
 
         /// <summary>
-        /// A walk to a neighbouring node: moveObjectOnGraph(start, dest, 0, travel time) now, setPlayerNodeId(dest)
-        /// on arrival. The travel time is the path's length over the hero's speed (data/player_params.xml moveSpeed).
+        /// A walk to a node by the path of its links (the client's Location.movePlayer walks them one after another):
+        /// moveObjectOnGraph(start, dest, 0, travel time) now, setPlayerNodeId(dest) on arrival. The travel time is the
+        /// path's length over the hero's speed (data/player_params.xml moveSpeed).
         /// Anything else is refused with moveOnGraphError.
         /// </summary>
         private void _tryToMoveToVertex(uint requested)
@@ -160,9 +161,10 @@ namespace GameServer
                 }
                 else
                 {
-                    WorldGraph.Link link = _map.graph.getLink(start, dest);
+                    // the shortest path that passes through no locked node, as the client's Location.tryNodeSelect plans it
+                    WorldGraph.MultiLink path = _map.graph.makePath(start, dest, id => p.nodeLockFlags(_map.nodes.getNodeInfo(id), _map.toGlobalNodeId(id)) == 0);
                     Logic.NodeDescription node = _map.nodes.getNodeInfo(dest);
-                    if (link == null)
+                    if (path == null)
                     {
                         error = ClientMoveOnGraphRequestError.PathNotFound;
                     }
@@ -172,7 +174,7 @@ namespace GameServer
                     }
                     else
                     {
-                        seconds = link.length / world.moveSpeed;
+                        seconds = path.length / world.moveSpeed;
                         p.destNodeId = dest;
                         p.moveStart = now;
                         p.moveSeconds = seconds;

@@ -44,6 +44,22 @@ public class NetworkGameTests : ServerGameTest
     }
 
     [Fact]
+    public void AWalkOfTwoLinksGoesByTheOpenNodeBetweenAndArrives()
+    {
+        Login();
+        // the map is dragged to show the ruins, beyond the forest and the locked river
+        GameRun.Drag(new Geom2d.Vector(700, 400), new Geom2d.Vector(500, 330));
+        GameRun.Frames(20);
+        GameRun.Click(Location.instance.getNodeGameObject(4).widget.FindWidget("node_name"));
+        Assert.True(Logged("tryToMoveToVertex(4) => moveObjectOnGraph(1, 4, 0, 3, false)"));
+        Assert.True(GameRunWaits.Until(() => Location.instance.isMoving, 10));
+        Assert.True(Location.instance.getNodeGameObject(2).isOnPath);
+        Assert.False(Location.instance.getNodeGameObject(3).isOnPath);
+        Assert.True(Logged("setPlayerNodeId(4, false): arrived"));
+        Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 4 && !Location.instance.isMoving, 10));
+    }
+
+    [Fact]
     public void AVersionMismatchDisconnectsWithItsMessage()
     {
         GameRun.Stop(this.server);

@@ -540,7 +540,7 @@ public class Location : MonoBehaviour
 			return;
 		}
 
-		AI.WorldGraph.MultiLink path = start.uid == dest.uid ? null : graph.makePath(start.uid, dest.uid, (Func<uint, bool>)null);
+		AI.WorldGraph.MultiLink path = start.uid == dest.uid ? null : graph.makePath(start.uid, dest.uid, this);
 		if (path == null || totalMoveTime <= 0f || consumedMoveTime >= totalMoveTime)
 		{
 			if (path == null && start.uid != dest.uid)
