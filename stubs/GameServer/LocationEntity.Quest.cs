@@ -469,15 +469,7 @@ namespace GameServer
                     List<ValorMedalReward.RewardUnit> units = node.valorMedalInfo.getRemoteUnitsReward();
                     if (index >= 0 && index < units.Count)
                     {
-                        StackDescription stack = p.army.Find(s => s.creature_id == units[index].uid);
-                        if (stack != null)
-                        {
-                            stack.count += units[index].count;
-                        }
-                        else
-                        {
-                            p.army.Add(new StackDescription(units[index].uid, units[index].count));
-                        }
+                        p.giveCreatures(units[index].uid, units[index].count);
                         outcome += " and creature " + units[index].uid + " x" + units[index].count;
                     }
                 }

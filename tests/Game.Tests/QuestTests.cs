@@ -157,6 +157,8 @@ public class QuestTests : ServerGameTest
         Press("BR_share");
         Assert.True(Logged("=> 100 gold and creature 1003 x2"));
         Assert.True(Shown("Gold: 1 100"));
+        // the swordsmen, whom the army has no stack of, wait in the reserve
+        Assert.True(GameRunWaits.Until(() => Session.playerData.description.unitsStore.getCreatureCountByCreatureId(1003) == 2, 10));
         Cheat("win 2 0");
         Assert.True(Logged("battle won on node 2 against army 0"));
         GameRun.Frames(20);
