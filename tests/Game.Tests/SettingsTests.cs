@@ -45,13 +45,15 @@ public class SettingsTests : ServerGameTest
         Input.SetMouse(sound.WorldRect.X + 4, sound.WorldRect.Y + 4);
         GameRun.Frames(12);
         Assert.Contains("Sounds are off: turn them on (H)", GameRun.Texts());
-        Widget requests = map.FindWidget("friend_request_menu_item");
-        GameRun.Click(requests);
-        Assert.True(Logged("setAutoRejectFrienshipRequests(False)"));
-        // locked until the server's answer (the hero's description) comes
-        Assert.True(GameRunWaits.Until(() => requests.Enabled, 10));
+        // the switch shows what the server does: a new hero's requests are welcome
+        CheckboxWidget requests = (CheckboxWidget)map.FindWidget("friend_request_menu_item");
+        Assert.False(requests.Checked);
         GameRun.Click(requests);
         Assert.True(Logged("setAutoRejectFrienshipRequests(True)"));
+        // locked until the server's answer (the hero's description) comes
+        Assert.True(GameRunWaits.Until(() => requests.Enabled && requests.Checked, 10));
+        GameRun.Click(requests);
+        Assert.True(Logged("setAutoRejectFrienshipRequests(False)"));
 
         GameRun.Click(map.FindWidget("setting"));
         Assert.DoesNotContain("Friendship requests", GameRun.Texts());

@@ -923,7 +923,9 @@ public class Location : MonoBehaviour
 			}
 		}
 		updatePlayerWidget();
-		// the server's answer to the settings' friendship requests switch (it carries autoRejectFrienshipRequests)
+		// the server's answer to the settings' friendship requests switch (it carries autoRejectFrienshipRequests):
+		// the switch shows what the server does
+		GameSettings.SetBoolOption(GameSettings.Options.FRIEND_REQUEST, _session.playerData.description.autoRejectFrienshipRequests);
 		if (form != null)
 		{
 			form.setEnabledAutoRejectCB(true);
