@@ -158,6 +158,8 @@ public class LicenseMinishopTests : OfferTest
         Click(shop.FindWidget("globalCloseBtn"));
         Assert.True(GameRunWaits.Until(() => ((RichTextWidget)patrol.FindWidget("time_pathfinder_txt")).Text != "none", 10));
         Assert.Matches(@"^\d+ h \d+ min$", ((RichTextWidget)patrol.FindWidget("time_pathfinder_txt")).Text);
+        // the active licence's icon in the hero bar
+        Assert.Contains(UnityEngine.PlayerLoop.LastFrame, d => d.ToString().StartsWith("image license_pathfinder_pic at"));
     }
 }
 
