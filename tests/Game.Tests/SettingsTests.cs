@@ -64,5 +64,15 @@ public class SettingsTests : ServerGameTest
         GameRun.Press(KeyCode.F);
         Assert.Equal(new[] { 1024, 768, 0 }, new[] { Screen.width, Screen.height, Screen.fullScreen ? 1 : 0 });
         Assert.True(Kept("FULL_SCREEN", 0) && Kept("Screenmanager Resolution Width", 1024));
+        // in the window the map's buttons and bars are on the screen, and they answer
+        GameRun.Frames(2);
+        GameRun.Click(map.FindWidget("setting"));
+        Assert.Contains("Friendship requests", GameRun.Texts());
+        foreach (string name in new[] { "settingPanel", "premiumShopBtn", "clanBtn", "duelBtn", "patrolBtn", "raidBtn", "mailBtn",
+            "bagBtn", "armyManagerBtn", "spellbookBtn", "questJournalBtn", "workshopBtn", "FriendsPanel" })
+        {
+            Geom2d.Rect r = map.FindWidget(name).WorldRect;
+            Assert.True(r.X >= 0 && r.Y >= 0 && r.X + r.Width <= 1024 && r.Y + r.Height <= 768, name + " at " + r);
+        }
     }
 }
