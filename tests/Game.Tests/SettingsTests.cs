@@ -45,13 +45,15 @@ public class SettingsTests : ServerGameTest
         Input.SetMouse(sound.WorldRect.X + 4, sound.WorldRect.Y + 4);
         GameRun.Frames(12);
         Assert.Contains("Sounds are off: turn them on (H)", GameRun.Texts());
-        Widget requests = map.FindWidget("friend_request_menu_item");
-        GameRun.Click(requests);
-        Assert.True(Logged("setAutoRejectFrienshipRequests(False)"));
-        // locked until the server's answer (the hero's description) comes
-        Assert.True(GameRunWaits.Until(() => requests.Enabled, 10));
+        // the switch shows what the server does: a new hero's requests are welcome
+        CheckboxWidget requests = (CheckboxWidget)map.FindWidget("friend_request_menu_item");
+        Assert.False(requests.Checked);
         GameRun.Click(requests);
         Assert.True(Logged("setAutoRejectFrienshipRequests(True)"));
+        // locked until the server's answer (the hero's description) comes
+        Assert.True(GameRunWaits.Until(() => requests.Enabled && requests.Checked, 10));
+        GameRun.Click(requests);
+        Assert.True(Logged("setAutoRejectFrienshipRequests(False)"));
 
         GameRun.Click(map.FindWidget("setting"));
         Assert.DoesNotContain("Friendship requests", GameRun.Texts());
@@ -62,5 +64,15 @@ public class SettingsTests : ServerGameTest
         GameRun.Press(KeyCode.F);
         Assert.Equal(new[] { 1024, 768, 0 }, new[] { Screen.width, Screen.height, Screen.fullScreen ? 1 : 0 });
         Assert.True(Kept("FULL_SCREEN", 0) && Kept("Screenmanager Resolution Width", 1024));
+        // in the window the map's buttons and bars are on the screen, and they answer
+        GameRun.Frames(2);
+        GameRun.Click(map.FindWidget("setting"));
+        Assert.Contains("Friendship requests", GameRun.Texts());
+        foreach (string name in new[] { "settingPanel", "premiumShopBtn", "clanBtn", "duelBtn", "patrolBtn", "raidBtn", "mailBtn",
+            "bagBtn", "armyManagerBtn", "spellbookBtn", "questJournalBtn", "workshopBtn", "FriendsPanel" })
+        {
+            Geom2d.Rect r = map.FindWidget(name).WorldRect;
+            Assert.True(r.X >= 0 && r.Y >= 0 && r.X + r.Width <= 1024 && r.Y + r.Height <= 768, name + " at " + r);
+        }
     }
 }

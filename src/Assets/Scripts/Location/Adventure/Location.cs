@@ -540,7 +540,7 @@ public class Location : MonoBehaviour
 			return;
 		}
 
-		AI.WorldGraph.MultiLink path = start.uid == dest.uid ? null : graph.makePath(start.uid, dest.uid, (Func<uint, bool>)null);
+		AI.WorldGraph.MultiLink path = start.uid == dest.uid ? null : graph.makePath(start.uid, dest.uid, this);
 		if (path == null || totalMoveTime <= 0f || consumedMoveTime >= totalMoveTime)
 		{
 			if (path == null && start.uid != dest.uid)
@@ -923,7 +923,9 @@ public class Location : MonoBehaviour
 			}
 		}
 		updatePlayerWidget();
-		// the server's answer to the settings' friendship requests switch (it carries autoRejectFrienshipRequests)
+		// the server's answer to the settings' friendship requests switch (it carries autoRejectFrienshipRequests):
+		// the switch shows what the server does
+		GameSettings.SetBoolOption(GameSettings.Options.FRIEND_REQUEST, _session.playerData.description.autoRejectFrienshipRequests);
 		if (form != null)
 		{
 			form.setEnabledAutoRejectCB(true);
