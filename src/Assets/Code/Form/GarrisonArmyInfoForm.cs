@@ -522,6 +522,7 @@ namespace Gui
                 w = new ArmyEnemyInfoWidget();
                 w.setShowStacks(_session.playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseArmyInspector) && !TutorialManager.Singleton.Started);
                 w.setNpcData(desc, 5);
+                _wgtEnemy.RemoveAllChilds();
                 _wgtEnemy.AddChild<ArmyEnemyInfoWidget>(w);
             }
         }
