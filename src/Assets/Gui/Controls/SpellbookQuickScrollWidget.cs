@@ -263,7 +263,8 @@ namespace Gui
         public void setDefaultTooltip()
         {
             var prec = new DigitsFormat(OnContextParam);
-            this.ToolTip.TextId = "AbilityNormalRangeUnlimitedTemplate";
+            // an empty slot has no tooltip (its texts come from the scroll it holds)
+            this.ToolTip.TextId = isHasItem ? "AbilityNormalRangeUnlimitedTemplate" : string.Empty;
             this.ToolTip.Context = prec.OnContextParam;
         }
 
@@ -329,6 +330,9 @@ namespace Gui
             {
                 _hotscrollScrollAddedAnim.Visible = false;
             }
+
+            if (!isHasItem)
+                this.ToolTip.TextId = string.Empty;
 
             if(isHasItem)
                 CursorName = "kg_take"; 
