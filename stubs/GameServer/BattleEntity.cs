@@ -4,8 +4,8 @@
 // the arena's grid, with its stacks, board and turns); the rules are the client's: the paths and reach of the board
 // (ArenaBoardBase, AbilityCasting), damage and healing (Battle1.DamageCalc), deaths (UnitStackBase), retaliation
 // (RPG.CounterattackAbility), rewards (SharedTypes.BattleReward). The server orders the turns by initiative, checks
-// each order of the player against those rules, plays the other side (and the player's in auto battle) by the
-// simplest legal action, and ends the battle when a side has no stack left.
+// each order of the player against those rules, plays the other side (and the player's in auto battle, and the pawns:
+// a raided castle's towers) by the simplest legal action, and ends the battle when a side has no stack left.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,6 +76,11 @@ namespace GameServer
             foreach (Player p in init.players.Where(p => p.objectId != heroId))
             {
                 _auto.Add(p.objectId);
+            }
+            // the pawns (a castle's towers) are played by the server
+            foreach (ArmyOwnerPawn o in bl.armyOwnerContainer.pawns)
+            {
+                _auto.Add(o.objectId);
             }
             bl.stackContainer.enumStacks(null, us => _startCounts[us.id] = us.currCount, false);
         }
@@ -168,6 +173,37 @@ namespace GameServer
                 data.mobs.Add(mob);
             }
             return data;
+        }
+
+        /// <summary>
+        /// A raid's castle (the defender's, on the right): its towers stand as neutral pawns on the ends of the right edge
+        /// that the guard leaves free, each with the health and damage of battle.xml's tower creature times its level and
+        /// the health that the wall adds; the wall is the defender's buff (aPvpInfo).
+        /// </summary>
+        public static void castle(World world, InitBattleData init, PlayerState defender)
+        {
+            CastleStructureData wall = defender.castle.getStructure(CastleStructureType.Wall);
+            int wallHealth = wall != null && wall.isBuilt ? wall.level * world.castleWallHealth : 0;
+            init.aPvpInfo = new ClientAPvpInfo { defenderId = new ObjectId(defender.heroId) };
+            if (wallHealth > 0)
+            {
+                init.aPvpInfo.buffsList.Add(new ClientAPvpInfo.BuffInfo { structureType = CastleStructureType.Wall, value = wallHealth });
+            }
+            DataStructs.ArmyUnit tower = DataStructs.ArmyUnit.getDescByCreatureId(world.castleTower);
+            HashSet<int> taken = new HashSet<int>(init.players.SelectMany(p => p.army).Select(s => s.cellId));
+            List<CellBase> free = edgeCells(world, SideType.RIGHT).Where(c => !taken.Contains(c.id)).Reverse().ToList();
+            init.pawnsCell = new List<PawnInfo>();
+            foreach (CastleStructureData s in defender.castle.structures.Where(s => s.isBuilt
+                && (s.structureType == CastleStructureType.Tower_Left || s.structureType == CastleStructureType.Tower_Right)))
+            {
+                if (tower == null || init.pawnsCell.Count == free.Count)
+                {
+                    break;
+                }
+                int health = s.level * tower.rpgParams[(int)RpgParams.MaxHealth] + wallHealth;
+                init.pawnsCell.Add(new PawnInfo(free[init.pawnsCell.Count].id, tower.uid, tower.shortcut, health,
+                    s.level * (int)tower.damageMin, s.level * (int)tower.damageMax, Neighbors.LEFT, s.structureType, s.level));
+            }
         }
 
         private static List<StackInitInfo> stacks(World world, List<StackDescription> army, SideType side, uint firstId)
@@ -829,7 +865,9 @@ namespace GameServer
         public void _play()
         {
             UnitStackBase us = bl.stackContainer.getStackById(_current);
-            List<UnitStackBase> enemies = bl.stackContainer.findAll(e => !e.isDead && !e.isPawn && e.realSide != us.realSide)
+            // (a castle's tower spares the castle's guard)
+            List<UnitStackBase> enemies = bl.stackContainer.findAll(e => !e.isDead && !e.isPawn && e.realSide != us.realSide
+                    && !(us.isPawn && init.aPvpInfo != null && e.owner == init.aPvpInfo.defenderId))
                 .OrderBy(e => bl.arenaBoardBase.getDistance(us.cell, e.cell)).ToList();
             foreach (AbilityBase ab in us.unitBase.abilities.Where(ab => ab.isActive && !ab.isPositive).OrderBy(ab => ab.movedAttack))
             {

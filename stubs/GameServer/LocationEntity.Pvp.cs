@@ -177,6 +177,10 @@ namespace GameServer
             InitBattleData init = BattleEntity.initData(world, BattleEntity.heroSide(world, players, player, SideType.LEFT), null,
                 BattleEntity.heroSide(world, players, other, SideType.RIGHT, army));
             init.battleMode = mode;
+            if (mode == BattleMode.AsyncPvp)
+            {
+                BattleEntity.castle(world, init, other);
+            }
             BattleEntity battle = new BattleEntity(connection, init, player.clientId + other.clientId + (int)player.nodeArmySessions);
             battle.onFinish = onFinish;
             return battle;
@@ -307,6 +311,27 @@ namespace GameServer
                 r.goldReward.stolenGold = (int)stolen;
             }
             connection.log("   raid {0}: {1} gold taken from {2}", r.battleId, r.goldReward.stolenGold, defender);
+            _raidResources(defender, r);
+        }
+
+        /// <summary>A won raid's resources: the item of the defender's factory, as many as BattleReward.FactoryResource gives (the raid window shows its least).</summary>
+        private void _raidResources(PlayerState defender, BattleResult r)
+        {
+            CastleStructureData factory = defender.castle.getStructure(CastleStructureType.Factory);
+            CastleResource resource = factory != null && factory.isBuilt ? factory.resources.Find(c => c.resourceType == CastleStructureResource.Sphere) : null;
+            if (resource == null)
+            {
+                return;
+            }
+            BattleReward.FactoryResource.Range range = BattleReward.FactoryResource.getResources_tmp(r.playerLvlBeforeBattle, defender.level);
+            uint count = (uint)_chance.Next((int)range.minCount, (int)range.maxCount + 1);
+            lock (players.sync)
+            {
+                player.giveItem(resource.uid, count);
+            }
+            r.addItems = r.addItems ?? new List<InventoryItemDescription>();
+            r.addItems.Add(new InventoryItemDescription(resource.uid, count));
+            connection.log("   raid {0}: {1} of item {2} from {3}'s factory ({4} to {5})", r.battleId, count, resource.uid, defender, range.minCount, range.maxCount);
         }
 
         partial void _messagePvp(MESSAGES message, ulong objectTo, string strData, int data, ref bool done)

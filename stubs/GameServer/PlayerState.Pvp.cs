@@ -1,6 +1,6 @@
 // Stand-in for the game's servers: what the server keeps of a player for the battles between heroes: his rated
-// standing (Elo rating, rated wins and losses), whether he waits in the rated pool, the castle his raid shows and his
-// waves of the PvE challenges and his patrol.
+// standing (Elo rating, rated wins and losses), whether he waits in the rated pool, the castle his raid shows, his own
+// castle (its structures that a raid meets) and his waves of the PvE challenges and his patrol.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,11 +27,18 @@ namespace GameServer
         public readonly Dictionary<uint, int> pveRun = new Dictionary<uint, int>();
         /// <summary>His last patrol (null: none yet).</summary>
         public PatrolModeData patrol;
+        /// <summary>His castle: the wall and towers that defend it in a raid, its factory.</summary>
+        public CastleData castle;
 
         /// <summary>The army that guards his castle: his garrison, or a server's hero's army when he left none.</summary>
         public List<StackDescription> defenders
         {
             get { return slots(isNpc && !garrison.Exists(s => s.count > 0) ? army : garrison); }
+        }
+
+        partial void _seedPvp(World world)
+        {
+            castle = world.newCastle();
         }
 
         partial void _describePvp(HeroDescription d, World world)

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: the rules of the battles between heroes (rated duels, raids, battle invites) that
-// the client's data doesn't hold: the Elo rating a hero starts with and its step, how long the rated pool seeks, and
-// the PvE challenges (battle.xml: pve_challenge, an army of the map whose waves the heroes' ladder counts).
+// the client's data doesn't hold: the Elo rating a hero starts with and its step, how long the rated pool seeks, the
+// PvE challenges (battle.xml: pve_challenge, an army of the map whose waves the heroes' ladder counts) and the heroes'
+// castles that the raids meet (battle.xml: castle).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,11 @@ namespace GameServer
 
         /// <summary>The PvE challenges: &lt;pve_challenge id= army= min_level= max_level=&gt; with &lt;award type=bronze|silver|gold item= count=/&gt;.</summary>
         public readonly List<PveChallenge> pveChallenges = new List<PveChallenge>();
+        /// <summary>battle.xml's castle: the level of its structures, the towers' creature, a tower's health that the wall adds by its level, the factory's item.</summary>
+        public int castleLevel { get; private set; }
+        public uint castleTower { get; private set; }
+        public int castleWallHealth { get; private set; }
+        public uint castleResource { get; private set; }
 
         partial void _loadPvp()
         {
@@ -44,6 +50,23 @@ namespace GameServer
                 }
                 pveChallenges.Add(c);
             }
+            XmlElement castle = (XmlElement)doc.DocumentElement.SelectSingleNode("castle");
+            castleLevel = (int)_uint(castle, "level");
+            castleTower = _uint(castle, "tower");
+            castleWallHealth = (int)_uint(castle, "wall_health");
+            castleResource = _uint(castle, "resource");
+        }
+
+        /// <summary>A hero's castle: its wall, towers and factory (whose resource is battle.xml's item) at battle.xml's level.</summary>
+        public CastleData newCastle()
+        {
+            CastleData castle = new CastleData();
+            foreach (CastleStructureType type in new[] { CastleStructureType.Wall, CastleStructureType.Tower_Left, CastleStructureType.Tower_Right, CastleStructureType.Factory })
+            {
+                castle.structures.Add(new CastleStructureData { structureType = type, level = castleLevel });
+            }
+            castle.getStructure(CastleStructureType.Factory).resources.Add(new CastleResource(CastleStructureResource.Sphere, castleResource, 0));
+            return castle;
         }
 
         /// <summary>A PvE challenge's ladder: the heroes with waves of its army, the best row first (under players.sync).</summary>

@@ -10,7 +10,7 @@ using static GameRun;
 // duel, the raid, the PvE challenge ladder, dungeons with friends, the patrol and battle invites.
 public class PvpTests : ServerGameTest
 {
-    private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003; // data/army_units.xml
+    private const uint Peasant = 1001, Archer = 1002, Swordsman = 1003, Knight = 1004; // data/army_units.xml
 
     private static Form Form(string theAlias)
     {
@@ -109,6 +109,54 @@ public class PvpTests : ServerGameTest
         Assert.True(Shown("Your turn", 30));
         Assert.Null(Form(GarrisonArmyInfoForm.TypeName));
         Assert.Contains("Rating 1200", GameRun.Texts()); // the heroes' ratings in the arena
+    }
+
+    /// <summary>How many images of that name the last frame drew.</summary>
+    private static int Drawn(string theImage)
+    {
+        return UnityEngine.PlayerLoop.LastFrame.Count(d => d.texture != null && d.texture.name == theImage);
+    }
+
+    [Fact]
+    public void ARaidedCastlesTowersStandAsPawnsAndShootAndItsWallIsTheGuardsBuff()
+    {
+        Login(8);
+        Cheat("creature 1004 8");
+        GameCore.getSession().sendUpdateArmyStacks(new List<StackDescription> { new StackDescription(Peasant, 20),
+            new StackDescription(Archer, 10), new StackDescription(), new StackDescription(), new StackDescription(Knight, 8) }, true);
+        Assert.True(Logged("onSetArmyDescription([1001x20,1002x10,4294967295x0,4294967295x0,1004x8], True) => taken"));
+        Click("AdventurePanel", "raidBtn");
+        Click(GarrisonArmyInfoForm.TypeName, "btnStartBattle");
+
+        // the castle's two towers stand on the free corners of the guard's edge (battle.xml's castle: health 40 and
+        // the wall's 15), each with its bar; the wall shows in the guard's bonuses
+        Assert.True(Logged("vs  NEUTRAL [2147483710:1007x1@62,2147483656:1007x1@8]"));
+        Assert.True(Shown("Your turn", 30));
+        Arena arena = GameCore.getSession().arena;
+        Assert.Equal(2, arena.bl.stackContainer.findAll(us => us.isPawn && us.currHealth == 55).Count);
+        Assert.True(GameRunWaits.Until(() => Drawn("pawn_health") == 2, 10));
+        Assert.Equal(1, Drawn("heroitem_shield_01"));
+
+        // the right button held over a tower shows its tooltip
+        Units.UnitStackBase tower = arena.bl.stackContainer.getStackById(0x80000000u | 62);
+        UnityEngine.Vector3 p = arena.arenaCamera.WorldToScreenPoint(tower.cell.clientPos);
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse1, true);
+        UnityEngine.Input.SetMouse(0, 0);
+        GameRun.Frames(1);
+        UnityEngine.Input.SetMouse(p.x, UnityEngine.Screen.height - p.y);
+        Assert.True(Shown("Castle tower (neutral)"));
+        Assert.Contains("Health 55 / 55, range 6", GameRun.Texts());
+        UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse1, false);
+
+        // the archers and peasants defend, the knights come within the upper tower's range: it shoots at them
+        GameRun.Click(arena.arenaForm.FindWidget("shield"));
+        Assert.True(GameRunWaits.Until(() => arena.bl.roundSystem.currMover.stack.id == 1 && arena.selectedUnit.canInteraction, 20));
+        GameRun.Click(arena.arenaForm.FindWidget("shield"));
+        Assert.True(GameRunWaits.Until(() => arena.bl.roundSystem.currMover.stack.id == 3 && arena.selectedUnit.canInteraction, 20));
+        Program.ClickCell(3, 4);
+        Assert.True(Logged("-> skipTurn(2147483656): the server's stack has nothing to do"));
+        Assert.True(Logged("stack 2147483710 uses 2 'shoot': stack 3 "));
+        Assert.True(Logged("-> nextStep(round 2, turn 9, stack 2, queue [2,202,1,201,203,3,2147483656,2147483710])"));
     }
 
     [Fact]
