@@ -101,6 +101,9 @@ public class PvpTests : ServerGameTest
         Assert.True(Logged("=> RES_OK: another raid opponent x1 for 10 Crystal"));
         Assert.True(Shown("Gisela Brightwater"));
         Assert.True(Shown("Crystals: 40"));
+        int guards = 0; // the new guard's stacks are drawn once
+        Form(GarrisonArmyInfoForm.TypeName).ForEachChild(true, w => guards += w is ArmyEnemyInfoWidget ? 1 : 0);
+        Assert.Equal(1, guards);
 
         Click(GarrisonArmyInfoForm.TypeName, "btnStartBattle");
         Assert.True(Logged("startApvpBattleRequest(100002, True) => true"));
