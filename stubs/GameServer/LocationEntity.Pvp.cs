@@ -50,6 +50,9 @@ namespace GameServer
                 case 31:
                     _invite(u64(pars, 1));
                     return;
+                case 11:
+                    _takeBackInvite();
+                    return;
                 case 16:
                     result = ListSerializer.toArray(_pveRecords(u32(pars, 1), _list<ulong>(pars, 2, ListDeserializer.fromArray_UInt64)));
                     return;
@@ -390,6 +393,35 @@ namespace GameServer
                 return;
             }
             target.connection.battleInvited(player);
+        }
+
+        /// <summary>
+        /// clientCancelsPvPBattleRequest: the hero takes back his invite: the invited player's question closes
+        /// (onBattleInviteRequestCanceled OpponentCanceledHisBattleRequest) and the hero's wait ends (onStartBattleFailed ImCanceledMyBattleRequest).
+        /// </summary>
+        private void _takeBackInvite()
+        {
+            List<PlayerState> invited;
+            lock (players.sync)
+            {
+                PlayerState me = player;
+                invited = players.findAll(p => p.battleInvites.ContainsValue(me.heroId));
+                foreach (PlayerState p in invited)
+                {
+                    foreach (int request in p.battleInvites.Where(i => i.Value == me.heroId).Select(i => i.Key).ToList())
+                    {
+                        p.battleInvites.Remove(request);
+                    }
+                }
+            }
+            log("clientCancelsPvPBattleRequest", string.Empty, "=> onStartBattleFailed(ImCanceledMyBattleRequest)"
+                + (invited.Count > 0 ? ": the invite to " + string.Join(", ", invited) + " taken back" : ": no invite waits"));
+            foreach (GameConnection other in invited.Select(p => p.connection).Where(c => c != null))
+            {
+                other.log("-> onBattleInviteRequestCanceled({0}, OpponentCanceledHisBattleRequest)", player);
+                other.client.onBattleInviteRequestCanceled(new ObjectId(player.heroId), (int)BattleStartErrorCodes.OpponentCanceledHisBattleRequest);
+            }
+            client.onStartBattleFailed((int)BattleStartErrorCodes.ImCanceledMyBattleRequest);
         }
 
         /// <summary>A friendly battle (FriendPvp) of the hero against the other hero's army, which the battle's server plays.</summary>
