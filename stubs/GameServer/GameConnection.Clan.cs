@@ -75,6 +75,7 @@ namespace GameServer
                 log("-> updateClanDescription({0})", clan == null ? "none" : string.Format("{0} [{1}] {2} members, {3} points",
                     clan.name, clan.chevron, clan.members.Count, clan.points));
                 client.updateClanDescription(clan);
+                clanRoom(clan);
             }
         }
     }

@@ -15,9 +15,13 @@ namespace GameServer
     {
         /// <summary>The room of the location's chat, where every player is (the "World" channel).</summary>
         public const long WORLD_ROOM_ID = 1;
+        /// <summary>The rooms of the clans' chats: this and the clan's id.</summary>
+        public const long CLAN_ROOMS = 1L << 32;
 
         private RIChatClient _chat;
         private readonly Dictionary<long, RIChatRoomForClient> _rooms = new Dictionary<long, RIChatRoomForClient>();
+        /// <summary>The room of his clan's chat that he is in (0: none).</summary>
+        private long _clanRoom;
 
         /// <summary>Entering: the gifts he may still send today, the events kept for him, the friends he invited, the chat.</summary>
         partial void _enterSocial()
@@ -55,6 +59,10 @@ namespace GameServer
             _chat = chat;
             log("<- getChatClient => the chat client; -> setChatRoom(GLOBAL_CHAT_ROOM, {0})", WORLD_ROOM_ID);
             _chat.setChatRoom((byte)ChatRoomTypes.GLOBAL_CHAT_ROOM, WORLD_ROOM_ID, openRoom(WORLD_ROOM_ID));
+            lock (_server.players.sync)
+            {
+                clanRoom(world.clans.ofHero(player.heroId));
+            }
             _playLoginEvents();
         }
 
@@ -68,6 +76,27 @@ namespace GameServer
                 _rooms[roomId] = room;
             }
             return room;
+        }
+
+        /// <summary>A clan's member is in its room (CLAN_CHAT_ROOM) and leaves it with the clan (clan null), once the chat client is there.</summary>
+        public void clanRoom(ClanDescription clan)
+        {
+            long roomId = clan != null ? CLAN_ROOMS + (long)clan.clanId : 0;
+            if (_chat == null || roomId == _clanRoom)
+            {
+                return;
+            }
+            if (_clanRoom != 0)
+            {
+                log("-> setChatRoom(CLAN_CHAT_ROOM, {0}, none): out of the clan", _clanRoom);
+                _chat.setChatRoom((byte)ChatRoomTypes.CLAN_CHAT_ROOM, _clanRoom, null);
+            }
+            _clanRoom = roomId;
+            if (roomId != 0)
+            {
+                log("-> setChatRoom(CLAN_CHAT_ROOM, {0}): the room of {1}", roomId, clan.name);
+                _chat.setChatRoom((byte)ChatRoomTypes.CLAN_CHAT_ROOM, roomId, openRoom(roomId));
+            }
         }
 
         /// <summary>A line of the sender in a room of this client.</summary>
