@@ -144,14 +144,14 @@ namespace GameServer
                     addPoints(clan, hero.heroId, _uint(h, "points", 0));
                     foreach (XmlElement w in h.SelectNodes("wins"))
                     {
-                        _addWins(clan, hero, _index(w.GetAttribute("subchallenge")), (ushort)_uint(w, "count", 0));
+                        addWins(clan, hero, _index(w.GetAttribute("subchallenge")), (ushort)_uint(w, "count", 0));
                     }
                 }
             }
         }
 
         /// <summary>Wins of a member in a part of the challenge; the part is finished at its number of wins, and the next opens.</summary>
-        private void _addWins(ClanDescription clan, PlayerState hero, ClanPvPChallenge.Subchallenge.IndexNumber index, ushort count)
+        public void addWins(ClanDescription clan, PlayerState hero, ClanPvPChallenge.Subchallenge.IndexNumber index, ushort count)
         {
             ClanPvPChallenge.Subchallenge part;
             ClanDescription.ChallengeProgress.Subchallenge progress = clan.challengeProgress != null ? clan.challengeProgress.getSubchallenge(index) : null;

@@ -19,6 +19,7 @@ using SharedTypes;
 using ZENRAVIA.Server.Battle;
 using ZENRAVIAClient.UnityClient;
 using JoinPoolResult = SharedTypes.TryJoinPvPPoolResult.JoinPoolResult;
+using Part = SharedTypes.ClanPvPChallenge.Subchallenge.IndexNumber;
 
 namespace GameServer
 {
@@ -77,10 +78,15 @@ namespace GameServer
         {
             TryJoinPvPPoolResult r = new TryJoinPvPPoolResult(JoinPoolResult.Ok);
             int entry = 0;
+            Part part = (Part)subchallenge;
+            ClanDescription.ChallengeProgress.Subchallenge progress;
+            JoinPoolResult refusal;
             lock (players.sync)
             {
                 player.updateMove(DateTime.UtcNow);
                 int stacks = player.army.Count(s => s.count > 0 && s.creature_id != uint.MaxValue);
+                HeroDescription hero = player.toHeroDescription(world);
+                hero.impacts.calcImpacts(hero);
                 if (player.level < world.coefficients.minPvPLevel)
                 {
                     r.result = JoinPoolResult.PlayerLevelTooSmallForBattle;
@@ -97,6 +103,15 @@ namespace GameServer
                 {
                     r.result = JoinPoolResult.ReqChallengeIdNotEqualActive;
                 }
+                else if (challengeId != uint.MaxValue && !ClanChallengeHelper.checkProgress(challengeId, subchallenge, world.clans.ofHero(player.heroId).challengeProgress, out progress))
+                {
+                    r.result = JoinPoolResult.CantGetCurrChallengeProgress;
+                }
+                else if (challengeId != uint.MaxValue && !ClanChallengeHelper.checkConditionStartSubchallenge(world.clans.challenge, part, hero,
+                    world.clans.levelOf(world.clans.ofHero(player.heroId)), out refusal))
+                {
+                    r.result = refusal;
+                }
                 else if (player.inPool || player.battle != null || player.isMoving)
                 {
                     r.result = JoinPoolResult.Error_Unknown;
@@ -104,6 +119,7 @@ namespace GameServer
                 else
                 {
                     player.inPool = true;
+                    player.poolPart = challengeId != uint.MaxValue ? part : Part.Unknown;
                     entry = ++player.poolEntry;
                 }
                 r.avrSeekTime = (float)World.poolSeekSeconds;
@@ -151,7 +167,12 @@ namespace GameServer
                 if (opponent != null)
                 {
                     PlayerState other = opponent;
-                    battle = _pvpBattle(other, other.army, BattleMode.MmPvp, r => _rated(other, r));
+                    Part part = player.poolPart;
+                    battle = _pvpBattle(other, other.army, BattleMode.MmPvp, r =>
+                    {
+                        _rated(other, r);
+                        _challengeWin(part, r);
+                    });
                 }
             }
             if (battle == null)
@@ -172,6 +193,28 @@ namespace GameServer
                 r.newEloRating = (uint)Math.Round(Math.Max(0, player.eloRating));
             }
             connection.log("   rated battle {0}: rating {1:+#;-#;0} to {2}, {3}'s to {4}", r.battleId, r.deltaEloRating, r.newEloRating, opponent, opponent.eloRating);
+        }
+
+        /// <summary>A won battle of a part of the clan challenge is a win of the hero's clan in that part; its members online get the clan anew.</summary>
+        private void _challengeWin(Part part, BattleResult r)
+        {
+            ClanDescription clan;
+            string state = null;
+            lock (players.sync)
+            {
+                clan = part != Part.Unknown && r.heroBattleEndType == BattleEndType.WinHero ? world.clans.ofHero(player.heroId) : null;
+                if (clan != null)
+                {
+                    world.clans.addWins(clan, player, part, 1);
+                    ClanDescription.ChallengeProgress.Subchallenge progress = clan.challengeProgress.getSubchallenge(part);
+                    state = progress.countAllWins() + " wins, " + progress.state;
+                }
+            }
+            if (clan != null)
+            {
+                connection.log("   clan challenge: a win of {0} in the {1} part: {2}", clan.name, part, state);
+                _sendClanTo(_heroesOf(clan));
+            }
         }
 
         /// <summary>A battle of the hero (left) against another hero's army (right), of that mode (under players.sync).</summary>

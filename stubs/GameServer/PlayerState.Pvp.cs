@@ -16,6 +16,8 @@ namespace GameServer
         /// <summary>Counts the joinings of the rated pool (0: not in it), so that a match of an earlier one does nothing.</summary>
         public int poolEntry;
         public bool inPool;
+        /// <summary>The part of the clan challenge whose battle he waits for in the pool (Unknown: a plain rated duel).</summary>
+        public ClanPvPChallenge.Subchallenge.IndexNumber poolPart;
         /// <summary>The hero whose castle the raid shows (0: none picked yet).</summary>
         public ulong raidOpponent;
 

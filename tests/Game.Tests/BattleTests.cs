@@ -60,6 +60,48 @@ public class BattleTests : ServerGameTest
             && Manager.Singleton.FindForm(BlockerForm.TypeName) == null, 30);
     }
 
+    /// <summary>Each stack of the hero whose turn it is strikes the nearest enemy (or waits while it is out of its reach), to the battle's end.</summary>
+    internal static void FightToTheEnd()
+    {
+        Arena arena = GameCore.getSession().arena;
+        for (int turn = 0; turn < 40 && !Logged("battleFinish", 0); turn++)
+        {
+            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn")
+                && arena.bl.roundSystem.currMover.stack.id < 100 && arena.selectedUnit.canInteraction, 20);
+            UnitStackBase mover = arena.bl.roundSystem.currMover.stack;
+            UnitStackBase target = arena.bl.stackContainer.findAll(s => s.id > 100 && !s.isDead)
+                .OrderBy(s => arena.bl.arenaBoardBase.getDistance(mover.cell, s.cell)).FirstOrDefault();
+            if (Logged("battleFinish", 0) || target == null)
+            {
+                break;
+            }
+            if (mover.id > 100)
+            {
+                continue;
+            }
+            int steps = Count("nextStep(");
+            // above the cell's middle: a moved attack comes from the side of the cell that is clicked
+            Vector3 at = arena.arenaCamera.WorldToScreenPoint(target.cell.clientPos);
+            Geom2d.Vector point = new Geom2d.Vector((int)at.x, (int)(Screen.height - at.y) - 15);
+            Input.SetMouse(0, 0);
+            GameRun.Frames(1);
+            GameRun.Drag(point, point);
+            // out of its reach: it waits to the end of the round, or defends when it has waited already
+            foreach (string button in new[] { "skip", "shield" })
+            {
+                if (!GameRunWaits.Until(() => Count("nextStep(") > steps || Logged("battleFinish", 0), 3))
+                {
+                    GameRun.Click(arena.arenaForm.FindWidget(button));
+                }
+            }
+        }
+    }
+
+    private static int Count(string theText)
+    {
+        return ServerLog().Split(new[] { theText }, StringSplitOptions.None).Length;
+    }
+
     private static Arena Arena
     {
         get { return GameCore.getSession().arena; }

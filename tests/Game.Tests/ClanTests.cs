@@ -303,6 +303,36 @@ public class ClanTests : ServerGameTest
     }
 
     [Fact]
+    public void AWonBattleOfTheChallengeCountsForTheClanInItsPart()
+    {
+        Login();
+        Cheat("level 10");
+        Cheat("crystals 500");
+        // an army of the Bronze part's creatures: the swordsmen of the forest's shop, a peasant and an archer
+        Cheat("creature 1003 27");
+        GameCore.getSession().sendUpdateArmyStacks(new System.Collections.Generic.List<SharedTypes.StackDescription> { new SharedTypes.StackDescription(1001, 1),
+            new SharedTypes.StackDescription(1002, 1), new SharedTypes.StackDescription(1003, 27), new SharedTypes.StackDescription(), new SharedTypes.StackDescription() }, true);
+        Assert.True(Logged("onSetArmyDescription([1001x1,1002x1,1003x27,"));
+        Click("AdventurePanel", "clanBtn");
+        CreateClan("Dragon Riders", "DRG");
+        Assert.True(Shown("Clan Dragon Riders"));
+        Click(ClanInfoForm.TypeName, "tabChallenge");
+        Assert.True(Shown("Wins: 0 of 3"));
+        GameRun.Click(Form(ClanInfoForm.TypeName).FindWidget("leftChallenge").FindWidget("btnStartChallenge"));
+        Assert.True(Logged("tryJoinPvPPool(1, 1) => Ok"));
+        Assert.True(BattleTests.InTheArena());
+        BattleTests.FightToTheEnd();
+        Assert.True(LoggedMatch(@"battleFinish\(battle \d+, WinHero").Success);
+        Assert.True(Logged("clan challenge: a win of Dragon Riders in the Bronze part: 1 wins, Available"));
+        Assert.True(Shown("Victory!"));
+        Click(BattleResultForm.mPVPFormName, "BR_closeBtn");
+        Assert.True(GameRunWaits.Until(() => Form("AdventurePanel") != null, 20));
+        Click("AdventurePanel", "clanBtn");
+        Click(ClanInfoForm.TypeName, "tabChallenge");
+        Assert.True(Shown("Wins: 1 of 3"));
+    }
+
+    [Fact]
     public void ASoldierHasNoneOfTheLeadersRightsAndTheServerRefusesThem()
     {
         JoinIronWolves();

@@ -91,35 +91,7 @@ public class DungeonTests : ServerGameTest
         Assert.True(Logged("=> onStartBattle(battle 1 against army 4 of node 5)"));
         Assert.True(BattleTests.InTheArena());
 
-        // each stack strikes the nearest guardians (or waits while they are out of its reach)
-        Arena arena = GameCore.getSession().arena;
-        for (int turn = 0; turn < 40 && !Logged("battleFinish", 0); turn++)
-        {
-            GameRunWaits.Until(() => Logged("battleFinish", 0) || GameRun.Texts().Contains("Your turn")
-                && arena.bl.roundSystem.currMover.stack.id < 100 && arena.selectedUnit.canInteraction, 20);
-            Units.UnitStackBase mover = arena.bl.roundSystem.currMover.stack;
-            Units.UnitStackBase target = arena.bl.stackContainer.findAll(s => s.id > 100 && !s.isDead)
-                .OrderBy(s => arena.bl.arenaBoardBase.getDistance(mover.cell, s.cell)).FirstOrDefault();
-            if (Logged("battleFinish", 0) || target == null)
-            {
-                break;
-            }
-            if (mover.id > 100)
-            {
-                continue;
-            }
-            int steps = Count("nextStep(");
-            // above the cell's middle: a moved attack comes from the side of the cell that is clicked
-            Vector3 at = arena.arenaCamera.WorldToScreenPoint(target.cell.clientPos);
-            Geom2d.Vector point = new Geom2d.Vector((int)at.x, (int)(Screen.height - at.y) - 15);
-            Input.SetMouse(0, 0);
-            GameRun.Frames(1);
-            GameRun.Drag(point, point);
-            if (!GameRunWaits.Until(() => Count("nextStep(") > steps || Logged("battleFinish", 0), 3))
-            {
-                GameRun.Click(arena.arenaForm.FindWidget("skip"));
-            }
-        }
+        BattleTests.FightToTheEnd();
         Assert.True(LoggedMatch(@"battleFinish\(battle 1, WinHero, round \d+, exp \d+, gold \d+, items \[12x1\]\)").Success);
         Assert.True(Logged("-> onPopStoredEvents([MESSAGE_TYPE_DUNGEON_COMPLETE(HeroDungeonSimpleInfo)])"));
         Assert.True(LoggedMatch(@"OnSetDungeons\(\[5:4 0/2\], 0 friends called\)\s+\S+ \S+ -> battleFinish").Success);
@@ -127,10 +99,5 @@ public class DungeonTests : ServerGameTest
         // the client's dungeon is done: no helpers left in it
         Logic.DungeonManager dungeons = GameCore.getSession().playerData.dungeonManager;
         Assert.True(GameRunWaits.Until(() => dungeons.getDungeonInfo(5, 4) == null || dungeons.getDungeonInfo(5, 4).getAcceptedRequests() == 0, 10));
-    }
-
-    private static int Count(string theText)
-    {
-        return ServerLog().Split(new[] { theText }, System.StringSplitOptions.None).Length;
     }
 }
