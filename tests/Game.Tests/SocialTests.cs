@@ -130,15 +130,16 @@ public class SocialTests : IDisposable
         FriendsWidget bar = Location.instance.form.friendsPanel;
         Assert.True(GameRunWaits.Until(() => GameCore.getFriendsBarCache().IsFriend(1008), 10));
         GameRun.Frames(2);
-        Assert.Equal(5, bar.FindWidgets<FriendItemWidget>().Count(w => w.state == FriendItemWidget.State.Normal));
+        Assert.Equal(3, bar.FindWidgets<FriendItemWidget>().Count(w => w.state == FriendItemWidget.State.Normal));
         string[] texts = GameRun.Texts();
         Assert.Contains("Player", texts);
         Assert.Contains("Level 1", texts);
-        Assert.Contains("Level 1,", texts);
+        Assert.Contains("Level 1, away", texts);
         Assert.DoesNotContain("Nobody", texts);
-        // seven friends (the player first), five places: the arrows page
+        // seven friends (the player first), three places: the arrows page
         Click(bar, "right_5");
         Assert.DoesNotContain("Player", GameRun.Texts());
+        Click(bar, "left_1");
         Click(bar, "left_1");
         Click(bar, "left_1");
         Assert.Contains("Player", GameRun.Texts());
