@@ -1,6 +1,7 @@
 // Stand-in for the social networks' own web APIs that the client calls itself; the engine stand-in's WWW sends their
 // hosts to <canvas><host>/ (host/Program.cs). Facebook's Graph API: the user of an access token (tokens of the
-// FacebookNet stand-in: "<user id>.<key>"), the friends (FQL), wall posts and app requests; Kongregate's
+// FacebookNet stand-in: "<user id>.<key>"), the friends (FQL), wall posts, app requests and the game's Open Graph
+// actions (with og.fb.php of the game's web server, which gives them); Kongregate's
 // api/user_info.json: a user, the friends' ids, users by id. Users and friends are SocialUser's (settings).
 using System;
 using System.Collections.Generic;
@@ -16,12 +17,33 @@ namespace GameServer
     {
         private const string GRAPH = "/graph.facebook.com/";
         private const string KONGREGATE = "/api.kongregate.com/";
+        /// <summary>The game's namespace on Facebook: its Open Graph actions are "game:&lt;action&gt;".</summary>
+        public const string FACEBOOK_APP_NAMESPACE = "game";
 
         /// <summary>The signed-in Facebook user, for a token that was given to that user; null for any other.</summary>
         public static SocialUser facebookUser(string token)
         {
             SocialUser me = SocialUser.me;
             return token != null && token.StartsWith(me.id + ".", StringComparison.Ordinal) ? me : null;
+        }
+
+        /// <summary>
+        /// og.fb.php, the game's web server (FacebookApi.fb_GetOpenGraphData): the Open Graph action of an event of the
+        /// token's user (type "action?object", euid): code_action "send", the app's namespace, the type, the object's URL
+        /// on the canvas (code_url, escaped: the client puts it into the action's URL as it is) and a long-lived token of
+        /// that user; no response for a token of no user or a type without its object.
+        /// </summary>
+        public static JObject openGraphAction(string canvas, NameValueCollection form)
+        {
+            SocialUser me = facebookUser(form["access_token"]);
+            string type = form["type"] ?? string.Empty;
+            if (me == null || type.IndexOf('?') <= 0)
+            {
+                return new JObject { { "status_code", -1 }, { "error", me == null ? "no user" : "no action?object type" } };
+            }
+            string url = canvas + "og.fb.php?object=" + type.Substring(type.IndexOf('?') + 1) + "&euid=" + form["euid"];
+            return new JObject { { "response", new JObject { { "code_action", "send" }, { "app", FACEBOOK_APP_NAMESPACE }, { "type", type },
+                { "code_url", Uri.EscapeDataString(url) }, { "longlivetoken", me.id + "." + DateTime.UtcNow.Ticks.ToString("x") } } } };
         }
 
         /// <summary>Answers a request to one of the networks' APIs; false for a path of none of them.</summary>
@@ -69,6 +91,11 @@ namespace GameServer
             }
             if (path == me.id + "/feed" || path == "me/feed")
             {
+                return new JObject { { "id", me.id + "_" + DateTime.UtcNow.Ticks } };
+            }
+            if (path.StartsWith("me/" + FACEBOOK_APP_NAMESPACE + ":", StringComparison.Ordinal) && query.AllKeys.Any(k => (query[k] ?? string.Empty).StartsWith("http", StringComparison.Ordinal)))
+            {
+                // an Open Graph action of the game (me/game:<action>?<object>=<its URL>) is published
                 return new JObject { { "id", me.id + "_" + DateTime.UtcNow.Ticks } };
             }
             if (path == "me/apprequests")

@@ -116,6 +116,12 @@ namespace GameServer
             }
 
             string script = path.Substring(path.LastIndexOf('/') + 1);
+            if (script == "og.fb.php")
+            {
+                what = script + request.Url.Query + " " + _fields(form);
+                body = Newtonsoft.Json.JsonConvert.SerializeObject(NetworkApis.openGraphAction(_settings.canvas, form));
+                return;
+            }
             if (!script.StartsWith("callback.", StringComparison.Ordinal) || !script.EndsWith(".php", StringComparison.Ordinal))
             {
                 what = path;

@@ -164,8 +164,9 @@ public class NetworksTests : IDisposable
         Assert.DoesNotContain("Boris Petrov", GameRun.Texts());
         GameRun.Click(Invite50FriendsForm.SingletonForm.FindWidget("globalCloseBtn"));
 
-        // the new level's award is shared on the wall
+        // the new level is shared as the game's Open Graph action, its award on the wall
         Assert.True(ShareTheNewLevel());
+        Assert.True(Logged("POST /graph.facebook.com/me/game:reach?level=http%3A%2F%2F127.0.0.1%3A18787%2Fog.fb.php%3Fobject%3Dlevel%26euid%3D2&method=POST&fb:explicitly_shared=true access_token=1."));
         Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm("AwardDialog") != null, 10));
         GameRun.Click(Manager.Singleton.FindForm("AwardDialog").FindWidget("btnShare"));
         Assert.True(Logged("POST /graph.facebook.com/1/feed?access_token=1."));
