@@ -66,6 +66,29 @@ public static class GameRun
         }
     }
 
+    /// <summary>
+    /// A second host on the server (the host's program with --no-server and its own player data), in which the Dalvetra
+    /// user of that name and id plays and closes the server's two first messages; the test writes more of the host's
+    /// commands to its standard input, and what it prints goes to theOutput.
+    /// </summary>
+    public static System.Diagnostics.Process SecondHost(string theUser, string theUserId, System.Text.StringBuilder theOutput)
+    {
+        System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --no-server")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false
+        };
+        start.Environment["GAME_DATA_DIR"] = Path.Combine(Application.persistentDataPath, theUser);
+        start.Environment["DALVETRA_USER_NAME"] = theUser;
+        start.Environment["DALVETRA_USER_ID"] = theUserId;
+        System.Diagnostics.Process host = System.Diagnostics.Process.Start(start);
+        host.OutputDataReceived += (s, e) => { lock (theOutput) theOutput.AppendLine(e.Data); };
+        host.BeginOutputReadLine();
+        host.StandardInput.WriteLine("wait 10\nclick 640 425\nwait 8s\nclick 640 531\nwait 10\nclick 640 531\nwait 10");
+        return host;
+    }
+
     /// <summary>Clicks the login screen's button that starts the game.</summary>
     public static void StartGame()
     {

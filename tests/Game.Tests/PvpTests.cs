@@ -222,6 +222,66 @@ public class PvpTests : ServerGameTest
         Assert.False(Logged("onStartBattle(", 3));
     }
 
+    /// <summary>What the second host's screen shows after a few more frames (it runs frames only for its commands).</summary>
+    private static string LastScreen(System.Diagnostics.Process theHost, System.Text.StringBuilder theOutput)
+    {
+        int before;
+        lock (theOutput)
+        {
+            before = theOutput.Length;
+        }
+        theHost.StandardInput.WriteLine("wait 10\nscreen");
+        string screen = null;
+        Assert.True(GameRunWaits.Until(() =>
+        {
+            lock (theOutput)
+            {
+                string printed = theOutput.ToString().Substring(before);
+                int at = printed.IndexOf("--- screen", System.StringComparison.Ordinal);
+                int end = at < 0 ? -1 : printed.IndexOf("\n---\n", at, System.StringComparison.Ordinal);
+                screen = end > 0 ? printed.Substring(at, end - at) : null;
+            }
+            return screen != null;
+        }, 20));
+        return screen;
+    }
+
+    [Fact]
+    public void TheWaitingWindowsCancelTakesTheChallengeBackAndClosesTheOthersQuestion()
+    {
+        GameRun.Stop(server);
+        _otherServer = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "chat:Aldric:Hello");
+        GameRun.Login();
+        // Aldric plays in a second host on the same server
+        System.Text.StringBuilder output = new System.Text.StringBuilder();
+        System.Diagnostics.Process aldric = GameRun.SecondHost("Aldric", "1003", output);
+        try
+        {
+            Assert.True(Logged("[Aldric#1003] <- getChatClient => the chat client", 60));
+            // the chat line's duel button challenges him: the waiting window, his question
+            ChatWidget chat = Location.instance.form.chatWidget;
+            GameRun.Click(chat.FindWidget("tab3"));
+            ChatMessageWidget line = chat.FindWidget<ChatMessageWidget>(w => w.ChatItem.Nick == "Aldric");
+            Hover(line.FindWidget("mouseHunter"));
+            GameRun.Click(line.FindWidget("duelButton"));
+            Assert.True(Shown("Your challenge is sent: waiting for the answer..."));
+            Assert.True(Logged("[Aldric#1003] -> onBattleInviteRequest(Player#1002, 1)"));
+            Assert.True(GameRunWaits.Until(() => LastScreen(aldric, output).Contains("Player challenges you to a friendly battle."), 20));
+
+            Click(WaitingPvPBattleForm.TypeName, "cancelButton");
+            Assert.True(Logged("clientCancelsPvPBattleRequest() => onStartBattleFailed(ImCanceledMyBattleRequest): the invite to Aldric#1003 taken back"));
+            Assert.True(Logged("[Aldric#1003] -> onBattleInviteRequestCanceled(Player#1002, OpponentCanceledHisBattleRequest)"));
+            Assert.True(Shown("You took back your challenge."));
+            Assert.Null(Form(WaitingPvPBattleForm.TypeName));
+            Assert.True(GameRunWaits.Until(() => !LastScreen(aldric, output).Contains("challenges you"), 20));
+        }
+        finally
+        {
+            aldric.Kill();
+            aldric.WaitForExit();
+        }
+    }
+
     [Fact]
     public void APatrolFightsTheMapsArmiesAndItsEndBringsTheRewards()
     {
