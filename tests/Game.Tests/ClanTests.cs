@@ -104,6 +104,7 @@ public class ClanTests : ServerGameTest
         OpenClanWindow();
         CreateClan("Dragon Riders", "DRG");
         Assert.True(Shown("Clan Dragon Riders"));
+        Assert.True(GameCore.getNetworkClient().chatClient.IsClanChatAvailable()); // the clan's chat room
         Click(ClanInfoForm.TypeName, "btnChangeMessage");
         Click(ClanMessageForm.TypeName, "edit");
         Input.Type("Meet at the river");
@@ -127,6 +128,7 @@ public class ClanTests : ServerGameTest
         SetUp("Player", "dismiss");
         Assert.True(Shown("Create a clan "));
         Assert.Contains("dissolveClan() => Ok: Dragon Wings is no more", ServerLog());
+        Assert.True(GameRunWaits.Until(() => !GameCore.getNetworkClient().chatClient.IsClanChatAvailable(), 10));
     }
 
     /// <summary>The hero id of a hero that the server keeps, by his name.</summary>
