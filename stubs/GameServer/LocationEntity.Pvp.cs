@@ -19,6 +19,7 @@ using SharedTypes;
 using ZENRAVIA.Server.Battle;
 using ZENRAVIAClient.UnityClient;
 using JoinPoolResult = SharedTypes.TryJoinPvPPoolResult.JoinPoolResult;
+using Part = SharedTypes.ClanPvPChallenge.Subchallenge.IndexNumber;
 
 namespace GameServer
 {
@@ -50,6 +51,9 @@ namespace GameServer
                 case 31:
                     _invite(u64(pars, 1));
                     return;
+                case 11:
+                    _takeBackInvite();
+                    return;
                 case 16:
                     result = ListSerializer.toArray(_pveRecords(u32(pars, 1), _list<ulong>(pars, 2, ListDeserializer.fromArray_UInt64)));
                     return;
@@ -74,10 +78,15 @@ namespace GameServer
         {
             TryJoinPvPPoolResult r = new TryJoinPvPPoolResult(JoinPoolResult.Ok);
             int entry = 0;
+            Part part = (Part)subchallenge;
+            ClanDescription.ChallengeProgress.Subchallenge progress;
+            JoinPoolResult refusal;
             lock (players.sync)
             {
                 player.updateMove(DateTime.UtcNow);
                 int stacks = player.army.Count(s => s.count > 0 && s.creature_id != uint.MaxValue);
+                HeroDescription hero = player.toHeroDescription(world);
+                hero.impacts.calcImpacts(hero);
                 if (player.level < world.coefficients.minPvPLevel)
                 {
                     r.result = JoinPoolResult.PlayerLevelTooSmallForBattle;
@@ -94,6 +103,15 @@ namespace GameServer
                 {
                     r.result = JoinPoolResult.ReqChallengeIdNotEqualActive;
                 }
+                else if (challengeId != uint.MaxValue && !ClanChallengeHelper.checkProgress(challengeId, subchallenge, world.clans.ofHero(player.heroId).challengeProgress, out progress))
+                {
+                    r.result = JoinPoolResult.CantGetCurrChallengeProgress;
+                }
+                else if (challengeId != uint.MaxValue && !ClanChallengeHelper.checkConditionStartSubchallenge(world.clans.challenge, part, hero,
+                    world.clans.levelOf(world.clans.ofHero(player.heroId)), out refusal))
+                {
+                    r.result = refusal;
+                }
                 else if (player.inPool || player.battle != null || player.isMoving)
                 {
                     r.result = JoinPoolResult.Error_Unknown;
@@ -101,6 +119,7 @@ namespace GameServer
                 else
                 {
                     player.inPool = true;
+                    player.poolPart = challengeId != uint.MaxValue ? part : Part.Unknown;
                     entry = ++player.poolEntry;
                 }
                 r.avrSeekTime = (float)World.poolSeekSeconds;
@@ -148,7 +167,12 @@ namespace GameServer
                 if (opponent != null)
                 {
                     PlayerState other = opponent;
-                    battle = _pvpBattle(other, other.army, BattleMode.MmPvp, r => _rated(other, r));
+                    Part part = player.poolPart;
+                    battle = _pvpBattle(other, other.army, BattleMode.MmPvp, r =>
+                    {
+                        _rated(other, r);
+                        _challengeWin(part, r);
+                    });
                 }
             }
             if (battle == null)
@@ -169,6 +193,28 @@ namespace GameServer
                 r.newEloRating = (uint)Math.Round(Math.Max(0, player.eloRating));
             }
             connection.log("   rated battle {0}: rating {1:+#;-#;0} to {2}, {3}'s to {4}", r.battleId, r.deltaEloRating, r.newEloRating, opponent, opponent.eloRating);
+        }
+
+        /// <summary>A won battle of a part of the clan challenge is a win of the hero's clan in that part; its members online get the clan anew.</summary>
+        private void _challengeWin(Part part, BattleResult r)
+        {
+            ClanDescription clan;
+            string state = null;
+            lock (players.sync)
+            {
+                clan = part != Part.Unknown && r.heroBattleEndType == BattleEndType.WinHero ? world.clans.ofHero(player.heroId) : null;
+                if (clan != null)
+                {
+                    world.clans.addWins(clan, player, part, 1);
+                    ClanDescription.ChallengeProgress.Subchallenge progress = clan.challengeProgress.getSubchallenge(part);
+                    state = progress.countAllWins() + " wins, " + progress.state;
+                }
+            }
+            if (clan != null)
+            {
+                connection.log("   clan challenge: a win of {0} in the {1} part: {2}", clan.name, part, state);
+                _sendClanTo(_heroesOf(clan));
+            }
         }
 
         /// <summary>A battle of the hero (left) against another hero's army (right), of that mode (under players.sync).</summary>
@@ -415,6 +461,35 @@ namespace GameServer
                 return;
             }
             target.connection.battleInvited(player);
+        }
+
+        /// <summary>
+        /// clientCancelsPvPBattleRequest: the hero takes back his invite: the invited player's question closes
+        /// (onBattleInviteRequestCanceled OpponentCanceledHisBattleRequest) and the hero's wait ends (onStartBattleFailed ImCanceledMyBattleRequest).
+        /// </summary>
+        private void _takeBackInvite()
+        {
+            List<PlayerState> invited;
+            lock (players.sync)
+            {
+                PlayerState me = player;
+                invited = players.findAll(p => p.battleInvites.ContainsValue(me.heroId));
+                foreach (PlayerState p in invited)
+                {
+                    foreach (int request in p.battleInvites.Where(i => i.Value == me.heroId).Select(i => i.Key).ToList())
+                    {
+                        p.battleInvites.Remove(request);
+                    }
+                }
+            }
+            log("clientCancelsPvPBattleRequest", string.Empty, "=> onStartBattleFailed(ImCanceledMyBattleRequest)"
+                + (invited.Count > 0 ? ": the invite to " + string.Join(", ", invited) + " taken back" : ": no invite waits"));
+            foreach (GameConnection other in invited.Select(p => p.connection).Where(c => c != null))
+            {
+                other.log("-> onBattleInviteRequestCanceled({0}, OpponentCanceledHisBattleRequest)", player);
+                other.client.onBattleInviteRequestCanceled(new ObjectId(player.heroId), (int)BattleStartErrorCodes.OpponentCanceledHisBattleRequest);
+            }
+            client.onStartBattleFailed((int)BattleStartErrorCodes.ImCanceledMyBattleRequest);
         }
 
         /// <summary>A friendly battle (FriendPvp) of the hero against the other hero's army, which the battle's server plays.</summary>
