@@ -191,7 +191,7 @@ public class PvpTests : ServerGameTest
         ArmyNodeWidget wolves = null; // the Forest's wolves are the challenge's army
         Assert.True(GameRunWaits.Until(() => (wolves = Location.instance.getSubNodes(null).Select(s => s.widget).OfType<ArmyNodeWidget>()
             .FirstOrDefault(w => w.data.armyId == 1)) != null && Logged("setPlayerNodeId(2, false): arrived", 0), 20));
-        Geom2d.Rect r = wolves.getArmyButton().WorldRect; // the goblins' button covers its upper left
+        Geom2d.Rect r = wolves.getArmyButton().WorldRect; // the goblins' button covers its left
         UnityEngine.Input.SetMouse(r.X + r.Width - 8, r.Y + r.Height - 8);
         GameRun.Frames(1);
         UnityEngine.Input.SetKey(UnityEngine.KeyCode.Mouse0, true);

@@ -60,6 +60,28 @@ public class ShopTests : ServerGameTest
     }
 
     [Fact]
+    public void TheForestsArmiesLeaveItsShopButtonFreeToClick()
+    {
+        Login();
+        MapNodeWiget forest = Location.instance.getNodeGameObject(2).widget;
+        GameRun.Click(forest.FindWidget("node_name"));
+        Assert.True(GameRunWaits.Until(() => Location.instance.currentNode.uid == 2 && !Location.instance.isMoving, 20));
+        Assert.True(GameRunWaits.Until(() => Location.instance.getSubNodes(s => s.parent.uid == 2).Count() == 2, 10));
+        Geom2d.Rect r = forest.getNodeShopButton().WorldRect;
+        foreach (int corner in new[] { 0, 1, 2, 3 })
+        {
+            // each corner of the button is its own, not an army's
+            Input.SetMouse(r.X + 1 + corner % 2 * (r.Width - 3), r.Y + 1 + corner / 2 * (r.Height - 3));
+            GameRun.Frames(1);
+            Assert.True(forest.getNodeShopButton().IsMouseOver);
+        }
+        GameRun.Click(forest.getNodeShopButton());
+        Assert.NotNull(Manager.Singleton.FindForm(NodeShopForm.TypeName));
+        Assert.Null(ArmyInfoForm.Form);
+        Assert.Contains("Forest", GameRun.Texts());
+    }
+
+    [Fact]
     public void CreaturesBoughtInANodeShopJoinTheArmyAsFarAsTheLeadershipAllows()
     {
         Login();

@@ -763,7 +763,8 @@ public class Location : MonoBehaviour
 			int index = data.subNodeIndex;
 			GameObject obj = new GameObject("subnode_" + parent.uid + "_" + army.army.armyId);
 			obj.transform.parent = parent.transform;
-			float angle = index * Mathf.PI / 3f;
+			// the slots go round the node from below it: the node's Shop button, at its upper right, stays uncovered
+			float angle = -(index + 1) * Mathf.PI / 3f;
 			obj.transform.position = parent.transform.position
 				+ new Vector3(Mathf.Cos(angle) * subNodeRadius, 0f, Mathf.Sin(angle) * subNodeRadius);
 
