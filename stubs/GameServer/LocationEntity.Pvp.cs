@@ -423,9 +423,10 @@ namespace GameServer
             }
         }
 
-        /// <summary>tryStartBattleWithPlayer(hero): the invite goes to that player when he can answer it, else the refusal comes back.</summary>
+        /// <summary>tryStartBattleWithPlayer(hero): the hero's earlier invite is taken back; the invite goes to that player when he can answer it, else the refusal comes back.</summary>
         private void _invite(ulong heroId)
         {
+            _dropInvites();
             PlayerState target;
             BattleStartErrorCodes code = BattleStartErrorCodes.NoError;
             lock (players.sync)
@@ -469,6 +470,15 @@ namespace GameServer
         /// </summary>
         private void _takeBackInvite()
         {
+            List<PlayerState> invited = _dropInvites();
+            log("clientCancelsPvPBattleRequest", string.Empty, "=> onStartBattleFailed(ImCanceledMyBattleRequest)"
+                + (invited.Count > 0 ? ": the invite to " + string.Join(", ", invited) + " taken back" : ": no invite waits"));
+            client.onStartBattleFailed((int)BattleStartErrorCodes.ImCanceledMyBattleRequest);
+        }
+
+        /// <summary>The hero's waiting invites are dropped (he waits for one answer at most): each invited player's question closes.</summary>
+        private List<PlayerState> _dropInvites()
+        {
             List<PlayerState> invited;
             lock (players.sync)
             {
@@ -482,14 +492,12 @@ namespace GameServer
                     }
                 }
             }
-            log("clientCancelsPvPBattleRequest", string.Empty, "=> onStartBattleFailed(ImCanceledMyBattleRequest)"
-                + (invited.Count > 0 ? ": the invite to " + string.Join(", ", invited) + " taken back" : ": no invite waits"));
             foreach (GameConnection other in invited.Select(p => p.connection).Where(c => c != null))
             {
                 other.log("-> onBattleInviteRequestCanceled({0}, OpponentCanceledHisBattleRequest)", player);
                 other.client.onBattleInviteRequestCanceled(new ObjectId(player.heroId), (int)BattleStartErrorCodes.OpponentCanceledHisBattleRequest);
             }
-            client.onStartBattleFailed((int)BattleStartErrorCodes.ImCanceledMyBattleRequest);
+            return invited;
         }
 
         /// <summary>A friendly battle (FriendPvp) of the hero against the other hero's army, which the battle's server plays.</summary>

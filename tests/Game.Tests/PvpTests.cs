@@ -263,6 +263,16 @@ public class PvpTests : ServerGameTest
     }
 
     [Fact]
+    public void ATakenBackChallengeDropsItsQueuedQuestionsWithTheShownOne()
+    {
+        Play("battle_invite:Aldric;battle_invite:Aldric");
+        Protocol.ObjectId aldric = ((InviteRequestForm)Form(InviteRequestForm.TypeName)).heroId;
+        GameCore.getSession().onBattleInviteRequestCanceled(aldric, ZENRAVIAClient.UnityClient.BattleStartErrorCodes.OpponentCanceledHisBattleRequest);
+        Assert.True(GameRunWaits.Until(() => Form(InviteRequestForm.TypeName) == null, 10));
+        Assert.False(GameRunWaits.Until(() => Form(InviteRequestForm.TypeName) != null, 3));
+    }
+
+    [Fact]
     public void ADeclinedInviteStartsNoBattleAndAnOfflinePlayerIsNotInvited()
     {
         Play("battle_invite:Aldric");
@@ -318,6 +328,23 @@ public class PvpTests : ServerGameTest
             Assert.True(Shown("Your challenge is sent: waiting for the answer..."));
             Assert.True(Logged("[Aldric#1003] -> onBattleInviteRequest(Player#1002, 1)"));
             Assert.True(GameRunWaits.Until(() => LastScreen(aldric, output).Contains("Player challenges you to a friendly battle."), 20));
+            // a challenge of another (refused: nobody is 1004) takes the first back, and his question closes
+            GameCore.getSession().serverLocation.tryStartBattleWithPlayer(new Protocol.ObjectId(1004));
+            Assert.True(Logged("tryStartBattleWithPlayer(1004) => onBattleInviteRequestCanceled(OpponentIsOffline)"));
+            Assert.True(GameRunWaits.Until(() => !LastScreen(aldric, output).Contains("challenges you"), 20));
+            Hover(line.FindWidget("mouseHunter"));
+            GameRun.Click(line.FindWidget("duelButton"));
+            Assert.True(Logged("[Aldric#1003] -> onBattleInviteRequest(Player#1002, 2)"));
+            Assert.True(GameRunWaits.Until(() =>
+            {
+                // the message of the gift that he got at the entering comes first
+                string screen = LastScreen(aldric, output);
+                if (screen.Contains("You received a gift"))
+                {
+                    aldric.StandardInput.WriteLine("click 640 532");
+                }
+                return screen.Contains("Player challenges you to a friendly battle.");
+            }, 20));
 
             Click(WaitingPvPBattleForm.TypeName, "cancelButton");
             Assert.True(Logged("clientCancelsPvPBattleRequest() => onStartBattleFailed(ImCanceledMyBattleRequest): the invite to Aldric#1003 taken back"));
@@ -325,6 +352,7 @@ public class PvpTests : ServerGameTest
             Assert.True(Shown("You took back your challenge."));
             Assert.Null(Form(WaitingPvPBattleForm.TypeName));
             Assert.True(GameRunWaits.Until(() => !LastScreen(aldric, output).Contains("challenges you"), 20));
+            Assert.False(GameRunWaits.Until(() => LastScreen(aldric, output).Contains("challenges you"), 5));
         }
         finally
         {

@@ -5,7 +5,7 @@ using Protocol;
 namespace Logic
 {
     /// <summary>
-    /// Вызов на бой отменён (нападавший передумал или вызов истёк): убирает ещё не показанные приглашения
+    /// Вызов на бой отменён (нападавший передумал или вызов истёк): убирает все приглашения
     /// этого героя и закрывает окно приглашения, если оно открыто для него.
     /// </summary>
     class ClosePvPBattleRequestTask : CommonTask
@@ -28,7 +28,7 @@ namespace Logic
             session.removeTasks(task =>
             {
                 InviteRequestTask invite = task as InviteRequestTask;
-                return invite != null && !invite.isExecuting && invite.heroId == _agressor;
+                return invite != null && invite.heroId == _agressor;
             });
 
             InviteRequestForm form = Manager.Singleton.FindForm(InviteRequestForm.TypeName) as InviteRequestForm;
