@@ -290,4 +290,27 @@ public class BattleTests : ServerGameTest
         Assert.Equal(20u, GameCore.getSession().playerData.description.activeArmyDescription.stacks.Find(s => s.creature_id == 1001).count);
         Assert.True(LoggedMatch(@"onSetNodeArmies\(1, \[2:1#1, 2:2#4 cooldown").Success);
     }
+
+    [Fact]
+    public void ABeatenArmysAttackNowBringsItBackDrawnOnce()
+    {
+        Login();
+        OpenForestArmy(1);
+        Attack();
+        FightToTheEnd();
+        Assert.True(LoggedMatch(@"battleFinish\(battle 1, WinHero").Success);
+        Assert.True(GameRunWaits.Until(() => Manager.Singleton.FindForm(BattleResultForm.mFormName) != null, 15));
+        GameRun.Click(Manager.Singleton.FindForm(BattleResultForm.mFormName).FindWidget("BR_closeBtn"));
+        Assert.True(GameRunWaits.Until(() => Location.instance != null && !Location.instance.isMoving, 20));
+
+        // beaten, the wolves stand again after their cooldown, or at once for crystals
+        OpenForestArmy(1);
+        Assert.True(Shown("Attack now: 25 "));
+        GameRun.Click(ArmyInfoForm.Form.FindWidget("btnBuyBattle"));
+        Assert.True(Shown("Buy it for crystals?"));
+        GameRun.Click(Manager.Singleton.FindForm(InfoMessageForm.TypeName).FindWidget("yesButton"));
+        Assert.True(Logged("RES_OK: cooldown reset of army 1 of node 2 x1 for 25 Crystal"));
+        Assert.True(GameRunWaits.Until(() => GameRun.Texts().Contains("Attack"), 10));
+        Assert.Single(PlayerLoop.LastFrame, d => d.ToString().StartsWith("image wolf at"));
+    }
 }

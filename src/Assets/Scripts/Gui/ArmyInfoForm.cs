@@ -301,6 +301,7 @@ namespace Gui
 				widget.setShowStacks(session.playerData.checkLicense(Shared.GlobalImpacts.GlobalImpactsIds.GlobalLicenseArmyInspector) && !TutorialManager.Singleton.Started);
 				widget.setNpcData(desc);
 				
+				_wgtEnemy.RemoveAllChilds();
 				_wgtEnemy.AddChild(widget);
 			}
 		}
