@@ -49,14 +49,15 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A picture that the server's data names under the canvas (events.xml's image, "events/NAME"): the blank
-        /// placeholder of that name in events/ beside the program. False when there is none.
+        /// A picture that the server's data names under the canvas (events.xml's image, "events/NAME"; an award's,
+        /// "itemmall/awards/award_ID.png"): the blank placeholder at that path beside the program. False when there is none.
         /// </summary>
         private bool _picture(HttpListenerContext ctx)
         {
             string path = ctx.Request.Url.AbsolutePath;
-            string file = Path.Combine(AppContext.BaseDirectory, "events", Path.GetFileName(path));
-            if (!path.StartsWith(new Uri(_settings.canvas).AbsolutePath + "events/", StringComparison.Ordinal) || !File.Exists(file))
+            string canvas = new Uri(_settings.canvas).AbsolutePath;
+            string file = Path.Combine(AppContext.BaseDirectory, path.Substring(Math.Min(canvas.Length, path.Length)));
+            if (!path.StartsWith(canvas, StringComparison.Ordinal) || !path.EndsWith(".png", StringComparison.Ordinal) || !File.Exists(file))
             {
                 return false;
             }

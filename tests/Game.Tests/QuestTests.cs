@@ -135,6 +135,8 @@ public class QuestTests : ServerGameTest
         Assert.Contains("Leadership +20", GameRun.Texts());
         Press("globalCloseBtn");
         Assert.True(Shown("A new level!"));
+        // its picture, from the web server
+        Assert.True(GameRunWaits.Until(() => PlayerLoop.LastFrame.Any(d => d.ToString().Contains("/itemmall/awards/award_302.png at")), 10));
         Press("globalCloseBtn");
         Assert.True(Shown("Level 3"));
         Assert.Single(ServerLog().Split('\n'), l => l.Contains("MESSAGE_TYPE_ACHIEVEMENT"));
