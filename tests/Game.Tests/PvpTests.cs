@@ -69,6 +69,10 @@ public class PvpTests : ServerGameTest
         Assert.True(Shown("Rating: 1184"));
         Assert.Contains("Losses: 1", GameRun.Texts());
         Assert.True(Shown("1216")); // the opponent's rating in the table
+        // without the army inspector's licence its button opens the licence's shop
+        Click(ArmySelectorForm.TypeName, "licBtn");
+        Assert.NotNull(Form(LicenseMinishopForm.TypeName));
+        Assert.True(GameRunWaits.Until(() => UnityEngine.PlayerLoop.LastFrame.Any(d => d.ToString().StartsWith("image license_army_inspector at")), 5));
     }
 
     [Fact]
