@@ -56,8 +56,12 @@ namespace GameServer
         {
             string path = ctx.Request.Url.AbsolutePath;
             string canvas = new Uri(_settings.canvas).AbsolutePath;
-            string file = Path.Combine(AppContext.BaseDirectory, path.Substring(Math.Min(canvas.Length, path.Length)));
-            if (!path.StartsWith(canvas, StringComparison.Ordinal) || !path.EndsWith(".png", StringComparison.Ordinal) || !File.Exists(file))
+            if (!path.StartsWith(canvas, StringComparison.Ordinal) || !path.EndsWith(".png", StringComparison.Ordinal))
+            {
+                return false;
+            }
+            string file = Path.Combine(AppContext.BaseDirectory, path.Substring(canvas.Length));
+            if (!File.Exists(file))
             {
                 return false;
             }
