@@ -390,7 +390,7 @@ public class GuiSystem : MonoBehaviour {
         for(int i = 0, imax = mKeys.Length; i < imax; i++) {
             KeyCode key = mKeys[i];
 
-            if(Application.platform == RuntimePlatform.OSXWebPlayer) {
+            if(Application.platform == RuntimePlatform.OSXWebPlayer && Event.current != null) {
                 Event e = Event.current;
                 KeyCode current = Event.current.keyCode;
                 if(Event.current.Equals(Event.KeyboardEvent("return"))) {
