@@ -145,7 +145,7 @@ namespace Common
           }  
         case "scroll_upgrade_level":
           {
-            theValue = TextManager.Singleton.ParseAndFormat(ability.currentUpgradeLevel > 0 ? "SH_ScrollUpgradeInfo" : "SH_ScrollNoUpgrades", ability.currentUpgradeLevel);
+            theValue = TextManager.Singleton.ParseAndFormat(ability != null && ability.currentUpgradeLevel > 0 ? "SH_ScrollUpgradeInfo" : "SH_ScrollNoUpgrades", ability != null ? ability.currentUpgradeLevel : 0);
             theResult = true;
             break;
           }
