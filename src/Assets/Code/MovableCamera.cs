@@ -148,7 +148,7 @@ public class MovableCamera : MonoBehaviour
       float s;
       if (camera.orthographic)
       {
-        s = 0.5f / ( maxD * camera.orthographicSize );
+        s = 2.0f * camera.orthographicSize;
       }
       else
       {                                 
