@@ -88,7 +88,7 @@ namespace Network.Core.BinSaver
 
         private void _need(int count)
         {
-            if (count < 0 || _pos + count > _end)
+            if (count < 0 || count > _end - _pos)
             {
                 throw new EndOfStreamException(string.Format("Reader: {0} bytes needed at position {1}, {2} left", count, _pos, _end - _pos));
             }
