@@ -25,6 +25,7 @@ namespace ZENRAVIAClient.UnityClient
         private readonly Dictionary<byte, long> _rooms = new Dictionary<byte, long>();
         private readonly Dictionary<long, PrivateChatRoom> _privateRooms = new Dictionary<long, PrivateChatRoom>();
         private readonly Dictionary<int, PrivateChatRoom> _privateChats = new Dictionary<int, PrivateChatRoom>();
+        private uint _nextPrivateChannel = FIRST_PRIVATE_CHANNEL;
         private ChatWidget _chat;
         /// <summary>The lines that came while no screen had a chat (the scene was loading).</summary>
         private readonly List<ChatItem> _pending = new List<ChatItem>();
@@ -152,6 +153,13 @@ namespace ZENRAVIAClient.UnityClient
             {
                 if (chatRoom == null)
                 {
+                    foreach (int clientId in new List<int>(_privateChats.Keys))
+                    {
+                        if (_privateChats[clientId].id == chatRoomId)
+                        {
+                            _privateChats.Remove(clientId);
+                        }
+                    }
                     _privateRooms.Remove(chatRoomId);
                 }
                 else if (!_privateRooms.ContainsKey(chatRoomId))
@@ -159,7 +167,7 @@ namespace ZENRAVIAClient.UnityClient
                     PrivateChatRoom room = new PrivateChatRoom();
                     room.id = chatRoomId;
                     room.chatRoom = chatRoom;
-                    room.channel = FIRST_PRIVATE_CHANNEL + (uint)_privateRooms.Count;
+                    room.channel = _nextPrivateChannel++;
                     room.history = new List<string>();
                     _privateRooms[chatRoomId] = room;
                 }
