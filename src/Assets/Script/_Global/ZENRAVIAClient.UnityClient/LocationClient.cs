@@ -190,8 +190,11 @@ namespace ZENRAVIAClient.UnityClient
                 oldWinsCount = ses.playerData.description.pvpHeroInfo.winsRPvp;
             }
 
-            curWinsCount = description.pvpHeroInfo.winsRPvp;
-            if (ses.playerData.description == null || oldWinsCount != curWinsCount)
+            if (description != null)
+            {
+                curWinsCount = description.pvpHeroInfo.winsRPvp;
+            }
+            if (description != null && (ses.playerData.description == null || oldWinsCount != curWinsCount))
             {
                 GameCore.getSocialNetworkApi().PublishWins((int)curWinsCount); // Win count updated - publish it
             }
