@@ -326,7 +326,7 @@ public class ArmorGamesApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
     private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
     {
-        connector.SNCall("PublishLevel", new object[] { "level" });
+        connector.SNCall("PublishLevel", new object[] { level });
         yield return null;
     }
 
