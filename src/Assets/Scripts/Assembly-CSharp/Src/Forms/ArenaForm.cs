@@ -882,6 +882,11 @@ namespace Gui
 				Battle.AbilityProcessor.CurrData abilityData = _arena.abilityProcessor.getData(theAbilities[i].id);
 				if (abilityData == null)
 				{
+					i++;
+					if (i >= count)
+					{
+						break;
+					}
 					continue;
 				}
 
