@@ -81,7 +81,7 @@ public class CellsBaker : MonoBehaviour
             {
                 continue;
             }
-            Material[] mats = r.materials;
+            Material[] mats = r.sharedMaterials;
             string key = _key(mats);
             List<Cell> group;
             if (!groups.TryGetValue(key, out group))
