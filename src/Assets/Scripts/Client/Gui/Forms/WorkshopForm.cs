@@ -371,7 +371,7 @@ namespace Gui
                 if (_Form != null)
                 {
                     _Form._IsLocked = value;
-                    _Form._LockSwitched();
+                    if (_Form._LockSwitched != null) _Form._LockSwitched();
                 }
             }
         }
