@@ -323,7 +323,8 @@ namespace Gui
             {
                 mImage.Copy(src.Image);
                 mIcon.Copy(src.Icon);
-                _shotCountWidget.Copy(src._shotCountWidget); 
+                if (_shotCountWidget != null && src._shotCountWidget != null)
+                    _shotCountWidget.Copy(src._shotCountWidget); 
             }
             return this;
         }
