@@ -193,6 +193,10 @@ namespace Gui
 			}
 			session.serverLocation.givePowerRuneFirstTime((bool given, int status) =>
 			{
+				if (!_requestSent)
+				{
+					return;
+				}
 				if (status == 0 && given)
 				{
 					_finish(true);
