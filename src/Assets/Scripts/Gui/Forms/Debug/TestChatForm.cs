@@ -67,6 +67,8 @@ namespace Gui
 
 			if (mChat == null)
 				return;
+			mChat.Listener -= OnChatEvent;
+			mChat.Listener += OnChatEvent;
 			mChat.AddTabByIds("System", "System channel", ChatChannel.SYSTEM_CHANNEL);
 			mChat.AddTabByIds("Battle", "Battle channel", ChatChannel.BATTLE_CHANNEL);
 			mChat.AddTabByIds("Clan", "Clan channel", ChatChannel.CLAN_CHANNEL);
