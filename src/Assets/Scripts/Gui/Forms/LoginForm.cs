@@ -385,6 +385,8 @@ namespace Gui
             if (_userData == null)
             {
                 OSXNative.LogStrE("_OnGetFacebookUserDataCallback ERROR: newUserData is NULL!");
+                SetLogout();
+                return;
             }
             Tablet.snUserName = _userData.first_name + " " + _userData.last_name;
 
