@@ -293,11 +293,11 @@ public class MaterialDrawerWidget : AnchorWidget
 			return true;
 
 		case MaterialDrawerWidgetAttributes.period:
-			theValue = mPeriod.ToString();
+			theValue = mPeriod.ToString(CultureInfo.InvariantCulture);
 			return true;
 
 		case MaterialDrawerWidgetAttributes.offset:
-			theValue = mOffset.ToString();
+			theValue = mOffset.ToString(CultureInfo.InvariantCulture);
 			return true;
 
 		default:
