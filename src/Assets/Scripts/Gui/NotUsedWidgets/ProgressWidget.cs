@@ -271,7 +271,7 @@ public class ProgressWidget : Widget
 				return true;
 			
 			case ProgressWidgetAttributes.value:
-				theValue = mValue.ToString();
+				theValue = mValue.ToString(CultureInfo.InvariantCulture);
 				return true;
 			
 			default:
