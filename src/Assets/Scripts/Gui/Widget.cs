@@ -1115,7 +1115,7 @@ namespace Gui
       {
         for (var it = mChilds.GetEnumerator(); it.MoveNext(); )
         {
-          it.Current.UpdateData();
+          it.Current.UpdateData( options );
         }
       }
     }
@@ -1411,9 +1411,9 @@ namespace Gui
       theWidgetNode.Value.OnAddedToParent();
       OnChildAdded( theWidgetNode.Value );
 
-      if (theWidgetNode.Value.Root is Form)
+      if (theWidgetNode.Value.form == null && theWidgetNode.Value.Root is Form)
       {
-        theWidgetNode.Value.OnAddedToForm();
+        theWidgetNode.Value._setForm((Form)theWidgetNode.Value.Root);
       }
     }
 
@@ -1743,7 +1743,10 @@ namespace Gui
       Child.mParent = null;
 
       Child.OnRemovedFromParent();
-      Child.OnRemovedFromForm();
+      if ( null != Child.form )
+      {
+        Child._clearForm();
+      }
       OnChildRemoved( Child );
 
       if ( 0 != Child.mGrayedTimes )
