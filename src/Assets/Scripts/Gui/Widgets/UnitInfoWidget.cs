@@ -319,7 +319,7 @@ namespace Gui
                 listUpgradeCreatures = _session.playerData.description.listUpgradeCreatures;
             }
 
-            unitDesc = DataStructs.UpgradeUnit.UpgradeUnitManager.getInstanceDescription(uid, listUpgradeCreatures, _session.playerData.description.equipment);
+            unitDesc = DataStructs.UpgradeUnit.UpgradeUnitManager.getInstanceDescription(uid, listUpgradeCreatures, (_session.playerData != null && _session.playerData.description != null) ? _session.playerData.description.equipment : null);
 
             if(unitDesc == null)
             {
@@ -481,8 +481,7 @@ namespace Gui
                                                                     _getCreatureName(), 
                                                                     _getCount());
 
-                ToolTipName = "ToolTip2Form";
-                Gui.ToolTip.Show(this, ToolTipName, ToolTipDelay);
+                Gui.ToolTip.Show(this, "ToolTip2Form", ToolTipDelay);
             }
         }
         
@@ -507,7 +506,7 @@ namespace Gui
         
         protected virtual void _hideToolTip()
         {            
-            Gui.ToolTip.Hide(ToolTipName);
+            Gui.ToolTip.Hide(mShowGradationToolTip ? "ToolTip2Form" : ToolTipName);
         }
         
         public override void MouseLeave()
