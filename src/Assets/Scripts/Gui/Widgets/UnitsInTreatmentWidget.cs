@@ -15,6 +15,7 @@ class UnitsInTreatmentWidget : CustomWidget
     public UnitsInTreatmentWidget()
     {
         _mode = Mode.Small;
+        _slotsCount = SlotCount.Small;
         if (GetType() == typeof(UnitsInTreatmentWidget))
         {
             Reset();
@@ -181,6 +182,13 @@ class UnitsInTreatmentWidget : CustomWidget
     }
     public void showStacks()
     {
+        foreach (ButtonWidget oldButton in _buttons)
+        {
+            oldButton.Visible = false;
+        }
+        _unitsPanel.RemoveAllChilds();
+        _unitWidgets.Clear();
+        _selectedSlot = -1;
         _buttons = new List<ButtonWidget>();
         for(int i = 0; i < (int)_slotsCount; i++)
         {
