@@ -48,10 +48,12 @@ namespace Logic
             if (FoulFilter.Instance.checkString(this.fullName))
             {
                 _checkError(ClanActionErrorCode.FullNameAlreadyExist, 0);
+                callback(false);
             }
             else if (FoulFilter.Instance.checkString(this.smallName))
             {
                 _checkError(ClanActionErrorCode.ShortNameAlreadyExist, 0);
+                callback(false);
             }
             else if (this.bIsEdit)
             {
@@ -68,6 +70,7 @@ namespace Logic
                     else
                     {
                         this._checkError(context.errorCode, status);
+                        callback(false);
                     }
                 });
             }
@@ -87,6 +90,7 @@ namespace Logic
                     else
                     {
                         this._checkError(context.errorCode, status);
+                        callback(false);
                     }
                 });
             }
