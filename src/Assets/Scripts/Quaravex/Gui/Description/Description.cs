@@ -132,7 +132,7 @@ namespace Gui
                 return item.FileName;
             }
 
-            item = mItems.Find((theItem) => { return Enums.PlatformHelper.ValidPlatform(theItem.Platform, thePlatform) && 
+            item = mItems.FindLast((theItem) => { return Enums.PlatformHelper.ValidPlatform(theItem.Platform, thePlatform) && 
                                                      (theSocialNetwork == theItem.SocialNetwork || theItem.SocialNetwork == SocialNetworkApi.SocialNetworkId.SocialNetworksNumber) &&
                                                      theResolution > theItem.Resolution && 
                                                      string.IsNullOrEmpty(theItem.Device); });
