@@ -427,6 +427,8 @@ namespace Gui
 		{
 			base.Reset();
 			onSendLockIconType = null;
+			clickListener = null;
+			selectListener = null;
 			showBackInfo = true;
 			infinitShopCount = false;
 			_init(null, uint.MaxValue, Mode.Unknown, uint.MaxValue, UnitTir.MAX_VAL, uint.MaxValue, 0u, null, null);
@@ -581,6 +583,9 @@ namespace Gui
 		public override void OnRemovedFromParent()
 		{
 			base.OnRemovedFromParent();
+			_info.Listener -= OnButtonEvent;
+			_infoButton.Listener -= OnButtonEvent;
+			_actionButton.Listener -= OnButtonEvent;
 			onSendLockIconType = null;
 		}
 
