@@ -66,7 +66,7 @@ namespace Gui
                 _timer = session.playerData.description.rubyInfo.getRemainLifeTime(session.serverTime); // estimate time left
                 if (_timer.Ticks > 0) // if have time left
                 {
-                    _timeLeft.Text = string.Format("{0:HH:mm:ss}", new DateTime(_timer.Ticks));
+                    _timeLeft.Text = string.Format("{0:00}:{1:00}:{2:00}", (long)_timer.TotalHours, _timer.Minutes, _timer.Seconds);
                 }
                 timeCounter = 0.0f;
                 bActivated = session.playerData.description.rubyInfo.isPresent(GameCore.getSession().serverTime);
