@@ -183,6 +183,11 @@ namespace Logic
                 CStorageFolder fld = to.AddFolder(ND_DUNGEON_ARMIES);
                 dungeonArmyInfo.ForEach(a => a.Serialize(fld.AddFolder("army")));
             }
+            if (pveChallengeArmies != null)
+            {
+                CStorageFolder fld = to.AddFolder(ND_PVE_CHALLENGE_ARMIES);
+                pveChallengeArmies.ForEach(a => a.Serialize(fld.AddFolder("army")));
+            }
             CStorageFolder linksFld = to.AddFolder(ND_LINKS);
             foreach (Link l in links)
             {
