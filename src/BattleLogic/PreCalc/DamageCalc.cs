@@ -75,6 +75,10 @@ namespace Battle1
 
             float k = src.currCount * ((ab.power > 0.0f) ? ab.power : 1.0f) * powerCoeff;
             k *= attackDefenceMod(src.getParam(RpgParams.Attack), tgt.getParam(RpgParams.Defence));
+            if (src.unitBase.damageMax > 0)
+            {
+                k *= (100 + src.getParam(RpgParams.DamageSize)) / 100.0f;
+            }
 
             if (bc != null)
             {
