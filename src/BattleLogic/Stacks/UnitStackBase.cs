@@ -73,7 +73,7 @@ namespace Units
         // A stack may act when it is alive, under no control effect, and not a pawn without active abilities.
         public bool canStep
         {
-            get { return !isDead && !affectedAbilities.isControlled && unitBase.abilities.Exists(a => a.isActive); }
+            get { return !isDead && !affectedAbilities.isControlled && (!isPawn || unitBase.abilities.Exists(a => a.isActive)); }
         }
 
         public uint maxDist
