@@ -215,6 +215,7 @@ namespace Gui
                 mTextId             = w.TextId;
                 mText.Clone( w.mText );
                 mTextIndent         = w.TextIndent;
+                LengthLimit         = w.LengthLimit;
             }
             return this;
         }
