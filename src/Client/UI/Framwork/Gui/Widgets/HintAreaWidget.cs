@@ -91,7 +91,7 @@ namespace Gui
         }
         public override void MouseButtonUp( KeyCode theKey, Vector thePos )
         {
-            base.MouseButtonDown(theKey, thePos );
+            base.MouseButtonUp(theKey, thePos );
             raiseHintAreaEvent(HintAreaEvent.MouseUp,theKey,thePos,null);
         }
         public override void MouseButtonClick( KeyCode theKey, Vector thePos, int theClickCount )
