@@ -22,6 +22,7 @@ namespace Gui
 			}
 			public bool shouldShowAccent { get; set; }
 			public bool wasLastAccentNew { get; set; }
+			public Gui.ButtonListener accentListener { get; set; }
 		
 			public ActorSlot()
 			{
@@ -342,7 +343,12 @@ namespace Gui
 			foreach (var item in collection)
 			{
 				if (item != null)
+				{
 					item.accentArrow = null;
+					if (item.accentListener != null && item.actorWidget != null)
+						item.actorWidget.actorButton.Listener -= item.accentListener;
+					item.accentListener = null;
+				}
 			}
 
 			int lastNewActorId = -1;
@@ -391,6 +397,7 @@ namespace Gui
 							}
 						};
 						
+						slot.accentListener = onActorButtonEvent;
 						var maxColumnId = (int)GameCore.getSession().baseCoefficients.actorRowLimit;
 						var columnId = i / maxColumnId;
 						var rowId = i % maxColumnId;
