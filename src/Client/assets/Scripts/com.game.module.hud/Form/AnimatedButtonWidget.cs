@@ -57,6 +57,9 @@ namespace Gui
             base.Copy(theWidget);
             AnimatedButtonWidget aButton = theWidget as AnimatedButtonWidget;
             if(aButton != null) {
+                mAnimationInterval = aButton.mAnimationInterval;
+                mActiveColor = aButton.mActiveColor;
+                mNonActiveColor = aButton.mNonActiveColor;
             }
             return this;
         }
