@@ -329,6 +329,7 @@ namespace Gui
 			UnityEngine.Object.Destroy(mCameraObject);
 			mCameraObject = null;
 			mEmitters = null;
+			mEffectRun = false;
 			
 			if (mTexture != null && mTexture.IsCreated())
 			{
