@@ -14,6 +14,8 @@ namespace Gui
     public ChatTab(uint theChannelId, string theNameId)
     {
       mChannelIds.Add(theChannelId);
+      mActiveChannelId = theChannelId;
+      TextId = theNameId;
       mWidget = null;
     }
 
