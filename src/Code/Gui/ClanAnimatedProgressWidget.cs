@@ -40,6 +40,8 @@ namespace Gui
     {
       var a = _getLevelMinPoints (level);
       var b = _getLevelMinPoints (level + 1);
+      if (b <= a)
+        return 0.0f;
       return Convert.ToSingle (_currentPointsValue - a)
         / Convert.ToSingle (b - a);
     }
@@ -118,6 +120,8 @@ namespace Gui
 
       var currentLevelPoints = _getLevelMinPoints (_currentLevel);
       var nextLevelPoints = _getLevelMinPoints (_currentLevel + 1);
+      if (nextLevelPoints <= currentLevelPoints)
+        nextLevelPoints = Math.Max (currentLevelPoints, _currentPointsValue);
       if (isAnimated ())
       {
         _progressText.Format (
