@@ -230,7 +230,7 @@ namespace Gui
         {
             playerAvatarImage = new Graphics.Image();
             playerAvatarImage = image;
-            if (mAvatar != null)
+            if (mAvatar != null && playerAvatarImage != null)
             {
                 mAvatar.Image = playerAvatarImage;
                 float scale = (float)mAvatar.Width / (float)mAvatar.Image.Width;
