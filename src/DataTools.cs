@@ -394,7 +394,7 @@ public class DataTools
         JProperty errTag = jsonData.Property("error");
         if (errTag != null)
         {
-            JObject errJsonData = errTag.ToObject<JObject>();
+            JObject errJsonData = errTag.Value.ToObject<JObject>();
             if (errJsonData.Property("message") != null)
             {
                 Debug.LogError("Facebook request error: " + errJsonData["message"] + (errJsonData.Property("code") != null ? "\nErrorCode: " + errJsonData["code"] + "\n" : "\n"));
