@@ -59,7 +59,8 @@ namespace Gui
                 
                 if (_iconWidget != null)
                 {
-                    _iconDisabledWidget.Visible = _isBulletVisible;
+                    _iconWidget.Visible = _isBulletVisible && _isBulletEnabled;
+                    _iconDisabledWidget.Visible = _isBulletVisible && !_isBulletEnabled;
                 }
                 Invalidate();
             }
