@@ -369,6 +369,7 @@ public class FriendsBarCache :MonoBehaviour
         if (status != 0)
         {
             Debug.LogError(string.Format("Callback nmGetUserDataCallback called with error status {0}", status)); 
+            _callback = null;
             return;
         }
 
@@ -440,7 +441,8 @@ public class FriendsBarCache :MonoBehaviour
         {
             foreach (var shd in result_)
             {
-                _snFriendsData.Add(new SocialNetworkUserData(shd.socNetworkId));
+                if (!_snFriendsData.Exists(snud_ => snud_.sn_uid == shd.socNetworkId))
+                    _snFriendsData.Add(new SocialNetworkUserData(shd.socNetworkId));
             }
             _userIngameFriends = result_.Select(snid => snid.socNetworkId).ToList();
 
@@ -460,6 +462,7 @@ public class FriendsBarCache :MonoBehaviour
         if (status != 0)
         {
             Debug.LogError(string.Format("Callback nmGetInGameFriendsCallback called with error status {0}", status));
+            _callback = null;
             return;
         }
 
@@ -646,6 +649,7 @@ public class FriendsBarCache :MonoBehaviour
         if (status != 0)
         {
             Debug.LogError(string.Format("Callback nmFriendsUpdateCallback called with error status {0}", status));
+            _callbackUpdate = null;
             return;
         }
 
