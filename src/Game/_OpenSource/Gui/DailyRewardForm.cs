@@ -120,10 +120,11 @@ namespace Gui
                 }
             }
             // картинка hero_davatar_box
-			if (_data != null && _data.rewardItems != null && _data.rewardItems.items.Count > 0)
+			if (_data != null && _data.rewardItems != null && _data.rewardItems.items != null && _data.rewardItems.items.Count > 0)
 			{
 				_item = _session.itemsCollection.getItemDefaults (_data.rewardItems.items [0].itemId);
-				_reward_box_widget.ImageId = resItemsFolder + _item.icon.Remove (_item.icon.LastIndexOf ('.'));
+				if (_item != null && _reward_box_widget != null)
+					_reward_box_widget.ImageId = resItemsFolder + _item.icon.Remove (_item.icon.LastIndexOf ('.'));
 			}
 			else
 			{
