@@ -180,6 +180,8 @@ namespace Gui
 
             _abilitiesPanel.RemoveAllChilds();
             _featuresPanel.RemoveAllChilds();
+            _affectsPositivePanel.RemoveAllChilds();
+            _affectsNegativePanel.RemoveAllChilds();
 
             _rule_buttons.Visible = showRuleButtons;
             _isLocked = isLocked;
@@ -309,7 +311,7 @@ namespace Gui
 
         private void _onUpdateHeroDescription()
         {
-            if (!Visible)
+            if (!Visible || _unitDesc == null)
                 return;
 
             if (_isLocked && _unitDesc != null
