@@ -111,6 +111,12 @@ namespace Gui
 			_titleText.TextId = "AM_FSF_TitleText";
 			_unitAvatar.ImageId = unitAvatar;
 			
+			if (unitDesc == null)
+			{
+				_okBtn.Enabled = false;
+				return;
+			}
+			
 			float foodCost = BaseCoefficients.getFeedCreatureMoralCostByTier(unitDesc.tier);
 			_buyingCount.Text = foodCost.ToString();
 			
