@@ -49,6 +49,7 @@ namespace Gui
 
         public void setData(int upgradeLevel, ToolTipForm tooltipForm, UpgradeCreatureProgressWidget parent) {
             _parent = parent;
+            _onUpdateState();
         }
 
         void _getTooltipContext(String theName, ref String theValue, ref bool theResult) {
