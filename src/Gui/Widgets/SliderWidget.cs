@@ -282,12 +282,12 @@ namespace Gui
             }
 			case ProgressOrientation.north:
             {
-                value = (float)(Height - thePos.y - mAnchor.y - (mThumbButton.Height >> 1)) / (float)(Height - mThumbButton.Height);
+                value = (float)(Height - thePos.y + mAnchor.y - (mThumbButton.Height >> 1)) / (float)(Height - mThumbButton.Height);
                 break;
             }
 			case ProgressOrientation.west:
             {
-                value = (float)(Width - thePos.x - mAnchor.x - (mThumbButton.Width >> 1)) / (float)(Width - mThumbButton.Width);
+                value = (float)(Width - thePos.x + mAnchor.x - (mThumbButton.Width >> 1)) / (float)(Width - mThumbButton.Width);
                 break;
             }
 			case ProgressOrientation.south:
