@@ -87,8 +87,11 @@ namespace Gui
             SlotWidget slot = theWidget as SlotWidget;
             if (slot != null)
             {
+                mImageId = slot.mImageId;
                 mImage.Copy(slot.Image);
+                mIconId = slot.mIconId;
                 mIcon.Copy(slot.Icon);
+                mTip.TextId = slot.mTip.TextId;
             }
             return this;
         }
