@@ -85,7 +85,7 @@ namespace Gui
             PackOpen aSearchForm = theWidget as PackOpen;
             if (aSearchForm != null)
             {
-                
+                _mode = aSearchForm._mode;
             }
             
             return this;
