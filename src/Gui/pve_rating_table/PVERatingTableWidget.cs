@@ -101,7 +101,8 @@ namespace Gui
 
 				heroWidget.fill.Visible = index % 2 == 1;
 				
-				heroWidget.ratingPositon.Text = (index + 1).ToString();
+				if (index >= mainGroupSize)
+					heroWidget.ratingPositon.Text = (index + 1).ToString();
 				heroWidget.playerLevel.Text = entry.heroLevel.ToString();
 
 				heroWidget.waveNumber.Text = entry.maxWavesDefeated > 0
