@@ -563,9 +563,14 @@ public static class WinNative
 
     private static String _getTokenFromResponse(String response)
     {
-        Int32 startPosition = response.IndexOf("access_token=") + "access_token=".Length;
+        Int32 startPosition = response.IndexOf("access_token=");
 
         Int32 finishPosition = response.IndexOf("&expires_in=");
+
+        if (startPosition < 0 || finishPosition < startPosition + "access_token=".Length)
+            return null;
+
+        startPosition += "access_token=".Length;
 
         return response.Substring(startPosition, finishPosition - startPosition);
     }
@@ -615,7 +620,7 @@ public static class WinNative
         closeLogin();
         WaitingForm.Deactivate();
 
-        if (String.IsNullOrEmpty(responseUrl))
+        if (String.IsNullOrEmpty(responseUrl) || String.IsNullOrEmpty(_getTokenFromResponse(responseUrl)))
             Tablet.instance._SNFBCB_OnLoginCancel();
         else
         {
