@@ -442,9 +442,9 @@ public class ResourcesEx
     public Object[] _LoadAllFromBundles(string sPath, System.Type type, out bool bLoaded)
     {
         bLoaded = false;            
-        if (_assetBundles.ContainsKey(sPath))
+        if (_assetBundles.ContainsKey(sPath.ToLower()))
         {
-            AssetBundle assetBundle = _assetBundles[sPath];
+            AssetBundle assetBundle = _assetBundles[sPath.ToLower()];
             if (assetBundle != null)
             {
                 bLoaded = true;
