@@ -85,6 +85,7 @@ namespace Gui
 				mImageId = aWidget.ImageId;
 				mImage.Copy(aWidget.Image);
 				mFrame = aWidget.mFrame;
+				mImageRect = aWidget.mImageRect;
 			}
 			return this;
 		} // !Copy
