@@ -15,6 +15,7 @@ namespace Gui
 			CustomWidget aCustomWidget = theWidget as CustomWidget;
 			if (aCustomWidget != null)
 			{
+				mAlias = aCustomWidget.mAlias;
 			
 			}
 			return this;
@@ -47,7 +48,7 @@ namespace Gui
             this.BindWidgets(this);
         }
 
-		public override Widget Clone() { return (new CustomWidget()).Copy(this); }
+		public override Widget Clone() { return (new CustomWidget(mAlias)).Copy(this); }
 				
 		public void BindWidgets(Widget theWidget)
 		{
