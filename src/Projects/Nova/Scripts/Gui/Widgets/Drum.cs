@@ -366,7 +366,7 @@ namespace Gui
         {
             this.ImageState = 0;
             this._moveDelta = 0;
-            this._nImageFrames = (uint)(this.mImage.Rows * this.mImage.Cols);
+            this._nImageFrames = (null == this.mImage) ? 0u : (uint)(this.mImage.Rows * this.mImage.Cols);
             this._nMovedFrames = 0;
             this._cashedUpdateDelta = 0f;
         }
