@@ -109,6 +109,11 @@ namespace Gui
             if (mIsPlay)
             {
                 mFFrame += theDelta * mFps;
+                float frameCount = mImage.Cols * mImage.Rows;
+                if (mLoop && frameCount > 0 && mFFrame >= frameCount)
+                {
+                    mFFrame %= frameCount;
+                }
 
                 if (mFrame != (uint)mFFrame)
                 {
