@@ -133,6 +133,14 @@ namespace Gui
             }
 
             HideAfectedAbilities();
+            if (mUnitStack == null)
+            {
+                if (mHintArea != null && mHintArea.ToolTip.Form != null)
+                {
+                    Gui.ToolTip.Hide(mHintArea.ToolTip.Form);
+                }
+                return;
+            }
             UpdateAffectedAbilities(mUnitStack.unitStackBase.affectedAbilities);
             if (mHealthBar != null)
             {
