@@ -194,6 +194,7 @@ namespace Gui
         {
             UID = 0;
             npcDesc = null;
+            _startVisiblePos = 0;
         }
         void _clearGui()
         {
