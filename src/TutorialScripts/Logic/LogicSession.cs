@@ -2261,7 +2261,7 @@ namespace Logic
                 { 
                     Invite50FriendsForm.Show(logUserAction);
                 }
-                else 
+                else if (null != soc)
                 {
                     soc.InviteFriends();   
                 }
