@@ -277,6 +277,7 @@ public class Invite50FriendsForm : Form
 							{
 								x.RemoveAll(t => restrictedFriends.Contains(t.sn_uid));
 							}
+							x.RemoveAll(t => t.app_user == true && tempList.Exists(f => f.sn_uid == t.sn_uid));
 							
 							tempList.AddRange(x);
 							_allFriends.Capacity = Math.Max(tempList.Count, _allFriends.Capacity);
