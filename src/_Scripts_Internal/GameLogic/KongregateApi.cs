@@ -375,22 +375,31 @@ public class KongregateApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 		}
 		string userId = connection.response;
 
-		WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true");
-		yield return wwwUser;
-
 		List<string> userAppFriends = new List<string>();
-		try {
-			JObject data = JObject.Parse(wwwUser.text);
-			bool success = data.Value<bool>("success");
-			if (success) {
-				JArray friendIds = data.Value<JArray>("friend_ids");
-				if (friendIds != null) {
-					userAppFriends = friendIds.Select(id => _prefix + id).ToList();
+		int page_num = 0;
+		int num_pages = 1;
+		while(page_num < num_pages)
+		{
+			WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true&page_num=" + (page_num + 1).ToString());
+			yield return wwwUser;
+			try {
+				JObject data = JObject.Parse(wwwUser.text);
+				bool success = data.Value<bool>("success");
+				if (success) {
+					JArray friendIds = data.Value<JArray>("friend_ids");
+					if (friendIds != null) {
+						userAppFriends.AddRange(friendIds.Select(id => _prefix + id));
+					}
+					page_num = data.Value<int>("page_num");
+					num_pages = data.Value<int>("num_pages");
 				}
+				else
+					break;
 			}
-		}
-		catch {
-			Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+			catch {
+				Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+				break;
+			}
 		}
 
 		if(callback != null)
