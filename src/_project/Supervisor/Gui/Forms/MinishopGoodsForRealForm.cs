@@ -252,7 +252,7 @@ namespace Gui
 
 				// looking for little candidate into pocket
 
-				List<SharedTypes.InventoryItemDescription> freeItems = null;
+				List<SharedTypes.InventoryItemDescription> freeItems = new List<SharedTypes.InventoryItemDescription>();
 
 				if (onFindItems != null)
 				{
