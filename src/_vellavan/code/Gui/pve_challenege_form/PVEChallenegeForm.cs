@@ -213,7 +213,7 @@ namespace Gui
             }
             else
             {
-                if (_friends.Count > 0 && _friendIndex < _friends.Count)
+                if (_friends.Count > 0 && _friendIndex < _friends.Count && ArmyInfoForm.Form != null)
                 {
                     int count = (_friendIndex + FRIEND_LIMIT < _friends.Count)
                         ? FRIEND_LIMIT
