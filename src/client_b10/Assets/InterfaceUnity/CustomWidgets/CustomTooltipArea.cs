@@ -25,7 +25,7 @@ namespace Gui
 
 		public CustomTooltipAreaWidget()
 		{
-			if (GetType() == typeof(CustomTooltipForm))
+			if (GetType() == typeof(CustomTooltipAreaWidget))
 				Reset();
 		}
 
