@@ -269,7 +269,10 @@ namespace Gui
             switch (theKey)
             {
                 case KeyCode.Mouse0:
-                    inventoryForm.onSlotDown(this, true, theClickCount == 2);
+                    if (inventoryForm != null)
+                    {
+                        inventoryForm.onSlotDown(this, true, theClickCount == 2);
+                    }
                     break;
             }
         }
