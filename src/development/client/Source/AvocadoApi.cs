@@ -296,7 +296,7 @@ public class AvocadoApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
     private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
     {
-        connector.SNCall("PublishLevel", "level");
+        connector.SNCall("PublishLevel", level);
         yield return null;
     }
 
