@@ -600,7 +600,7 @@ namespace Gui
 					theValue = ((int)mOrientation).ToString();
 					return true;
 				case ScrollBarWidgetAttributes.range:
-					theValue = mValue.ToString();
+					theValue = mMinPos.ToString() + ";" + mMaxPos.ToString();
 					return true;
 				case ScrollBarWidgetAttributes.dec_image:
 					theValue = DecButton.ImageId;
@@ -651,7 +651,7 @@ namespace Gui
 				case ScrollBarWidgetAttributes.orientation:
 					return mOrientation == ScrollBarOrientation.east;
 				case ScrollBarWidgetAttributes.range:
-					return mValue == 0f;
+					return mMinPos == 0 && mMaxPos == 100;
 				case ScrollBarWidgetAttributes.dec_image:
 					return DecButton.ImageId == string.Empty;
 				case ScrollBarWidgetAttributes.dec_image_cols:
@@ -892,10 +892,10 @@ namespace Gui
 					theValue = (thePos.x - mAnchor.x - (mThumbButton.Width >> 1) - _getButtonWidth(mDecButton) + 0.5f) / (Width - mThumbButton.Width - _getButtonWidth(mDecButton) - _getButtonWidth(mIncButton));
 					break;
 				case ScrollBarOrientation.north:
-					theValue = (Height - thePos.y - mAnchor.y - (mThumbButton.Height >> 1) - _getButtonHeight(mIncButton) + 0.5f) / (Height - mThumbButton.Height - _getButtonHeight(mDecButton) - _getButtonHeight(mIncButton));
+					theValue = (Height - thePos.y + mAnchor.y - (mThumbButton.Height >> 1) - _getButtonHeight(mIncButton) + 0.5f) / (Height - mThumbButton.Height - _getButtonHeight(mDecButton) - _getButtonHeight(mIncButton));
 					break;
 				case ScrollBarOrientation.west:
-					theValue = (Width - thePos.x - mAnchor.x - (mThumbButton.Width >> 1) - _getButtonWidth(mIncButton) + 0.5f) / (Width - mThumbButton.Width - _getButtonWidth(mDecButton) - _getButtonWidth(mIncButton));
+					theValue = (Width - thePos.x + mAnchor.x - (mThumbButton.Width >> 1) - _getButtonWidth(mIncButton) + 0.5f) / (Width - mThumbButton.Width - _getButtonWidth(mDecButton) - _getButtonWidth(mIncButton));
 					break;
 				case ScrollBarOrientation.south:
 					theValue = (thePos.y - mAnchor.y - (mThumbButton.Height >> 1) - _getButtonHeight(mDecButton) + 0.5f) / (Height - mThumbButton.Height - _getButtonHeight(mDecButton) - _getButtonHeight(mIncButton));
