@@ -209,8 +209,8 @@ namespace Gui
         {
             bool success = iRunePos >= 0;
 
-            SharedTypes.RunesData.Panels newPanel = (SharedTypes.RunesData.Panels)_currentRunesPanel.getCopy();
-            SharedTypes.RunesData.Panels currentPanel = (SharedTypes.RunesData.Panels)_currentRunesPanel.getCopy();
+            SharedTypes.RunesData.Panels newPanel = (SharedTypes.RunesData.Panels)currentRunesPanel.getCopy();
+            SharedTypes.RunesData.Panels currentPanel = (SharedTypes.RunesData.Panels)currentRunesPanel.getCopy();
             List<SharedTypes.RunesData.Item> newStore = Copy.Copy.getListCopy<RunesData.Item>(currentRunesStore);
             List<SharedTypes.RunesData.Item> currentStore = Copy.Copy.getListCopy<RunesData.Item>(currentRunesStore);
 
