@@ -165,7 +165,7 @@ namespace Gui
 					session.playerData.description.heroId);
 				_turnOut.Enabled = desc.checkPermission(SharedTypes.ClanDescription.ClanAction.KickClanMember,
 					session.playerData.description.heroId);
-				_turnOutOwner.Enabled = desc.checkPermission(SharedTypes.ClanDescription.ClanAction.KickClanMember,
+				_turnOutOwner.Enabled = desc.checkPermission(SharedTypes.ClanDescription.ClanAction.LeaveClan,
 					session.playerData.description.heroId);
 				_turnOutSmall.Enabled = desc.checkPermission(SharedTypes.ClanDescription.ClanAction.LeaveClan,
 					session.playerData.description.heroId);
