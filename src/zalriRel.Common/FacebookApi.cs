@@ -597,7 +597,7 @@ public class FacebookApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
                 new GraphWoker(GraphWoker.Method.Post, "apprequests", parameters, (GraphWoker result) =>
                     {
-                        bool success = !result.Results.Equals("0");
+                        bool success = result.Results != null && !result.Results.Equals("0");
                         List<string> fbuids = null;
                         if (success)
                             fbuids = new List<string>(result.Results.Split(','));
@@ -1276,8 +1276,18 @@ public class FacebookApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
         }
 
         string response = r.text;
-        JObject jdata = JObject.Parse(response);
-        JArray data = jdata.Value<JArray>("data");
+        JArray data = null;
+        try
+        {
+            JObject jdata = JObject.Parse(response);
+            data = jdata.Value<JArray>("data");
+        }
+        catch (System.Exception ex)
+        {
+            _log.Error("\n[ALBERIX_ERROR]: --> Facebook friends response is not valid: {0}", ex.Message);
+        }
+        if (data == null)
+            data = new JArray();
 
         List<SocialNetworkUserData> users = new List<SocialNetworkUserData>(data.Count);
         foreach (JObject jo in data)
