@@ -260,7 +260,7 @@ public class MoiMirApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
 	private IEnumerator PublishLevelEnumerator(int level, publishLevelDelegate callback)
 	{
-		connector.SNCall("PublishLevel", new object[] { "level" });
+		connector.SNCall("PublishLevel", new object[] { level });
 		Debug.Log("PublishLevel");
 		yield return null;
 	}
