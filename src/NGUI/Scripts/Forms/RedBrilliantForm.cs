@@ -123,7 +123,7 @@ namespace Gui
             Logic.LogicSession  player = GameCore.getSession();
             _timer = player.playerData.description.rubyInfo.getRemainLifeTime(player.serverTime);
             if(_timer.Ticks > 0)
-               _timeLeft.Format(string.Format("{0:HH:mm:ss}", new System.DateTime(_timer.Ticks)));
+               _timeLeft.Format(string.Format("{0:00}:{1:00}:{2:00}", (long)_timer.TotalHours, _timer.Minutes, _timer.Seconds));
 
             timeCounter = 0f;
             bActivated = player.playerData.description.rubyInfo.isPresent(GameCore.getSession().serverTime);
@@ -137,7 +137,7 @@ namespace Gui
       {
          Logic.LogicSession player = GameCore.getSession();
          _timer = player.playerData.description.rubyInfo.getRemainLifeTime(GameCore.getSession().serverTime);
-         _timeLeft.Format(string.Format("{0:HH:mm:ss}", new System.DateTime(_timer.Ticks)));
+         _timeLeft.Format(string.Format("{0:00}:{1:00}:{2:00}", (long)_timer.TotalHours, _timer.Minutes, _timer.Seconds));
 
          _buttonPanel.RemoveAllChilds();
          int offset = 0, slotCount = 5;
