@@ -94,9 +94,9 @@ namespace Gui
                 if (itemDesc != null && itemDesc != null && !String.IsNullOrEmpty(itemDesc.icon))
                 {
                     imageId = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf("."));
-                    if (imageId.StartsWith("units") && !imageId.StartsWith("units_avatars"))
+                    if (imageId.StartsWith("textures/units") && !imageId.StartsWith("textures/units_avatars"))
                     {
-                        imageId = imageId.Replace("units", "units_avatars");
+                        imageId = imageId.Replace("textures/units", "textures/units_avatars");
                     }
 
                     _itemTooltip.ToolTip.TextId = "RMF_CastleLogItem_TooltipText";

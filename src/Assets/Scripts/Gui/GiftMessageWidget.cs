@@ -66,9 +66,9 @@ namespace Gui
                     if (itemDesc != null && !string.IsNullOrEmpty(itemDesc.icon))
                     {
                         itemIcon = "textures/" + itemDesc.icon.Substring(0, itemDesc.icon.IndexOf(@"."));
-                        if (itemIcon.StartsWith(@"units") && !itemIcon.StartsWith(@"units_avatars"))
+                        if (itemIcon.StartsWith(@"textures/units") && !itemIcon.StartsWith(@"textures/units_avatars"))
                         {
-                            itemIcon = itemIcon.Replace(@"units", @"units_avatars");
+                            itemIcon = itemIcon.Replace(@"textures/units", @"textures/units_avatars");
                         }
                     }
                     _itemName = itemDesc.getNameTag();
