@@ -529,26 +529,37 @@ public class SocialNetworkDefaultApi : MonoBehaviour, ISocialNetworkApi
         }
         string userId = connection.response;
 
-        WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true");
-        yield return wwwUser;
-
         List<string> userAppFriends = new List<string>();
-
-        try
+        int page_num = 0;
+        int num_pages = 1;
+        while (page_num < num_pages)
         {
-            JObject data = JObject.Parse(wwwUser.text);
-            if (data.Value<bool>("success"))
+            WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true&page_num=" + (page_num + 1));
+            yield return wwwUser;
+
+            try
             {
-                JArray friendIds = data.Value<JArray>("friend_ids");
-                if (friendIds != null)
+                JObject data = JObject.Parse(wwwUser.text);
+                if (data.Value<bool>("success"))
                 {
-                    userAppFriends = friendIds.Values<string>().Select(id => _prefix + id).ToList();
+                    JArray friendIds = data.Value<JArray>("friend_ids");
+                    if (friendIds != null)
+                    {
+                        userAppFriends.AddRange(friendIds.Values<string>().Select(id => _prefix + id));
+                    }
+                    page_num = data.Value<int>("page_num");
+                    num_pages = data.Value<int>("num_pages");
+                }
+                else
+                {
+                    break;
                 }
             }
-        }
-        catch
-        {
-            Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+            catch
+            {
+                Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+                break;
+            }
         }
 
         if (callback != null) {
