@@ -87,6 +87,10 @@ public class NetworksTests : IDisposable
         Assert.True(OnTheMap());
         Assert.True(Logged("GET " + theScript + " action=auth  " + theSession));
         Assert.Contains("new player Vera Webb", ServerLog());
+        if (theNetwork == Id.SocialNetworkMoiMir || theNetwork == Id.SocialNetworkArmorGames || theNetwork == Id.SocialNetworkAvocado)
+        {
+            Assert.True(PageLogged("page: PublishLevel(1)")); // the hero's level, posted to the page
+        }
 
         // the friends bar: the user and the friend who plays (the page's other friend doesn't)
         Assert.True(GameRunWaits.Until(() => BarNames().SequenceEqual(new[] { "Anna Smith", "Vera Webb" }), 10));
