@@ -70,6 +70,7 @@ public class ClanTests : ServerGameTest
         OpenClanWindow();
         CreateClan("iron wolves", "IW");
         Assert.True(Shown("A clan of this name exists already."));
+        Assert.True(GameRunWaits.Until(() => !GameCore.getSession().hasTaskOfType<Logic.ClanEditTradeTask>(), 5)); // the refused trade ends
         Click(InfoMessageForm.TypeName, "closeButton");
         Click(ClanInfoForm.TypeName, "createClan");
         EditNames("Dragon Riders", string.Empty);
