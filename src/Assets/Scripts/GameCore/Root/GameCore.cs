@@ -220,6 +220,8 @@ public class GameCore : MonoBehaviour
         // the tasks under way end: the message box's too, whose flag would hold back those of the next session
         _session.removeTasks(task => task.isExecuting && task.hasFlags(Logic.LogicTask.BLOCK_LOAD_SCENE));
         StopAllCoroutines();
+        // the downloads under way end with the coroutines: a new loader, whose images are asked for anew
+        _wwwLoader = new WwwDownloader();
         isGameStarted = false;
         visitedNodeIds.Clear();
         // the friends' cache and its requests belong to the session that ends: a new one, as a new start has
