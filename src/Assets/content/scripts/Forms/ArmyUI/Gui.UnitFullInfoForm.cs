@@ -177,50 +177,50 @@ namespace Gui
 
 		private void _fillAbilities()
 		{
-			int i = 7;
-			int num = 0;
-			int num2 = 0;
-			int num3 = -1;
-			int num4 = -1;
-			global::Gui.Widget widget = null;
+			int spacing = 7;
+			int iconSize = 0;
+			int slot = 0;
+			int abilitySlot = -1;
+			int featureSlot = -1;
+			global::Gui.Widget panel = null;
 			for (int j = 0; j < this._unitDesc.abilities.Count; j++)
 			{
-				AbilityBase instanceAbilityByIndex = this._unitDesc.getInstanceAbilityByIndex(j);
-				if (global::Gui.UnitFullInfoForm._canShowActiveAbility(instanceAbilityByIndex))
+				AbilityBase ability = this._unitDesc.getInstanceAbilityByIndex(j);
+				if (global::Gui.UnitFullInfoForm._canShowActiveAbility(ability))
 				{
-					widget = this._abilitiesPanel;
-					num = this._abilitiesPanel.Height;
-					num3++;
-					num2 = num3;
+					panel = this._abilitiesPanel;
+					iconSize = this._abilitiesPanel.Height;
+					abilitySlot++;
+					slot = abilitySlot;
 				}
 				else
 				{
-					if (!global::Gui.UnitFullInfoForm._canShowPassiveAbility(instanceAbilityByIndex))
+					if (!global::Gui.UnitFullInfoForm._canShowPassiveAbility(ability))
 					{
 						continue;
 					}
-					widget = this._featuresPanel;
-					num = this._featuresPanel.Height;
-					num4++;
-					num2 = num4;
+					panel = this._featuresPanel;
+					iconSize = this._featuresPanel.Height;
+					featureSlot++;
+					slot = featureSlot;
 				}
 				global::Gui.ImageWidget imageWidget = new global::Gui.ImageWidget();
-				imageWidget.Height = num;
-				imageWidget.Width = num;
-				widget.AddChild(imageWidget);
+				imageWidget.Height = iconSize;
+				imageWidget.Width = iconSize;
+				panel.AddChild(imageWidget);
 				global::Gui.HintAreaWidget hintAreaWidget = new global::Gui.HintAreaWidget();
-				hintAreaWidget.Height = num;
-				hintAreaWidget.Width = num;
-				widget.AddChild(hintAreaWidget);
-				global::Geom2d.Vector vector = new global::Geom2d.Vector(num2 * (num + i), 0);
-				imageWidget.Position = vector;
-				hintAreaWidget.Position = vector;
-				string text = "textures/abilities/invalidicon";
-				if (instanceAbilityByIndex != null)
+				hintAreaWidget.Height = iconSize;
+				hintAreaWidget.Width = iconSize;
+				panel.AddChild(hintAreaWidget);
+				global::Geom2d.Vector position = new global::Geom2d.Vector(slot * (iconSize + spacing), 0);
+				imageWidget.Position = position;
+				hintAreaWidget.Position = position;
+				string iconId = "textures/abilities/invalidicon";
+				if (ability != null)
 				{
-					if (instanceAbilityByIndex.isActive)
+					if (ability.isActive)
 					{
-						hintAreaWidget.ToolTip.TextId = ((!instanceAbilityByIndex.isUnlimitedShotCount) ? global::Gui.UnitFullInfoForm.abilityNormalLimitedShotTemplate : global::Gui.UnitFullInfoForm.abilityNormalTemplate);
+						hintAreaWidget.ToolTip.TextId = ((!ability.isUnlimitedShotCount) ? global::Gui.UnitFullInfoForm.abilityNormalLimitedShotTemplate : global::Gui.UnitFullInfoForm.abilityNormalTemplate);
 					}
 					else
 					{
@@ -228,16 +228,16 @@ namespace Gui
 					}
 					AbilityButtonContext abilityButtonContext = new AbilityButtonContext
 					{
-						ability = instanceAbilityByIndex
+						ability = ability
 					};
 					global::Common.DigitsFormat digitsFormat = new global::Common.DigitsFormat(new global::Common.ContextKeyResolver(abilityButtonContext.OnContextParam));
 					hintAreaWidget.ToolTip.Context = new global::Common.ContextKeyResolver(digitsFormat.OnContextParam);
-					if (!string.IsNullOrEmpty(instanceAbilityByIndex.iconPath))
+					if (!string.IsNullOrEmpty(ability.iconPath))
 					{
-						text = instanceAbilityByIndex.iconPath;
+						iconId = ability.iconPath;
 					}
 				}
-				imageWidget.ImageId = text;
+				imageWidget.ImageId = iconId;
 			}
 		}
 
