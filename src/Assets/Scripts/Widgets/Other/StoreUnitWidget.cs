@@ -674,19 +674,19 @@ namespace Gui
 				}
 				else if (showBackInfo)
 				{
-					string text2 = string.Empty;
+					string tierNames = string.Empty;
 					if (mode == Mode.Stack)
 					{
 						for (int i = 0; i <= (int)stackTier; i++)
 						{
 							if (i > 0)
 							{
-								text2 += "\n";
+								tierNames += "\n";
 							}
-							text2 += Common.TextManager.Singleton.ParseAndFormat("AM_Tier_Name_" + (i + 1));
+							tierNames += Common.TextManager.Singleton.ParseAndFormat("AM_Tier_Name_" + (i + 1));
 						}
 					}
-					_stackInfo.Text = text2;
+					_stackInfo.Text = tierNames;
 				}
 				if (_isComingSoon)
 				{
@@ -810,8 +810,8 @@ namespace Gui
             if (unitDesc != null && !_locked && _showUpgrades)
             {
                 string text = string.Empty;
-                bool flag = false;
-                bool flag2 = false;
+                bool enoughGold = false;
+                bool hasNextUpgrade = false;
                 UpgradeUnitDescription upgrDescByCreatureId = UpgradeUnitManager.getUpgrDescByCreatureId(unitDesc.uid);
                 if (upgrDescByCreatureId != null && upgrDescByCreatureId.getUpgradesCount() != 0)
                 {
@@ -820,11 +820,11 @@ namespace Gui
                     {
                         if (upgradeDescByLevel.level > unitDesc.upgradeLevel)
                         {
-                            flag2 = true;
+                            hasNextUpgrade = true;
                             long money = GameCore.getSession().playerData.description.GetMoney(SharedTypes.MoneyType.Money);
                             if (upgradeDescByLevel.cost <= money)
                             {
-                                flag = true;
+                                enoughGold = true;
                             }
                             text = Logic.UpgradeUnitHelper.getTooltipString(upgradeDescByLevel, UpgradeUnitState.Active, unitDesc);
                         }
@@ -835,7 +835,7 @@ namespace Gui
                     }
                 }
                 _upgradeImage.Visible = unitDesc.upgradeLevel > 0 && !_needShowAction;
-                _upgradeActive.Visible = _upgradeImage.Visible && flag2 && flag;
+                _upgradeActive.Visible = _upgradeImage.Visible && hasNextUpgrade && enoughGold;
                 _upgradeTooltip.Visible = _upgradeImage.Visible;
                 _upgradeTooltip.ToolTip.Text = text;
                 if (unitDesc.upgradeLevel > 0)
@@ -1100,26 +1100,26 @@ namespace Gui
 
 		private void _updateFullInfoState()
 		{
-			bool flag = NeedShowFullInfo && unitDesc != null && unitDesc.uid != 16777215;
-			flag &= !_locked;
-			flag &= _mouseOverWidget;
-			flag &= ((_ruler != null) ? (!_ruler.isDragging()) : true);
-			flag &= !TutorialManager.Singleton.Started;
-			_infoButton.Visible = flag;
+			bool showInfo = NeedShowFullInfo && unitDesc != null && unitDesc.uid != 16777215;
+			showInfo &= !_locked;
+			showInfo &= _mouseOverWidget;
+			showInfo &= ((_ruler != null) ? (!_ruler.isDragging()) : true);
+			showInfo &= !TutorialManager.Singleton.Started;
+			_infoButton.Visible = showInfo;
 			_updateUpgradeState();
 			_updateMoralityState();
 		}
 
 		private void _updateActionState()
 		{
-			bool flag = _needShowAction;
-			flag &= unitDesc != null && unitDesc.uid != 16777215;
-			flag &= !_locked;
-			flag &= _mouseOverWidget;
-			flag &= ((_ruler != null) ? (!_ruler.isDragging()) : true);
+			bool showAction = _needShowAction;
+			showAction &= unitDesc != null && unitDesc.uid != 16777215;
+			showAction &= !_locked;
+			showAction &= _mouseOverWidget;
+			showAction &= ((_ruler != null) ? (!_ruler.isDragging()) : true);
 			_actionButton.ToolTip.Text = ActionToolTip;
-			_actionButton.Visible = externalInfoWidget == null && flag;
-			if (flag)
+			_actionButton.Visible = externalInfoWidget == null && showAction;
+			if (showAction)
 			{
 				_infoButton.Visible = false;
 				_upgradeImage.Visible = false;
