@@ -167,27 +167,27 @@ public class ProgressWidget : Widget
 		// Пустая часть фрейм
 		if (!blankRect.IsEmpty && mImage.HasFrame(mImageEmptyFrame))
 		{
-			var obj1 = new ImageRect(mImage.Texture, mImage.TextureAChannel);
-			obj1.Rect = LocalRect;
-			obj1.TexRect = mImage.GetFrameRect(mImageEmptyFrame);
-			obj1 = obj1.Intersect(blankRect);
-			obj1.NormalizeTexCoords();
-			obj1.Offset(mWorldPosition);
+			var emptyPart = new ImageRect(mImage.Texture, mImage.TextureAChannel);
+			emptyPart.Rect = LocalRect;
+			emptyPart.TexRect = mImage.GetFrameRect(mImageEmptyFrame);
+			emptyPart = emptyPart.Intersect(blankRect);
+			emptyPart.NormalizeTexCoords();
+			emptyPart.Offset(mWorldPosition);
 			
-			mSequence.Add(obj1);
+			mSequence.Add(emptyPart);
 		}
 
 		// Заполненная часть фрейм
 		if (!visibleRect.IsEmpty && mImage.HasFrame(mImageFullFrame))
 		{
-			var obj2 = new ImageRect(mImage.Texture, mImage.TextureAChannel);
-			obj2.Rect = LocalRect;
-			obj2.TexRect = mImage.GetFrameRect(mImageFullFrame);
-			obj2 = obj2.Intersect(visibleRect);
-			obj2.NormalizeTexCoords();
-			obj2.Offset(mWorldPosition);
+			var fullPart = new ImageRect(mImage.Texture, mImage.TextureAChannel);
+			fullPart.Rect = LocalRect;
+			fullPart.TexRect = mImage.GetFrameRect(mImageFullFrame);
+			fullPart = fullPart.Intersect(visibleRect);
+			fullPart.NormalizeTexCoords();
+			fullPart.Offset(mWorldPosition);
 
-			mSequence.Add(obj2);
+			mSequence.Add(fullPart);
 		}
 
 		base.OnUpdateSequence();
