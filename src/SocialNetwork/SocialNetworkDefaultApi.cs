@@ -429,37 +429,7 @@ public class SocialNetworkDefaultApi : MonoBehaviour, ISocialNetworkApi
         string userId = connection.response;
 
         List<string> userFriendIds = new List<string>();
-        int page_num = 0;
-        int num_pages = 1;
-        while (page_num < num_pages)
-        {
-            WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true&page_num=" + (page_num + 1));
-            yield return wwwUser;
-
-            try
-            {
-                JObject data = JObject.Parse(wwwUser.text);
-                if (data.Value<bool>("success"))
-                {
-                    JArray friendIds = data.Value<JArray>("friend_ids");
-                    if (friendIds != null)
-                    {
-                        userFriendIds.AddRange(friendIds.Values<string>());
-                    }
-                    page_num = data.Value<int>("page_num");
-                    num_pages = data.Value<int>("num_pages");
-                }
-                else
-                {
-                    break;
-                }
-            }
-            catch
-            {
-                Debug.LogError("Error parsing User Friends: " + wwwUser.text + "\n" + "Last success page: " + page_num + "/" + num_pages);
-                break;
-            }
-        }
+        yield return StartCoroutine(_friendIdsEnumerator(userId, userFriendIds));
 
         List<SocialNetworkUserData> userFriendsData = new List<SocialNetworkUserData>();
 
@@ -529,7 +499,18 @@ public class SocialNetworkDefaultApi : MonoBehaviour, ISocialNetworkApi
         }
         string userId = connection.response;
 
-        List<string> userAppFriends = new List<string>();
+        List<string> userFriendIds = new List<string>();
+        yield return StartCoroutine(_friendIdsEnumerator(userId, userFriendIds));
+        List<string> userAppFriends = userFriendIds.Select(id => _prefix + id).ToList();
+
+        if (callback != null) {
+            callback(userAppFriends);
+        }
+    }
+
+    /// <summary>Reads the ids of the user's friends into userFriendIds, page by page.</summary>
+    private IEnumerator _friendIdsEnumerator(string userId, List<string> userFriendIds)
+    {
         int page_num = 0;
         int num_pages = 1;
         while (page_num < num_pages)
@@ -545,7 +526,7 @@ public class SocialNetworkDefaultApi : MonoBehaviour, ISocialNetworkApi
                     JArray friendIds = data.Value<JArray>("friend_ids");
                     if (friendIds != null)
                     {
-                        userAppFriends.AddRange(friendIds.Values<string>().Select(id => _prefix + id));
+                        userFriendIds.AddRange(friendIds.Values<string>());
                     }
                     page_num = data.Value<int>("page_num");
                     num_pages = data.Value<int>("num_pages");
@@ -557,13 +538,9 @@ public class SocialNetworkDefaultApi : MonoBehaviour, ISocialNetworkApi
             }
             catch
             {
-                Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+                Debug.LogError("Error parsing User Friends: " + wwwUser.text + "\n" + "Last success page: " + page_num + "/" + num_pages);
                 break;
             }
-        }
-
-        if (callback != null) {
-            callback(userAppFriends);
         }
     }
     #endregion

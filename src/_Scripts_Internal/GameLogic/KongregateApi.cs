@@ -289,32 +289,7 @@ public class KongregateApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 
 		string userId = connection.response;
 		List<string> userFriendIds = new List<string>();
-
-		int page_num = 0;
-		int num_pages = 1;
-		while(page_num < num_pages)
-		{
-			WWW wwwUser = new WWW("http://api.kongregate.com/api/user_info.json?user_id=" + userId + "&friends=true&page_num=" + (page_num + 1).ToString());
-			yield return wwwUser;
-			try {
-				JObject data = JObject.Parse(wwwUser.text);
-				bool success = data.Value<bool>("success");
-				if(success) {
-					JArray friendIds = data.Value<JArray>("friend_ids");
-					if(friendIds != null)
-						userFriendIds.AddRange(friendIds.Values<string>());
-					page_num = data.Value<int>("page_num");
-					num_pages = data.Value<int>("num_pages");
-				}
-				else
-					break;
-			}
-			catch {
-				Debug.LogError("Error parsing User Friends: " + wwwUser.text +
-				              "\nLast success page: " + page_num + "/" + num_pages);
-				break;
-			}
-		}
+		yield return StartCoroutine(_friendIdsEnumerator(userId, userFriendIds));
 
 		List<SocialNetworkUserData> userFriendsData = new List<SocialNetworkUserData>();
 		while (userFriendIds.Count > 0)
@@ -375,7 +350,17 @@ public class KongregateApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 		}
 		string userId = connection.response;
 
-		List<string> userAppFriends = new List<string>();
+		List<string> userFriendIds = new List<string>();
+		yield return StartCoroutine(_friendIdsEnumerator(userId, userFriendIds));
+		List<string> userAppFriends = userFriendIds.Select(id => _prefix + id).ToList();
+
+		if(callback != null)
+			callback(userAppFriends);
+	}
+
+	/// <summary>Reads the ids of the user's friends into userFriendIds, page by page.</summary>
+	private IEnumerator _friendIdsEnumerator(string userId, List<string> userFriendIds)
+	{
 		int page_num = 0;
 		int num_pages = 1;
 		while(page_num < num_pages)
@@ -385,11 +370,10 @@ public class KongregateApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 			try {
 				JObject data = JObject.Parse(wwwUser.text);
 				bool success = data.Value<bool>("success");
-				if (success) {
+				if(success) {
 					JArray friendIds = data.Value<JArray>("friend_ids");
-					if (friendIds != null) {
-						userAppFriends.AddRange(friendIds.Select(id => _prefix + id));
-					}
+					if(friendIds != null)
+						userFriendIds.AddRange(friendIds.Values<string>());
 					page_num = data.Value<int>("page_num");
 					num_pages = data.Value<int>("num_pages");
 				}
@@ -397,13 +381,11 @@ public class KongregateApi : MonoBehaviour, IItemsStoreApi, ISocialNetworkApi
 					break;
 			}
 			catch {
-				Debug.LogWarning("Error parsing User Data: " + wwwUser.text);
+				Debug.LogError("Error parsing User Friends: " + wwwUser.text +
+				              "\nLast success page: " + page_num + "/" + num_pages);
 				break;
 			}
 		}
-
-		if(callback != null)
-			callback(userAppFriends);
 	}
 
 	private void _onItemContext(Loot.ItemDesc itemDesc, string theName, ref string theValue, ref bool theResult)
