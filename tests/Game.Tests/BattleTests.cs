@@ -175,17 +175,19 @@ public class BattleTests : ServerGameTest
     public void TheHeroCastsSpellsHasNoAutoBattleWithoutItsLicenceAndFlees()
     {
         ulong friend;
-        // a friend (another player's request, as the server's settings name it, accepted) lends a spell
+        // two friends (other players' requests, as the server's settings name them, accepted) lend a spell each
         GameRun.Stop(this.server);
-        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Aldric");
+        Process server = GameRun.StartWithServer("GAME_SERVER_PLAYER_EVENTS", "friend_request:Aldric;friend_request:Bryn");
         try
         {
             StartGame();
-            Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().playerData.description.friendshipRequests.Count == 1, 20));
+            Assert.True(GameRunWaits.Until(() => Location.instance != null && GameCore.getSession().playerData.description.friendshipRequests.Count == 2, 20));
             AI.RAILocation location = GameCore.getSession().serverLocation;
             friend = GameCore.getSession().playerData.description.friendshipRequests[0].fromPlayer;
+            ulong other = GameCore.getSession().playerData.description.friendshipRequests[1].fromPlayer;
             location.acceptFriendRequest((uint)friend, (theResult, theStatus) => { });
-            Assert.True(LoggedMatch(@"acceptFriendRequest\(" + friend + @"\) => 1").Success);
+            location.acceptFriendRequest((uint)other, (theResult, theStatus) => { });
+            Assert.True(LoggedMatch(@"acceptFriendRequest\(" + friend + @"\) => 1").Success && LoggedMatch(@"acceptFriendRequest\(" + other + @"\) => 1").Success);
             AnswerMessages();
             // the new hero's fireball scroll on the panel of hot spells, as the spellbook puts it there
             GameCore.getSession().playerData.description.setHotSpell(2, 0);
@@ -219,16 +221,18 @@ public class BattleTests : ServerGameTest
         BattleClientProtocol.ActionUseSpell again = new BattleClientProtocol.ActionUseSpell(Arena.currPlayer.objectId, 101, 2);
         GameCore.getNetworkClient().battleClient.battleConnector.actionUseSpell(again, false);
         Assert.True(LoggedMatch(@"actionUseSpell\(scroll 2 on stack 101\) => refused: (the hero has no scroll 2|a spell was cast in this turn already)").Success);
-        // the friend's spell, chosen on the friends bar, is cast at the wolves
-        Assert.True(Shown("Friends: 1"));
-        Widget spell = null;
-        Arena.arenaForm.friendsPanel.ForEachChild(true, w => spell = w.Name == "spell_button" && w.Visible ? w : spell);
-        GameRun.Click(spell);
+        // the friend's spell, chosen on the friends bar after another friend's, is cast at the wolves
+        Assert.True(Shown("Friends: 2"));
+        List<Widget> spells = new List<Widget>();
+        Arena.arenaForm.friendsPanel.ForEachChild(true, w => { if (w.Name == "spell_button" && w.Visible) spells.Add(w); });
+        GameRun.Click(spells[1]);
+        GameRun.Click(spells[0]);
         Assert.Equal(new Protocol.ObjectId(theFriend), Arena.friendSpellManager.getSelectHeroId());
+        Assert.True(Arena.abilityProcessor.isActivateFriendSpeel && Arena.abilityProcessor.activeAbility.id == 3);
         ClickStack(101);
         Assert.True(LoggedMatch(@"actionUseFriendSpell\(spell 3 of hero " + theFriend + @" on stack 101\) => done").Success);
         Assert.Equal(2, Regex.Matches(ServerLog(), "stack 2 uses 3 'fireball'").Count);
-        Assert.True(GameRunWaits.Until(() => Arena.selectedUnit.canInteraction && GameRun.Texts().Contains("Friends: 0"), 10));
+        Assert.True(GameRunWaits.Until(() => Arena.selectedUnit.canInteraction && GameRun.Texts().Contains("Friends: 1"), 10));
 
         // the key A asks for auto battle: without the licence the client says so; the server too refuses it
         GameRun.Press(KeyCode.A);

@@ -75,13 +75,13 @@ namespace Battle
                 return;
             }
 
+            _deselect();
             AbilityBase spell = spells.find(heroId).spellInstance;
             if (spell == null || !_arena.abilityProcessor.tryActivateFriendSpell(spell))
             {
                 return;
             }
 
-            _deselect();
             _selectedHeroId = heroId;
             if (_widget != null)
             {
