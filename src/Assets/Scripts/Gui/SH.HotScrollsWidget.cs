@@ -26,11 +26,11 @@ namespace Gui
 
         public HotScrollsWidget(int rowsCount)
         {
-            if (GetType() == typeof(HotScrollsWidget)) Reset();
-
             _rowsCount = rowsCount;
             _quickScrollWidgets = new List<SpellbookQuickScrollWidget>(slotsCount);
             for (int i = 0; i < slotsCount; ++i) _quickScrollWidgets.Add(null);
+
+            if (GetType() == typeof(HotScrollsWidget)) Reset();
         }
 
         public bool hideBecausePvPBattle { get; set; }
