@@ -33,6 +33,7 @@ namespace Gui
             set
             {
                 mColor = value;
+                Invalidate();
             }
         }
 
