@@ -596,7 +596,7 @@ namespace Gui
 			{
 				upgradeUnitDataList = _session.playerData.description.listUpgradeCreatures;
 			}
-			unitDesc = UpgradeUnitManager.getInstanceDescription(uid, upgradeUnitDataList, _session.playerData.description.equipment);
+			unitDesc = UpgradeUnitManager.getInstanceDescription(uid, upgradeUnitDataList, (_session.playerData != null && _session.playerData.description != null) ? _session.playerData.description.equipment : null);
 			if (unitDesc == null)
 			{
 				_log.ErrorA("Army description id {0} not found", uid);
